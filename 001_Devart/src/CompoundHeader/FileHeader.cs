@@ -1,0 +1,232 @@
+using System;
+using System.IO;
+using SectorWriting;
+using ByteHelpers;
+using CompoundFileConstants;
+using SectorAccess;
+using Devart.DbForge.CompoundFile;
+
+namespace CompoundHeader
+{
+    internal class FileHeader
+    {
+        private Guid _globUniqIdentifier;
+
+        private int _fatSectorCount;
+        private int _firstDirectorySector;
+        private int _miniFatSectorCount;
+        private int _difatSectorCount;
+
+        private byte[] _uliId = { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 };
+
+        private ushort _revision = 0x003E;
+        private ushort _version = 0x0003; //0x0003 - version 3, 0x0004 - version 4.
+
+        private byte[] _endian = { 0xFE, 0xFF };
+
+        private int _bigSectorShift = 9;
+        private int _littleSectorShift = 6;
+
+        private int _algnThrslodSize = 4096;
+
+        private int _firstMiniFatSector = -2;
+        private int _firstDifatSector = -2;
+
+        private int[] _difat = new int[109];
+
+        public FileHeader()
+        {
+            InitializeDifat();
+        }
+
+        public static FileHeader ReadFrom(BinaryReader br)
+        {
+            FileHeader c = new FileHeader();
+            c.ReadHeader(br);
+            return c;
+        }
+
+        public byte[] Signature
+        {
+            get { return _uliId; }
+        }
+
+        public Guid ClassId
+        {
+            get { return _globUniqIdentifier; }
+        }
+
+        public ushort MajorVersion
+        {
+            get { return _version; }
+        }
+
+        public ushort MinorVersion
+        {
+            get { return _revision; }
+        }
+
+        public byte[] ByteOrder
+        {
+            get { return _endian; }
+        }
+
+        public int SectorSize
+        {
+            get { return (int)Math.Pow(2, (float)_bigSectorShift); }
+        }
+
+        public int MiniSectorSize
+        {
+            get { return (int)Math.Pow(2, (float)_littleSectorShift); }
+        }
+
+        public int FatSectorCount
+        {
+            get { return _fatSectorCount; }
+            set { _fatSectorCount = value; }
+        }
+
+        public int FirstDirectorySector
+        {
+            get { return _firstDirectorySector; }
+            set { _firstDirectorySector = value; }
+        }
+
+        public int MiniStreamCutoff
+        {
+            get { return _algnThrslodSize; }
+        }
+
+        public int FirstMiniFatSector
+        {
+            get { return _firstMiniFatSector; }
+        }
+
+        public int MiniFatSectorCount
+        {
+            get { return _miniFatSectorCount; }
+        }
+
+        public int FirstDifatSector
+        {
+            get { return _firstDifatSector; }
+            set { _firstDifatSector = value; }
+        }
+
+        public int DifatSectorCount
+        {
+            get { return _difatSectorCount; }
+            set { _difatSectorCount = value; }
+        }
+
+        public int[] Difat
+        {
+            get { return _difat; }
+            set
+            {
+                for (int i = 0; i < value.Length; i++)
+                {
+                    _difat[i] = value[i];
+                }
+            }
+        }
+
+        private void InitializeDifat()
+        {
+            for (int i = 0; i < _difat.Length; i++)
+            {
+                _difat[i] = FormatConstants.FreeSector;
+            }
+        }
+#region Debug
+        public override string ToString()
+        {
+            return string.Format(
+                "Id = {0:X}" + Environment.NewLine +
+                "GUId = {1}" + Environment.NewLine +
+                "Revision = {2}" + Environment.NewLine +
+                "Version = {3}" + Environment.NewLine +
+                "ByteOrder = {4:X}" + Environment.NewLine +
+                "Big sector size = {5}" + Environment.NewLine +
+                "Little sector size = {6}" + Environment.NewLine +
+                "Sectors for Sat = {7}" + Environment.NewLine +
+                "First stream sector = {8}" + Environment.NewLine +
+                "Stream size = {9}" + Environment.NewLine +
+                "First SSat sector = {10}" + Environment.NewLine +
+                "Cestors for SSat = {11}" + Environment.NewLine +
+                "First MSat sector = {12}" + Environment.NewLine +
+                "Sectors for MSat = {13}" + Environment.NewLine
+                , ByteArrayUtils.FormatBytes(_uliId, "X"), _globUniqIdentifier, _revision, _version,
+                ByteArrayUtils.FormatBytes(_endian, "X"), _bigSectorShift, _littleSectorShift, _fatSectorCount,
+                _firstDirectorySector, _algnThrslodSize, _firstMiniFatSector, _miniFatSectorCount,
+                _firstDifatSector, _difatSectorCount);
+        }
+#endregion
+        public bool Validate() {
+            if (!ByteArrayUtils.ByteArrayEquals(_uliId, FormatConstants.OleSignature))
+            {
+                return false;
+            }
+            if (!ByteArrayUtils.ByteArrayEquals(_endian, FormatConstants.ByteOrderMark))
+            {
+                throw new Exception("Endian not implemented.");
+            }
+            return true;
+        }
+
+        public void ReadHeader(BinaryReader br) {
+            try
+            {
+                _uliId = br.ReadBytes(8);
+            }
+            catch (EndOfStreamException)
+            {
+            }
+
+            if (!ByteArrayUtils.ByteArrayEquals(_uliId, FormatConstants.OleSignature))
+            {
+                return;
+            }
+            _globUniqIdentifier = new Guid(br.ReadBytes(16));
+            _revision = br.ReadUInt16();
+            _version = br.ReadUInt16();
+            _endian = br.ReadBytes(2);
+            _bigSectorShift = br.ReadUInt16();
+            _littleSectorShift = br.ReadUInt16();
+            br.ReadBytes(10);
+            _fatSectorCount = br.ReadInt32();
+            _firstDirectorySector = br.ReadInt32();
+            br.ReadBytes(4);
+            _algnThrslodSize = br.ReadInt32();
+
+            _firstMiniFatSector = br.ReadInt32();
+            _miniFatSectorCount = br.ReadInt32();
+            _firstDifatSector = br.ReadInt32();
+            _difatSectorCount = br.ReadInt32();
+            _difat = SectorReader.ReadInt32Array(br, 109);
+
+        }
+
+        public void WriteHeader(BinaryWriter bw) {
+            CompoundFileWriter.WriteBytes(bw, _uliId);
+            CompoundFileWriter.WriteBytes(bw, _globUniqIdentifier.ToByteArray());
+            bw.Write(_revision);
+            bw.Write(_version);
+            CompoundFileWriter.WriteBytes(bw, _endian);
+            bw.Write((ushort)_bigSectorShift);
+            bw.Write((ushort)_littleSectorShift);
+            CompoundFileWriter.WriteBytes(bw, new byte[10]);
+            bw.Write(_fatSectorCount);
+            bw.Write(_firstDirectorySector);
+            CompoundFileWriter.WriteBytes(bw, new byte[4]);
+            bw.Write(_algnThrslodSize);
+
+            bw.Write(_firstMiniFatSector);
+            bw.Write(_miniFatSectorCount);
+            bw.Write(_firstDifatSector);
+            bw.Write(_difatSectorCount);
+            CompoundFileWriter.WriteInts(bw, _difat);
+        }
+    }
+}

@@ -1,0 +1,372 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Runtime.CompilerServices;
+using DirectoryEntries;
+using ByteHelpers;
+using CompoundFileConstants;
+using Devart.DbForge.CompoundFile;
+
+namespace SectorWriting
+{
+    internal class CompoundFileWriter
+    {
+        private BinaryWriter m_CompoundFileWriter;
+        private CompoundDocument m_CompoundDocument;
+        /// <summary>
+        /// Starts at -1 so the first NextFreeSector call returns sector 0; every sector in the file
+        /// is handed out from this one counter, so sectors are never reused.
+        /// </summary>
+        private int m_NextOLEStreamFreeSector = -1;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CompoundFileWriter(Stream stream, CompoundDocument compoundDocument)
+        {
+            this.m_CompoundFileWriter = new BinaryWriter(stream, Encoding.Unicode);
+            this.m_CompoundDocument = compoundDocument;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public BinaryWriter GetWriter()
+        {
+            return this.m_CompoundFileWriter;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WriteBytes(BinaryWriter bw, byte[] data)
+        {
+            for (int i = 0; i < data.Length; i++)
+            {
+                bw.Write(data[i]);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WriteInts(BinaryWriter bw, int[] data)
+        {
+            for (int i = 0; i < data.Length; i++)
+            {
+                bw.Write(data[i]);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReserveStreamSectors(OleStream oleStream)
+        {
+            long position = 0;
+            int sectorIndex = 0;
+            // Each reserved sector is zero-filled with 512 bytes; the loop writes these
+            // contiguously from the first sector's position, which assumes the eight sectors are
+            // adjacent.
+            byte[] zeroBuffer = new byte[512];
+
+            sectorIndex = NextFreeSector();
+            position = CalculatedPositionInFile(sectorIndex);
+            oleStream.SidChain.Add(sectorIndex);
+            this.m_CompoundFileWriter.BaseStream.Position = position;
+            for (int i = 0; i < 8; i++)
+            {
+                if (i > 0)
+                {
+                    sectorIndex = NextFreeSector();
+                    oleStream.SidChain.Add(sectorIndex);
+                }
+
+                this.m_CompoundFileWriter.Write(zeroBuffer);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void WriteStreamData(OleStream oleStream, byte[] block)
+        {
+            // Writes resume at the stream's current sector and in-sector offset, so repeated calls
+            // append.
+            int sectorIndex = oleStream.SidChain[oleStream.CurChainIndex];
+
+            this.m_CompoundFileWriter.BaseStream.Position =
+				CalculatedPositionInFile(sectorIndex) + oleStream.SectorOffset;
+            int offset = 0;
+
+            while (offset < block.Length)
+            {
+                byte[] buf = block;
+                // Data that fits in the rest of the current sector is written directly; otherwise
+                // it is split. For example, with 512-byte sectors, offset 500 and a 30-byte block,
+                // 12 bytes fill the sector and 18 bytes start the next one.
+                if (block.Length + oleStream.SectorOffset > this.m_CompoundDocument.GetHeader().GetSectorSize())
+                {
+                    int blockOffset = 0;
+                    int blockLen = block.Length;
+                    while (blockLen != 0)
+                    {
+                        if (blockOffset == 0)
+                            blockOffset = this.m_CompoundDocument.GetHeader().GetSectorSize() - oleStream.SectorOffset;
+                        else
+                            blockOffset = this.m_CompoundDocument.GetHeader().GetSectorSize();
+
+                        if (blockOffset > blockLen)
+                            blockOffset = blockLen;
+                        blockLen -= blockOffset;
+
+                        buf = new byte[blockOffset];
+                        ByteArrayUtils.CopyBytes(block, buf, offset, blockOffset);
+                        offset += blockOffset;
+                        // A piece that reaches the sector end moves the cursor to the next sector,
+                        // appending a new one and growing Length by a sector when the chain is
+                        // exhausted.
+                        if ((blockOffset == this.m_CompoundDocument.GetHeader().GetSectorSize()) ||
+                            (blockOffset == this.m_CompoundDocument.GetHeader().GetSectorSize() - oleStream.SectorOffset))
+                        {
+                            oleStream.SectorOffset = 0;
+                            if (oleStream.CurChainIndex < oleStream.SidChain.Count - 1)
+                            {
+                                oleStream.NextChain();
+                            }
+                            else
+                            {
+                                sectorIndex = NextFreeSector();
+                                oleStream.SidChain.Add(sectorIndex);
+                                oleStream.NextChain();
+                                oleStream.Length += this.m_CompoundDocument.GetHeader().GetSectorSize();
+                            }
+                        }
+                        else
+                        {
+                            oleStream.SectorOffset += blockOffset;
+                        }
+                        // Each piece is written at the current file position, so the sectors
+                        // handed out while writing must follow one another in the file.
+                        this.m_CompoundFileWriter.Write(buf);
+                    }
+                }
+                else
+                {
+                    oleStream.SectorOffset += block.Length;
+                    this.m_CompoundFileWriter.Write(buf);
+                    offset += block.Length;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void LinkStreamChains()
+        {
+            for (int i = 0; i < this.m_CompoundDocument.GetDirectoryTree().GetCount(); i++)
+            {
+                OleStream oleStream = this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).GetStream();
+
+                // Streams that were never written keep their directory fields unchanged but still
+                // add links for any sectors in their chain.
+                if (oleStream.Length != 0)
+                {
+                    this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).SetStreamLength(oleStream.Length);
+                    this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).SetFirstSectorId(oleStream.SidChain[0]);
+                }
+
+                for (int sectorIndex = 0; sectorIndex < oleStream.SidChain.Count; sectorIndex++)
+                {
+                    //last sector in chain
+                    if (oleStream.SidChain.Count - 1 == sectorIndex)
+                    {
+                        // The last sector of each chain is marked end-of-chain; all others point
+                        // to the next sector, building the allocation table in sector order.
+                        this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.EndOfChain);
+                    }
+                    else
+                    {
+                        this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(oleStream.SidChain[sectorIndex + 1]);
+                    }
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void WriteFat()
+        {
+            int sectorDIFATIndex = NextFreeSector();
+
+            this.m_CompoundDocument.GetHeader().SetFirstDirectorySectorId(sectorDIFATIndex);
+
+            // Each directory entry takes 128 bytes; for example, 10 entries in 512-byte sectors
+            // need 3 sectors.
+            int sectorCountForWrite =
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetDirectoryTree().GetCount() * 128,
+					this.m_CompoundDocument.GetHeader().GetSectorSize());
+
+            for (int sectorIndex = 0; sectorIndex < sectorCountForWrite; sectorIndex++)
+            {
+                if (sectorIndex == sectorCountForWrite - 1)
+                {
+                    this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.EndOfChain);
+                }
+                else
+                {
+                    // Directory sectors are linked as consecutive indices after the first one;
+                    // this holds only if nothing else takes a sector while the entries are
+                    // written.
+                    this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(sectorDIFATIndex + 1 + sectorIndex);
+                }
+            }
+
+            this.m_CompoundFileWriter.BaseStream.Position =
+				CalculatedPositionInFile(sectorDIFATIndex);
+
+            for (int directoryEntryIndex = 0;
+                 directoryEntryIndex < this.m_CompoundDocument.GetDirectoryTree().GetCount();
+                 directoryEntryIndex++)
+            {
+                WriteDirectoryEntry(this.m_CompoundDocument.GetDirectoryTree().GetEntry(directoryEntryIndex));
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void WriteDirectoryEntry(DirectoryEntry directoryEntry)
+        {
+            this.m_CompoundFileWriter.Write(directoryEntry.GetNameBuffer());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetNameSize());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetEntryType());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetNodeColor());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetLeftChildId());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetRightChildId());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetChildId());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetClassId().ToByteArray());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetUserFlags());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetCreationTime().ToFileTime());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetModificationTime().ToFileTime());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetFirstSectorId());
+            this.m_CompoundFileWriter.Write(directoryEntry.GetStreamLength());
+            // Pads the entry to 128 bytes after the 8-byte stream length.
+            this.m_CompoundFileWriter.Write(0);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void WriteFatAllocation()
+        {
+            // Each table sector holds 128 entries, and the table sectors need entries of their
+            // own, so the count is computed again. For example, 200 entries give 2 sectors, then
+            // 202 entries still give 2.
+            int totalBATSizeInSectors =
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
+            //because the BAT sector need a BAT sector too, we will fix this here !
+            totalBATSizeInSectors =
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors, 128);
+
+            // Up to 108 table sectors fit in the header's array, so no overflow sectors are
+            // needed.
+            if (totalBATSizeInSectors < 109)
+            {
+                this.m_CompoundDocument.GetFatSectors().SetFirstSector(FormatConstants.EndOfChain);
+                int lowerSectorAvailable = NextFreeSector();
+
+                for (int sectorIndex = 0; sectorIndex < totalBATSizeInSectors; sectorIndex++)
+                {
+                    this.m_CompoundDocument.GetHeader().GetDifat()[sectorIndex] = lowerSectorAvailable++;
+                }
+
+                return;
+            }
+
+            //still fix the problem above here
+            int satMasterChainFreeSectors =
+                ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109, 128);
+            satMasterChainFreeSectors =
+                ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109 + satMasterChainFreeSectors, 128);
+
+            // The overflow sectors come first, and the table sectors are numbered after them.
+            int lowerSectorAvailableInBAT = NextFreeSector() + satMasterChainFreeSectors;
+            int sectorIndexSatMasterChain = GetLastSectorIndex();
+            this.m_CompoundDocument.GetFatSectors().PadToSectors(satMasterChainFreeSectors);
+
+
+            for (int sectorIndex = 0; sectorIndex < totalBATSizeInSectors + satMasterChainFreeSectors - 1; sectorIndex++)
+            {
+                if (sectorIndex < 109)
+                {
+                    this.m_CompoundDocument.GetHeader().GetDifat()[sectorIndex] = lowerSectorAvailableInBAT++;
+                }
+                else
+                {
+                    // Slots already marked end-of-chain by PadToSectors are handled separately
+                    // from ordinary entries.
+                    if (this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex - 109] !=
+                        FormatConstants.EndOfChain)
+                    {
+                        this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex - 109] =
+							lowerSectorAvailableInBAT++;
+                    }
+                    else
+                    {
+                        this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex - 109] =
+                            NextFreeSector();
+                    }
+                }
+            }
+
+            for (int i = 0; i < satMasterChainFreeSectors; i++)
+            {
+                // Marks each overflow sector in the allocation table.
+                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.DifatSector);
+            }
+
+            this.m_CompoundFileWriter.BaseStream.Position = CalculatedPositionInFile(sectorIndexSatMasterChain);
+            this.m_CompoundDocument.GetFatSectors().SetFirstSector(sectorIndexSatMasterChain);
+
+            for (int sectorIndex = 0; sectorIndex < this.m_CompoundDocument.GetFatSectors().Sectors().Count; sectorIndex++)
+            {
+                this.m_CompoundFileWriter.Write(this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex]);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void WriteDirectorySectors()
+        {
+            // Reads the location of the first table sector from the header array;
+            // WriteFatAllocation must run first.
+            int firstSectorIndex = this.m_CompoundDocument.GetHeader().GetDifat()[0];
+            this.m_CompoundFileWriter.BaseStream.Position = CalculatedPositionInFile(firstSectorIndex);
+
+            int totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
+            //because the BAT sector need a BAT sector too, we will fix this here !
+            totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSize, 128);
+
+            // Adds one entry for each table sector, so the table also describes its own sectors.
+            for (int sectorIndex = 0; sectorIndex < totalBATSize; sectorIndex++)
+            {
+                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FatSector);
+            }
+
+            // Pads the table with zeros to a whole number of 128-entry sectors.
+            int sectorsForWrites = totalBATSize * 128 - this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count;
+
+            for (int sectorIndex = 0; sectorIndex < sectorsForWrites; sectorIndex++)
+            {
+                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(0);
+            }
+
+            for (int sectorIndex = 0;
+                 sectorIndex < this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count;
+                 sectorIndex++)
+            {
+                this.m_CompoundFileWriter.Write(this.m_CompoundDocument.GetMiniFatSectors().Sectors()[sectorIndex]);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int NextFreeSector()
+        {
+            return ++this.m_NextOLEStreamFreeSector;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetLastSectorIndex() { return this.m_NextOLEStreamFreeSector; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private long CalculatedPositionInFile(int sectorIndex)
+        {
+            // Sector 0 begins right after the 512-byte header, so sector n starts at n times the
+            // sector size plus 512.
+            return (this.m_CompoundDocument.GetHeader().GetSectorSize() * sectorIndex) + 512;
+        }
+    }
+}

@@ -1,0 +1,172 @@
+using System.Runtime.CompilerServices;
+using DevExpress.XtraEditors;
+using Devart.Shell;
+using Devart.Shell.Common;
+using Devart.Shell.Common.Utils;
+using Devart.Shell.Controls;
+using Devart.Shell.Forms;
+using Devart.Shell.Interfaces;
+using Devart.Shell.Utils;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Text;
+
+namespace Devart.DbForge.SchemaExport
+{
+  public abstract class SchemaConnectionPage : ConnectionPage
+  {
+    bool isWindowsCheckFile = false;
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public SchemaConnectionPage(IWizard wizard)
+      : base(wizard)
+    {
+      InitializeComponent();
+    }
+
+    protected bool nameChanged = false;
+
+    protected bool IsWindowsCheckFile
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return isWindowsCheckFile;
+      }
+    }
+
+    protected override FileDialog FileDialog
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        // A new dialog is built on every read, so settings made on one instance do not carry over
+        // to the next.
+        FileDialog fileDialog =  new OpenFileDialog();
+        fileDialog.Filter = DbStringsRes.SqlFileFilter;
+        return fileDialog;
+      }
+    }
+
+    protected override string DatabaseName
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return ((SchemaWizard)Wizard).DatabaseName;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        ((SchemaWizard)Wizard).DatabaseName = value; 
+      }
+    }
+
+    protected override string ConnectionName
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return ((SchemaWizard)Wizard).ConnectionName;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        ((SchemaWizard)Wizard).ConnectionName = value;
+      }
+    }
+
+    protected override Encoding FileEncoding
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get
+      {
+        return ((SchemaWizard)Wizard).FileEncoding;
+      }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        ((SchemaWizard)Wizard).FileEncoding = value;
+      }
+    }
+
+    protected override bool CustomDatabases 
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get 
+      {
+        return ((SchemaWizard)Wizard).CustomDatabases;
+      } 
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void LoadStateInternal(bool reload)
+    {
+      base.LoadStateInternal(reload);
+      // The wizard-backed settings below are applied only on a reload; a plain load stops after
+      // the base state.
+      if (!reload)
+        return;
+      DatabaseControl.Enabled = ((SchemaWizard)Wizard).AllowDatabaseSelection;
+      // The page starts blocked from moving on until a later check allows it.
+      CanContinue = false;
+      string fileName = ((SchemaWizard)Wizard).FileName;
+      // With no stored file name the dialog starts in the documents folder; otherwise it starts
+      // from the stored name.
+      initialDirectory = string.IsNullOrEmpty(fileName) ? RegUtils.GetApplicationDocumentsDirectory(true) : fileName;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void OnFileNameChanged()
+    {
+      // Any change to the file name clears the browse flag, so it stays true only while the name
+      // still matches the one the dialog returned.
+      isWindowsCheckFile = false;
+      base.OnFileNameChanged();
+    }
+
+    protected bool autoChanging = false;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override DialogResult OnBrowse()
+    {
+      // Set before the base browse runs so that handlers fired while the dialog writes the file
+      // name can tell the change came from browsing rather than typing.
+      autoChanging = true;
+      DialogResult result = base.OnBrowse();
+      // Only a confirmed dialog marks the file as picked through it; a cancel leaves the earlier
+      // flag as it was.
+      if (result == DialogResult.OK)
+        isWindowsCheckFile = true;
+      autoChanging = false;
+      return result;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void SaveState()
+    {
+      base.SaveState();
+      // This uses an "as" cast, so a wizard that is not a SchemaWizard fails here on the first
+      // assignment.
+      var schemaWizard = Wizard as SchemaWizard;
+      schemaWizard.ConnectionName = ConnectionControl.Text;
+      schemaWizard.FileName = edFileName.Text;
+      schemaWizard.DatabaseName = DatabaseControl.Text;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override System.Collections.ICollection GetCustomDatabases(bool force)
+    {
+      return ((SchemaWizard)Wizard).GetDatabases(force);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void InitializeComponent()
+    {
+      SuspendLayout();
+      Location = new Point(0, 72);
+      Name = "SchemaConnectionPage";
+      Size = new Size(488, 344);
+      ResumeLayout(false);
+    }
+  }
+}

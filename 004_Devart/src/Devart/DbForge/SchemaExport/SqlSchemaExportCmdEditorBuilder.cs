@@ -1,0 +1,32 @@
+namespace Devart.DbForge.SchemaExport
+{
+  using System.Runtime.CompilerServices;
+
+  using DbForge.UI.CommadLineSettingsEditor;
+  using Shell;
+
+  public class SqlSchemaExportCmdEditorBuilder : SchemaExportCmdEditorBuilder
+  {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public SqlSchemaExportCmdEditorBuilder(IIocContainer container, SchemaExportCommandLineParameters parameters)
+      : base(container, parameters)
+    {
+    }
+
+    /// <summary>
+    /// Also passed to the editor model, so "script" is the attribute it edits.
+    /// </summary>
+    public override string MainAttributeName
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)] get { return "script"; }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void InitializeModel(BaseCommandLineParameters parameters)
+    {
+      // Parameters must be SchemaExportCommandLineParameters, or this cast throws.
+      Model = new SchemaExportCmdEditorBuilderModel(Container, (SchemaExportCommandLineParameters)parameters,
+                                                    MainAttributeName);
+    }
+  }
+}

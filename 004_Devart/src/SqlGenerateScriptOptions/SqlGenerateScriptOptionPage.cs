@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Devart.DbForge.Common.SqlServer;
+using Devart.DbForge.SchemaExport;
+using Devart.Shell;
+
+namespace SqlGenerateScriptOptions
+{
+	/// <summary>
+	/// A single options page shared by the generate-script-as commands and the wizard. Which option
+	/// groups it edits depends on the features available.
+	/// </summary>
+	[OptionPage(Id = "SqlServerGenerateScriptsWizard", Name = "General", Category = "GenerateScript", Resource = typeof(GlossaryRes), Feature = "SchemaExport")]
+	[GenerateScriptOptionPageCategory]
+	class SqlGenerateScriptOptionPage : Devart.DbForge.SchemaExport.ProfileDdlOptionsControl
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public SqlGenerateScriptOptionPage()
+			: this(GetContainers())
+		{
+		}
+
+		private static string[] GetContainers()
+		{
+			// If neither feature is available, the array is empty and the page edits no group.
+			List<string> result = new List<string>();
+			if (ServiceManager.Features.IsAvailable("SchemaExport"))
+				result.Add("SqlServerGenerateScriptAs");
+			if (ServiceManager.Features.IsAvailable("SchemaExportWizard"))
+				result.Add("SqlServerGenerateScriptsWizard");
+
+			return result.ToArray();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private SqlGenerateScriptOptionPage(string[] containers)
+			: base(containers)
+		{
+		}
+	}
+}

@@ -1,0 +1,64 @@
+namespace SqlServer.ExecuteCommandLine
+{
+  using System;
+
+  using Devart.DbForge;
+  using Devart.DbForge.Forms.ProgressDialog;
+  using Devart.DbForge.SchemaExport;
+  using Devart.DbForge.SchemaExport.SqlServer;
+  using Devart.DbForge.SqlServer;
+  using Devart.Shell;
+
+#region ExecuteCommandLineProvider
+	[CommandLineProvider("execute", Feature = "SchemaExportCmd")]
+	sealed class SqlExecuteCommandLine : ExecuteCommandLineProvider
+	{
+		bool createDB;
+
+		public SqlExecuteCommandLine()
+			: base(Devart.DbForge.Constants.SqlProviderId)
+		{
+		}
+
+		public override void ReadOption(string s, ICommandLineOption option)
+		{
+			string lowerCaseOptionName = option.Name.ToLowerInvariant();
+
+			switch(lowerCaseOptionName)
+			{
+				case "createdatabase":
+				case "cb":
+					// The option is honoured only when it arrives with the "execute" argument;
+					// under any other argument it is consumed here and ignored, never passed to
+					// the base.
+					if (s == "execute")
+					{
+						createDB = true;
+					}
+					break;
+
+				default:
+					base.ReadOption(s, option);
+					break;
+			}
+		}
+
+		protected override bool SetSpecificRestoreProperties(Restore s)
+		{
+			if (createDB)
+      {
+        // Creating a database needs its name, so the database option is required whenever
+        // createdatabase was given.
+        if (string.IsNullOrEmpty(Database))
+        {
+          throw new CommandLineUsageException(DbErrorsRes.RequiredCmdLineOptionDatabase);
+        }
+
+        s.CreateDbIfNotExists = createDB;
+      }
+
+			return true;
+		}
+	}
+#endregion
+}

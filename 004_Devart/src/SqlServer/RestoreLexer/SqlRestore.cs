@@ -1,0 +1,27 @@
+namespace SqlServer.RestoreLexer
+{
+  using System;
+
+  using DDanu2xbSaJ5iSysXU;
+  using Devart.Common;
+  using Devart.DbForge.SchemaExport;
+  using Devart.DbForge.SqlServer;
+
+#region Restore
+	class SqlRestore: Restore
+	{
+		protected override bool IsDatabaseSynonym(string value)
+		{
+			// Only the word "database", in any case, counts as a database synonym.
+			return String.Equals(value, "database", StringComparison.InvariantCultureIgnoreCase);
+		}
+
+		protected override Lexer GetLexer(string value)
+		{
+			// Operators are combined into single tokens when scripts are split.
+			return new Lexer(value, SqlLexerTokens.CharTable, SqlLexerTokens.KeywordTable, LexerBehavior.CombineOperators | LexerBehavior.NoViewCodes);
+		}
+	}
+
+#endregion
+}
