@@ -470,7 +470,7 @@ namespace Devart.DbForge.SchemaExport
             if (!base.IsPageValid(pageId))
                 return false;
 
-            if (pageId == "PageSchemaConnection")
+            if (pageId == "PageExecuteScriptFile")
             {
                 try
                 {

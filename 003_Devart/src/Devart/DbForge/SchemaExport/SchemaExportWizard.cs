@@ -1192,9 +1192,9 @@ namespace Devart.DbForge.SchemaExport
             }
 
             // The mode is split into two flags: All sets both, Data sets only ExportData, and
-            // Structure sets only ExportStructure.
+            // Metadata sets only ExportStructure.
             ExportData = backupTemplate.Mode == SchemaExportMode.Data || backupTemplate.Mode == SchemaExportMode.All;
-            ExportStructure = (backupTemplate.Mode == SchemaExportMode.Structure) ||
+            ExportStructure = (backupTemplate.Mode == SchemaExportMode.Metadata) ||
                               (backupTemplate.Mode == SchemaExportMode.All);
             // The saved option values are copied into the wizard's option group, which was itself
             // the base for the clone made in GetSchemaExportTemplate.

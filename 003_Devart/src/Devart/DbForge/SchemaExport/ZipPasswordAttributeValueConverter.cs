@@ -18,6 +18,7 @@ namespace Devart.DbForge.SchemaExport
 		public void SetValueToModel(CmdEditorBuilderModel model, object value)
 		{
 			ExecuteCommandLineParameters parameters = (ExecuteCommandLineParameters) model.Parameters;
+			// A value that is not a string stores null, which disables the attribute.
 			parameters.ZipPassword = value as string;
 		}
 	}

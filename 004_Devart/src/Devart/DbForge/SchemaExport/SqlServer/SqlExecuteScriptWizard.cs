@@ -10,7 +10,7 @@ namespace Devart.DbForge.SchemaExport.SqlServer
     {
       // Errors are ignored by default when this wizard runs scripts.
       ignoreAll = true;
-      provider = Constants.SqlProviderId;
+      Provider = Constants.SqlProviderId;
       DatabaseCaption = MsSqlRes.SqlDataConnectionEditor_lbDatabase_Text;
     }
 

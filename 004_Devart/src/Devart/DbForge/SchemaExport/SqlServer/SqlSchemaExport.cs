@@ -118,13 +118,13 @@ namespace Devart.DbForge.SchemaExport.SqlServer
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void GenerateScriptAsCreateClipboard_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
-            GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.GenerateCreate, false);
+            GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.Create, false);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void GenerateScriptAsCreateNewDocument_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
-            GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.GenerateCreate, true);
+            GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.Create, true);
 		}
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -161,7 +161,7 @@ namespace Devart.DbForge.SchemaExport.SqlServer
 			using (var export = new SqlSchemaExport())
 			{
 				export.SchemaExportTemplate = new SchemaExportTemplate();
-				export.SchemaExportTemplate.Mode = SchemaExportMode.ExportSchema;
+				export.SchemaExportTemplate.Mode = SchemaExportMode.Metadata;
 
 				// Cloning keeps the per-action overrides below from changing the user's saved
 				// options.
