@@ -8,5 +8,5 @@ namespace RefactorEntryDelegates
   /// <summary>
   /// Builds refactoring entries for renaming an object to the given new name.
   /// </summary>
-  internal delegate IList<IDbObjectRefactorEntry> GetRefactorEntriesHandler(IDbObject originalDbObject, IDbObject localDbObject, string newName);
+  internal delegate IList<IDbObjectRefactorEntry> RefactorEntriesBuilderHandler(IDbObject originalDbObject, IDbObject localDbObject, string newName);
 }

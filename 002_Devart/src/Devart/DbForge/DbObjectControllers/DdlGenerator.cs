@@ -58,7 +58,7 @@ namespace Devart.DbForge.DbObjectControllers
     {
       _container = container;
 
-      _describer = IocContainerExtentions.Resolve<IDbObjectDescriber>(container);
+      _describer = IocContainerExtensions.Resolve<IDbObjectDescriber>(container);
       _describer.Failed += DescriberOnFailed;
       _describer.ObjectDescribing += inspector_ObjectDescribing;
       _describer.GroupDescribing += DescriberOnGroupDescribing;
@@ -67,12 +67,12 @@ namespace Devart.DbForge.DbObjectControllers
 
       // The sorter is created with Options while _options is still null; the Options setter passes
       // later values on to it.
-      _sorter = (DependencySorter)IocContainerExtentions.Resolve<IDependencySorter>(container, container, Options);
+      _sorter = (DependencySorter)IocContainerExtensions.Resolve<IDependencySorter>(container, container, Options);
 
-      _comparisonService = IocContainerExtentions.Resolve<IComparisonService>(container, container);
-      _synchronizationOptions = IocContainerExtentions.Resolve<ISchemaComparisonOptions>(_comparisonService.Container);
+      _comparisonService = IocContainerExtensions.Resolve<IComparisonService>(container, container);
+      _synchronizationOptions = IocContainerExtensions.Resolve<ISchemaComparisonOptions>(_comparisonService.Container);
 
-      IDbObjectScriptGenerationHelper scriptHelper = IocContainerExtentions.Resolve<IDbObjectScriptGenerationHelper>(container);
+      IDbObjectScriptGenerationHelper scriptHelper = IocContainerExtensions.Resolve<IDbObjectScriptGenerationHelper>(container);
       // Comparison options are tuned once, when the generator is created.
       scriptHelper.TuneSynchronizationOptions(_synchronizationOptions);
     }
@@ -552,7 +552,7 @@ namespace Devart.DbForge.DbObjectControllers
       // Streaming and plain generation disable the object cache and use a fresh text cache, which
       // is cleared afterwards even on failure.
       _describer.CacheObjects = false;
-      _describer.TextCache = new TextCache(IocContainerExtentions.Resolve<IProductInfo>(_container));
+      _describer.TextCache = new TextCache(IocContainerExtensions.Resolve<IProductInfo>(_container));
 
       try
       {
@@ -568,7 +568,7 @@ namespace Devart.DbForge.DbObjectControllers
     public void GenerateDdl()
     {
       _describer.CacheObjects = false;
-      _describer.TextCache = new TextCache(IocContainerExtentions.Resolve<IProductInfo>(_container));
+      _describer.TextCache = new TextCache(IocContainerExtensions.Resolve<IProductInfo>(_container));
 
       try
       {
@@ -889,7 +889,7 @@ namespace Devart.DbForge.DbObjectControllers
                 if (AnalyseDependencies
                   && DependencySorter.Appendices.ContainsKey((IDependencySortProvider)describedObjects[i]))
                 {
-                  IList appendices = DependencySorter.Appendices[(IDependencySortProvider)describedObjects[i]];
+                  IList<IObjectInfo> appendices = DependencySorter.Appendices[(IDependencySortProvider)describedObjects[i]];
                   foreach (IObjectInfo appendix in appendices)
                   {
                     text.Length = 0;

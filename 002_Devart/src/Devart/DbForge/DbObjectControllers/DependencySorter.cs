@@ -130,9 +130,9 @@ namespace Devart.DbForge.DbObjectControllers {
 
         // Names are compared through the converter ignoring case and quoting; the schema argument
         // is not used in the match.
-        if ((NameConverter.Compare(entry.SortProvider.SortEntity.Name, tableName, ValidateOptions.Case | ValidateOptions.LeftQuote | ValidateOptions.RightQuote) == 0) &&
-          (NameConverter.Compare(entry.SortProvider.SortEntity.Owner, tableOwner, ValidateOptions.Case | ValidateOptions.LeftQuote | ValidateOptions.RightQuote) == 0)) {
-          return GetObjectId(entry.SortProvider.SortEntity);
+        if ((NameConverter.Compare(entry.SortProvider.SortEntity.Name, tableName, ValidateOptions.CaseInsensitive | ValidateOptions.LeftQuote | ValidateOptions.RightQuote) == 0) &&
+          (NameConverter.Compare(entry.SortProvider.SortEntity.Owner, tableOwner, ValidateOptions.CaseInsensitive | ValidateOptions.LeftQuote | ValidateOptions.RightQuote) == 0)) {
+          return GetObjectId(entry.SortProvider);
         }
       }
       // Default fallback id wraps -1, which an integer-keyed GetObjectId may not produce; callers
@@ -174,7 +174,7 @@ namespace Devart.DbForge.DbObjectControllers {
             if (foundProcessed) {
               // Collected first and marked only after the scan, so objects freed in this round
               // wait for the next one, keeping rounds level by level.
-              addQueue.Add(GetObjectId(entry.SortProvider.SortEntity), entry.SortProvider);
+              addQueue.Add(GetObjectId(entry.SortProvider), entry.SortProvider);
               foundDependency = true;
             }
           }

@@ -44,7 +44,7 @@ namespace Devart.DbForge.DbObjectControllers
     public DmlParameters CreateDmlParameters(IDbObject table, bool isUseFullName = true)
     {
       DmlParameters dmlParameters = container.Resolve<DmlParameters>();
-      dmlParameters.ObjectFullName = isUseFullName ? table.FullName : nameConverter.Validate(table.Name, ValidateOptions.BrakcetIfNeed | ValidateOptions.SchemaIncluded);
+      dmlParameters.ObjectFullName = isUseFullName ? table.FullName : nameConverter.Validate(table.Name, ValidateOptions.QuoteIfNeeded | ValidateOptions.SchemaIncluded);
       dmlParameters.ObjectColumnsCount = 0;
       dmlParameters.ServerInformation = table.ServerInformation;
       return dmlParameters;
@@ -235,7 +235,7 @@ namespace Devart.DbForge.DbObjectControllers
       DbColumnType resultType = (DbColumnType) FormColumnType(forSource, forSynchronization, columnType, convertType, options);
       // Names are bracketed only where needed and may carry a schema; the type strings come from
       // explicit conversions of DbColumnType to string.
-      return new DmlColumnInfo(NameConverter.Validate(name, ValidateOptions.BrakcetIfNeed | ValidateOptions.SchemaIncluded), (string) (forSource ? (DbColumnType) columnType : (DbColumnType) convertType), (string) resultType, values)
+      return new DmlColumnInfo(NameConverter.Validate(name, ValidateOptions.QuoteIfNeeded | ValidateOptions.SchemaIncluded), (string) (forSource ? (DbColumnType) columnType : (DbColumnType) convertType), (string) resultType, values)
       {
         IsConditional = isConditional,
         IsOrderable = isOrderable,

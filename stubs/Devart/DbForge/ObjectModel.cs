@@ -1,0 +1,91 @@
+// Stand-in for the IDE's database object model interfaces (objects, tables, columns, collections).
+using System.Collections;
+using System.Collections.Generic;
+using Devart.DbForge.DbObjects;
+using Devart.Shell;
+
+namespace Devart.DbForge
+{
+  public enum SchemaType { Virtual, Self }
+
+  public enum DbObjectState { Existing, Create, Modify, Drop }
+
+  /// <summary>A database object as the explorer and the script generators see it.</summary>
+  public interface IDbObject : ISummaryObject
+  {
+    string Name { get; }
+    string FullName { get; }
+    /// <summary>The database the object belongs to.</summary>
+    string Owner { get; }
+    string SchemaName { get; }
+    string ObjectType { get; }
+    IDataConnectionSupport ConnectionSupport { get; }
+    IServerInformation ServerInformation { get; }
+    DbObjectState ObjectState { get; }
+    IDbObject OwnerObject { get; }
+    string GetDdlText(IOptionGroup options);
+    string GetDropText(IOptionGroup options);
+    string GetAlterText(IDbObject target, IOptionGroup options);
+    void Describe(bool forceRefresh, IAsyncOperation operation);
+  }
+
+  public interface IDbTable : IDbObject
+  {
+    DbObjectCollection Columns { get; }
+    DbObjectCollection Constraints { get; }
+    DbObjectCollection Indexes { get; }
+    DbObjectCollection Triggers { get; }
+    /// <summary>A copy whose member collections can be changed without touching this table.</summary>
+    object CloneTo(IDbObject ownerObject);
+  }
+
+  public interface IDbColumn : IDbObject
+  {
+    IDbColumnType DataType { get; }
+  }
+
+  public interface IDbColumnType
+  {
+    bool IsDateTime { get; }
+  }
+
+  public interface IDbConstraint : IDbObject
+  {
+  }
+
+  public interface IDbForeignKey : IDbConstraint
+  {
+    string ReferencedTableName { get; }
+    string ReferencedTableSchema { get; }
+    string ReferencedTableDatabase { get; }
+  }
+
+  public interface IDbProcedure : IDbObject
+  {
+  }
+
+  public interface IDatabase : IDbObject
+  {
+  }
+
+  public interface IDbDependency
+  {
+    IDbObject ReferencedObject { get; }
+  }
+
+  /// <summary>A node whose children are read from the server on demand.</summary>
+  public interface IContainerObject
+  {
+    void CreateChildren(IList children, IDbCommandExtension command, bool forceRefresh, SchemaType schemaType, IAsyncOperation operation);
+  }
+
+  public interface IDbObjectCollection : ISummaryObject, IContainerObject, IEnumerable
+  {
+    string ItemType { get; }
+  }
+
+  public interface IDbObjectDescriberHost
+  {
+    IEnumerable<string> GetSchemaInfoGroups(IOptionGroup options);
+  }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the IDE shell's glossary resources: common words of the user interface, in English.
+namespace Devart.Shell
+{
+  public static class GlossaryRes
+  {
+    public static string Name => "Name";
+    public static string Type => "Type";
+    public static string PrimaryKey => "Primary Key";
+    public static string UniqueKey => "Unique Key";
+    public static string ForeignKey => "Foreign Key";
+    public static string CheckConstraint => "Check Constraint";
+    public static string Unique => "Unique";
+    public static string Databases => "Databases";
+    public static string Udf => "User-Defined Function";
+    public static string YesButton => "Yes";
+    public static string NoButton => "No";
+    public static string RetryButton => "Retry";
+    public static string IgnoreAllErrors => "Ignore All Errors";
+    public static string DataType => "Data Type";
+    public static string Direction => "Direction";
+    public static string Columns => "Columns";
+    public static string Constraints => "Constraints";
+    public static string Indexes => "Indexes";
+    public static string Triggers => "Triggers";
+  }
+}

@@ -1,0 +1,141 @@
+// Stand-in for the IDE shell's service locator and the services the modules reach through it.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace Devart.Shell
+{
+  public static class ServiceManager
+  {
+    static readonly Dictionary<Guid, IIocContainer> containers = new Dictionary<Guid, IIocContainer>();
+
+    /// <summary>Marshals calls to the UI thread; the host sets its main form here.</summary>
+    public static ISynchronizeInvoke SyncInvoke { get; set; } = new DirectInvoke();
+
+    public static IIocContainer Container { get; } = new IocContainer();
+
+    public static FeatureService Features { get; } = new FeatureService();
+    public static ImageService Images { get; } = new ImageService();
+    public static OutputService Output { get; } = new OutputService();
+    public static MessageService Messages { get; } = new MessageService();
+    public static WindowService Windows { get; } = new WindowService();
+    public static OptionsService Options { get; } = new OptionsService();
+
+    /// <summary>One container per database provider, created on first use.</summary>
+    public static IIocContainer GetContainer(Guid providerId)
+    {
+      lock (containers)
+      {
+        IIocContainer container;
+        if (!containers.TryGetValue(providerId, out container))
+          containers[providerId] = container = new IocContainer();
+        return container;
+      }
+    }
+
+    /// <summary>Runs calls on the calling thread when no UI thread is set.</summary>
+    class DirectInvoke : ISynchronizeInvoke
+    {
+      public bool InvokeRequired => false;
+      public IAsyncResult BeginInvoke(Delegate method, object[] args) => Task.Run(() => method.DynamicInvoke(args));
+      public object EndInvoke(IAsyncResult result) => ((Task<object>)result).Result;
+      public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
+    }
+  }
+
+  /// <summary>The edition's features: what names this program's modules is on, the paid ones off.</summary>
+  public class FeatureService
+  {
+    readonly HashSet<string> available = new HashSet<string>
+    {
+      "SchemaExport", "ExecuteScript", "SchemaExportWizard", "SchemaExportCmd", "SchemaExportTemplates",
+      "ZipSupport", "Dependencies", "DataImportLimitedRows"
+    };
+
+    public bool IsAvailable(string feature)
+    {
+      lock (available)
+        return available.Contains(feature);
+    }
+
+  }
+
+  public class ImageService
+  {
+    /// <summary>Icons are blank placeholders.</summary>
+    public Image GetImage(int index) => new Bitmap(16, 16);
+  }
+
+  /// <summary>The output panes; the stand-in writes each line to the console, prefixed with its pane.</summary>
+  public class OutputService
+  {
+    public void OutputString(string pane, string text, bool activate) => Console.WriteLine("[{0}] {1}", pane, text);
+
+    public void OutputErrorString(string pane, string text, IError error) => OutputString(pane, text, true);
+  }
+
+  public enum MessageIcon { None, Information, Warning, Error, Question }
+
+  public class MessageService
+  {
+    public string DefaultCaption { get; set; } = "Back end";
+
+    /// <summary>Shows a modal box with the given buttons; returns the index of the one pressed, cancelIndex when closed.</summary>
+    public int ShowMessage(IWin32Window owner, string text, string caption, string[] buttons, int defaultIndex, int cancelIndex, MessageIcon icon)
+    {
+      using (var form = new Form { Text = caption, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, MinimizeBox = false, MaximizeBox = false })
+      {
+        var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(10) };
+        layout.Controls.Add(new Label { Text = text, AutoSize = true, MaximumSize = new Size(500, 0) });
+        var row = new FlowLayoutPanel { AutoSize = true };
+        int result = cancelIndex;
+        for (int i = 0; i < buttons.Length; i++)
+        {
+          int index = i;
+          var button = new Button { Text = buttons[i], AutoSize = true };
+          button.Click += (s, e) => { result = index; form.Close(); };
+          row.Controls.Add(button);
+          if (i == defaultIndex) form.AcceptButton = button;
+        }
+        layout.Controls.Add(row);
+        form.Controls.Add(layout);
+        form.ShowDialog(owner);
+        return result;
+      }
+    }
+  }
+
+  public enum ToolWindows { Output, Summary, ErrorList, DatabaseExplorer }
+
+  public interface IToolWindow
+  {
+    string Caption { get; }
+  }
+
+  public class WindowService
+  {
+    readonly Dictionary<ToolWindows, IToolWindow> toolWindows = new Dictionary<ToolWindows, IToolWindow>();
+
+    public void RegisterToolWindow(ToolWindows kind, IToolWindow window) => toolWindows[kind] = window;
+
+    public IToolWindow FindToolWindow(ToolWindows kind) => toolWindows.TryGetValue(kind, out IToolWindow window) ? window : null;
+  }
+
+  /// <summary>The IDE's option pages, by page and option name.</summary>
+  public class OptionsService
+  {
+    readonly Dictionary<string, object> values = new Dictionary<string, object>
+    {
+      { "ObjectViewer/PaginalMode", false },
+      { "ObjectViewer/PageLength", 1000 },
+      { "ObjectViewer/InitialEditorMode", "Grid" }
+    };
+
+    public object GetValue(string page, string name) => values.TryGetValue(page + "/" + name, out object value) ? value : null;
+
+    public void SetValue(string page, string name, object value) => values[page + "/" + name] = value;
+  }
+}
