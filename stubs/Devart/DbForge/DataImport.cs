@@ -6,7 +6,7 @@ using Devart.Shell;
 
 namespace Devart.DbForge.DataImport
 {
-  public enum FileFormats { Text, Csv, Excel, Xml, Dbf, Access, Odbc }
+  public enum FileFormats { Csv, Excel, Xml }
 
   public enum SynchronizeType { Direct, File, FileWithEditing }
 

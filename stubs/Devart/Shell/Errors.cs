@@ -3,7 +3,7 @@ namespace Devart.Shell
 {
   public enum ErrorCategory { Error, Warning, Message }
 
-  public enum OutputLevel { Manual, Normal, Verbose }
+  public enum OutputLevel { Normal, Manual }
 
   /// <summary>A span of text: start and end line and column.</summary>
   public struct TextSpan

@@ -77,7 +77,7 @@ namespace Devart.Shell
     public void OutputErrorString(string pane, string text, IError error) => OutputString(pane, text, true);
   }
 
-  public enum MessageIcon { None, Information, Warning, Error, Question }
+  public enum MessageIcon { None, Information, Warning, Error }
 
   public class MessageService
   {
@@ -89,6 +89,9 @@ namespace Devart.Shell
       using (var form = new Form { Text = caption, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, MinimizeBox = false, MaximizeBox = false })
       {
         var layout = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(10) };
+        Icon image = new[] { null, SystemIcons.Information, SystemIcons.Warning, SystemIcons.Error }[(int)icon];
+        if (image != null)
+          layout.Controls.Add(new PictureBox { Image = image.ToBitmap(), SizeMode = PictureBoxSizeMode.AutoSize });
         layout.Controls.Add(new Label { Text = text, AutoSize = true, MaximumSize = new Size(500, 0) });
         var row = new FlowLayoutPanel { AutoSize = true };
         int result = cancelIndex;
@@ -99,6 +102,7 @@ namespace Devart.Shell
           button.Click += (s, e) => { result = index; form.Close(); };
           row.Controls.Add(button);
           if (i == defaultIndex) form.AcceptButton = button;
+          if (i == cancelIndex) form.CancelButton = button;
         }
         layout.Controls.Add(row);
         form.Controls.Add(layout);
@@ -108,7 +112,7 @@ namespace Devart.Shell
     }
   }
 
-  public enum ToolWindows { Output, Summary, ErrorList, DatabaseExplorer }
+  public enum ToolWindows { Output, Summary }
 
   public interface IToolWindow
   {
@@ -130,8 +134,7 @@ namespace Devart.Shell
     readonly Dictionary<string, object> values = new Dictionary<string, object>
     {
       { "ObjectViewer/PaginalMode", false },
-      { "ObjectViewer/PageLength", 1000 },
-      { "ObjectViewer/InitialEditorMode", "Grid" }
+      { "ObjectViewer/PageLength", 1000 }
     };
 
     public object GetValue(string page, string name) => values.TryGetValue(page + "/" + name, out object value) ? value : null;

@@ -258,9 +258,6 @@ namespace Devart.DbForge.DbObjects
   {
     public NotExistedException(string name) : base(string.Format("Object '{0}' does not exist.", name))
     {
-      ObjectName = name;
     }
-
-    public string ObjectName { get; private set; }
   }
 }
