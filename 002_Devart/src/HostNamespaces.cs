@@ -37,3 +37,19 @@ namespace Devart.Shell.Scripting.Events { }
 namespace Devart.Shell.Services { }
 namespace Devart.Shell.Tools { }
 namespace Devart.Shell.UserInterface { }
+// Parts 003 and 004 (engine and command lines).
+namespace Devart.DbForge.Commands { }
+namespace Devart.DbForge.Common { }
+namespace Devart.DbForge.Data.Interfaces { }
+namespace Devart.DbForge.Forms.ProgressDialog { }
+namespace Devart.DbForge.Interfaces { }
+namespace Devart.DbForge.SqlServer.DbObjects { }
+namespace Devart.DbForge.UI.Basic.CommandLine { }
+namespace Devart.DbForge.UI.Commands { }
+namespace Devart.DbForge.Wizards { }
+namespace Devart.DbForge.XmlSerializers { }
+namespace Devart.Shell.Common.Options { }
+namespace Devart.Shell.Controls { }
+namespace Devart.Shell.Data { }
+// Holds the SQL Server module classes, which come into the build with the windows; empty until then.
+namespace Devart.DbForge.SchemaExport.SqlServer { }

@@ -199,7 +199,7 @@ namespace SqlSchemaExportWizards
 			// Subscribes to export events before Start so that early notifications are not missed.
 			// ignoreAll is set from the template's error mode before the export begins.
 			Subscribe(true);
-			ignoreAll = (ErrorHandlingMode) templ.Options.GetValue("ErrorHandlingMode") == ErrorHandlingMode.Ignore;
+			ignoreAll = (ErrorHandlingMode) templ.Options.GetValue("ErrorHandlingMode") == ErrorHandlingMode.Continue;
 			SchemaExport.Start(false);
 		}
 

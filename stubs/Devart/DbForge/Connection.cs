@@ -18,8 +18,21 @@ namespace Devart.DbForge
     IDbObject FindDatabase(string name, IDbCommandExtension command);
     IDbObject CreateObjectByType(string fullName, bool describe, bool forceCreate, bool forceRefresh, string ownerType, params string[] types);
     IDbCommandExtension CreateCommand(string sql);
-    IDbConnection LockIDbConnection(IAsyncOperation operation);
-    void UnlockIDbConnection(IDbConnection connection, bool close);
+    IDbConnectionExtension LockIDbConnection(IAsyncOperation operation);
+    void UnlockIDbConnection(IDbConnection connection, bool close = false);
+    string ConnectionString { get; }
+    bool IsOpen { get; }
+    void Open();
+    void Ping();
+    /// <summary>A property of the connection, such as "Encoding".</summary>
+    object GetProperty(string name);
+    /// <summary>Whether the error broke the connection itself.</summary>
+    bool IsFatalError(Exception exception);
+    void ChangeDatabase(IDbConnection connection, string database);
+    /// <summary>A script parser for the connection's SQL, over the given text.</summary>
+    IDbScript CreateScript(string text);
+    bool SupportKillIDbConnection { get; }
+    void KillIDbConnectionAsync(IDbConnection connection, object state, object callback);
   }
 
   public interface IHierarchy
@@ -30,6 +43,9 @@ namespace Devart.DbForge
   public interface IDataConnection
   {
     bool IsValid { get; }
+    string Name { get; }
+    /// <summary>The connection string without its password.</summary>
+    string DisplayConnectionString { get; }
   }
 
   public interface IDbObjectNodeFactory
@@ -39,6 +55,8 @@ namespace Devart.DbForge
 
   public interface IServerInformation
   {
+    /// <summary>The version as major * 1000000 + minor * 10000 + build, e.g. 15000000 for 15.0.</summary>
+    int ServerVersionNumber { get; }
     object GetProperty(string name);
     bool IsPropertySupported(string name);
   }

@@ -5,8 +5,12 @@ using Devart.Shell;
 
 namespace Devart.DbForge
 {
-  /// <summary>What to do after an error.</summary>
-  public enum ErrorAction { Throw, Retry, Ignore, Intellectual, EmergencyExit }
+  /// <summary>
+  /// What to do after an error: Cancel stops the whole operation, Retry runs the failed step again, Ignore goes
+  /// on past this error, IgnoreAll past this and every later one; a generator may Throw the error or decide
+  /// itself (Intellectual).
+  /// </summary>
+  public enum ErrorAction { Throw, Retry, Ignore, IgnoreAll, Intellectual, Cancel }
 
   public interface IDbObjectDescriber : IAsyncOperation
   {
@@ -169,5 +173,36 @@ namespace Devart.DbForge
     public void SetValue(string name, object value) => values[name] = value;
 
     public bool IsOptionSupported(string name) => values.ContainsKey(name);
+
+    /// <summary>Writes each value as an element holding its invariant text.</summary>
+    public void Save(System.Xml.XmlWriter writer)
+    {
+      foreach (var pair in values)
+      {
+        if (pair.Value == null)
+          continue;
+        writer.WriteStartElement(pair.Key);
+        writer.WriteString(System.ComponentModel.TypeDescriptor.GetConverter(pair.Value.GetType()).ConvertToInvariantString(pair.Value));
+        writer.WriteEndElement();
+      }
+    }
+
+    /// <summary>Reads the elements of the options it holds, converted to the type of the value held.</summary>
+    public void Load(System.Xml.XmlReader reader)
+    {
+      int depth = reader.Depth;
+      while (!reader.EOF && reader.Depth >= depth)
+      {
+        if (reader.NodeType != System.Xml.XmlNodeType.Element)
+        {
+          reader.Read();
+          continue;
+        }
+        string name = reader.Name;
+        string text = reader.ReadElementContentAsString();
+        if (values.TryGetValue(name, out object value) && value != null)
+          values[name] = System.ComponentModel.TypeDescriptor.GetConverter(value.GetType()).ConvertFromInvariantString(text);
+      }
+    }
   }
 }

@@ -187,6 +187,44 @@ namespace Devart.DbForge
   /// <summary>A writer into a growing character buffer.</summary>
   public class CharListWriter : StringWriter
   {
+    readonly CharList list;
+
+    public CharListWriter()
+    {
+    }
+
+    /// <summary>A writer appending to the given list instead of its own buffer.</summary>
+    public CharListWriter(CharList list)
+    {
+      this.list = list;
+    }
+
+    public override void Write(char value)
+    {
+      if (list == null)
+        base.Write(value);
+      else
+        list.Add(value);
+    }
+
+    public override void Write(string value)
+    {
+      if (list == null)
+        base.Write(value);
+      else
+        list.AddRange(value);
+    }
+
+    public override void Write(char[] buffer, int index, int count)
+    {
+      if (list == null)
+        base.Write(buffer, index, count);
+      else
+        list.AddRange(buffer, index, count);
+    }
+
+    public override string ToString() => list == null ? base.ToString() : list.ToString();
+
     /// <summary>Makes room for the given number of characters ahead of writing them.</summary>
     public void PrePlace(int charCount)
     {

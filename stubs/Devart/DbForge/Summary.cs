@@ -89,8 +89,13 @@ namespace Devart.DbForge
   }
 
   /// <summary>Runs SQL on a connection and hands out the result sets.</summary>
-  public interface ISqlExecutor : IAsyncOperation
+  public interface ISqlExecutor : IAsyncOperation, IAsyncSqlOperation
   {
+    new void Cancel();
+    bool NavigateToError { set; }
+    bool ShowErrorMessages { set; }
+    bool IsFragmentaryExecute { set; }
+    OutputLevel OutputLevel { set; }
     event EventHandler<ShowDataEventArgs> ShowData;
     event EventHandler<AsyncOperationEventArgs> Done;
     string Sql { set; }

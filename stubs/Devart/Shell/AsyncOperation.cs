@@ -9,6 +9,7 @@ namespace Devart.Shell
   {
     bool CancelRequested { get; }
     bool IsDone { get; }
+    bool HasCompleted { get; }
     void Cancel();
     event CancelEventHandler StartOperation;
     event EventHandler<AsyncExceptionEventArgs> Failed;
@@ -24,22 +25,23 @@ namespace Devart.Shell
     public IAsyncOperation AsyncOperation { get; private set; }
   }
 
-  public class AsyncExceptionEventArgs : AsyncOperationEventArgs
+  /// <summary>The failure of an operation; it is the framework's thread exception, so callers may read it as one.</summary>
+  public class AsyncExceptionEventArgs : System.Threading.ThreadExceptionEventArgs
   {
-    public AsyncExceptionEventArgs(IAsyncOperation operation, Exception exception) : base(operation)
+    public AsyncExceptionEventArgs(IAsyncOperation operation, Exception exception) : base(exception)
     {
-      Exception = exception;
+      AsyncOperation = operation;
     }
 
-    public Exception Exception { get; private set; }
+    public IAsyncOperation AsyncOperation { get; private set; }
   }
 }
 
 namespace Devart.Shell.Common.AsyncOperation
 {
   /// <summary>
-  /// Runs DoWork on its own thread. Done follows a normal end, Failed an exception (cancelling included),
-  /// Completed either; events go through Target when it needs invoking.
+  /// Runs DoWork on its own thread. Completed follows a normal end, Failed an exception (cancelling included),
+  /// Done either, last; events go through Target when it needs invoking.
   /// </summary>
   public abstract class AsyncOperation : IAsyncOperation
   {
@@ -49,6 +51,8 @@ namespace Devart.Shell.Common.AsyncOperation
     volatile bool isDone;
     IAsyncOperation injected;
     protected string name;
+    /// <summary>True while the work runs where its events need no marshalling to Target.</summary>
+    protected bool inMainThread;
     protected EventHandler<AsyncOperationEventArgs> doneEventHandler;
 
     protected AsyncOperation(ISynchronizeInvoke target, bool isBackground)
@@ -74,8 +78,8 @@ namespace Devart.Shell.Common.AsyncOperation
 
     protected abstract void DoWork();
 
-    /// <summary>Starts the work on a new thread, or on the calling thread when asynchronous is false.</summary>
-    public void Start(bool asynchronous)
+    /// <summary>Starts the work on a new thread; showStatus asks the shell's status bar to show it (the stand-in has none).</summary>
+    public void Start(bool showStatus)
     {
       var args = new CancelEventArgs(cancelRequested);
       StartOperation?.Invoke(this, args);
@@ -83,15 +87,13 @@ namespace Devart.Shell.Common.AsyncOperation
       isDone = false;
       HasCompleted = false;
       doneEvent.Reset();
-      if (!asynchronous)
-        Run();
-      else
-        new Thread(Run) { IsBackground = isBackground, Name = name }.Start();
+      new Thread(Run) { IsBackground = isBackground, Name = name }.Start();
     }
 
     void Run()
     {
       var args = new AsyncOperationEventArgs(this);
+      inMainThread = Target == null || !Target.InvokeRequired;
       try
       {
         if (cancelRequested)
@@ -99,7 +101,7 @@ namespace Devart.Shell.Common.AsyncOperation
         DoWork();
         HasCompleted = !cancelRequested;
         isDone = true;
-        OnDone(args);
+        Raise(Completed, args);
       }
       catch (Exception e)
       {
@@ -109,7 +111,7 @@ namespace Devart.Shell.Common.AsyncOperation
       finally
       {
         doneEvent.Set();
-        Raise(Completed, args);
+        OnDone(args);
       }
     }
 
@@ -120,7 +122,12 @@ namespace Devart.Shell.Common.AsyncOperation
       DoCancel();
     }
 
-    public void WaitUntilDone() => doneEvent.WaitOne();
+    /// <summary>Waits for the end of the work; true when it completed normally.</summary>
+    public bool WaitUntilDone()
+    {
+      doneEvent.WaitOne();
+      return HasCompleted;
+    }
 
     /// <summary>Runs a nested operation's work within this one, so cancelling this cancels it too.</summary>
     public void InjectOperation(IAsyncOperation operation, Action work)
@@ -146,6 +153,17 @@ namespace Devart.Shell.Common.AsyncOperation
 
     protected virtual void OnFailed(AsyncExceptionEventArgs e) => Raise(Failed, e);
 
+    /// <summary>Raises an event through Target without waiting for its handlers.</summary>
+    protected void FireAsync(Delegate handler, object[] args)
+    {
+      if (handler == null)
+        return;
+      if (Target != null && Target.InvokeRequired)
+        Target.BeginInvoke(handler, args);
+      else
+        handler.DynamicInvoke(args);
+    }
+
     void Raise(Delegate handler, EventArgs e)
     {
       if (handler == null)
@@ -163,5 +181,8 @@ namespace Devart.Shell.Common.AsyncOperation
     protected AsyncUIOperation() : base(ServiceManager.SyncInvoke, true)
     {
     }
+
+    /// <summary>Whether the shell's status bar shows the operation.</summary>
+    public bool ShowStatus { get; set; }
   }
 }

@@ -35,6 +35,12 @@ namespace Devart.Shell.Common.Utils
       }
       return sb.ToString();
     }
+
+    /// <summary>A time stamp for FinishTiming.</summary>
+    public static long StartTiming() => System.Diagnostics.Stopwatch.GetTimestamp();
+
+    /// <summary>Seconds since the StartTiming stamp.</summary>
+    public static double FinishTiming(long start) => (System.Diagnostics.Stopwatch.GetTimestamp() - start) / (double)System.Diagnostics.Stopwatch.Frequency;
   }
 }
 
@@ -46,6 +52,12 @@ namespace Devart
     {
       if (value == null)
         throw new ArgumentNullException(paramName);
+    }
+
+    public static void ArgumentNotNegative(int value, string paramName)
+    {
+      if (value < 0)
+        throw new ArgumentOutOfRangeException(paramName);
     }
   }
 }

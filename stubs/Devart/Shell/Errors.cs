@@ -3,12 +3,17 @@ namespace Devart.Shell
 {
   public enum ErrorCategory { Error, Warning, Message }
 
-  public enum OutputLevel { Normal, Manual }
+  public enum OutputLevel { None, Normal, Manual }
 
   /// <summary>A span of text: start and end line and column.</summary>
-  public struct TextSpan
+  public class TextSpan
   {
     public int StartLine, StartColumn, EndLine, EndColumn;
+
+    /// <summary>The first line of the span.</summary>
+    public int Top { get { return StartLine; } set { StartLine = value; } }
+    /// <summary>The first column of the span.</summary>
+    public int Left { get { return StartColumn; } set { StartColumn = value; } }
   }
 
   public interface IError

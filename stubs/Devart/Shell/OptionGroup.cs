@@ -10,6 +10,10 @@ namespace Devart.Shell
     T GetValue<T>(string name);
     void SetValue(string name, object value);
     bool IsOptionSupported(string name);
+    /// <summary>Writes the options as elements named after them.</summary>
+    void Save(System.Xml.XmlWriter writer);
+    /// <summary>Reads the option elements from the reader's position to the end of the enclosing element.</summary>
+    void Load(System.Xml.XmlReader reader);
   }
 
   /// <summary>An option group whose options are its public fields and properties marked [Persistent].</summary>
@@ -51,6 +55,43 @@ namespace Devart.Shell
     }
 
     public virtual object Clone() => MemberwiseClone();
+
+    /// <summary>Writes each [Persistent] option as an element holding its invariant text.</summary>
+    public virtual void Save(System.Xml.XmlWriter writer)
+    {
+      foreach (MemberInfo member in GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance))
+      {
+        if (!(member is FieldInfo || member is PropertyInfo) || !member.IsDefined(typeof(Common.OptionGroup.PersistentAttribute), true))
+          continue;
+        object value = GetValue(member.Name);
+        if (value == null)
+          continue;
+        writer.WriteStartElement(member.Name);
+        writer.WriteString(System.ComponentModel.TypeDescriptor.GetConverter(value.GetType()).ConvertToInvariantString(value));
+        writer.WriteEndElement();
+      }
+    }
+
+    /// <summary>Reads option elements until the enclosing element ends; unknown ones are skipped.</summary>
+    public virtual void Load(System.Xml.XmlReader reader)
+    {
+      int depth = reader.Depth;
+      while (!reader.EOF && reader.Depth >= depth)
+      {
+        if (reader.NodeType != System.Xml.XmlNodeType.Element)
+        {
+          reader.Read();
+          continue;
+        }
+        string name = reader.Name;
+        string text = reader.ReadElementContentAsString();
+        MemberInfo member = Find(name);
+        if (member == null)
+          continue;
+        Type type = member is FieldInfo field ? field.FieldType : ((PropertyInfo)member).PropertyType;
+        SetValue(name, System.ComponentModel.TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text));
+      }
+    }
   }
 }
 

@@ -44,6 +44,42 @@ namespace Devart.Shell
       public object EndInvoke(IAsyncResult result) => ((Task<object>)result).Result;
       public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
     }
+
+    static readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
+
+    /// <summary>The shell; the host sets its kind (window application or console).</summary>
+    public static ShellService Shell { get; } = new ShellService();
+
+    /// <summary>Registers a service the modules find by its type.</summary>
+    public static void RegisterService<T>(T service)
+    {
+      lock (services)
+        services[typeof(T)] = service;
+    }
+
+    /// <summary>The service of the type; the shell itself for IShell; null when none is registered.</summary>
+    public static T TryGetService<T>() where T : class
+    {
+      if (typeof(T) == typeof(IShell))
+        return Shell as T;
+      lock (services)
+        return services.TryGetValue(typeof(T), out object service) ? (T)service : null;
+    }
+
+    public static T GetService<T>() where T : class
+    {
+      T service = TryGetService<T>();
+      if (service == null)
+        throw new InvalidOperationException("Service " + typeof(T).FullName + " is not available.");
+      return service;
+    }
+
+    /// <summary>Reports an error the user should see: in the output pane, and the trace.</summary>
+    public static void HandleException(object sender, Exception exception)
+    {
+      Tracer.WriteException(exception);
+      Output.OutputString("General", exception.Message, true);
+    }
   }
 
   /// <summary>The edition's features: what names this program's modules is on, the paid ones off.</summary>
@@ -140,5 +176,36 @@ namespace Devart.Shell
     public object GetValue(string page, string name) => values.TryGetValue(page + "/" + name, out object value) ? value : null;
 
     public void SetValue(string page, string name, object value) => values[page + "/" + name] = value;
+
+    readonly Dictionary<string, OptionGroup> optionGroups = new Dictionary<string, OptionGroup>();
+
+    public void RegisterOptionGroup(string name, OptionGroup group)
+    {
+      lock (optionGroups)
+        optionGroups[name] = group;
+    }
+
+    /// <summary>
+    /// The option group saved under the name. A group not registered yet is the option group class of that
+    /// name in the loaded modules, created with its defaults on first use.
+    /// </summary>
+    public OptionGroup GetOptionGroup(string name)
+    {
+      lock (optionGroups)
+      {
+        if (optionGroups.TryGetValue(name, out OptionGroup group))
+          return group;
+        foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+          Type[] types;
+          try { types = assembly.GetTypes(); }
+          catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+          foreach (Type type in types)
+            if (type != null && type.Name == name && !type.IsAbstract && typeof(OptionGroup).IsAssignableFrom(type))
+              return optionGroups[name] = (OptionGroup)Activator.CreateInstance(type, true);
+        }
+        throw new ArgumentException("No option group is named '" + name + "'.", nameof(name));
+      }
+    }
   }
 }

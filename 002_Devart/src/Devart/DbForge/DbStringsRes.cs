@@ -8,5 +8,12 @@ namespace Devart.DbForge
     public static string ObjectsNumber => "Number of Objects";
     /// <summary>Stands in a generated UPDATE or DELETE for the condition the user has to write.</summary>
     public static string SearchCondition => "  <search_condition>";
+
+    // Export, execution and command lines (parts 003 and 004).
+    /// <summary>{0}: connection string without password.</summary>
+    public static string Log_ConnectionString => "Connection: {0}";
+    public static string NoObjectsToExport => " There are no objects to export.";
+    public static string SchemaImportFileFilter => "SQL files (*.sql)|*.sql|Zip archives (*.zip)|*.zip|All files (*.*)|*.*";
+    public static string SqlFileFilter => "SQL files (*.sql)|*.sql|All files (*.*)|*.*";
   }
 }

@@ -145,7 +145,7 @@ namespace Devart.DbForge.SchemaExport
     {
       // The sender is cast to Restore directly, so this handler must only be attached to a Restore
       // command.
-      bool ignoreErrors = ((Devart.DbForge.SchemaExport.Restore)sender).DefaultErrorAction == ErrorAction.IgnoreErrors;
+      bool ignoreErrors = ((Devart.DbForge.SchemaExport.Restore)sender).DefaultErrorAction == ErrorAction.Ignore;
 
       if (ProgressBegun) {
         // With IgnoreErrors the run counts as finished even after errors, so progress is pushed to

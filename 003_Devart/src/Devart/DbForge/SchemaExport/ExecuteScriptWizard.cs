@@ -611,11 +611,11 @@ namespace Devart.DbForge.SchemaExport
             // A fatal connection error or an Abort already chosen on the event ends execution at
             // once, without asking the user; the message is kept so the finish page and the output
             // report a failure.
-            if (ConnectionSupport.IsFatalError(e.Exception) || (e.DialogResult == ErrorAction.Abort))
+            if (ConnectionSupport.IsFatalError(e.Exception) || (e.DialogResult == ErrorAction.Cancel))
             {
                 errorMessage = e.Exception.Message;
                 ServiceManager.Messages.ShowError(null, e.Exception.Message);
-                e.DialogResult = ErrorAction.Abort;
+                e.DialogResult = ErrorAction.Cancel;
                 return;
             }
 
@@ -642,7 +642,7 @@ namespace Devart.DbForge.SchemaExport
             // The event's DialogResult carries the user's answer back to the restore operation,
             // which decides whether to continue, retry or stop.
             e.DialogResult = AskQuestion(e.Exception.Message, dbObject, question, ignoreAll, allowRetry);
-            if (e.DialogResult == ErrorAction.Abort)
+            if (e.DialogResult == ErrorAction.Cancel)
             {
                 if (e.LinePosition > 0)
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Text;
@@ -232,7 +231,7 @@ namespace Devart.DbForge.SchemaExport
     protected ErrorAction OnError(SchemaExportErrorEventArgs e)
     {
       if (Error == null)
-        return ErrorAction.Abort;
+        return ErrorAction.Cancel;
 
       if (inMainThread)
         Error(this, e);
@@ -564,7 +563,7 @@ namespace Devart.DbForge.SchemaExport
       ErrorAction action = OnError(args);  
 
       // Any answer other than Abort marks the script error as ignored so parsing continues.
-      if (action != ErrorAction.Abort)
+      if (action != ErrorAction.Cancel)
         e.Ignore = true;
     }
 
@@ -590,7 +589,7 @@ namespace Devart.DbForge.SchemaExport
         // run.
         if (!executor.IsConnectionOpen())
         {
-          action = ErrorAction.Abort;
+          action = ErrorAction.Cancel;
         }
         else
         {
@@ -603,7 +602,7 @@ namespace Devart.DbForge.SchemaExport
         action = OnError(args);
 
         // Abort keeps the description and cancels the background executor.
-        if (action == ErrorAction.Abort)
+        if (action == ErrorAction.Cancel)
         {
           cancelMessage = description;
           executor.Cancel();

@@ -300,9 +300,9 @@ namespace Devart.DbForge.SchemaExport {
             if (fatal)
                 return ErrorAction.Cancel;
 
-            // In Ignore mode the preset result is overwritten with Cancel before the handlers run,
+            // In Abort mode the preset result is overwritten with Cancel before the handlers run,
             // and the handlers may still change it.
-            if ((ErrorHandlingMode)this.SchemaExportTemplate.Options.GetValue("ErrorHandlingMode") == ErrorHandlingMode.Ignore)
+            if ((ErrorHandlingMode)this.SchemaExportTemplate.Options.GetValue("ErrorHandlingMode") == ErrorHandlingMode.Abort)
                 e.DialogResult = ErrorAction.Cancel;
 
             if (Error != null) {
@@ -2144,7 +2144,7 @@ namespace Devart.DbForge.SchemaExport {
                     WriteSchemaExportBuffer(Environment.NewLine, false);
                     WriteSchemaExportBuffer(MiscUtils.CommentString(string.Format(CultureInfo.CurrentCulture,
                         DbErrorsRes.GenerateDataBackupError, table.Name, e.Message), commentString), false);
-                    if (action == ErrorAction.Continue || action == ErrorAction.Ignore)
+                    if (action == ErrorAction.IgnoreAll || action == ErrorAction.Ignore)
                         return null;
                 }
             }

@@ -316,7 +316,7 @@ namespace Devart.DbForge.SchemaExport
 			Console.WriteLine();
 
 			// Any reported error stops the whole export rather than skipping the failing object.
-			e.DialogResult = ErrorAction.StopAction;
+			e.DialogResult = ErrorAction.Cancel;
 		}
 
 		void operation_Progress(Object sender, SchemaExportProgressEventArgs e)

@@ -145,7 +145,7 @@ namespace Devart.DbForge.SchemaExport
 			schemaExport.Error += delegate(Object s, SchemaExportErrorEventArgs e)
 			{
 				// The first error stops the export rather than asking the user.
-				e.DialogResult = ErrorAction.Stop;
+				e.DialogResult = ErrorAction.Cancel;
 				ServiceManager.HandleException(s, e.Exception);
 			};
 			

@@ -1424,7 +1424,7 @@ namespace Devart.DbForge.SchemaExport
             // ignoreAll is seeded from the option group before the export starts, so with Skip
             // mode no error prompt appears during the run.
             ignoreAll = (ErrorHandlingMode)schemaExportTemplate.Options.GetValue("ErrorHandlingMode") ==
-                        ErrorHandlingMode.Skip;
+                        ErrorHandlingMode.Continue;
 
             schemaExport.Start(false);
         }
@@ -1702,10 +1702,10 @@ namespace Devart.DbForge.SchemaExport
         {
             ServiceManager.Output.OutputString("General",
                 SchemaExport.FormatErrorMessage(e, true), true);
-            // The handler may receive an error that is already marked Break; its message is
+            // In Abort mode the engine has already marked the error Cancel; its message is
             // recorded so the finish page and the output window report a failure, and no prompt is
             // shown.
-            if (e.DialogResult == ErrorAction.Break)
+            if ((ErrorHandlingMode)((SchemaExport)sender).SchemaExportTemplate.Options.GetValue("ErrorHandlingMode") == ErrorHandlingMode.Abort)
             {
                 errorMessage = e.Exception.Message;
                 return;
@@ -1718,7 +1718,7 @@ namespace Devart.DbForge.SchemaExport
             {
                 errorMessage = e.Exception.Message;
                 ServiceManager.Messages.ShowError(Window, e.Exception.Message);
-                e.DialogResult = ErrorAction.Break;
+                e.DialogResult = ErrorAction.Cancel;
                 return;
             }
             ignoreAll = ignoreAll || (e.DialogResult == ErrorAction.Ignore);
@@ -1726,7 +1726,7 @@ namespace Devart.DbForge.SchemaExport
             // the user is not asked again, so ignoreAll stays set for the rest of the run.
             if (ignoreAll)
             {
-                e.DialogResult = ErrorAction.Abort;
+                e.DialogResult = ErrorAction.Ignore;
                 return;
             }
 
@@ -1734,7 +1734,7 @@ namespace Devart.DbForge.SchemaExport
             // base wizard allows retry at all.
             e.DialogResult = AskQuestion(e.Exception.Message, null, SchemaExport.FormatErrorMessage(e, false),
                 ignoreAll /*allowIgnoreAll*/, !(e.Operation == "OperationDataBackupReadData") && allowRetry);
-            if (e.DialogResult == ErrorAction.Break)
+            if (e.DialogResult == ErrorAction.Cancel)
             {
                 errorMessage = e.Exception.Message;
                 return;

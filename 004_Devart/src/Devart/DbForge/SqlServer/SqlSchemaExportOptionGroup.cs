@@ -19,7 +19,7 @@ namespace Devart.DbForge.SqlServer
 	[CategoryInfo("Tables", typeof(MsSqlSR), "CategoryTablesViews", -1, 1)]
 	internal abstract class SqlSchemaExportOptionGroup : OptionGroup
 	{
-		public abstract object Clone();
+		public abstract override object Clone();
 
 		private IIocContainer container;
 		/// <summary>
@@ -347,8 +347,8 @@ namespace Devart.DbForge.SqlServer
 		}
 
 		[Persistent]
-		[DefaultValue(ErrorHandlingMode.Raise)]
-		public ErrorHandlingMode ErrorHandlingMode = ErrorHandlingMode.Raise;
+		[DefaultValue(ErrorHandlingMode.Prompt)]
+		public ErrorHandlingMode ErrorHandlingMode = ErrorHandlingMode.Prompt;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SqlSchemaExportOptionGroup()

@@ -98,7 +98,7 @@ namespace Devart.DbForge.DataImport.Strategies
     {
       // One buffer is reused for every row, sized to the column count.
       object[] ary = new object[DataImportHelper.ColumnsCount];
-      while (errorAction != ErrorAction.EmergencyExit)
+      while (errorAction != ErrorAction.Cancel)
       {
         try
         {
@@ -115,7 +115,7 @@ namespace Devart.DbForge.DataImport.Strategies
         if (async.CancelRequested)
         {
           // Setting Quit tells the caller the import was cancelled.
-          errorAction = ErrorAction.EmergencyExit;
+          errorAction = ErrorAction.Cancel;
           return;
         }
 

@@ -195,7 +195,7 @@ namespace Devart.DbForge.DataImport.Strategies
             object[] values = new object[dataImportHelper.ColumnsCount];
             // Loops until the reader is exhausted or an error handler asks for an emergency exit;
             // a read failure is reported once and ends the loop.
-            while (errorAction != ErrorAction.EmergencyExit)
+            while (errorAction != ErrorAction.Cancel)
             {
                 try
                 {
@@ -212,7 +212,7 @@ namespace Devart.DbForge.DataImport.Strategies
                 if (async.CancelRequested)
                 {
                     // Must stop even if other actions were requested.
-                    errorAction = ErrorAction.EmergencyExit;
+                    errorAction = ErrorAction.Cancel;
                     return;
                 }
                 try
