@@ -26,6 +26,8 @@ namespace Devart.DbForge
     TextCache TextCache { get; set; }
     string DatabaseName { get; set; }
     string GroupName { get; set; }
+    /// <summary>The schema whose objects are described; null for all.</summary>
+    string SchemaCriteria { get; set; }
     /// <summary>The objects to describe; null for all.</summary>
     object[] Criteria { get; set; }
     bool CriteraContainsAllDatabaseObjects { get; set; }

@@ -21,7 +21,12 @@ namespace Devart.DbForge
     /// <summary>Quote reserved words too.</summary>
     CheckReservedWords = 0x20,
     SchemaNamePrefix = 0x40,
-    BuiltInName = 0x80
+    BuiltInName = 0x80,
+    /// <summary>Quote every reserved word, not only the common ones.</summary>
+    FullProhibitedWords = 0x100,
+    /// <summary>Quote names with special characters or a first character that is not a letter.</summary>
+    SpecificCharsAndFirstLetter = 0x200,
+    All = 0x3FF
   }
 
   public interface ISchemaObjectNameConverter
@@ -31,6 +36,8 @@ namespace Devart.DbForge
     int Compare(string name1, string name2, ValidateOptions options);
     /// <summary>Joins name parts into a qualified name.</summary>
     string Build(params string[] parts);
+    /// <summary>The name as the server stores it: without quotes.</summary>
+    string NormalizeObjectName(string name);
   }
 
   public interface ICodeFormatter

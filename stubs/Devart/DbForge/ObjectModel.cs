@@ -31,7 +31,7 @@ namespace Devart.DbForge
 
   public interface IDbTable : IDbObject
   {
-    DbObjectCollection Columns { get; }
+    IList<IDbColumn> Columns { get; }
     DbObjectCollection Constraints { get; }
     DbObjectCollection Indexes { get; }
     DbObjectCollection Triggers { get; }
@@ -46,6 +46,8 @@ namespace Devart.DbForge
 
   public interface IDbColumnType
   {
+    /// <summary>The type name, such as int or nvarchar.</summary>
+    string Name { get; }
     bool IsDateTime { get; }
   }
 
@@ -81,7 +83,30 @@ namespace Devart.DbForge
 
   public interface IDbObjectCollection : ISummaryObject, IContainerObject, IEnumerable
   {
+    /// <summary>A folder of the server's own objects.</summary>
+    bool IsSystem { get; }
     string ItemType { get; }
+  }
+
+  /// <summary>Decrypts the source text of objects created WITH ENCRYPTION.</summary>
+  public interface ISourceObjectDecryptor
+  {
+    void DecryptObjects(string database, List<IDbObject> objects, IDataConnectionSupport connectionSupport);
+  }
+
+  public static class ObjectExtensions
+  {
+    /// <summary>Disposes the object when it is disposable.</summary>
+    public static void TryDispose(this object value) => (value as System.IDisposable)?.Dispose();
+  }
+
+  public static class ListExtensions
+  {
+    public static void AddRange<T>(IList<T> list, T[] items)
+    {
+      foreach (T item in items)
+        list.Add(item);
+    }
   }
 
   public interface IDbObjectDescriberHost

@@ -10,7 +10,7 @@ namespace Devart.DbForge
 {
   public enum DmlType { None, Insert, Update, Delete, DeleteTable, Replace, Missing }
 
-  public enum ScriptType { Schema, Dml }
+  public enum ScriptType { Schema, Dml, Script }
 
   public enum GenerateContentType
   {
@@ -59,6 +59,8 @@ namespace Devart.DbForge
     TextWriter Output { get; set; }
     bool DirectWrite { get; set; }
     IOptionGroup Options { get; set; }
+    /// <summary>True when the caller opens and ends the transactions itself.</summary>
+    bool ExternalTransactionHandling { get; set; }
     bool SessionChangedIrreversibly { get; }
     long RecordsProcessed { get; }
     void BeginScript(ScriptType scriptType, IServerInformation information, bool prepareSession = true);
@@ -166,6 +168,8 @@ namespace Devart.DbForge
     public int ColumnPrecision { get; set; }
     public int ColumnScale { get; set; }
     public string ColumnCollation { get; set; }
+    /// <summary>The values are already SQL literals and are written as they are.</summary>
+    public bool IsAlreadyFormatted { get; set; }
 
     /// <summary>Columns are the same column when their names are.</summary>
     public override bool Equals(object obj) => obj is DmlColumnInfo other && other.ColumnName == ColumnName;

@@ -13,6 +13,8 @@ namespace Devart.Shell
     T Resolve<T>(string name, params object[] args);
     bool IsRegistered<T>();
     IIocDependency<T> CreateDependency<T>();
+    /// <summary>The container of a database provider.</summary>
+    IIocContainer this[Guid providerId] { get; }
   }
 
   public interface IIocDependency<T>
@@ -49,6 +51,8 @@ namespace Devart.Shell
     }
 
     public IIocDependency<T> CreateDependency<T>() => new Dependency<T>(this);
+
+    public IIocContainer this[Guid providerId] => ServiceManager.GetContainer(providerId);
 
     object Resolve(Type type, string name, object[] args)
     {

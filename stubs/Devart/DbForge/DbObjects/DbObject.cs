@@ -65,6 +65,7 @@ namespace Devart.DbForge.DbObjects
   public abstract class DbTable : DbObject, IDbTable
   {
     public DbObjectCollection Columns { get; protected set; }
+    IList<IDbColumn> IDbTable.Columns => Columns == null ? new List<IDbColumn>() : new List<IDbColumn>(System.Linq.Enumerable.OfType<IDbColumn>(Columns));
     public DbObjectCollection Constraints { get; protected set; }
     public DbObjectCollection Indexes { get; protected set; }
     public DbObjectCollection Triggers { get; protected set; }
@@ -84,6 +85,7 @@ namespace Devart.DbForge.DbObjects
   public class DbColumnType : IDbColumnType
   {
     public string TypeName { get; set; }
+    string IDbColumnType.Name => TypeName;
     public int Length { get; set; }
     public int Precision { get; set; }
     public int Scale { get; set; }
@@ -108,6 +110,9 @@ namespace Devart.DbForge.DbObjects
     public bool IsPrimary { get; set; }
     public bool Nullable { get; set; }
     public bool IsAutoIncrement { get; set; }
+    public int Length => DataType == null ? 0 : DataType.Length;
+    public int Precision => DataType == null ? 0 : DataType.Precision;
+    public int Scale => DataType == null ? 0 : DataType.Scale;
     public string Collation { get; set; }
 
     /// <summary>Type and nullability, with the key mark when detailed.</summary>
@@ -135,6 +140,13 @@ namespace Devart.DbForge.DbObjects
     public string ReferencedTableName { get; set; }
     public string ReferencedTableSchema { get; set; }
     public string ReferencedTableDatabase { get; set; }
+  }
+
+  /// <summary>A trigger and the table or view it belongs to.</summary>
+  public abstract class DbTrigger : DbObject
+  {
+    public string TableObjectType { get; set; }
+    public string TableName { get; set; }
   }
 
   public abstract class DbCheckConstraint : DbObject, IDbConstraint
@@ -185,6 +197,7 @@ namespace Devart.DbForge.DbObjects
     public IDataConnectionSupport ConnectionSupport { get; private set; }
     public IDbObject OwnerObject { get; private set; }
     public bool Filled { get; protected set; }
+    public bool IsSystem { get; set; }
     public virtual SummaryTypes SupportedTypes => SummaryTypes.Properties;
 
     /// <summary>Hands out the objects held; a server-bound subclass reads them first.</summary>

@@ -29,6 +29,7 @@ namespace Devart.DbForge.SchemaExport {
     using System.Threading;
     using System.Windows.Forms;
     using Wintellect.PowerCollections;
+    using DbColumn = Devart.DbForge.DbObjects.DbColumn;
 
     public abstract class SchemaExport : BufferAsyncOperation<SchemaExportReaderItem>, IDisposable {
         private BuildType buildType = BuildType.Release;
