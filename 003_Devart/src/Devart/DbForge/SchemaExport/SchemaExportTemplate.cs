@@ -377,6 +377,7 @@ namespace Devart.DbForge.SchemaExport
     {
       XmlTextReader reader = null;
       Exception ex = null;
+      int lineNumber = 0;
 
       try
       {
@@ -421,6 +422,7 @@ namespace Devart.DbForge.SchemaExport
       {
         if (reader != null)
         {
+          lineNumber = reader.LineNumber;
           reader.Close();
         }
       }
@@ -430,7 +432,7 @@ namespace Devart.DbForge.SchemaExport
       if (ex != null)
       {
         // The reader was closed in finally, but its last line number is still reported.
-        throw new MessageException(string.Format(CultureInfo.CurrentCulture, DbErrorsRes.InvalidXmlFileFormat, fileName, (reader == null) ? 0 : reader.LineNumber, ex.Message));
+        throw new MessageException(string.Format(CultureInfo.CurrentCulture, DbErrorsRes.InvalidXmlFileFormat, fileName, lineNumber, ex.Message));
       }
     }
 
