@@ -94,16 +94,16 @@ namespace SectorWriting
                 // Data that fits in the rest of the current sector is written directly; otherwise
                 // it is split. For example, with 512-byte sectors, offset 500 and a 30-byte block,
                 // 12 bytes fill the sector and 18 bytes start the next one.
-                if (block.Length + oleStream.SectorOffset > this.m_CompoundDocument.GetHeader().GetSectorSize())
+                if (block.Length + oleStream.SectorOffset > this.m_CompoundDocument.GetHeader().SectorSize)
                 {
                     int blockOffset = 0;
                     int blockLen = block.Length;
                     while (blockLen != 0)
                     {
                         if (blockOffset == 0)
-                            blockOffset = this.m_CompoundDocument.GetHeader().GetSectorSize() - oleStream.SectorOffset;
+                            blockOffset = this.m_CompoundDocument.GetHeader().SectorSize - oleStream.SectorOffset;
                         else
-                            blockOffset = this.m_CompoundDocument.GetHeader().GetSectorSize();
+                            blockOffset = this.m_CompoundDocument.GetHeader().SectorSize;
 
                         if (blockOffset > blockLen)
                             blockOffset = blockLen;
@@ -115,8 +115,8 @@ namespace SectorWriting
                         // A piece that reaches the sector end moves the cursor to the next sector,
                         // appending a new one and growing Length by a sector when the chain is
                         // exhausted.
-                        if ((blockOffset == this.m_CompoundDocument.GetHeader().GetSectorSize()) ||
-                            (blockOffset == this.m_CompoundDocument.GetHeader().GetSectorSize() - oleStream.SectorOffset))
+                        if ((blockOffset == this.m_CompoundDocument.GetHeader().SectorSize) ||
+                            (blockOffset == this.m_CompoundDocument.GetHeader().SectorSize - oleStream.SectorOffset))
                         {
                             oleStream.SectorOffset = 0;
                             if (oleStream.CurChainIndex < oleStream.SidChain.Count - 1)
@@ -128,7 +128,7 @@ namespace SectorWriting
                                 sectorIndex = NextFreeSector();
                                 oleStream.SidChain.Add(sectorIndex);
                                 oleStream.NextChain();
-                                oleStream.Length += this.m_CompoundDocument.GetHeader().GetSectorSize();
+                                oleStream.Length += this.m_CompoundDocument.GetHeader().SectorSize;
                             }
                         }
                         else
@@ -152,16 +152,16 @@ namespace SectorWriting
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void LinkStreamChains()
         {
-            for (int i = 0; i < this.m_CompoundDocument.GetDirectoryTree().GetCount(); i++)
+            for (int i = 0; i < this.m_CompoundDocument.GetDirectoryTree().Count; i++)
             {
-                OleStream oleStream = this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).GetStream();
+                OleStream oleStream = this.m_CompoundDocument.GetDirectoryTree()[i].GetStream();
 
                 // Streams that were never written keep their directory fields unchanged but still
                 // add links for any sectors in their chain.
                 if (oleStream.Length != 0)
                 {
-                    this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).SetStreamLength(oleStream.Length);
-                    this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).SetFirstSectorId(oleStream.SidChain[0]);
+                    this.m_CompoundDocument.GetDirectoryTree()[i].SetStreamLength(oleStream.Length);
+                    this.m_CompoundDocument.GetDirectoryTree()[i].SetFirstSectorId(oleStream.SidChain[0]);
                 }
 
                 for (int sectorIndex = 0; sectorIndex < oleStream.SidChain.Count; sectorIndex++)
@@ -186,13 +186,13 @@ namespace SectorWriting
         {
             int sectorDIFATIndex = NextFreeSector();
 
-            this.m_CompoundDocument.GetHeader().SetFirstDirectorySectorId(sectorDIFATIndex);
+            this.m_CompoundDocument.GetHeader().FirstDirectorySector = sectorDIFATIndex;
 
             // Each directory entry takes 128 bytes; for example, 10 entries in 512-byte sectors
             // need 3 sectors.
             int sectorCountForWrite =
-				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetDirectoryTree().GetCount() * 128,
-					this.m_CompoundDocument.GetHeader().GetSectorSize());
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetDirectoryTree().Count * 128,
+					this.m_CompoundDocument.GetHeader().SectorSize);
 
             for (int sectorIndex = 0; sectorIndex < sectorCountForWrite; sectorIndex++)
             {
@@ -213,10 +213,10 @@ namespace SectorWriting
 				CalculatedPositionInFile(sectorDIFATIndex);
 
             for (int directoryEntryIndex = 0;
-                 directoryEntryIndex < this.m_CompoundDocument.GetDirectoryTree().GetCount();
+                 directoryEntryIndex < this.m_CompoundDocument.GetDirectoryTree().Count;
                  directoryEntryIndex++)
             {
-                WriteDirectoryEntry(this.m_CompoundDocument.GetDirectoryTree().GetEntry(directoryEntryIndex));
+                WriteDirectoryEntry(this.m_CompoundDocument.GetDirectoryTree()[directoryEntryIndex]);
             }
         }
 
@@ -261,7 +261,7 @@ namespace SectorWriting
 
                 for (int sectorIndex = 0; sectorIndex < totalBATSizeInSectors; sectorIndex++)
                 {
-                    this.m_CompoundDocument.GetHeader().GetDifat()[sectorIndex] = lowerSectorAvailable++;
+                    this.m_CompoundDocument.GetHeader().Difat[sectorIndex] = lowerSectorAvailable++;
                 }
 
                 return;
@@ -283,7 +283,7 @@ namespace SectorWriting
             {
                 if (sectorIndex < 109)
                 {
-                    this.m_CompoundDocument.GetHeader().GetDifat()[sectorIndex] = lowerSectorAvailableInBAT++;
+                    this.m_CompoundDocument.GetHeader().Difat[sectorIndex] = lowerSectorAvailableInBAT++;
                 }
                 else
                 {
@@ -323,7 +323,7 @@ namespace SectorWriting
         {
             // Reads the location of the first table sector from the header array;
             // WriteFatAllocation must run first.
-            int firstSectorIndex = this.m_CompoundDocument.GetHeader().GetDifat()[0];
+            int firstSectorIndex = this.m_CompoundDocument.GetHeader().Difat[0];
             this.m_CompoundFileWriter.BaseStream.Position = CalculatedPositionInFile(firstSectorIndex);
 
             int totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
@@ -366,7 +366,7 @@ namespace SectorWriting
         {
             // Sector 0 begins right after the 512-byte header, so sector n starts at n times the
             // sector size plus 512.
-            return (this.m_CompoundDocument.GetHeader().GetSectorSize() * sectorIndex) + 512;
+            return (this.m_CompoundDocument.GetHeader().SectorSize * sectorIndex) + 512;
         }
     }
 }

@@ -206,8 +206,8 @@ namespace Devart.DbForge.CompoundFile
             writer.WriteFatAllocation();
             writer.WriteDirectorySectors();
             //Write data to header. 
-            header.FatSectorCount = sFatTable.FatSectorCount;
-            header.DifatSectorCount = difatTable.FatSectorCount;
+            header.FatSectorCount = sFatTable.FatSectorCount();
+            header.DifatSectorCount = difatTable.FatSectorCount();
             header.FirstDifatSector = difatTable.GetFirstSector();
             writer.GetWriter().BaseStream.Position = 0;
             //And write header.
@@ -257,11 +257,11 @@ namespace Devart.DbForge.CompoundFile
         private void ReadFatTable()
         {
             sFatTable = new SectorTable((header.FatSectorCount * header.SectorSize) / 4);
-            foreach (int id in difatTable.Sectors)
+            foreach (int id in difatTable.Sectors())
             {
                 if ((id != FormatConstants.FreeSector) && (id != FormatConstants.EndOfChain))
                 {
-                    sFatTable.Sectors.AddRange(reader.ReadIntSector(id));
+                    sFatTable.Sectors().AddRange(reader.ReadIntSector(id));
                 }
             }
             
