@@ -193,6 +193,8 @@ namespace SectorWriting
             int sectorCountForWrite =
 				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetDirectoryTree().Count * 128,
 					this.m_CompoundDocument.GetHeader().SectorSize);
+            for (int sectorIndex = 1; sectorIndex < sectorCountForWrite; sectorIndex++)
+                NextFreeSector();
 
             for (int sectorIndex = 0; sectorIndex < sectorCountForWrite; sectorIndex++)
             {
@@ -202,9 +204,8 @@ namespace SectorWriting
                 }
                 else
                 {
-                    // Directory sectors are linked as consecutive indices after the first one;
-                    // this holds only if nothing else takes a sector while the entries are
-                    // written.
+                    // Directory sectors are linked as consecutive indices after the first one,
+                    // all reserved above.
                     this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(sectorDIFATIndex + 1 + sectorIndex);
                 }
             }
