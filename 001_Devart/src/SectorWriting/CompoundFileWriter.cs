@@ -112,6 +112,8 @@ namespace SectorWriting
                         buf = new byte[blockOffset];
                         ByteArrayUtils.CopyBytes(block, buf, offset, blockOffset);
                         offset += blockOffset;
+                        this.m_CompoundFileWriter.BaseStream.Position =
+                            CalculatedPositionInFile(oleStream.SidChain[oleStream.CurChainIndex]) + oleStream.SectorOffset;
                         // A piece that reaches the sector end moves the cursor to the next sector,
                         // appending a new one and growing Length by a sector when the chain is
                         // exhausted.
@@ -135,8 +137,8 @@ namespace SectorWriting
                         {
                             oleStream.SectorOffset += blockOffset;
                         }
-                        // Each piece is written at the current file position, so the sectors
-                        // handed out while writing must follow one another in the file.
+                        // Each piece is written at the position of its own sector, set above
+                        // before the cursor moved.
                         this.m_CompoundFileWriter.Write(buf);
                     }
                 }
@@ -152,6 +154,8 @@ namespace SectorWriting
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void LinkStreamChains()
         {
+            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count <= GetLastSectorIndex())
+                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FreeSector);
             for (int i = 0; i < this.m_CompoundDocument.GetDirectoryTree().Count; i++)
             {
                 OleStream oleStream = this.m_CompoundDocument.GetDirectoryTree()[i].GetStream();
@@ -170,12 +174,12 @@ namespace SectorWriting
                     if (oleStream.SidChain.Count - 1 == sectorIndex)
                     {
                         // The last sector of each chain is marked end-of-chain; all others point
-                        // to the next sector, building the allocation table in sector order.
-                        this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.EndOfChain);
+                        // to the next sector, each stored at its own sector's index.
+                        this.m_CompoundDocument.GetMiniFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = FormatConstants.EndOfChain;
                     }
                     else
                     {
-                        this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(oleStream.SidChain[sectorIndex + 1]);
+                        this.m_CompoundDocument.GetMiniFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = oleStream.SidChain[sectorIndex + 1];
                     }
                 }
             }
