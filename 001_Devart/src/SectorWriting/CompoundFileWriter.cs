@@ -115,8 +115,7 @@ namespace SectorWriting
                         this.m_CompoundFileWriter.BaseStream.Position =
                             CalculatedPositionInFile(oleStream.SidChain[oleStream.CurChainIndex]) + oleStream.SectorOffset;
                         // A piece that reaches the sector end moves the cursor to the next sector,
-                        // appending a new one and growing Length by a sector when the chain is
-                        // exhausted.
+                        // appending a new one when the chain is exhausted.
                         if ((blockOffset == this.m_CompoundDocument.GetHeader().SectorSize) ||
                             (blockOffset == this.m_CompoundDocument.GetHeader().SectorSize - oleStream.SectorOffset))
                         {
@@ -130,7 +129,6 @@ namespace SectorWriting
                                 sectorIndex = NextFreeSector();
                                 oleStream.SidChain.Add(sectorIndex);
                                 oleStream.NextChain();
-                                oleStream.Length += this.m_CompoundDocument.GetHeader().SectorSize;
                             }
                         }
                         else

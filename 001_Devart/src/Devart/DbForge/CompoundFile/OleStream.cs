@@ -65,6 +65,7 @@ namespace Devart.DbForge.CompoundFile
         {
             // The first write reserves eight zeroed sectors, rewinds the chain cursor to the first
             // sector and sets Length to 4096, eight times 512, so later writes skip this step.
+            // Past that, Length is the number of bytes written.
             if (this.m_Length == 0)
             {
                 this.m_SECWriter.ReserveStreamSectors(this);
@@ -74,6 +75,7 @@ namespace Devart.DbForge.CompoundFile
             }
 
             this.m_SECWriter.WriteStreamData(this, data);
+            m_Length = System.Math.Max(m_Length, CurChainIndex * 512 + SectorOffset);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
