@@ -131,9 +131,9 @@ namespace SectorAccess
             {
                 if (dir.GetStreamLength() < _compoundFile.GetHeader().MiniStreamCutoff)
                 {
-                    return ReadMiniStreamBytes(dir.GetFirstSectorId());
+                    return ReadMiniStreamBytes(dir.GetFirstSectorId(), dir.GetStreamLength());
                 }
-                return ReadStreamBytes(dir.GetFirstSectorId());
+                return ReadStreamBytesLimited(dir.GetFirstSectorId(), dir.GetStreamLength());
             }
             return null;
         }
@@ -178,7 +178,7 @@ namespace SectorAccess
             return ReadBytesUpTo(_compoundFile.GetMiniStream(), _compoundFile.GetHeader().MiniSectorSize);
         }
 
-        private byte[] ReadMiniStreamBytes(int sid) {
+        private byte[] ReadMiniStreamBytes(int sid, int size) {
             var buffer = GetChain(_compoundFile.GetMiniStreamSectors().Sectors(), sid);
 
             var buf = new List<byte>();
@@ -186,7 +186,7 @@ namespace SectorAccess
             {
                 buf.AddRange(ReadMiniSector(i));
             }
-            return buf.ToArray();
+            return buf.GetRange(0, Math.Min(size, buf.Count)).ToArray();
         }
 
         private byte[] ReadSector(int sid) {
