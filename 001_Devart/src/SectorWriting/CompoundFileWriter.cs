@@ -339,12 +339,12 @@ namespace SectorWriting
                 this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FatSector);
             }
 
-            // Pads the table with zeros to a whole number of 128-entry sectors.
+            // Pads the table with free-sector marks to a whole number of 128-entry sectors.
             int sectorsForWrites = totalBATSize * 128 - this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count;
 
             for (int sectorIndex = 0; sectorIndex < sectorsForWrites; sectorIndex++)
             {
-                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(0);
+                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FreeSector);
             }
 
             for (int sectorIndex = 0;
