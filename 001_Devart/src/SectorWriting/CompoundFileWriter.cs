@@ -275,6 +275,11 @@ namespace SectorWriting
                 ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109, 128);
             satMasterChainFreeSectors =
                 ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109 + satMasterChainFreeSectors, 128);
+            // The overflow sectors take table entries too; count them as WriteDirectorySectors does.
+            totalBATSizeInSectors =
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + satMasterChainFreeSectors, 128);
+            totalBATSizeInSectors =
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + satMasterChainFreeSectors + totalBATSizeInSectors, 128);
 
             // The overflow sectors come first, and the table sectors are numbered after them.
             int lowerSectorAvailableInBAT = NextFreeSector() + satMasterChainFreeSectors;
