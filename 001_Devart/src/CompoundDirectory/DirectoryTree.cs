@@ -58,22 +58,27 @@ namespace CompoundDirectory
             DirectoryEntry dir = new DirectoryEntry(_parent);
             dir.SetName("Root Entry");
             dir.SetEntryType((byte)ObjectType.Root);
-            dir.SetChildId(1);
             _directoryEntries.Add(0, dir);
         }
 
-        private DirectoryEntry FindFreeLeaf()
+        /// <summary>
+        /// Siblings form a search tree ordered as the format requires: shorter names first,
+        /// names of the same length compared in upper case.
+        /// </summary>
+        private static int CompareNames(string x, string y)
         {
-            for (int i = 0; i < _directoryEntries.Count; i++)
+            return x.Length != y.Length ? x.Length - y.Length : string.CompareOrdinal(x.ToUpperInvariant(), y.ToUpperInvariant());
+        }
+
+        private DirectoryEntry FindFreeLeaf(string name)
+        {
+            DirectoryEntry leaf = null;
+            for (int i = Root.GetChildId(); i != FormatConstants.FreeSector; )
             {
-                if (_directoryEntries[i].GetEntryType() != (int)ObjectType.Root)
-                {
-                    if (_directoryEntries[i].GetLeftChildId() == FormatConstants.FreeSector ||
-                        _directoryEntries[i].GetRightChildId() == FormatConstants.FreeSector)
-                        return _directoryEntries[i];
-                }
+                leaf = _directoryEntries[i];
+                i = CompareNames(name, leaf.GetName()) < 0 ? leaf.GetLeftChildId() : leaf.GetRightChildId();
             }
-            return null;
+            return leaf;
         }
 
         public OleStream CreateStream(string name)
@@ -81,16 +86,15 @@ namespace CompoundDirectory
             DirectoryEntry dir = new DirectoryEntry(_parent);
             dir.SetName(name);
             dir.SetEntryType((byte)ObjectType.Stream);
-            DirectoryEntry dirEmpty = FindFreeLeaf();
+            DirectoryEntry dirEmpty = FindFreeLeaf(name);
+            int did = _directoryEntries.Count;
 
-            if (dirEmpty != null)
-            {
-                int did = _directoryEntries.Count;
-                if (dirEmpty.GetLeftChildId() == FormatConstants.FreeSector)
-                    dirEmpty.SetLeftChildId(did);
-                else
-                    dirEmpty.SetRightChildId(did);
-            }
+            if (dirEmpty == null)
+                Root.SetChildId(did);
+            else if (CompareNames(name, dirEmpty.GetName()) < 0)
+                dirEmpty.SetLeftChildId(did);
+            else
+                dirEmpty.SetRightChildId(did);
 
             _directoryEntries.Add(_directoryEntries.Count, dir);
 
