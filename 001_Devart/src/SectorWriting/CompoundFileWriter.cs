@@ -255,9 +255,9 @@ namespace SectorWriting
             totalBATSizeInSectors =
 				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors, 128);
 
-            // Up to 108 table sectors fit in the header's array, so no overflow sectors are
+            // Up to 109 table sectors fit in the header's array, so no overflow sectors are
             // needed.
-            if (totalBATSizeInSectors < 109)
+            if (totalBATSizeInSectors <= 109)
             {
                 this.m_CompoundDocument.GetFatSectors().SetFirstSector(FormatConstants.EndOfChain);
                 int lowerSectorAvailable = NextFreeSector();
