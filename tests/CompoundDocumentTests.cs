@@ -127,6 +127,7 @@ namespace Tests
         [Theory]
         [InlineData(13841)]
         [InlineData(13969)]
+        [InlineData(29971)]
         public void FatSectorsPastTheHeaderAreCountedAndListed(int sectors)
         {
             byte[] file = Write(new[] { "Big" }, new[] { sectors * 512 - 100 });
@@ -136,7 +137,7 @@ namespace Tests
                 listed += Enumerable.Range(0, 127).Count(i => Int(file, 512 + 512 * s + 4 * i) >= 0);
             Assert.Equal(fatSectors, listed);
             Assert.Equal(Math.Max(0, (fatSectors - 109 + 126) / 127), difatSectors);
-            Assert.Equal(Data(sectors * 512 - 100, 0), Read(file)["Big"]);
+            Assert.True(Data(sectors * 512 - 100, 0).SequenceEqual(Read(file)["Big"]));
         }
     }
 }

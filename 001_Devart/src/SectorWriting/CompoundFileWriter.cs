@@ -247,13 +247,15 @@ namespace SectorWriting
         public void WriteFatAllocation()
         {
             // Each table sector holds 128 entries, and the table sectors need entries of their
-            // own, so the count is computed again. For example, 200 entries give 2 sectors, then
-            // 202 entries still give 2.
+            // own, so the count is computed again, and raised until they fit. For example,
+            // 200 entries give 2 sectors, then 202 entries still give 2.
             int totalBATSizeInSectors =
 				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
             //because the BAT sector need a BAT sector too, we will fix this here !
             totalBATSizeInSectors =
 				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors, 128);
+            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors > totalBATSizeInSectors * 128)
+                totalBATSizeInSectors++;
 
             // Up to 109 table sectors fit in the header's array, so no overflow sectors are
             // needed.
@@ -271,15 +273,19 @@ namespace SectorWriting
             }
 
             //still fix the problem above here
-            int satMasterChainFreeSectors =
-                ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109, 128);
-            satMasterChainFreeSectors =
-                ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109 + satMasterChainFreeSectors, 128);
-            // The overflow sectors take table entries too; count them as WriteDirectorySectors does.
-            totalBATSizeInSectors =
-				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + satMasterChainFreeSectors, 128);
-            totalBATSizeInSectors =
-				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + satMasterChainFreeSectors + totalBATSizeInSectors, 128);
+            int satMasterChainFreeSectors = 0;
+            // The overflow sectors take table entries too, which may need more table sectors:
+            // repeat until the count agrees with the one WriteDirectorySectors makes.
+            for (int countedSectors = 0; countedSectors != totalBATSizeInSectors; )
+            {
+                countedSectors = totalBATSizeInSectors;
+                satMasterChainFreeSectors =
+                    ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109, 128);
+                satMasterChainFreeSectors =
+                    ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109 + satMasterChainFreeSectors, 128);
+                while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + satMasterChainFreeSectors + totalBATSizeInSectors > totalBATSizeInSectors * 128)
+                    totalBATSizeInSectors++;
+            }
 
             // The overflow sectors come first, and the table sectors are numbered after them.
             int lowerSectorAvailableInBAT = NextFreeSector() + satMasterChainFreeSectors;
@@ -337,6 +343,8 @@ namespace SectorWriting
             int totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
             //because the BAT sector need a BAT sector too, we will fix this here !
             totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSize, 128);
+            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSize > totalBATSize * 128)
+                totalBATSize++;
 
             // Adds one entry for each table sector, so the table also describes its own sectors.
             for (int sectorIndex = 0; sectorIndex < totalBATSize; sectorIndex++)
