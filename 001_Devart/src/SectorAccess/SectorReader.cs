@@ -60,7 +60,7 @@ namespace SectorAccess
         }
 
         public byte[] ReadStreamBytes(int sid) {
-            var buffer = GetChain(_compoundFile.GetMiniFatSectors().GetSectors(), sid);
+            var buffer = GetChain(_compoundFile.GetMiniFatSectors().Sectors(), sid);
 
             var buf = new List<byte>();
 
@@ -72,7 +72,7 @@ namespace SectorAccess
         }
 
         public byte[] ReadStreamBytesLimited(int sid, int size) {
-            var buffer = GetChain(_compoundFile.GetMiniFatSectors().GetSectors(), sid);
+            var buffer = GetChain(_compoundFile.GetMiniFatSectors().Sectors(), sid);
             var buf = new List<byte>();
             foreach (int i in buffer)
             {
@@ -131,9 +131,9 @@ namespace SectorAccess
             {
                 if (dir.GetStreamLength() < _compoundFile.GetHeader().MiniStreamCutoff)
                 {
-                    return ReadMiniStreamBytes(dir.GetFirstSectorId());
+                    return ReadMiniStreamBytes(dir.GetFirstSectorId(), dir.GetStreamLength());
                 }
-                return ReadStreamBytes(dir.GetFirstSectorId());
+                return ReadStreamBytesLimited(dir.GetFirstSectorId(), dir.GetStreamLength());
             }
             return null;
         }
@@ -145,7 +145,7 @@ namespace SectorAccess
         }
 
         public List<int> ReadIntChain(int sid) {
-            var buffer = GetChain(_compoundFile.GetMiniFatSectors().GetSectors(), sid);
+            var buffer = GetChain(_compoundFile.GetMiniFatSectors().Sectors(), sid);
             var buf = new List<int>();
 
             foreach (int i in buffer)
@@ -178,15 +178,15 @@ namespace SectorAccess
             return ReadBytesUpTo(_compoundFile.GetMiniStream(), _compoundFile.GetHeader().MiniSectorSize);
         }
 
-        private byte[] ReadMiniStreamBytes(int sid) {
-            var buffer = GetChain(_compoundFile.GetMiniStreamSectors().GetSectors(), sid);
+        private byte[] ReadMiniStreamBytes(int sid, int size) {
+            var buffer = GetChain(_compoundFile.GetMiniStreamSectors().Sectors(), sid);
 
             var buf = new List<byte>();
             foreach (int i in buffer)
             {
                 buf.AddRange(ReadMiniSector(i));
             }
-            return buf.ToArray();
+            return buf.GetRange(0, Math.Min(size, buf.Count)).ToArray();
         }
 
         private byte[] ReadSector(int sid) {
