@@ -20,16 +20,17 @@ namespace Devart.DbForge
     IDbCommandExtension CreateCommand(string sql);
     IDbConnection LockIDbConnection(IAsyncOperation operation);
     void UnlockIDbConnection(IDbConnection connection, bool close);
-  }
-
-  public interface IHierarchy
-  {
-    bool IsRefreshing { get; }
+    // Used by the windows: the database lists.
+    IEnumerable GetDatabaseNames(bool force);
   }
 
   public interface IDataConnection
   {
     bool IsValid { get; }
+    // Used by the windows: connection lists and the wizards.
+    string Name { get; }
+    IDataConnectionSupport ConnectionSupport { get; }
+    IHierarchy ParentHierarchy { get; }
   }
 
   public interface IDbObjectNodeFactory

@@ -44,6 +44,54 @@ namespace Devart.Shell
       public object EndInvoke(IAsyncResult result) => ((Task<object>)result).Result;
       public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
     }
+
+    // Services of the windows: wizards, pages, modules.
+    public static DocumentService Documents { get; } = new DocumentService();
+    public static ErrorListService ErrorList { get; } = new ErrorListService();
+    public static UIShellService UIShell { get; } = new UIShellService();
+    public static VisualStyleService VisualStyle { get; } = new VisualStyleService();
+    static readonly bool visualStyleRegistered = Register<IVisualStyleService>(VisualStyle);
+
+    static bool Register<T>(T service)
+    {
+      ((IocContainer)Container).RegisterInstance(service);
+      return true;
+    }
+    public static WaitService Wait { get; } = new WaitService();
+    public static CommandService Commands { get; } = new CommandService();
+
+    /// <summary>A service registered in the shell's container.</summary>
+    public static T GetService<T>() => Container.Resolve<T>();
+
+    public static T TryGetService<T>() => Container.IsRegistered<T>() ? Container.Resolve<T>() : default(T);
+
+    public static bool IsServiceLoaded<T>() => Container.IsRegistered<T>();
+
+    /// <summary>Calls onCreated with the service when it is registered; disposing the result calls onReleased.</summary>
+    public static IDisposable DoWhenServiceCreated<T>(Action<T> onCreated, Action<T> onReleased)
+    {
+      if (!Container.IsRegistered<T>())
+        return new Release(null);
+      T service = Container.Resolve<T>();
+      onCreated(service);
+      return new Release(() => onReleased(service));
+    }
+
+    class Release : IDisposable
+    {
+      Action action;
+
+      public Release(Action action)
+      {
+        this.action = action;
+      }
+
+      public void Dispose()
+      {
+        action?.Invoke();
+        action = null;
+      }
+    }
   }
 
   /// <summary>The edition's features: what names this program's modules is on, the paid ones off.</summary>
@@ -67,6 +115,17 @@ namespace Devart.Shell
   {
     /// <summary>Icons are blank placeholders.</summary>
     public Image GetImage(int index) => new Bitmap(16, 16);
+
+    public ImageList ImageList { get; } = new ImageList();
+
+    /// <summary>The index of the icon in ImageList, added as a blank placeholder on first use.</summary>
+    public int GetImageIndex(int iconIndex, SkinColors color)
+    {
+      string key = iconIndex + "/" + color;
+      if (!ImageList.Images.ContainsKey(key))
+        ImageList.Images.Add(key, GetImage(iconIndex));
+      return ImageList.Images.IndexOfKey(key);
+    }
   }
 
   /// <summary>The output panes; the stand-in writes each line to the console, prefixed with its pane.</summary>
@@ -75,6 +134,26 @@ namespace Devart.Shell
     public void OutputString(string pane, string text, bool activate) => Console.WriteLine("[{0}] {1}", pane, text);
 
     public void OutputErrorString(string pane, string text, IError error) => OutputString(pane, text, true);
+
+    /// <summary>The output tool window the host registered; a console one otherwise.</summary>
+    public IToolWindow Window => ServiceManager.Windows.FindToolWindow(ToolWindows.Output) ?? ConsoleWindow.Instance;
+
+    public bool Scroll { get; private set; } = true;
+
+    public void SetScroll(string pane, bool scroll) => Scroll = scroll;
+
+    public void StartGroup(string pane, string header, bool activate) => OutputString(pane, header, activate);
+
+    public void EndGroup(string pane, string footer, bool activate) => OutputString(pane, footer, activate);
+
+    class ConsoleWindow : IToolWindow
+    {
+      public static readonly ConsoleWindow Instance = new ConsoleWindow();
+      public string Caption => "Output";
+      public void Activate()
+      {
+      }
+    }
   }
 
   public enum MessageIcon { None, Information, Warning, Error }
@@ -110,6 +189,15 @@ namespace Devart.Shell
         return result;
       }
     }
+
+    public void ShowWarning(IWin32Window owner, string text, params object[] args) =>
+      ShowMessage(owner, args != null && args.Length > 0 ? string.Format(text, args) : text, DefaultCaption, new[] { "OK" }, 0, 0, MessageIcon.Warning);
+
+    public void ShowError(IWin32Window owner, string text) => ShowMessage(owner, text, DefaultCaption, new[] { "OK" }, 0, 0, MessageIcon.Error);
+
+    /// <summary>A Yes/No question; true for Yes.</summary>
+    public bool AskQuestion(IWin32Window owner, string text, params object[] args) =>
+      ShowMessage(owner, args != null && args.Length > 0 ? string.Format(text, args) : text, DefaultCaption, new[] { "Yes", "No" }, 0, 1, MessageIcon.Information) == 0;
   }
 
   public enum ToolWindows { Output, Summary }
@@ -117,6 +205,7 @@ namespace Devart.Shell
   public interface IToolWindow
   {
     string Caption { get; }
+    void Activate();
   }
 
   public class WindowService
@@ -126,6 +215,14 @@ namespace Devart.Shell
     public void RegisterToolWindow(ToolWindows kind, IToolWindow window) => toolWindows[kind] = window;
 
     public IToolWindow FindToolWindow(ToolWindows kind) => toolWindows.TryGetValue(kind, out IToolWindow window) ? window : null;
+
+    /// <summary>The owner of dialogs; the host sets its main form.</summary>
+    public IWin32Window DialogOwner { get; set; }
+
+    /// <summary>A window showing the document's text; the host may replace how documents are shown.</summary>
+    public Func<IDocument, IDocumentWindow> DocumentWindowFactory { get; set; } = document => new TextDocumentWindow(document);
+
+    public IDocumentWindow CreateDocumentWindow(IDocument document) => document.Window = DocumentWindowFactory(document);
   }
 
   /// <summary>The IDE's option pages, by page and option name.</summary>
