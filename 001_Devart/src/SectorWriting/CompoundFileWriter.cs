@@ -94,16 +94,16 @@ namespace SectorWriting
                 // Data that fits in the rest of the current sector is written directly; otherwise
                 // it is split. For example, with 512-byte sectors, offset 500 and a 30-byte block,
                 // 12 bytes fill the sector and 18 bytes start the next one.
-                if (block.Length + oleStream.SectorOffset > this.m_CompoundDocument.GetHeader().GetSectorSize())
+                if (block.Length + oleStream.SectorOffset > this.m_CompoundDocument.GetHeader().SectorSize)
                 {
                     int blockOffset = 0;
                     int blockLen = block.Length;
                     while (blockLen != 0)
                     {
                         if (blockOffset == 0)
-                            blockOffset = this.m_CompoundDocument.GetHeader().GetSectorSize() - oleStream.SectorOffset;
+                            blockOffset = this.m_CompoundDocument.GetHeader().SectorSize - oleStream.SectorOffset;
                         else
-                            blockOffset = this.m_CompoundDocument.GetHeader().GetSectorSize();
+                            blockOffset = this.m_CompoundDocument.GetHeader().SectorSize;
 
                         if (blockOffset > blockLen)
                             blockOffset = blockLen;
@@ -112,11 +112,12 @@ namespace SectorWriting
                         buf = new byte[blockOffset];
                         ByteArrayUtils.CopyBytes(block, buf, offset, blockOffset);
                         offset += blockOffset;
+                        this.m_CompoundFileWriter.BaseStream.Position =
+                            CalculatedPositionInFile(oleStream.SidChain[oleStream.CurChainIndex]) + oleStream.SectorOffset;
                         // A piece that reaches the sector end moves the cursor to the next sector,
-                        // appending a new one and growing Length by a sector when the chain is
-                        // exhausted.
-                        if ((blockOffset == this.m_CompoundDocument.GetHeader().GetSectorSize()) ||
-                            (blockOffset == this.m_CompoundDocument.GetHeader().GetSectorSize() - oleStream.SectorOffset))
+                        // appending a new one when the chain is exhausted.
+                        if ((blockOffset == this.m_CompoundDocument.GetHeader().SectorSize) ||
+                            (blockOffset == this.m_CompoundDocument.GetHeader().SectorSize - oleStream.SectorOffset))
                         {
                             oleStream.SectorOffset = 0;
                             if (oleStream.CurChainIndex < oleStream.SidChain.Count - 1)
@@ -128,15 +129,14 @@ namespace SectorWriting
                                 sectorIndex = NextFreeSector();
                                 oleStream.SidChain.Add(sectorIndex);
                                 oleStream.NextChain();
-                                oleStream.Length += this.m_CompoundDocument.GetHeader().GetSectorSize();
                             }
                         }
                         else
                         {
                             oleStream.SectorOffset += blockOffset;
                         }
-                        // Each piece is written at the current file position, so the sectors
-                        // handed out while writing must follow one another in the file.
+                        // Each piece is written at the position of its own sector, set above
+                        // before the cursor moved.
                         this.m_CompoundFileWriter.Write(buf);
                     }
                 }
@@ -152,16 +152,18 @@ namespace SectorWriting
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void LinkStreamChains()
         {
-            for (int i = 0; i < this.m_CompoundDocument.GetDirectoryTree().GetCount(); i++)
+            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count <= GetLastSectorIndex())
+                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FreeSector);
+            for (int i = 0; i < this.m_CompoundDocument.GetDirectoryTree().Count; i++)
             {
-                OleStream oleStream = this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).GetStream();
+                OleStream oleStream = this.m_CompoundDocument.GetDirectoryTree()[i].GetStream();
 
                 // Streams that were never written keep their directory fields unchanged but still
                 // add links for any sectors in their chain.
                 if (oleStream.Length != 0)
                 {
-                    this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).SetStreamLength(oleStream.Length);
-                    this.m_CompoundDocument.GetDirectoryTree().GetEntry(i).SetFirstSectorId(oleStream.SidChain[0]);
+                    this.m_CompoundDocument.GetDirectoryTree()[i].SetStreamLength(oleStream.Length);
+                    this.m_CompoundDocument.GetDirectoryTree()[i].SetFirstSectorId(oleStream.SidChain[0]);
                 }
 
                 for (int sectorIndex = 0; sectorIndex < oleStream.SidChain.Count; sectorIndex++)
@@ -170,12 +172,12 @@ namespace SectorWriting
                     if (oleStream.SidChain.Count - 1 == sectorIndex)
                     {
                         // The last sector of each chain is marked end-of-chain; all others point
-                        // to the next sector, building the allocation table in sector order.
-                        this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.EndOfChain);
+                        // to the next sector, each stored at its own sector's index.
+                        this.m_CompoundDocument.GetMiniFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = FormatConstants.EndOfChain;
                     }
                     else
                     {
-                        this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(oleStream.SidChain[sectorIndex + 1]);
+                        this.m_CompoundDocument.GetMiniFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = oleStream.SidChain[sectorIndex + 1];
                     }
                 }
             }
@@ -186,13 +188,15 @@ namespace SectorWriting
         {
             int sectorDIFATIndex = NextFreeSector();
 
-            this.m_CompoundDocument.GetHeader().SetFirstDirectorySectorId(sectorDIFATIndex);
+            this.m_CompoundDocument.GetHeader().FirstDirectorySector = sectorDIFATIndex;
 
             // Each directory entry takes 128 bytes; for example, 10 entries in 512-byte sectors
             // need 3 sectors.
             int sectorCountForWrite =
-				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetDirectoryTree().GetCount() * 128,
-					this.m_CompoundDocument.GetHeader().GetSectorSize());
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetDirectoryTree().Count * 128,
+					this.m_CompoundDocument.GetHeader().SectorSize);
+            for (int sectorIndex = 1; sectorIndex < sectorCountForWrite; sectorIndex++)
+                NextFreeSector();
 
             for (int sectorIndex = 0; sectorIndex < sectorCountForWrite; sectorIndex++)
             {
@@ -202,9 +206,8 @@ namespace SectorWriting
                 }
                 else
                 {
-                    // Directory sectors are linked as consecutive indices after the first one;
-                    // this holds only if nothing else takes a sector while the entries are
-                    // written.
+                    // Directory sectors are linked as consecutive indices after the first one,
+                    // all reserved above.
                     this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(sectorDIFATIndex + 1 + sectorIndex);
                 }
             }
@@ -213,10 +216,10 @@ namespace SectorWriting
 				CalculatedPositionInFile(sectorDIFATIndex);
 
             for (int directoryEntryIndex = 0;
-                 directoryEntryIndex < this.m_CompoundDocument.GetDirectoryTree().GetCount();
+                 directoryEntryIndex < this.m_CompoundDocument.GetDirectoryTree().Count;
                  directoryEntryIndex++)
             {
-                WriteDirectoryEntry(this.m_CompoundDocument.GetDirectoryTree().GetEntry(directoryEntryIndex));
+                WriteDirectoryEntry(this.m_CompoundDocument.GetDirectoryTree()[directoryEntryIndex]);
             }
         }
 
@@ -244,34 +247,45 @@ namespace SectorWriting
         public void WriteFatAllocation()
         {
             // Each table sector holds 128 entries, and the table sectors need entries of their
-            // own, so the count is computed again. For example, 200 entries give 2 sectors, then
-            // 202 entries still give 2.
+            // own, so the count is computed again, and raised until they fit. For example,
+            // 200 entries give 2 sectors, then 202 entries still give 2.
             int totalBATSizeInSectors =
 				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
             //because the BAT sector need a BAT sector too, we will fix this here !
             totalBATSizeInSectors =
 				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors, 128);
+            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors > totalBATSizeInSectors * 128)
+                totalBATSizeInSectors++;
 
-            // Up to 108 table sectors fit in the header's array, so no overflow sectors are
+            // Up to 109 table sectors fit in the header's array, so no overflow sectors are
             // needed.
-            if (totalBATSizeInSectors < 109)
+            if (totalBATSizeInSectors <= 109)
             {
                 this.m_CompoundDocument.GetFatSectors().SetFirstSector(FormatConstants.EndOfChain);
                 int lowerSectorAvailable = NextFreeSector();
 
                 for (int sectorIndex = 0; sectorIndex < totalBATSizeInSectors; sectorIndex++)
                 {
-                    this.m_CompoundDocument.GetHeader().GetDifat()[sectorIndex] = lowerSectorAvailable++;
+                    this.m_CompoundDocument.GetHeader().Difat[sectorIndex] = lowerSectorAvailable++;
                 }
 
                 return;
             }
 
             //still fix the problem above here
-            int satMasterChainFreeSectors =
-                ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109, 128);
-            satMasterChainFreeSectors =
-                ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109 + satMasterChainFreeSectors, 128);
+            int satMasterChainFreeSectors = 0;
+            // The overflow sectors take table entries too, which may need more table sectors:
+            // repeat until the count agrees with the one WriteDirectorySectors makes.
+            for (int countedSectors = 0; countedSectors != totalBATSizeInSectors; )
+            {
+                countedSectors = totalBATSizeInSectors;
+                satMasterChainFreeSectors =
+                    ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109, 128);
+                satMasterChainFreeSectors =
+                    ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109 + satMasterChainFreeSectors, 128);
+                while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + satMasterChainFreeSectors + totalBATSizeInSectors > totalBATSizeInSectors * 128)
+                    totalBATSizeInSectors++;
+            }
 
             // The overflow sectors come first, and the table sectors are numbered after them.
             int lowerSectorAvailableInBAT = NextFreeSector() + satMasterChainFreeSectors;
@@ -283,7 +297,7 @@ namespace SectorWriting
             {
                 if (sectorIndex < 109)
                 {
-                    this.m_CompoundDocument.GetHeader().GetDifat()[sectorIndex] = lowerSectorAvailableInBAT++;
+                    this.m_CompoundDocument.GetHeader().Difat[sectorIndex] = lowerSectorAvailableInBAT++;
                 }
                 else
                 {
@@ -323,12 +337,14 @@ namespace SectorWriting
         {
             // Reads the location of the first table sector from the header array;
             // WriteFatAllocation must run first.
-            int firstSectorIndex = this.m_CompoundDocument.GetHeader().GetDifat()[0];
+            int firstSectorIndex = this.m_CompoundDocument.GetHeader().Difat[0];
             this.m_CompoundFileWriter.BaseStream.Position = CalculatedPositionInFile(firstSectorIndex);
 
             int totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
             //because the BAT sector need a BAT sector too, we will fix this here !
             totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSize, 128);
+            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSize > totalBATSize * 128)
+                totalBATSize++;
 
             // Adds one entry for each table sector, so the table also describes its own sectors.
             for (int sectorIndex = 0; sectorIndex < totalBATSize; sectorIndex++)
@@ -336,12 +352,12 @@ namespace SectorWriting
                 this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FatSector);
             }
 
-            // Pads the table with zeros to a whole number of 128-entry sectors.
+            // Pads the table with free-sector marks to a whole number of 128-entry sectors.
             int sectorsForWrites = totalBATSize * 128 - this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count;
 
             for (int sectorIndex = 0; sectorIndex < sectorsForWrites; sectorIndex++)
             {
-                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(0);
+                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FreeSector);
             }
 
             for (int sectorIndex = 0;
@@ -366,7 +382,7 @@ namespace SectorWriting
         {
             // Sector 0 begins right after the 512-byte header, so sector n starts at n times the
             // sector size plus 512.
-            return (this.m_CompoundDocument.GetHeader().GetSectorSize() * sectorIndex) + 512;
+            return (this.m_CompoundDocument.GetHeader().SectorSize * sectorIndex) + 512;
         }
     }
 }

@@ -33,11 +33,8 @@ namespace Devart.DbForge
     IDbScript CreateScript(string text);
     bool SupportKillIDbConnection { get; }
     void KillIDbConnectionAsync(IDbConnection connection, object state, object callback);
-  }
-
-  public interface IHierarchy
-  {
-    bool IsRefreshing { get; }
+    // Used by the windows: the database lists.
+    IEnumerable GetDatabaseNames(bool force);
   }
 
   public interface IDataConnection
@@ -46,6 +43,9 @@ namespace Devart.DbForge
     string Name { get; }
     /// <summary>The connection string without its password.</summary>
     string DisplayConnectionString { get; }
+    // Used by the windows: connection lists and the wizards.
+    IDataConnectionSupport ConnectionSupport { get; }
+    IHierarchy ParentHierarchy { get; }
   }
 
   public interface IDbObjectNodeFactory
