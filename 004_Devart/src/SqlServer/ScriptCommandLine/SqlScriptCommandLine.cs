@@ -83,14 +83,15 @@ namespace SqlServer.ScriptCommandLine
 
 		protected override int DoWorkInternal(ICommandLine options)
 		{
-      // Any argument other than "script" falls through to the general DoWork path.
+      // Any argument other than "script" goes to the base provider, which runs nothing for it;
+      // DoWork itself would call back here without end.
       if (Argument == "script")
 			{
 				return Export();
 			}
       else
       {
-        return this.DoWork(options);
+        return base.DoWorkInternal(options);
       }
 		}
 
