@@ -152,59 +152,12 @@ namespace Devart.DbForge
   }
 
   /// <summary>An option group holding the given values.</summary>
-  public class GenericOptions : IOptionGroup
+  public class GenericOptions : GenericOptionsBase
   {
-    readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
     public GenericOptions(params KeyValuePair<string, object>[] values)
     {
       foreach (var pair in values)
-        this.values[pair.Key] = pair.Value;
-    }
-
-    public object GetValue(string name)
-    {
-      object value;
-      if (!values.TryGetValue(name, out value))
-        throw new ArgumentException(string.Format("Option '{0}' is not supported.", name), nameof(name));
-      return value;
-    }
-
-    public T GetValue<T>(string name) => (T)GetValue(name);
-
-    public void SetValue(string name, object value) => values[name] = value;
-
-    public bool IsOptionSupported(string name) => values.ContainsKey(name);
-
-    /// <summary>Writes each value as an element holding its invariant text.</summary>
-    public void Save(System.Xml.XmlWriter writer)
-    {
-      foreach (var pair in values)
-      {
-        if (pair.Value == null)
-          continue;
-        writer.WriteStartElement(pair.Key);
-        writer.WriteString(System.ComponentModel.TypeDescriptor.GetConverter(pair.Value.GetType()).ConvertToInvariantString(pair.Value));
-        writer.WriteEndElement();
-      }
-    }
-
-    /// <summary>Reads the elements of the options it holds, converted to the type of the value held.</summary>
-    public void Load(System.Xml.XmlReader reader)
-    {
-      int depth = reader.Depth;
-      while (!reader.EOF && reader.Depth >= depth)
-      {
-        if (reader.NodeType != System.Xml.XmlNodeType.Element)
-        {
-          reader.Read();
-          continue;
-        }
-        string name = reader.Name;
-        string text = reader.ReadElementContentAsString();
-        if (values.TryGetValue(name, out object value) && value != null)
-          values[name] = System.ComponentModel.TypeDescriptor.GetConverter(value.GetType()).ConvertFromInvariantString(text);
-      }
+        SetValue(pair.Key, pair.Value);
     }
   }
 }
