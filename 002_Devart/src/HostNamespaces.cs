@@ -1,6 +1,27 @@
 // Namespaces of the host that the files of this part import in using directives but take no type
 // from. They are declared here, empty, so that those directives resolve.
 namespace Devart.Common { }
+// Parts 003 and 004 (wizards, pages and modules).
+namespace Devart.DbForge.Common.SqlServer.Sources.Models { }
+namespace Devart.DbForge.Data.Api { }
+namespace Devart.DbForge.DbCompare { }
+namespace Devart.DbForge.Global.CodeFormatters { }
+namespace Devart.DbForge.Global.SqlReflector { }
+namespace Devart.DbForge.Interfaces.DismantleLoad { }
+namespace Devart.DbForge.RDF.Schema { }
+namespace Devart.DbForge.SchemaExport.Model.NameObjectsValidation { }
+namespace Devart.DbForge.SchemaPage { }
+namespace Devart.DbForge.SqlServer.DbObjects.Management { }
+namespace Devart.DbForge.UI.Cmn.Wizard { }
+namespace Devart.DbForge.UI.CustomControls { }
+namespace Devart.DbForge.Utils.CustomControls { }
+namespace Devart.Shell.Common.UI { }
+namespace Devart.Shell.Controls.Collections { }
+namespace Devart.Shell.Events { }
+namespace Devart.Shell.Forms { }
+namespace Devart.Shell.Interfaces { }
+namespace Devart.Shell.SyntaxEditorS { }
+namespace Devart.Shell.Utils { }
 namespace Devart.Data.Entity { }
 namespace Devart.Data.IntelliLang { }
 namespace Devart.Data.Linq { }

@@ -21,7 +21,7 @@ namespace Devart.DbForge
     IDbConnection LockIDbConnection(IAsyncOperation operation);
     void UnlockIDbConnection(IDbConnection connection, bool close);
     // Used by the windows: the database lists.
-    IEnumerable GetDatabaseNames(bool force);
+    ICollection GetDatabaseNames(bool force);
   }
 
   public interface IDataConnection

@@ -6,7 +6,7 @@ using Devart.Shell;
 
 namespace Devart.DbForge
 {
-  public enum SchemaType { Virtual, Self }
+  public enum SchemaType { Virtual, Self, None, NonMultiSchema, Database, Server, Complete }
 
   public enum DbObjectState { Existing, Create, Modify, Drop }
 
@@ -82,6 +82,9 @@ namespace Devart.DbForge
   public interface IDbObjectCollection : ISummaryObject, IContainerObject, IEnumerable
   {
     string ItemType { get; }
+    // Used by the windows: the folder's text and owner.
+    string Name { get; }
+    IDbObject OwnerObject { get; }
   }
 
   public interface IDbObjectDescriberHost

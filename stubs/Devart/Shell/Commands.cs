@@ -65,7 +65,7 @@ namespace Devart.Shell
   }
 
   /// <summary>The commands, the module owning each group, and the handlers; Invoke runs a command on an instance.</summary>
-  public class CommandService
+  public class CommandService : ICommandService
   {
     readonly List<Command> commands = new List<Command>();
     readonly Dictionary<string, Guid> groups = new Dictionary<string, Guid>();
@@ -109,6 +109,15 @@ namespace Devart.Shell
       handlers[command.Group + "/" + command.Id].Key(command, ref status, instance);
       return true;
     }
+  }
+}
+
+namespace Devart.Shell
+{
+  public interface ICommandService
+  {
+    void AddCommand(string id, string group, string menu, string text, string tooltip, int imageId, CommandBehaviour behaviour);
+    void RegisterCommandGroup(string group, Guid module);
   }
 }
 

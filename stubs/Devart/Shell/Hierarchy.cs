@@ -124,7 +124,7 @@ namespace Devart.Shell.Common.Hierarchy
 {
   /// <summary>
   /// A hierarchy of Node objects: CreateChildren reads a node's children (null: the root nodes) when they
-  /// are first asked for; StartRefresh reads them again. Paths are node texts joined by '/'.
+  /// are first asked for; StartRefresh reads them again. Paths are node texts joined by '\u0001'.
   /// </summary>
   public abstract class HierarchyBase : IHierarchy
   {
@@ -193,7 +193,7 @@ namespace Devart.Shell.Common.Hierarchy
     public INode ExpandPath(string path, bool expand, bool select, bool force)
     {
       INode node = null;
-      foreach (string part in (path ?? string.Empty).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+      foreach (string part in (path ?? string.Empty).Split(new[] { '\u0001' }, StringSplitOptions.RemoveEmptyEntries))
       {
         INode found = null;
         foreach (INode child in GetChildren(node))

@@ -111,7 +111,7 @@ namespace Devart.Shell
 
   }
 
-  public class ImageService
+  public class ImageService : IImageRepository
   {
     /// <summary>Icons are blank placeholders.</summary>
     public Image GetImage(int index) => new Bitmap(16, 16);

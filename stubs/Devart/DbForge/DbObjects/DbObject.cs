@@ -54,6 +54,32 @@ namespace Devart.DbForge.DbObjects
     public object Clone() => CloneTo(OwnerObject);
 
     public override string ToString() => FullName;
+
+    // Used by the windows: explorer paths.
+    /// <summary>The separator of the node texts in a hierarchy path.</summary>
+    public const char PathSeparator = '\u0001';
+
+    /// <summary>
+    /// The path of the object's node in an explorer hierarchy: the node texts from the root, joined by
+    /// PathSeparator. Under a database hierarchy (SchemaType.Database or None) the root is the object
+    /// folders; otherwise the database comes first. An owned object follows its owner's path.
+    /// </summary>
+    public string GetPath(SchemaType schemaType) => JoinPath(OwnerObject as DbObject, schemaType);
+
+    public string GetPath() => GetPath(SchemaType.Database);
+
+    protected string JoinPath(DbObject owner, SchemaType schemaType)
+    {
+      var parts = new List<string>();
+      if (owner != null && !(owner is IDatabase))
+        parts.Add(owner.GetPath(schemaType));
+      else if (schemaType != SchemaType.Database && schemaType != SchemaType.None && (Database ?? owner) != null)
+        parts.Add((Database ?? owner).Name);
+      if (Collection != null)
+        parts.Add(Collection.Name);
+      parts.Add(GetNameWithSchema((ISchemaObjectNameConverter)null));
+      return string.Join(PathSeparator.ToString(), parts);
+    }
   }
 
   public class DbDependencyObject

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using Devart.Shell;
 using Devart.Shell.Controls;
-using Devart.Shell.ServiceManager;
 using Devart.Shell.Interfaces;
 
 using Devart.DbForge.Interfaces;

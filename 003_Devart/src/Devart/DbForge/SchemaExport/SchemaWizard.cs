@@ -5,7 +5,6 @@ using System.ComponentModel;
 
 using Devart.Shell;
 using Devart.Shell.Controls;
-using Devart.Shell.ServiceManager;
 using Devart.Shell.Interfaces;
 
 using Devart.DbForge.UI;
