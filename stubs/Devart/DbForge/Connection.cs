@@ -34,7 +34,7 @@ namespace Devart.DbForge
     bool SupportKillIDbConnection { get; }
     void KillIDbConnectionAsync(IDbConnection connection, object state, object callback);
     // Used by the windows: the database lists.
-    IEnumerable GetDatabaseNames(bool force);
+    ICollection GetDatabaseNames(bool force);
   }
 
   public interface IDataConnection

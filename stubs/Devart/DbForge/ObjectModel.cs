@@ -6,7 +6,7 @@ using Devart.Shell;
 
 namespace Devart.DbForge
 {
-  public enum SchemaType { Virtual, Self }
+  public enum SchemaType { Virtual, Self, None, NonMultiSchema, Database, Server, Complete }
 
   public enum DbObjectState { Existing, Create, Modify, Drop }
 
@@ -86,6 +86,9 @@ namespace Devart.DbForge
     /// <summary>A folder of the server's own objects.</summary>
     bool IsSystem { get; }
     string ItemType { get; }
+    // Used by the windows: the folder's text and owner.
+    string Name { get; }
+    IDbObject OwnerObject { get; }
   }
 
   /// <summary>Decrypts the source text of objects created WITH ENCRYPTION.</summary>
