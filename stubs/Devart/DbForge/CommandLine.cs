@@ -40,7 +40,7 @@ namespace Devart.DbForge
             return null;
           if (!string.IsNullOrEmpty(password))
             connectionString += ";Password=" + password;
-          connectionSupport = ServiceManager.GetContainer(ProviderId).Resolve<IDataConnectionSupport>(connectionString);
+          connectionSupport = ServiceManager.GetContainer(ProviderId).Resolve<IDataConnectionSupport>(new object[] { connectionString });
         }
         return connectionSupport;
       }

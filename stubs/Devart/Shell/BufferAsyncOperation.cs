@@ -19,6 +19,7 @@ namespace Devart.Shell.Common.AsyncOperation
     readonly Queue<IList<T>> filled = new Queue<IList<T>>();
     readonly Stack<IList<T>> free = new Stack<IList<T>>();
     bool lastBuffer;
+    IList<T> locked;
 
     protected BufferAsyncOperation() : base(ServiceManager.SyncInvoke, true)
     {
@@ -39,15 +40,18 @@ namespace Devart.Shell.Common.AsyncOperation
         }
         else if (buffer != null)
           return buffer;
-        return free.Count > 0 ? free.Pop() : CreateBuffer();
+        return locked = free.Count > 0 ? free.Pop() : CreateBuffer();
       }
     }
 
-    /// <summary>Tells the consumer that no more buffers come; it stops when the queued ones are done.</summary>
+    /// <summary>Hands over the buffer last given out, if it was filled, and tells the consumer that no more buffers come; it stops when the queued ones are done.</summary>
     public void UnlockLastBuffer()
     {
       lock (filled)
       {
+        if (locked != null && locked.Count > 0)
+          filled.Enqueue(locked);
+        locked = null;
         lastBuffer = true;
         Monitor.PulseAll(filled);
       }

@@ -19,6 +19,19 @@ namespace Devart.Shell
   /// <summary>An option group whose options are its public fields and properties marked [Persistent].</summary>
   public class OptionGroup : IOptionGroup, ICloneable
   {
+    /// <summary>A new group starts with the values its members' [DefaultValue] attributes name.</summary>
+    public OptionGroup()
+    {
+      foreach (MemberInfo member in GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance))
+      {
+        var value = member.GetCustomAttribute<System.ComponentModel.DefaultValueAttribute>(true)?.Value;
+        if (member is FieldInfo field && !field.IsInitOnly && field.FieldType.IsInstanceOfType(value))
+          field.SetValue(this, value);
+        else if (member is PropertyInfo property && property.CanWrite && property.GetIndexParameters().Length == 0 && property.PropertyType.IsInstanceOfType(value))
+          property.SetValue(this, value, null);
+      }
+    }
+
     MemberInfo Find(string name)
     {
       foreach (MemberInfo member in GetType().GetMember(name, MemberTypes.Field | MemberTypes.Property, BindingFlags.Public | BindingFlags.Instance))

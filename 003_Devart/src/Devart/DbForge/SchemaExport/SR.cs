@@ -12,7 +12,7 @@ namespace Devart.DbForge.SchemaExport
     public static string CommandLineExecuteMoniker => "Command line";
     public static string CommandLineOptionEncoding => "The encoding of the script file: a code page number or name.";
     /// <summary>{0}: table name.</summary>
-    public static string CommentTableData => "Data for table {0}";
+    public static string CommentTableData => "--\r\n-- Data for table {0}\r\n--";
     /// <summary>{0}: objects exported, {1}: rows exported.</summary>
     public static string DatabaseBackupResults => "Objects exported: {0}, rows exported: {1}.";
     public static string DoneText => "Done";
@@ -48,7 +48,7 @@ namespace Devart.DbForge.SchemaExport
     /// <summary>{0}: number of warnings.</summary>
     public static string Log_WarningCountFormat => "Warnings: {0}";
     /// <summary>{0}: table name.</summary>
-    public static string NoData => "Table {0} holds no data";
+    public static string NoData => "-- Table {0} holds no data";
     public static string NoSupportedColumns => "The table has no columns whose data can be exported";
     public static string Password => "Password";
     /// <summary>{0}: file name.</summary>

@@ -1,5 +1,6 @@
 namespace Devart.DbForge.SqlServer
 {
+  using System.Collections.Generic;
   using System.Globalization;
 
   using Devart.DbForge.DbObjectControllers;
@@ -24,6 +25,12 @@ namespace Devart.DbForge.SqlServer
     public override string GetSortGroupName(string type)
     {
       return type;
+    }
+
+    protected override void BuildDependencies(IDictionary<ObjectId, DependencySortEntry> objects, string group)
+    {
+      if (group == "Table")
+        BuildTableDependencies(objects);
     }
 
     /// <summary>Database, schema and name, without case: SQL Server names compare so.</summary>
