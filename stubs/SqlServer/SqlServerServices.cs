@@ -189,9 +189,20 @@ namespace Devart.DbForge.SqlServer.DbObjects
       return writer.ToString();
     }
 
+    /// <summary>The script, from a line of its own.</summary>
     public void WriteAlterScript(TextWriter writer, IList<IDbObject> sources, IList<IDbObject> targets, ISchemaComparisonOptions options, bool includeHeader, bool includeDependencies, bool useTransaction)
     {
-      targets = targets ?? new List<IDbObject>();
+      var script = new StringWriter();
+      WriteScript(script, sources, targets ?? new List<IDbObject>(), options, useTransaction);
+      if (script.GetStringBuilder().Length > 0)
+      {
+        writer.WriteLine();
+        writer.Write(script.ToString());
+      }
+    }
+
+    static void WriteScript(TextWriter writer, IList<IDbObject> sources, IList<IDbObject> targets, ISchemaComparisonOptions options, bool useTransaction)
+    {
       bool transaction = useTransaction && Option(options, "ExecuteAsSingleTransaction");
       if (transaction)
         Write(writer, options, null, "BEGIN TRANSACTION");
