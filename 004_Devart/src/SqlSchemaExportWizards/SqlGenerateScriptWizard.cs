@@ -133,7 +133,7 @@ namespace SqlSchemaExportWizards
 			schemaExportFailedText = MsSqlSR.BackupFinishPage_BackupFailMsg;
 			schemaExportExportingSchemaText = MsSqlSR.ShemaExportWizardDdlExportingSchema;
 			selectSchemaToExport = MsSqlSR.SelectSchemaToExport;
-			saveDialogFilter = SR.GenerateScriptProjectDialogFilter;
+			saveDialogFilter = ProviderSR.GenerateScriptProjectDialogFilter;
 			nothingToExport = SR.GenerateScriptErrorNothingToGenerate;
 
 			// Russian captions are longer, so the minimal size is widened by 50 pixels

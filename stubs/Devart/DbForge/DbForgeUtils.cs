@@ -69,5 +69,50 @@ namespace Devart.DbForge
       }
       table.Dispose();
     }
+
+    /// <summary>The folder the feature last used, else the user's documents folder.</summary>
+    public static string GetFeatureDefaultPath(string key) =>
+      Devart.Shell.Common.Utils.RegUtils.GetDirectoryFromRegistry(Devart.Shell.Common.Utils.RegUtils.GetApplicationDocumentsDirectory(false), key, true);
+
+    /// <summary>Throws a MessageException when the file cannot be written (created or appended to).</summary>
+    public static void CheckFileWriteAccess(string fileName)
+    {
+      bool existed = System.IO.File.Exists(fileName);
+      try
+      {
+        using (new System.IO.FileStream(fileName, System.IO.FileMode.Append, System.IO.FileAccess.Write))
+        {
+        }
+        if (!existed)
+          System.IO.File.Delete(fileName);
+      }
+      catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
+      {
+        throw new MessageException(e.Message, e);
+      }
+    }
+
+    /// <summary>
+    /// The connection with the connection string: with UseConnectionCache one of the user's connections with that
+    /// string, else a new one from the provider's container. ArgumentException when the provider has none.
+    /// </summary>
+    public static IDataConnection CreateConnection(Guid provider, Guid id, string fileName, object owner, string connectionString, string connectionName, ConnectionCreationOptions options, bool open)
+    {
+      if ((options & ConnectionCreationOptions.UseConnectionCache) != 0 && ServiceManager.TryGetService<IDataConnectionService>() is IDataConnectionService connections)
+        foreach (IDataConnection connection in connections)
+          if (connection.ConnectionSupport != null && connection.ConnectionSupport.Provider == provider && connection.ConnectionSupport.ConnectionString == connectionString)
+            return connection;
+      IIocContainer container = ServiceManager.GetContainer(provider);
+      if (string.IsNullOrEmpty(connectionString) || !container.IsRegistered<IDataConnectionSupport>())
+        throw new ArgumentException("The connection string is empty or the provider makes no connections.", nameof(connectionString));
+      IDataConnectionSupport support = container.Resolve<IDataConnectionSupport>(connectionString);
+      if (open)
+        support.Open();
+      return support.DataConnection;
+    }
+
+    /// <summary>Opens the folder in the system's file manager.</summary>
+    public static void ShellOpenDirectory(string folder, List<string> select) =>
+      System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(folder) { UseShellExecute = true });
   }
 }

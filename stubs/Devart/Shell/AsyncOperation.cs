@@ -70,6 +70,8 @@ namespace Devart.Shell.Common.AsyncOperation
     public event CancelEventHandler StartOperation;
     public event EventHandler<AsyncExceptionEventArgs> Failed;
     public event EventHandler<AsyncOperationEventArgs> Completed;
+    /// <summary>Raised instead of Failed when the work ended because it was cancelled.</summary>
+    public event EventHandler<AsyncOperationEventArgs> Canceled;
     public event EventHandler<AsyncOperationEventArgs> Done
     {
       add { doneEventHandler += value; }
@@ -106,7 +108,11 @@ namespace Devart.Shell.Common.AsyncOperation
       catch (Exception e)
       {
         isDone = true;
-        OnFailed(new AsyncExceptionEventArgs(this, e));
+        // An end by cancelling goes to Canceled when someone listens there, else to Failed.
+        if (e is OperationCanceledException && cancelRequested && Canceled != null)
+          Raise(Canceled, args);
+        else
+          OnFailed(new AsyncExceptionEventArgs(this, e));
       }
       finally
       {

@@ -41,6 +41,9 @@ namespace Devart.Shell.Common.Utils
 
     /// <summary>Seconds since the StartTiming stamp.</summary>
     public static double FinishTiming(long start) => (System.Diagnostics.Stopwatch.GetTimestamp() - start) / (double)System.Diagnostics.Stopwatch.Frequency;
+
+    /// <summary>f of the object when it is a T; otherwise the default given.</summary>
+    public static TResult ReturnIfImplements<T, TResult>(object obj, Func<T, TResult> f, TResult defaultValue) => obj is T t ? f(t) : defaultValue;
   }
 }
 

@@ -46,5 +46,60 @@ namespace Devart.Shell.Common.Utils
         return Encoding.BigEndianUnicode;
       return Encoding.Default;
     }
+
+    /// <summary>The encoding the first bytes of a file (its byte order mark) name; the system default when none.</summary>
+    public static Encoding GetEncoding(byte[] buffer)
+    {
+      if (buffer.Length >= 3 && buffer[0] == 0xEF && buffer[1] == 0xBB && buffer[2] == 0xBF)
+        return Encoding.UTF8;
+      if (buffer.Length >= 2 && buffer[0] == 0xFF && buffer[1] == 0xFE)
+        return Encoding.Unicode;
+      if (buffer.Length >= 2 && buffer[0] == 0xFE && buffer[1] == 0xFF)
+        return Encoding.BigEndianUnicode;
+      return Encoding.Default;
+    }
+
+    /// <summary>The length of the file in megabytes; 0 when it does not exist.</summary>
+    public static long GetFileLength(string fileName) => File.Exists(fileName) ? new FileInfo(fileName).Length / (1024 * 1024) : 0;
+
+    /// <summary>The path cut in the middle with "..." to at most maxLength characters.</summary>
+    public static string GetShortPath(string path, int maxLength)
+    {
+      if (path == null || path.Length <= maxLength)
+        return path;
+      int head = (maxLength - 3) / 2;
+      return path.Substring(0, head) + "..." + path.Substring(path.Length - (maxLength - 3 - head));
+    }
+
+    /// <summary>
+    /// Makes the path absolute against baseDirectory (or the current folder) and says what it is: Invalid for a
+    /// malformed path; with CheckFileExists File, Directory or NotExists; else IdenticalPath when it equals
+    /// currentPath, RelativePath when it was relative, Ok otherwise.
+    /// </summary>
+    public static ValidatePathResult ValidatePath(ref string path, string baseDirectory, ValidatePathOptions options, string currentPath)
+    {
+      if (string.IsNullOrWhiteSpace(path) || path.IndexOfAny(Path.GetInvalidPathChars()) >= 0 || Path.GetFileName(path).IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+        return ValidatePathResult.Invalid;
+      bool relative = !Path.IsPathRooted(path);
+      path = Path.GetFullPath(relative && !string.IsNullOrEmpty(baseDirectory) ? Path.Combine(baseDirectory, path) : path);
+      if ((options & ValidatePathOptions.CheckFileExists) != 0)
+        return File.Exists(path) ? ValidatePathResult.File : Directory.Exists(path) ? ValidatePathResult.Directory : ValidatePathResult.NotExists;
+      if (!string.IsNullOrEmpty(currentPath) && string.Equals(path, Path.GetFullPath(currentPath), System.StringComparison.OrdinalIgnoreCase))
+        return ValidatePathResult.IdenticalPath;
+      return relative && (options & ValidatePathOptions.Relative) != 0 ? ValidatePathResult.RelativePath : ValidatePathResult.Ok;
+    }
+
+    /// <summary>The name with each character a file name cannot hold replaced by '_'.</summary>
+    public static string ValidateDocumentName(string name)
+    {
+      char[] invalid = Path.GetInvalidFileNameChars();
+      return new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
+    }
+
+    public static void ClearReadOnlyAttribute(string path)
+    {
+      if (File.Exists(path))
+        File.SetAttributes(path, File.GetAttributes(path) & ~FileAttributes.ReadOnly);
+    }
   }
 }

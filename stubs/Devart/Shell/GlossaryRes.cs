@@ -22,5 +22,12 @@ namespace Devart.Shell
     public static string Constraints => "Constraints";
     public static string Indexes => "Indexes";
     public static string Triggers => "Triggers";
+    public static string AnyFileFilter => "All files (*.*)|*.*";
+    public static string Comments => "Comments";
+    public static string IndexOrganizationInfo => "Index Organization";
+    public static string LogFileFilter => "Log files (*.log)|*.log|All files (*.*)|*.*";
+    public static string OkButton => "OK";
+    public static string PartitionInfo => "Partitioning";
+    public static string ViewOptions => "View Options";
   }
 }

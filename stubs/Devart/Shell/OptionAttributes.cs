@@ -67,7 +67,7 @@ namespace Devart.Shell
   /// <summary>Named values in insertion order.</summary>
   public abstract class GenericOptionsBase : IOptionGroup
   {
-    readonly Dictionary<string, object> values = new Dictionary<string, object>();
+    Dictionary<string, object> values = new Dictionary<string, object>();
 
     public object GetValue(string name)
     {
@@ -108,6 +108,22 @@ namespace Devart.Shell
           values[name] = System.ComponentModel.TypeDescriptor.GetConverter(value.GetType()).ConvertFromInvariantString(text);
       }
     }
+
+    public object Clone()
+    {
+      var copy = (GenericOptionsBase)MemberwiseClone();
+      copy.values = new Dictionary<string, object>(values);
+      return copy;
+    }
+
+    public void CopyTo(IOptionGroup target)
+    {
+      foreach (var pair in values)
+        target.SetValue(pair.Key, pair.Value);
+    }
+
+    /// <summary>Named values declare no default: the value held.</summary>
+    public object GetDefaultValue(string name) => GetValue(name);
   }
 
   /// <summary>Marks a user-settings provider whose page goes under Options.</summary>

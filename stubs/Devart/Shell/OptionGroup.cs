@@ -14,6 +14,10 @@ namespace Devart.Shell
     void Save(System.Xml.XmlWriter writer);
     /// <summary>Reads the option elements from the reader's position to the end of the enclosing element.</summary>
     void Load(System.Xml.XmlReader reader);
+    object Clone();
+    /// <summary>Writes the options this group holds into the target.</summary>
+    void CopyTo(IOptionGroup target);
+    object GetDefaultValue(string name);
   }
 
   /// <summary>An option group whose options are its public fields and properties marked [Persistent].</summary>
@@ -91,6 +95,24 @@ namespace Devart.Shell
         Type type = member is FieldInfo field ? field.FieldType : ((PropertyInfo)member).PropertyType;
         SetValue(name, System.ComponentModel.TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text));
       }
+    }
+
+    public virtual void CopyTo(IOptionGroup target)
+    {
+      foreach (MemberInfo member in GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance))
+        if ((member is FieldInfo || member is PropertyInfo) && member.IsDefined(typeof(Common.OptionGroup.PersistentAttribute), true) && target.IsOptionSupported(member.Name))
+          target.SetValue(member.Name, GetValue(member.Name));
+    }
+
+    /// <summary>The option's [DefaultValue]; the default of its type when it has none.</summary>
+    public virtual object GetDefaultValue(string name)
+    {
+      MemberInfo member = Get(name);
+      var attribute = (System.ComponentModel.DefaultValueAttribute)Attribute.GetCustomAttribute(member, typeof(System.ComponentModel.DefaultValueAttribute), true);
+      if (attribute != null)
+        return attribute.Value;
+      Type type = member is FieldInfo field ? field.FieldType : ((PropertyInfo)member).PropertyType;
+      return type.IsValueType ? Activator.CreateInstance(type) : null;
     }
   }
 }

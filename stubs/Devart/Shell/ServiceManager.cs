@@ -96,6 +96,8 @@ namespace Devart.Shell
     /// <summary>The shell; the host sets its kind (window application or console).</summary>
     public static ShellService Shell { get; } = new ShellService();
     static readonly bool shellRegistered = Register<IShell>(Shell);
+    static readonly bool outputRegistered = Register<IOutputService>(Output);
+    static readonly bool errorReportRegistered = Register<IErrorReportService>(new ErrorReportService());
 
     /// <summary>Reports an error the user should see: in the output pane, and the trace.</summary>
     public static void HandleException(object sender, Exception exception)
@@ -140,7 +142,7 @@ namespace Devart.Shell
   }
 
   /// <summary>The output panes; the stand-in writes each line to the console, prefixed with its pane.</summary>
-  public class OutputService
+  public class OutputService : IOutputService
   {
     public void OutputString(string pane, string text, bool activate) => Console.WriteLine("[{0}] {1}", pane, text);
 
@@ -237,7 +239,7 @@ namespace Devart.Shell
   }
 
   /// <summary>The IDE's option pages, by page and option name.</summary>
-  public class OptionsService
+  public class OptionsService : IOptionService
   {
     readonly Dictionary<string, object> values = new Dictionary<string, object>
     {
@@ -278,6 +280,38 @@ namespace Devart.Shell
         }
         throw new ArgumentException("No option group is named '" + name + "'.", nameof(name));
       }
+    }
+
+    readonly Dictionary<string, OptionGroup> editedGroups = new Dictionary<string, OptionGroup>();
+
+    /// <summary>A copy of the group to edit; null when no group has the name.</summary>
+    public IOptionGroup StartEditGroup(string name)
+    {
+      OptionGroup group;
+      try
+      {
+        group = GetOptionGroup(name);
+      }
+      catch (ArgumentException)
+      {
+        return null;
+      }
+      lock (editedGroups)
+        return editedGroups[name] = (OptionGroup)group.Clone();
+    }
+
+    /// <summary>Ends the edit session; with commit the edited values go into the group.</summary>
+    public void FinishEditGroup(string name, bool commit)
+    {
+      OptionGroup edited;
+      lock (editedGroups)
+      {
+        if (!editedGroups.TryGetValue(name, out edited))
+          return;
+        editedGroups.Remove(name);
+      }
+      if (commit)
+        edited.CopyTo(GetOptionGroup(name));
     }
   }
 }

@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 namespace Devart.Shell
 {
-  public enum IdeType { Application, Console, SqlDocument }
+  public enum IdeType { Application, Console, SqlDocument, Standalone }
 
   public enum BuildType { Release, Debug }
 
@@ -26,11 +26,18 @@ namespace Devart.Shell
     public IdeType IdeType { get; set; } = IdeType.Application;
     public ProductInfo ProductInfo { get; } = new ProductInfo();
     public string ApplicationName { get; set; } = "Back end";
+
+    /// <summary>The language of the user interface.</summary>
+    public System.Globalization.CultureInfo LocaleInfo => System.Globalization.CultureInfo.CurrentUICulture;
+
+    /// <summary>The shell's registry key under the hive, ending with a backslash.</summary>
+    public string GetRegistryRoot(Microsoft.Win32.RegistryHive hive) => @"Software\Back end\";
   }
 
   public interface IOutputService
   {
     void OutputString(string pane, string text, bool activate);
+    void EndGroup(string pane, string footer, bool activate);
   }
 
   /// <summary>Something that runs, such as an automated test session.</summary>

@@ -32,5 +32,7 @@ namespace Devart.DbForge
     /// <summary>{0}: file name, {1}: line number, {2}: error message.</summary>
     public static string InvalidXmlFileFormat => "The file {0} is not a valid project file (line {1}): {2}";
     public static string RequiredCmdLineOptionDatabase => "The database must be given: use the /database option or Initial Catalog in the connection string.";
+    public static string AskIgnoreErrorWithPosition => "{0}\nLine {1}, column {2}.\nIgnore the error and go on?";
+    public static string FileAlreadyExistsMsg => "The file {0} already exists.";
   }
 }

@@ -15,5 +15,11 @@ namespace Devart.DbForge
     public static string NoObjectsToExport => " There are no objects to export.";
     public static string SchemaImportFileFilter => "SQL files (*.sql)|*.sql|Zip archives (*.zip)|*.zip|All files (*.*)|*.*";
     public static string SqlFileFilter => "SQL files (*.sql)|*.sql|All files (*.*)|*.*";
+    public static string DataOption_InsertCommit => "Commit after every {0} rows";
+    public static string DataOption_InsertCommitAfter => "Rows between commits";
+    public static string FinishPage_Description => "The result of the operation.";
+    public static string FinishPage_MessageErrorsOccured => "Errors occurred: {0}.";
+    public static string FinishPage_MessageWarningsOccured => "Warnings occurred: {0}.";
+    public static string ManageConnectionsItem => "Database > New Connection";
   }
 }

@@ -173,6 +173,9 @@ namespace Devart.DbForge.DbObjects
   {
     public string TableObjectType { get; set; }
     public string TableName { get; set; }
+
+    /// <summary>The trigger's path without its owner table: where a tree lists triggers by themselves.</summary>
+    public string GetAlternativePath(SchemaType schemaType) => JoinPath(null, schemaType);
   }
 
   public abstract class DbCheckConstraint : DbObject, IDbConstraint

@@ -69,5 +69,17 @@ namespace Devart.DbForge.SqlServer
     public static string SchemaExport_ScriptUniqueKeysDescription => "Writes the unique keys of tables.";
     public static string SchemaExport_EnforceColumnList => "Enforce column list";
     public static string SchemaExport_EnforceColumnListDescription => "Writes the column list in every INSERT statement.";
+    public static string BackupFinishPage_BackupFailMsg => "The script was not generated.";
+    public static string BackupFinishPage_BackupSuccessMsg => "The script was generated successfully.";
+    public static string GenerateScriptMenuText => "Generate Script...";
+    public static string GenerateScriptMenuTooltip => "Generates a script of a database's structure and/or data";
+    public static string SchemaExportConnectionPage_gbTemplate_Text => "Load project";
+    public static string SchemaExportConnectionPage_lbDatabase_Text => "Database:";
+    public static string SchemaExportFinishPage_chkOpenTemplate_Text => "Save project";
+    public static string SchemaExportFinishPage_lbTemplateText_Text => "Project:";
+    public static string SchemaExportObjectsPage_lbChoose_Text => "Choose what to script:";
+    public static string SelectSchemaToExport => "Select a database to script.";
+    public static string ShemaExportWizardDdlExportingSchema => "Exporting database {0}";
+    public static string WarningExecuteToSchema => "Statements of the script that name another database run on that database.";
   }
 }

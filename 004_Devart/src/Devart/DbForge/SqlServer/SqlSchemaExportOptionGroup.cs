@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 
 using Devart.DbForge;
 using Devart.DbForge.Compare;
+using Devart.DbForge.SchemaExport;
 using Devart.Shell;
 using Devart.Shell.Common.OptionGroup;
 
