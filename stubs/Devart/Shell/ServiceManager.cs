@@ -98,6 +98,9 @@ namespace Devart.Shell
     static readonly bool shellRegistered = Register<IShell>(Shell);
     static readonly bool outputRegistered = Register<IOutputService>(Output);
     static readonly bool errorReportRegistered = Register<IErrorReportService>(new ErrorReportService());
+    /// <summary>The user's connections; the host adds them.</summary>
+    public static Devart.DbForge.DataConnectionService Connections { get; } = new Devart.DbForge.DataConnectionService();
+    static readonly bool connectionsRegistered = Register<Devart.DbForge.IDataConnectionService>(Connections);
 
     /// <summary>Reports an error the user should see: in the output pane, and the trace.</summary>
     public static void HandleException(object sender, Exception exception)

@@ -492,15 +492,26 @@ namespace Devart.Shell.Wizards
     {
       if (pages.Count == 0)
         RegisterPages();
-      using (form = new WizardForm(this))
+      form = new WizardForm(this);
+      PageInfo first = pages.Find(p => IsInputPage(p) && CanShowPage(true, null, p.Id));
+      if (first != null)
+        ShowPage(first);
+      if (!IsModal)
       {
-        PageInfo first = pages.Find(p => IsInputPage(p) && CanShowPage(true, null, p.Id));
-        if (first != null)
-          ShowPage(first);
-        form.ShowDialog(ServiceManager.Windows.DialogOwner);
-        if (executionDone)
-          AfterWork((wizardResult.State & (WizardResultState.Error | WizardResultState.ProcessingError | WizardResultState.Aborted)) == 0);
+        // A modeless wizard stays open after Execute; closing its form ends it.
+        form.FormClosed += (s, e) => End();
+        form.Show(ServiceManager.Windows.DialogOwner);
+        return;
       }
+      form.ShowDialog(ServiceManager.Windows.DialogOwner);
+      End();
+    }
+
+    void End()
+    {
+      if (executionDone)
+        AfterWork((wizardResult.State & (WizardResultState.Error | WizardResultState.ProcessingError | WizardResultState.Aborted)) == 0);
+      form.Dispose();
       form = null;
       Dispose();
     }

@@ -865,13 +865,13 @@ namespace Devart.DbForge.SchemaExport
 			this.tlpBottomPanel.Dock = DockStyle.Top;
 			this.tlpBottomPanel.Padding = new Padding(8, 0, 8, 0);
 			this.tlpBottomPanel.Name = "tlpBottomPanel";
+			this.tlpBottomPanel.ColumnCount = 2;
+			this.tlpBottomPanel.RowCount = 4;
 			this.tlpBottomPanel.Controls.Add(this.lbFileName, 0, 0);
 			this.tlpBottomPanel.Controls.Add(this.edFileName, 0, 1);
 			this.tlpBottomPanel.Controls.Add(this.lbExtension, 1, 1);
 			this.tlpBottomPanel.Controls.Add(this.chkAppendTimestamp, 0, 2);
 			this.tlpBottomPanel.Controls.Add(this.tlpGroup, 0, 3);
-			this.tlpBottomPanel.ColumnCount = 2;
-			this.tlpBottomPanel.RowCount = 4;
 			this.tlpBottomPanel.RowStyles.Add(new RowStyle());
 			this.tlpBottomPanel.RowStyles.Add(new RowStyle());
 			this.tlpBottomPanel.RowStyles.Add(new RowStyle());

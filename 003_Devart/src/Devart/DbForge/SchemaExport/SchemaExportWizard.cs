@@ -665,6 +665,7 @@ namespace Devart.DbForge.SchemaExport
                 || (propertyName == "OpenResultDescription")
                 || (propertyName == "VisibleOpenResult")
                 || (propertyName == "StructureHierarchy")
+                || (propertyName == "SelectedObjects")
                 || (propertyName == "WizardPropertyAllowAppendTimestamp")
                 || (propertyName == "DefaultDirectory")
                 || (propertyName == "OptionGroup")

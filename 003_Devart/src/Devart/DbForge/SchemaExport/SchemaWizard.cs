@@ -140,9 +140,8 @@ namespace Devart.DbForge.SchemaExport
 		#region Public methods
 		public override bool IsPropertySupported(string propertyName)
 		{
-			// Advertises "OpenResultText", while SetProperty and GetProperty handle "OpenResult";
-			// the two names are checked separately.
-			return propertyName == "OpenResultText" || propertyName == "WizardPropertyDatabase" || base.IsPropertySupported(propertyName);
+			// Advertises both names SetProperty and GetProperty handle, "OpenResult" and its text.
+			return propertyName == "OpenResult" || propertyName == "OpenResultText" || propertyName == "WizardPropertyDatabase" || base.IsPropertySupported(propertyName);
 		}
 
 		public override void SetProperty(string propertyName, object value)
