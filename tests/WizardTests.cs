@@ -100,4 +100,14 @@ public class WizardTests
     Assert.Equal(!before, saved.GetValue("GenerateComments"));
     saved.SetValue("GenerateComments", before);
   }
+
+  [Fact]
+  public void OptionAttributes_NameKeysTheResourceClassesHold()
+  {
+    const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
+    foreach (Type type in Backend.GetTypes())
+      foreach (MemberInfo member in type.GetMembers(all))
+        foreach (StringResourceAttribute attribute in member.GetCustomAttributes(typeof(StringResourceAttribute), true))
+          Assert.True(attribute.ResourceType.GetProperty(attribute.Key) != null, type.Name + "." + member.Name + ": " + attribute.ResourceType.Name + "." + attribute.Key);
+  }
 }
