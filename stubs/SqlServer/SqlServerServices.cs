@@ -97,68 +97,42 @@ namespace Devart.DbForge.SqlServer.DbObjects
   }
 
   /// <summary>Comparison options: own values, and those of the groups registered into them.</summary>
-  internal class SqlServerComparisonOptions : ISchemaComparisonOptions, ICloneable
+  internal class SqlServerComparisonOptions : GenericOptionsBase, ISchemaComparisonOptions, ICloneable
   {
-    Dictionary<string, object> values = new Dictionary<string, object>
-    {
-      { "IncludeUseDatabase", true }, { "ScriptCreateDatabase", false }, { "ExcludeComments", false }, { "IncludePrintComments", false },
-      { "IgnorePrimaryKeys", false }, { "IgnoreUniqueKeys", false }, { "IgnoreForeignKeys", false }, { "IgnoreCheckConstraints", false },
-      { "IgnoreIndexes", false }, { "IgnoreTableDMLTriggers", false }, { "IgnoreInsteadOfTriggers", false }, { "ExecuteAsSingleTransaction", false }
-    };
     List<IOptionGroup> groups = new List<IOptionGroup>();
+
+    public SqlServerComparisonOptions()
+    {
+      foreach (string name in new[] { "IncludeUseDatabase" })
+        base.SetValue(name, true);
+      foreach (string name in new[] { "ScriptCreateDatabase", "ExcludeComments", "IncludePrintComments", "IgnorePrimaryKeys", "IgnoreUniqueKeys",
+        "IgnoreForeignKeys", "IgnoreCheckConstraints", "IgnoreIndexes", "IgnoreTableDMLTriggers", "IgnoreInsteadOfTriggers", "ExecuteAsSingleTransaction" })
+        base.SetValue(name, false);
+    }
 
     IOptionGroup Holder(string name) => groups.LastOrDefault(group => group.IsOptionSupported(name));
     public void RegisterOptionGroup(IOptionGroup group) => groups.Add(group);
-    public bool IsOptionSupported(string name) => values.ContainsKey(name) || Holder(name) != null;
-    public T GetValue<T>(string name) => (T)GetValue(name);
-
-    public object GetValue(string name)
+    public override bool IsOptionSupported(string name) => base.IsOptionSupported(name) || Holder(name) != null;
+    public override object GetValue(string name)
     {
       IOptionGroup holder = Holder(name);
-      if (holder != null)
-        return holder.GetValue(name);
-      if (!values.TryGetValue(name, out object value))
-        throw new ArgumentException(string.Format("Option '{0}' is not supported.", name), nameof(name));
-      return value;
+      return holder != null ? holder.GetValue(name) : base.GetValue(name);
     }
 
-    public void SetValue(string name, object value)
+    public override void SetValue(string name, object value)
     {
       IOptionGroup holder = Holder(name);
       if (holder != null)
         holder.SetValue(name, value);
       else
-        values[name] = value;
+        base.SetValue(name, value);
     }
 
-    public object Clone()
+    public override object Clone()
     {
-      var clone = (SqlServerComparisonOptions)MemberwiseClone();
-      clone.values = new Dictionary<string, object>(values);
+      var clone = (SqlServerComparisonOptions)base.Clone();
       clone.groups = new List<IOptionGroup>(groups);
       return clone;
-    }
-
-    public void Save(System.Xml.XmlWriter writer)
-    {
-      foreach (var pair in values.Where(pair => pair.Value != null))
-        writer.WriteElementString(pair.Key, System.ComponentModel.TypeDescriptor.GetConverter(pair.Value.GetType()).ConvertToInvariantString(pair.Value));
-    }
-
-    public void Load(System.Xml.XmlReader reader)
-    {
-      int depth = reader.Depth;
-      while (!reader.EOF && reader.Depth >= depth)
-      {
-        if (reader.NodeType != System.Xml.XmlNodeType.Element)
-        {
-          reader.Read();
-          continue;
-        }
-        string name = reader.Name, text = reader.ReadElementContentAsString();
-        if (values.TryGetValue(name, out object value) && value != null)
-          values[name] = System.ComponentModel.TypeDescriptor.GetConverter(value.GetType()).ConvertFromInvariantString(text);
-      }
     }
   }
 

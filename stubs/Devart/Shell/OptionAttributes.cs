@@ -69,7 +69,7 @@ namespace Devart.Shell
   {
     Dictionary<string, object> values = new Dictionary<string, object>();
 
-    public object GetValue(string name)
+    public virtual object GetValue(string name)
     {
       if (!values.TryGetValue(name, out object value))
         throw new ArgumentException(string.Format("Option '{0}' is not supported.", name), nameof(name));
@@ -78,9 +78,9 @@ namespace Devart.Shell
 
     public T GetValue<T>(string name) => (T)GetValue(name);
 
-    public void SetValue(string name, object value) => values[name] = value;
+    public virtual void SetValue(string name, object value) => values[name] = value;
 
-    public bool IsOptionSupported(string name) => values.ContainsKey(name);
+    public virtual bool IsOptionSupported(string name) => values.ContainsKey(name);
 
     /// <summary>The names of the options held.</summary>
     public IEnumerable<string> Names => values.Keys;
@@ -109,7 +109,7 @@ namespace Devart.Shell
       }
     }
 
-    public object Clone()
+    public virtual object Clone()
     {
       var copy = (GenericOptionsBase)MemberwiseClone();
       copy.values = new Dictionary<string, object>(values);
