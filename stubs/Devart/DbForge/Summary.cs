@@ -107,3 +107,38 @@ namespace Devart.DbForge
     void SetProperty(string name, object value);
   }
 }
+
+namespace Devart.DbForge
+{
+  /// <summary>The summary window's controllers: one per registered object type, found for a type or its nearest base type.</summary>
+  public class SummaryWindowService : ISummaryWindowService
+  {
+    readonly Dictionary<Type, Type> controllerTypes = new Dictionary<Type, Type>();
+    readonly Dictionary<Type, ISummaryController> controllers = new Dictionary<Type, ISummaryController>();
+
+    public void RegisterController(Type objectType, Type controllerType)
+    {
+      lock (controllers)
+      {
+        controllerTypes[objectType] = controllerType;
+        controllers.Remove(objectType);
+      }
+    }
+
+    /// <summary>The controller of the type, created on first use; null when no type it derives from has one.</summary>
+    public ISummaryController GetController(Type objectType)
+    {
+      lock (controllers)
+      {
+        for (Type type = objectType; type != null; type = type.BaseType)
+        {
+          if (controllers.TryGetValue(type, out ISummaryController controller))
+            return controller;
+          if (controllerTypes.TryGetValue(type, out Type controllerType))
+            return controllers[type] = (ISummaryController)Activator.CreateInstance(controllerType, true);
+        }
+        return null;
+      }
+    }
+  }
+}

@@ -79,10 +79,11 @@ namespace Devart.Shell
     /// <summary>True after a progress line was written and not yet ended by a line break.</summary>
     protected bool ProgressBegun => progressBegun;
 
-    /// <summary>Lets the window messages of the running process through while a provider waits.</summary>
+    /// <summary>Lets the window messages of the running process (when it has windows) through while a provider waits.</summary>
     public static void DoEvents()
     {
-      Application.DoEvents();
+      if (Application.OpenForms.Count > 0)
+        Application.DoEvents();
       System.Threading.Thread.Sleep(10);
     }
 

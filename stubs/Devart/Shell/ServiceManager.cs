@@ -279,5 +279,13 @@ namespace Devart.Shell
         throw new ArgumentException("No option group is named '" + name + "'.", nameof(name));
       }
     }
+
+    readonly List<KeyValuePair<OptionPageAttribute, Type>> optionPages = new List<KeyValuePair<OptionPageAttribute, Type>>();
+
+    /// <summary>Adds a page (a BaseOptionsControl class) to the options dialog.</summary>
+    public void RegisterOptionPage(OptionPageAttribute page, Type controlType) => optionPages.Add(new KeyValuePair<OptionPageAttribute, Type>(page, controlType));
+
+    /// <summary>The pages of the options dialog, in the order they were registered.</summary>
+    public IList<KeyValuePair<OptionPageAttribute, Type>> OptionPages => optionPages.AsReadOnly();
   }
 }

@@ -197,6 +197,7 @@ namespace Devart.DbForge.SchemaExport
       }
       finally
       {
+        reader.Dispose();
         if (archive != null)
         {
           archive.Dispose();
