@@ -56,7 +56,10 @@ namespace Host
           commandLine.Options.Add(option);
       }
       if (commandLine.Argument != null)
+      {
+        ServiceManager.Shell.IdeType = IdeType.Console;
         return Run(commandLine);
+      }
       Application.EnableVisualStyles();
       Application.Run(new MainForm(commandLine.Options.Where(o => string.Equals(o.Name, "connection", StringComparison.OrdinalIgnoreCase)).Select(o => o.Value)));
       return 0;
@@ -149,14 +152,12 @@ namespace Host
   }
 
   /// <summary>The database explorer's tree: connections, their databases, object folders, objects.</summary>
-  class ExplorerHierarchy : HierarchyBase, IDataConnectionService
+  class ExplorerHierarchy : HierarchyBase
   {
-    public readonly List<IDataConnection> Connections = new List<IDataConnection>();
-
     protected override IEnumerable<Node> CreateChildren(Node parent)
     {
       if (parent == null)
-        return Connections.Select(c => new Node(c.Name, c.ConnectionSupport, null));
+        return ServiceManager.Connections.Select(c => new Node(c.Name, c.ConnectionSupport, null));
       var children = new ArrayList();
       ((IContainerObject)parent.NodeObject).CreateChildren(children, null, false, SchemaType.Server, null);
       return children.Cast<object>().Select(child => new Node(NameOf(child), child, parent)
@@ -166,10 +167,6 @@ namespace Host
     }
 
     static string NameOf(object item) => (item as IDbObject)?.Name ?? (item as DbObjectCollection)?.Name ?? Convert.ToString(item);
-
-    public IDataConnection GetDefaultConnection(Guid provider) => Connections.FirstOrDefault(c => c.ConnectionSupport.Provider == provider);
-    public IEnumerator<IDataConnection> GetEnumerator() => Connections.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
   /// <summary>Writes the console into the output pane.</summary>
@@ -215,9 +212,8 @@ namespace Host
       ServiceManager.Windows.DialogOwner = this;
       var container = (IocContainer)ServiceManager.Container;
       container.RegisterInstance<IExplorerService>(this);
-      container.RegisterInstance<IDataConnectionService>(hierarchy);
       foreach (string connectionString in connectionStrings)
-        hierarchy.Connections.Add(new Connection(connectionString, hierarchy));
+        ServiceManager.Connections.Add(new Connection(connectionString, hierarchy));
 
       var menu = new MenuStrip();
       foreach (var group in ServiceManager.Commands.Commands.Where(c => !string.IsNullOrEmpty(c.Text)).GroupBy(c => c.Menu))
@@ -289,7 +285,7 @@ namespace Host
         INode node = tree.GetSelectedNode();
         while (node?.ParentNode != null)
           node = node.ParentNode;
-        return hierarchy.Connections.FirstOrDefault(c => c.ConnectionSupport == node?.NodeObject) ?? hierarchy.GetDefaultConnection(Constants.SqlProviderId);
+        return ServiceManager.Connections.FirstOrDefault(c => c.ConnectionSupport == node?.NodeObject) ?? ServiceManager.Connections.GetDefaultConnection(Constants.SqlProviderId);
       }
     }
 

@@ -160,6 +160,17 @@ namespace Devart.DbForge.SqlServer.DbObjects
           values[name] = System.ComponentModel.TypeDescriptor.GetConverter(value.GetType()).ConvertFromInvariantString(text);
       }
     }
+
+    /// <summary>Writes the own values into the target where it has the option.</summary>
+    public void CopyTo(IOptionGroup target)
+    {
+      foreach (var pair in values)
+        if (target.IsOptionSupported(pair.Key))
+          target.SetValue(pair.Key, pair.Value);
+    }
+
+    /// <summary>The value new options start with; a registered group's own default for its options.</summary>
+    public object GetDefaultValue(string name) => Holder(name) is IOptionGroup holder ? holder.GetDefaultValue(name) : new SqlServerComparisonOptions().GetValue(name);
   }
 
   /// <summary>
