@@ -25,6 +25,12 @@ namespace Devart.DbForge.SchemaExport.SqlServer
       builder.Register<ExecuteCommandLineGenerator, BaseCommandLineGenerator>("ExecuteCommandLineGenerator");
 
       builder.Register<ExecuteCommandLineParameters, BaseCommandLineParameters>("ExecuteCommandLineParameters");
+
+      // The SQL Server versions of the script generation parts the export resolves.
+      builder.Register<SqlScriptBuilder, IScriptBuilder>("ScriptBuilder");
+      builder.Register<SqlDependencySorter, IDependencySorter>();
+      builder.Register<SqlServerScriptGenerator, ISqlScriptGenerator>();
+      builder.Register<DbObjectControllers.DmlGenerator, IDmlGenerator>();
     }
 
     #endregion

@@ -1,0 +1,59 @@
+using System.IO;
+using System.Linq;
+using Ionic.Zip;
+using Mono.Data.Sqlite;
+using Xunit;
+
+// Jobs 4 and 5: the script and execute command lines, started through the host as its user starts them.
+public class CommandLineJobTests
+{
+  // A server folder with the database shop: one table and two rows.
+  static string Server()
+  {
+    string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    Directory.CreateDirectory(folder);
+    Query(folder, "CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL); INSERT INTO Customers VALUES (1, 'Ann'), (2, 'Bob')");
+    return folder;
+  }
+
+  static object Query(string folder, string sql)
+  {
+    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
+    {
+      connection.Open();
+      using (var command = new SqliteCommand(sql, connection))
+        return command.ExecuteScalar();
+    }
+  }
+
+  static int Host(string folder, params string[] args) =>
+    global::Host.Program.Main(new[] { args[0], "/connection:Data Source=" + folder + ";Initial Catalog=shop" }.Concat(args.Skip(1)).ToArray());
+
+  [Fact]
+  public void Script_ExportsStructureAndData()
+  {
+    string folder = Server(), output = Path.Combine(folder, "out.sql");
+    Assert.Equal(0, Host(folder, "/script", "/outputfile:" + output));
+    string script = File.ReadAllText(output);
+    Assert.Contains("CREATE TABLE Customers", script);
+    Assert.Contains("(2, 'Bob')", script);
+  }
+
+  [Fact]
+  public void Execute_RunsAScriptAndAZippedScriptWithPassword()
+  {
+    string folder = Server(), input = Path.Combine(folder, "in.sql"), zip = Path.Combine(folder, "in.zip");
+    File.WriteAllText(input, "INSERT INTO Customers (Id, Name) VALUES (3, N'Cid')\nGO\n");
+    Assert.Equal(0, Host(folder, "/execute", "/inputfile:" + input));
+    Assert.Equal("Cid", Query(folder, "SELECT Name FROM Customers WHERE Id = 3"));
+
+    File.WriteAllText(input, "INSERT INTO Customers (Id, Name) VALUES (4, N'Dee')\nGO\n");
+    using (var file = new ZipFile { Password = "secret" })
+    {
+      file.AddFile(input, string.Empty);
+      file.Save(zip);
+    }
+    Assert.Equal(0, Host(folder, "/execute", "/inputfile:" + zip, "/zippassword:secret"));
+    Assert.Equal("Dee", Query(folder, "SELECT Name FROM Customers WHERE Id = 4"));
+  }
+}
