@@ -178,8 +178,8 @@ namespace Devart.DbForge.DataImport.Strategies
 
     private void OnBuilderRecordProcessed(object sender, EventArgs e)
     {
-      // The builder's event carries no count, so 0 is always passed on.
-      OnRecordProcessed(sender, new EventArgs<long>(0L));
+      // The builder's event carries no count, so its running count is passed on.
+      OnRecordProcessed(sender, new EventArgs<long>(Builder.RecordsProcessed));
     }
 
     public event EventHandler<StatementReadyEventArgs> StatementReady;
