@@ -412,7 +412,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
         if (group.Cancel || database == null || (SchemaCriteria != null && !SqlServerNameConverter.Same(SchemaCriteria, "dbo")))
           return;
         var names = Criteria?.Select(c => c is IDbObject o ? o.Name : Convert.ToString(c)).ToList();
-        var objects = database.ReadObjects(GroupName, null).Where(o => names == null || names.Any(n => SqlServerNameConverter.Same(n, o.Name))).ToList();
+        var objects = database.ReadObjects(GroupName, null).Where(o => names == null || names.Any(n => Names(n, o))).ToList();
         for (int i = 0; i < objects.Count && !cancelRequested; i++)
         {
           var describing = new ObjectDescribingEventArgs(objects[i]);
@@ -449,6 +449,14 @@ namespace Devart.DbForge.SqlServer.DbObjects
         if (!args.Handled || args.Action == ErrorAction.Throw || args.Action == ErrorAction.Cancel)
           throw;
       }
+    }
+
+    /// <summary>Whether a criterion names the object: by its name, or by schema and name ("dbo.Orders", "[dbo].[Orders]").</summary>
+    static bool Names(string criterion, IDbObject dbObject)
+    {
+      var parts = Regex.Matches(criterion ?? string.Empty, @"\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*""|[^.]+").Cast<Match>().Select(m => m.Value).ToList();
+      return parts.Count > 0 && SqlServerNameConverter.Same(parts[parts.Count - 1], dbObject.Name)
+        && (parts.Count == 1 || SqlServerNameConverter.Same(parts[parts.Count - 2], dbObject.SchemaName));
     }
   }
 }

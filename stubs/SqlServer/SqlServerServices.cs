@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Devart.DbForge.DbObjects;
 using Devart.DbForge.Compare;
 using Devart.Shell;
 using Devart.Shell.Common.AsyncOperation;
@@ -138,8 +139,8 @@ namespace Devart.DbForge.SqlServer.DbObjects
 
   /// <summary>
   /// Writes the scripts that turn the target objects into the source objects: a source with no target is
-  /// created, a target with no source dropped, a database source with its target only gives its USE.
-  /// Statements are separated by GO.
+  /// created, a target with no source dropped (drops first), a database source with its target only gives its USE.
+  /// An empty placeholder (EmptyDbObject) stands for the object being absent on its side. Statements are separated by GO.
   /// </summary>
   internal class SqlServerComparisonService : IComparisonService
   {
@@ -180,9 +181,11 @@ namespace Devart.DbForge.SqlServer.DbObjects
       bool transaction = useTransaction && Option(options, "ExecuteAsSingleTransaction");
       if (transaction)
         Write(writer, options, null, "BEGIN TRANSACTION");
-      foreach (IDbObject source in Order(sources))
+      foreach (IDbObject target in targets.Where(t => !(t is EmptyDbObject) && (Absent(sources, t) || !(t is IDatabase) && !sources.Any(s => Same(s, t)))))
+        Write(writer, options, "Drop " + Describe(target), target.GetDropText(options));
+      foreach (IDbObject source in Order(sources).Where(s => !(s is EmptyDbObject)))
       {
-        IDbObject target = targets.FirstOrDefault(t => Same(t, source));
+        IDbObject target = Absent(targets, source) ? null : targets.FirstOrDefault(t => Same(t, source));
         if (source is IDatabase)
         {
           if (target == null)
@@ -204,8 +207,6 @@ namespace Devart.DbForge.SqlServer.DbObjects
                 Write(writer, options, "Create " + Describe(trigger), CreateText(trigger, options));
         }
       }
-      foreach (IDbObject target in targets.Where(t => !(t is IDatabase) && !sources.Any(s => Same(s, t))))
-        Write(writer, options, "Drop " + Describe(target), target.GetDropText(options));
       if (transaction)
         Write(writer, options, null, "COMMIT TRANSACTION");
     }
@@ -221,7 +222,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
 
     static bool Same(IDbObject x, IDbObject y) => x.ObjectType == y.ObjectType && SqlServerNameConverter.Same(x.Name, y.Name) && SqlServerNameConverter.Same(x.Owner, y.Owner);
 
-    static string Describe(IDbObject dbObject) => DbForgeUtils.GetStringResourceByType(dbObject.ObjectType, false) + " " + SqlObject.Quoted(dbObject);
+    static string Describe(IDbObject dbObject) => DbForgeUtils.GetStringResourceByType(dbObject.ObjectType, false) + " " + (dbObject is IDatabase ? SqlServerNameConverter.Quote(dbObject.Name) : SqlObject.Quoted(dbObject));
 
     /// <summary>The objects as given, but a table after the tables its foreign keys reference.</summary>
     static IEnumerable<IDbObject> Order(IList<IDbObject> sources)
@@ -263,6 +264,9 @@ namespace Devart.DbForge.SqlServer.DbObjects
       writer.WriteLine("GO");
       writer.WriteLine();
     }
+
+    /// <summary>Whether an empty placeholder on the side stands for the object: the object is absent there.</summary>
+    static bool Absent(IList<IDbObject> side, IDbObject dbObject) => side.Any(o => o is EmptyDbObject && Same(o, dbObject));
   }
 
   internal class SqlServerStatement : ISqlStatement

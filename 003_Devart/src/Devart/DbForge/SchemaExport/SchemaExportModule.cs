@@ -134,12 +134,12 @@ namespace Devart.DbForge.SchemaExport
 			schemaExport.ConnectionSupport = list[0].ConnectionSupport;
 
 			StringWriter res = new StringWriter();
-			// The drop-and-create text goes into the writer first, so the export output is
-			// appended after it.
+			// The drop text (for a database, its drop and create text) goes into the writer first,
+			// so the export's create script is appended after it.
 			if (action == GeneateScriptType.DropAndCreate)
 			{
 				ISqlScriptGenerator gen = ServiceManager.GetContainer(schemaExport.ConnectionSupport.Provider).Resolve<ISqlScriptGenerator>();				
-				res.Write(gen.Generate(list, GenerateContentType.DropAndCreateObject));
+				res.Write(gen.Generate(list, list[0] is IDatabase ? GenerateContentType.DropAndCreateObject : GenerateContentType.Drop));
 			}
 			schemaExport.CustomTextWriter = res;
 			schemaExport.Error += delegate(Object s, SchemaExportErrorEventArgs e)

@@ -31,6 +31,7 @@ namespace Devart.DbForge.SchemaExport.SqlServer
       builder.Register<SqlDependencySorter, IDependencySorter>();
       builder.Register<SqlServerScriptGenerator, ISqlScriptGenerator>();
       builder.Register<DbObjectControllers.DmlGenerator, IDmlGenerator>();
+      builder.Register<DbObjectControllers.DbObjectScriptGenerationHelper, IDbObjectScriptGenerationHelper>();
     }
 
     #endregion
