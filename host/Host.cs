@@ -106,6 +106,7 @@ namespace Host
       var summary = new SummaryWindowService();
       ((IocContainer)ServiceManager.Container).RegisterInstance<ISummaryWindowService>(summary);
       DbSummaryControllersRegistrator.RegisterSummaryControllers(summary);
+      Devart.DbForge.SqlServer.SqlSummaryControllersRegistrator.RegisterSummaryControllers(summary);
 
       Type[] types = backend.GetTypes();
       foreach (Type type in types.Where(t => t.IsDefined(typeof(IocRegistrationAttribute), false)))

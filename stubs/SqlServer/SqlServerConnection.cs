@@ -36,8 +36,8 @@ namespace Devart.DbForge.SqlServer.DbObjects
     public Guid Provider => Constants.SqlProviderId;
     public IServerInformation ServerInformation { get; private set; }
     public SchemaType SchemaType => SchemaType.Server;
-    public IHierarchy Hierarchy => null;
-    public IDataConnection DataConnection => null;
+    public IHierarchy Hierarchy => DataConnection?.ParentHierarchy;
+    public IDataConnection DataConnection => ServiceManager.TryGetService<IDataConnectionService>()?.FirstOrDefault(c => c.ConnectionSupport == this);
     public IDbObjectNodeFactory DbObjectNodeFactory => this;
     public SummaryTypes SupportedTypes => SummaryTypes.Properties;
     public bool IsOpen => isOpen;

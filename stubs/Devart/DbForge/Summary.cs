@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using Devart.Shell;
 
 namespace Devart.DbForge
@@ -110,7 +111,10 @@ namespace Devart.DbForge
 
 namespace Devart.DbForge
 {
-  /// <summary>The summary window's controllers: one per registered object type, found for a type or its nearest base type.</summary>
+  /// <summary>
+  /// The summary window's controllers: one per registered object type, found for a type, its nearest base type,
+  /// or else an interface it implements.
+  /// </summary>
   public class SummaryWindowService : ISummaryWindowService
   {
     readonly Dictionary<Type, Type> controllerTypes = new Dictionary<Type, Type>();
@@ -130,7 +134,7 @@ namespace Devart.DbForge
     {
       lock (controllers)
       {
-        for (Type type = objectType; type != null; type = type.BaseType)
+        foreach (Type type in BaseTypes(objectType).Concat(objectType.GetInterfaces()))
         {
           if (controllers.TryGetValue(type, out ISummaryController controller))
             return controller;
@@ -139,6 +143,12 @@ namespace Devart.DbForge
         }
         return null;
       }
+    }
+
+    static IEnumerable<Type> BaseTypes(Type type)
+    {
+      for (; type != null; type = type.BaseType)
+        yield return type;
     }
   }
 }
