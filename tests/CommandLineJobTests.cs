@@ -56,4 +56,13 @@ public class CommandLineJobTests
     Assert.Equal(0, Host(folder, "/execute", "/inputfile:" + zip, "/zippassword:secret"));
     Assert.Equal("Dee", Query(folder, "SELECT Name FROM Customers WHERE Id = 4"));
   }
+
+  [Fact]
+  public void Script_EmptyTableGetsItsNoDataCommentOnALineOfItsOwn()
+  {
+    string folder = Server(), output = Path.Combine(folder, "out.sql");
+    Query(folder, "CREATE TABLE Orders (Id INTEGER)");
+    Assert.Equal(0, Host(folder, "/script", "/outputfile:" + output));
+    Assert.Contains(File.ReadAllLines(output), line => line == "-- Table dbo.Orders holds no data");
+  }
 }

@@ -47,8 +47,8 @@ namespace Devart.DbForge.SchemaExport
     public static string Log_ErrorCountFormat => "Errors: {0}";
     /// <summary>{0}: number of warnings.</summary>
     public static string Log_WarningCountFormat => "Warnings: {0}";
-    /// <summary>{0}: table name.</summary>
-    public static string NoData => "-- Table {0} holds no data";
+    /// <summary>{0}: table name. Starts a line of its own: CommentTableData, written before it, ends without one.</summary>
+    public static string NoData => "\r\n-- Table {0} holds no data";
     public static string NoSupportedColumns => "The table has no columns whose data can be exported";
     public static string Password => "Password";
     /// <summary>{0}: file name.</summary>
