@@ -8,6 +8,9 @@ using Devart.Shell;
 using Mono.Data.Sqlite;
 using Xunit;
 
+// The tests share the host's one shell (services, containers, connections): they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // Job 8: the summary pane of the explorer node selected, asked of the controller the host's summary service hands out.
 public class SummaryTests
 {
