@@ -29,6 +29,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
       target.Register<ISchemaComparisonOptions, SqlServerComparisonOptions>();
       target.Register<IDbObjectDescriber, SqlServerObjectDescriber>();
       target.Register<ISqlExecutor, SqlServerSqlExecutor>();
+      target.Register<UI.Interfaces.IDatabaseComboBoxPresenter, UI.Interfaces.DatabaseComboBoxPresenter>();
     }
   }
 

@@ -215,8 +215,8 @@ namespace Devart.DbForge.SchemaExport
 				if (currentEntry.UsesEncryption)
 				{
 					// The prompt repeats until a password passes CheckZipPassword or the dialog is
-					// closed without OK. On cancel the password stays empty and the entry is still
-					// opened below, without a password.
+					// closed without OK. On cancel the password stays empty and the encrypted entry,
+					// which cannot be read without it, is not opened: the default encoding is taken.
 					while (true)
 					{
 						CustomValueEditor passwordEditor = new CustomValueEditor(string.Empty,
@@ -226,7 +226,8 @@ namespace Devart.DbForge.SchemaExport
 						passwordEditor.ShowDialog();
 						if (passwordEditor.DialogResult != DialogResult.OK)
 						{
-							break;
+							encoding = Encoding.Default;
+							return;
 						}
 
 						string newPass = (string) passwordEditor.Result;
