@@ -10,25 +10,34 @@ using Devart.Shell.Wizards;
 using Mono.Data.Sqlite;
 using Xunit;
 
+// The wizard tests share the shell (its connections, its open windows, one display): they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // Jobs 2 and 6: the Execute Script wizard opened from File > Execute Script as the host opens it, its file page filled
 // in as the user fills it, under Xvfb, on a stand-in server in a temporary folder.
-public class ExecuteScriptWizardTests
+public class ExecuteScriptWizardTests : IDisposable
 {
+  readonly System.Collections.Generic.List<IDataConnection> connections = new System.Collections.Generic.List<IDataConnection>();
+
   static ExecuteScriptWizardTests()
   {
     global::Host.Program.Load();
   }
 
   // A server folder with the database shop (one table, one row) and a connection to it in the explorer.
-  static string Server()
+  string Server()
   {
     string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     Directory.CreateDirectory(folder);
     Query(folder, "CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL); INSERT INTO Customers VALUES (1, 'Ann')");
     Type connection = typeof(global::Host.Program).Assembly.GetType("Host.Connection", true);
-    ServiceManager.Connections.Add((IDataConnection)Activator.CreateInstance(connection, "Data Source=" + folder + ";Initial Catalog=shop", null));
+    connections.Add((IDataConnection)Activator.CreateInstance(connection, "Data Source=" + folder + ";Initial Catalog=shop", null));
+    ServiceManager.Connections.Add(connections.Last());
     return folder;
   }
+
+  // The explorer gets back the connections it had, for the tests that follow.
+  public void Dispose() => Field<System.Collections.Generic.List<IDataConnection>>(ServiceManager.Connections, "connections").RemoveAll(connections.Contains);
 
   static object Query(string folder, string sql, string database = "shop")
   {
@@ -244,5 +253,15 @@ public class ExecuteScriptWizardTests
     {
       Close(wizard);
     }
+  }
+
+  [Fact]
+  public void CreateDatabase_MakesTheMissingTargetDatabaseBeforeTheScriptRuns()
+  {
+    string folder = Server(), input = Path.Combine(folder, "in.sql");
+    File.WriteAllText(input, "CREATE TABLE Orders (Id INT)\nGO\nINSERT INTO Orders VALUES (7)\nGO\n");
+    Assert.Equal(0, global::Host.Program.Main(new[] { "/execute", "/connection:Data Source=" + folder + ";Initial Catalog=shop",
+      "/database:new db", "/inputfile:" + input, "/createdatabase" }));
+    Assert.Equal(7, Convert.ToInt32(Query(folder, "SELECT Id FROM Orders", "new db")));
   }
 }

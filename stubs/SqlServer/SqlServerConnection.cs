@@ -223,7 +223,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
       }
       if (first == "CREATE" && words.Length > 2 && words[1].Equals("DATABASE", StringComparison.OrdinalIgnoreCase))
       {
-        string name = SqlServerNameConverter.Unquote(words[2].Split(new[] { ' ', '\t', '\r', '\n', ';' }, 2)[0]);
+        string name = SqlServerNameConverter.Unquote(Regex.Match(words[2], @"^(\[[^\]]*\]|""[^""]*""|[^\s;]+)").Value);
         string file = SqlServerConnectionSupport.DatabaseFile(folder, name);
         if (File.Exists(file))
           throw new SqliteException(string.Format("Database '{0}' already exists. Choose a different database name.", name));
