@@ -110,9 +110,9 @@ namespace Devart.DbForge.SchemaExport
       // The page starts blocked from moving on until a later check allows it.
       CanContinue = false;
       string fileName = ((SchemaWizard)Wizard).FileName;
-      // With no stored file name the dialog starts in the documents folder; otherwise it starts
-      // from the stored name.
-      initialDirectory = string.IsNullOrEmpty(fileName) ? RegUtils.GetApplicationDocumentsDirectory(true) : fileName;
+      // With no stored file name the dialog starts in the folder a subclass remembered, else in the
+      // documents folder; otherwise it starts in the stored file's folder.
+      initialDirectory = string.IsNullOrEmpty(fileName) ? initialDirectory ?? RegUtils.GetApplicationDocumentsDirectory(true) : System.IO.Path.GetDirectoryName(fileName);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
