@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -17,7 +18,7 @@ using Xunit;
 // in as the user fills it, under Xvfb, on a stand-in server in a temporary folder.
 public class ExecuteScriptWizardTests : IDisposable
 {
-  readonly System.Collections.Generic.List<IDataConnection> connections = new System.Collections.Generic.List<IDataConnection>();
+  readonly List<IDataConnection> connections = new List<IDataConnection>();
 
   static ExecuteScriptWizardTests()
   {
@@ -37,7 +38,7 @@ public class ExecuteScriptWizardTests : IDisposable
   }
 
   // The explorer gets back the connections it had, for the tests that follow.
-  public void Dispose() => Field<System.Collections.Generic.List<IDataConnection>>(ServiceManager.Connections, "connections").RemoveAll(connections.Contains);
+  public void Dispose() => Field<List<IDataConnection>>(ServiceManager.Connections, "connections").RemoveAll(connections.Contains);
 
   static object Query(string folder, string sql, string database = "shop")
   {
@@ -97,9 +98,9 @@ public class ExecuteScriptWizardTests : IDisposable
   }
 
   // Answers the modal windows that open next, one answer each, in order; each answer gets the window and its text.
-  static System.Collections.Generic.List<string> Answer(params Action<Form>[] answers)
+  static List<string> Answer(params Action<Form>[] answers)
   {
-    var seen = new System.Collections.Generic.List<string>();
+    var seen = new List<string>();
     var timer = new Timer { Interval = 50 };
     Form last = null;
     timer.Tick += (s, e) =>
@@ -117,7 +118,7 @@ public class ExecuteScriptWizardTests : IDisposable
     return seen;
   }
 
-  static System.Collections.Generic.IEnumerable<Control> Controls(Control parent) =>
+  static IEnumerable<Control> Controls(Control parent) =>
     parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 
   static Action<Form> Press(string button) => dialog => Controls(dialog).OfType<Button>().First(b => b.Text == button).PerformClick();
