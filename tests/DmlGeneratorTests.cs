@@ -2,6 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Devart.DbForge;
 using Devart.DbForge.DbObjectControllers;
+using Devart.DbForge.SqlServer.DbObjects;
+using Devart.Shell;
 using Xunit;
 
 public class DmlGeneratorTests
@@ -54,5 +56,28 @@ public class DmlGeneratorTests
     Assert.Equal("INSERT INTO [dbo].[T]([Id], [Name], [Qty]) VALUES\r\n(1, 'a', 3) ON DUPLICATE KEY UPDATE [Name] = VALUES([Name]), [Qty] = VALUES([Qty])",
       generator.GenerateReplace(Table(3), columns));
     Assert.Equal(" ON DUPLICATE KEY UPDATE [Id] = VALUES([Id])", generator.GenerateReplace(null, new List<DmlColumnInfo> { Column("[Id]", true) }));
+  }
+
+  // The SQL Server script builder as the import strategies resolve it, bulk INSERT with the column list enforced:
+  // every batch's header has the column list, and the rows of a later batch start on the line after it.
+  [Fact]
+  public void ScriptBuilder_BulkBatchesEnforceTheColumnListAndKeepTheirLayout()
+  {
+    global::Host.Program.Load();
+    var builder = ServiceManager.GetContainer(Constants.SqlProviderId).Resolve<IScriptBuilder>("ScriptBuilder");
+    var options = new SimpleOptionGroup();
+    options.AddOption("BulkInsert", true);
+    options.AddOption("EnforceColumnList", true);
+    builder.Options = options;
+    var statements = new List<string>();
+    builder.StatementReady += (s, e) => statements.Add(e.StatementText.Replace("\r\n", "\n"));
+    builder.BeginScript(ScriptType.Dml, null, false);
+    builder.BeginDmlForObject(DmlType.Insert, new DmlParameters { ObjectFullName = "[dbo].[T]" }, new List<DmlColumnInfo> { Column("[Id]", true), Column("[Name]", false) }, null);
+    string big = "'" + new string('a', 300000) + "'";
+    foreach (object[] row in new[] { new object[] { 1, big }, new object[] { 2, "'b'" }, new object[] { 3, "'c'" } })
+      builder.ProcessDmlValues(row);
+    builder.EndDmlForObject();
+    builder.EndScript();
+    Assert.Equal(new[] { "\nINSERT INTO [dbo].[T]([Id], [Name]) VALUES\n(1, " + big + ")", "\nINSERT INTO [dbo].[T]([Id], [Name]) VALUES\n(2, 'b'),\n(3, 'c')" }, statements);
   }
 }

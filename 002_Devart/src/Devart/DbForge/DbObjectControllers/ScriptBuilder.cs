@@ -264,9 +264,10 @@ namespace Devart.DbForge.DbObjectControllers
 
 			_dmlType = dmlType;
 			// This is a copy, so setting EnforceColumnList does not change the caller's
-			// parameters.
+			// parameters; the rest of the method uses the copy too.
 			this.dmlParams = (DmlParameters)dmlParams.Clone();
 			this.dmlParams.EnforceColumnList = GetOptionValue<bool>("EnforceColumnList", false);
+			dmlParams = this.dmlParams;
 			this.dmlColumns = dmlColumns;
 			foreach (DmlColumnInfo column in dmlColumns)
 				column.Values = new ArrayList(CurrentDmlType == DmlType.Delete ? Math.Max(DeleteCriteriaLength, 1) : 1);
@@ -498,10 +499,10 @@ namespace Devart.DbForge.DbObjectControllers
 								: DmlGenerator.GenerateReplace(null, dmlColumns));
 
 						OutDmlStatement(bulkBuffer.ToString());
-						// Rewinds the buffer to just after the header line, keeping the header
-						// text and dropping the sent rows. This relies on the header having been
-						// appended right after one blank line, at the start of the buffer.
-						bulkBuffer.Length = bulkHeader.Length + Environment.NewLine.Length;
+						// Rewinds the buffer to just after the header line and its newline, keeping
+						// the header text and dropping the sent rows. This relies on the header having
+						// been appended right after one blank line, at the start of the buffer.
+						bulkBuffer.Length = bulkHeader.Length + 2 * Environment.NewLine.Length;
 						DmlGenerator.GenerateValuesList(bulkBuffer, dmlParams, dmlColumns);
 					}
 					else
