@@ -92,7 +92,7 @@ namespace Devart.DbForge.DataImport.Strategies
 
     /// <summary>
     /// Reads rows until the reader ends, a read fails, the user cancels, the error action becomes
-    /// Quit, or the row cap is reached.
+    /// Cancel, or the row cap is reached.
     /// </summary>
     public virtual void ProcessDmlValues(IDataReader reader, FileFormats format, IAsyncOperation async, ref ErrorAction errorAction, ref int currentRow)
     {
@@ -114,7 +114,7 @@ namespace Devart.DbForge.DataImport.Strategies
         
         if (async.CancelRequested)
         {
-          // Setting Quit tells the caller the import was cancelled.
+          // Setting Cancel tells the caller the import was cancelled.
           errorAction = ErrorAction.Cancel;
           return;
         }

@@ -193,7 +193,7 @@ namespace Devart.DbForge.DataImport.Strategies
             // BeginDmlForObject must run first.
             Builder.ProcessComment(currentCommment, true);
             object[] values = new object[dataImportHelper.ColumnsCount];
-            // Loops until the reader is exhausted or an error handler asks for an emergency exit;
+            // Loops until the reader is exhausted or an error handler asks to cancel;
             // a read failure is reported once and ends the loop.
             while (errorAction != ErrorAction.Cancel)
             {
