@@ -20,9 +20,7 @@ public class LibraryJobTests
 
   static LibraryJobTests()
   {
-    SqlServerProvider.Register(Container);
-    foreach (Type type in typeof(DmlGenerator).Assembly.GetTypes().Where(t => t.IsDefined(typeof(IocRegistrationAttribute), false)))
-      ((IIocModuleRegistration)Activator.CreateInstance(type)).Register(new IocContainerBuilder((IocContainer)Container));
+    global::Host.Program.Load();
   }
 
   static IDbTable Customers()
