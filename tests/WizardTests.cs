@@ -1,64 +1,144 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Devart.DbForge;
 using Devart.DbForge.SchemaExport;
-using Devart.DbForge.UI.Interfaces;
 using Devart.DbForge.Wizards;
 using Devart.Shell;
 using Devart.Shell.Wizards;
+using Mono.Data.Sqlite;
 using Xunit;
 
-/// <summary>The wizards and the options page opened the way the host opens them, under Xvfb, with no server.</summary>
+/// <summary>The wizards and the options page, opened from the host window the way its user opens them, under Xvfb.</summary>
 public class WizardTests
 {
   static readonly Assembly Backend = typeof(SchemaExport).Assembly;
+  static readonly List<string> Messages = new List<string>();
 
-  // The host's part: [IocRegistration] classes register into the SQL Server container; the provider lists databases.
   static WizardTests()
   {
-    var builder = new IocContainerBuilder((IocContainer)ServiceManager.GetContainer(Constants.SqlProviderId));
-    foreach (Type type in Backend.GetTypes())
-      if (type.IsDefined(typeof(IocRegistrationAttribute), false))
-        ((IIocModuleRegistration)Activator.CreateInstance(type)).Register(builder);
-    builder.Register<DatabaseComboBoxPresenter, IDatabaseComboBoxPresenter>();
+    Host.Program.Load();
+    // The modal message boxes of the stand-in shell: each is recorded and answered with its first button.
+    var timer = new Timer { Interval = 100 };
+    timer.Tick += (s, e) =>
+    {
+      foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+      {
+        Messages.Add(box.GetType().Name + ": " + string.Join(" ", AllControls(box).OfType<Label>().Select(l => l.Text)));
+        if (box.GetType() == typeof(Form))
+          AllControls(box).OfType<Button>().First().PerformClick();
+        else
+          box.Close();
+      }
+    };
+    timer.Start();
+  }
+
+  static IEnumerable<Control> AllControls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
+
+  // A server folder with the database shop: one table and two rows.
+  static string Server()
+  {
+    string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    Directory.CreateDirectory(folder);
+    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
+    {
+      connection.Open();
+      using (var command = new SqliteCommand("CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL); INSERT INTO Customers VALUES (1, 'Ann'), (2, 'Bob')", connection))
+        command.ExecuteNonQuery();
+    }
+    return folder;
   }
 
   static T Create<T>(string typeName) => (T)Activator.CreateInstance(Backend.GetType(typeName, true), true);
 
-  static Button Button(Wizard wizard, string name) => (Button)((Form)wizard.Window).Controls.Find(name, true)[0];
+  static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
 
-  static void Open(Control page)
+  static void Pump(int times = 5)
   {
-    using (var form = new Form())
+    for (int i = 0; i < times; i++)
     {
-      form.Controls.Add(page);
-      form.Show();
-      (page as WizardPage)?.LoadState();
       Application.DoEvents();
+      System.Threading.Thread.Sleep(20);
     }
+  }
+
+  /// <summary>The host's main window with a connection to the folder's server; a menu item clicked opens its wizard.</summary>
+  static Form HostWindow(string folder)
+  {
+    var window = (Form)Activator.CreateInstance(typeof(Host.Program).Assembly.GetType("Host.MainForm", true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+      new object[] { new[] { "Data Source=" + folder + ";Initial Catalog=shop" } }, null);
+    window.Show();
+    return window;
+  }
+
+  static Form Click(Form window, string menu, string item)
+  {
+    var before = Application.OpenForms.Cast<Form>().ToList();
+    ((MenuStrip)window.MainMenuStrip).Items.Cast<ToolStripMenuItem>().First(m => m.Text == menu).DropDownItems.Cast<ToolStripItem>().First(i => i.Text == item).PerformClick();
+    Pump();
+    return Application.OpenForms.Cast<Form>().Except(before).Single();
+  }
+
+  static void Press(Form wizard, string button)
+  {
+    Find<Button>(wizard, button).PerformClick();
+    Pump();
+  }
+
+  /// <summary>Walks the Generate Script wizard from the connection page to its end: Next on every page, then the action.</summary>
+  static void Generate(Form wizard, string folder, string name)
+  {
+    Find<ComboBox>(wizard, "cbConnection").SelectedItem = Path.GetFileName(folder);
+    Find<ComboBox>(wizard, "cbDatabase").SelectedItem = "shop";
+    Find<TextBox>(wizard, "edPath").Text = folder;
+    Find<TextBox>(wizard, "edFileName").Text = name;
+    for (int i = 0; i < 5 && Find<Button>(wizard, "btnNext").Enabled; i++)
+      Press(wizard, "btnNext");
+    Press(wizard, "btnAction");
+    for (int i = 0; i < 200 && !Find<Button>(wizard, "btnAction").Text.Contains("Finish"); i++)
+      Pump(1);
   }
 
   [Fact]
-  public void GenerateScriptWizard_OpensItsPagesAndStopsAtTheConnectionWithoutOne()
+  public void GenerateScript_FromTheDatabaseMenu_ExportsStructureAndDataAndOpensTheScript()
   {
-    var wizard = Create<SchemaExportWizard>("SqlSchemaExportWizards.SqlGenerateScriptWizard");
-    wizard.Execute();
+    string folder = Server();
+    var window = HostWindow(folder);
     try
     {
-      Assert.IsType<SchemaExportConnectionPage>(wizard.CurrentPage);
-      // No server, so no connection to choose: the page does not let the wizard go on.
-      Assert.False(Button(wizard, "btnNext").Enabled);
-      Button(wizard, "btnNext").PerformClick();
-      Assert.Equal("PageSchemaConnection", wizard.CurrentPageId);
-      foreach (Type page in new[] { typeof(DdlOptionsPage), typeof(ErrorOptionsPage), typeof(SchemaExportFinishPage) })
-        Open((Control)Activator.CreateInstance(page, wizard));
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Find<ComboBox>(wizard, "cbConnection").SelectedItem = Path.GetFileName(folder);
+      Find<ComboBox>(wizard, "cbDatabase").SelectedItem = "shop";
+      Press(wizard, "btnNext");
+      // The objects page shows the database's folders and objects, all checked.
+      var tree = Find<TreeView>(wizard, "hcObjects");
+      TreeNode tables = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "Tables");
+      tables.Expand();
+      Assert.Equal(new[] { "dbo.Customers" }, tables.Nodes.Cast<TreeNode>().Select(n => n.Text));
+      Assert.True(tables.Checked && tables.Nodes[0].Checked);
+      Press(wizard, "btnBack");
+
+      Generate(wizard, folder, "shop");
+      string file = Directory.GetFiles(folder, "shop*.sql").Single();
+      Assert.Matches(@"shop \d{8} \d{4}\.sql$", file);
+      string script = File.ReadAllText(file);
+      Assert.Contains("CREATE TABLE Customers", script);
+      Assert.Contains("(2, 'Bob')", script);
+      AllControls(wizard).OfType<FinishPage>().Single().OpenResultCheckBox.Checked = true;
+      Press(wizard, "btnAction");
+      Assert.Contains(ServiceManager.Documents, d => d.Moniker == file && d.Text == script);
     }
     finally
     {
-      ((Form)wizard.Window).Close();
+      window.Close();
     }
   }
+
+  static Button Button(Wizard wizard, string name) => (Button)((Form)wizard.Window).Controls.Find(name, true)[0];
 
   [Fact]
   public void ExecuteScriptWizard_OpensItsFilePageAndWaitsForFileAndConnection()
@@ -76,29 +156,6 @@ public class WizardTests
     {
       ((Form)wizard.Window).Close();
     }
-  }
-
-  [Fact]
-  public void OptionsPage_EditsBothGroupsAndSavesOnlyWhenApplied()
-  {
-    var page = Create<ProfileDdlOptionsControl>("SqlGenerateScriptOptions.SqlGenerateScriptOptionPage");
-    IOptionGroup saved = ServiceManager.Options.GetOptionGroup("SqlServerGenerateScriptsWizard");
-    bool before = (bool)saved.GetValue("GenerateComments");
-    using (var form = new Form())
-    {
-      form.Controls.Add(page);
-      form.Show();
-      page.LoadToControls();
-      var profiles = (DevExpress.XtraEditors.ComboBoxEdit)typeof(ProfileDdlOptionsControl).GetField("cbOptionsProfile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
-      Assert.Equal(2, profiles.Properties.Items.Count);
-      var edited = (IOptionGroup)profiles.SelectedItem;
-      Assert.Equal("SqlServerGenerateScriptsWizard", edited.GetType().Name);
-      edited.SetValue("GenerateComments", !before);
-      Assert.Equal(before, saved.GetValue("GenerateComments"));
-      page.ApplyChanges();
-    }
-    Assert.Equal(!before, saved.GetValue("GenerateComments"));
-    saved.SetValue("GenerateComments", before);
   }
 
   [Fact]

@@ -37,7 +37,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
     public IServerInformation ServerInformation { get; private set; }
     public SchemaType SchemaType => SchemaType.Server;
     public IHierarchy Hierarchy => null;
-    public IDataConnection DataConnection => null;
+    public IDataConnection DataConnection => ServiceManager.TryGetService<IDataConnectionService>()?.FirstOrDefault(c => c.ConnectionSupport == this);
     public IDbObjectNodeFactory DbObjectNodeFactory => this;
     public SummaryTypes SupportedTypes => SummaryTypes.Properties;
     public bool IsOpen => isOpen;

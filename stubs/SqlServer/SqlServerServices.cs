@@ -23,6 +23,8 @@ namespace Devart.DbForge.SqlServer.DbObjects
     {
       var target = (IocContainer)container;
       target.Register<IDataConnectionSupport, SqlServerConnectionSupport>();
+      target.Register<IDataConnectionHierarchy, SqlServerStructureHierarchy>("StructureHierarchy");
+      target.Register<UI.Interfaces.IDatabaseComboBoxPresenter, UI.Interfaces.DatabaseComboBoxPresenter>();
       target.RegisterInstance<ISchemaObjectNameConverter>(new SqlServerNameConverter());
       target.Register<IDbLanguageService, SqlServerLanguageService>();
       target.Register<IComparisonService, SqlServerComparisonService>();
