@@ -28,6 +28,8 @@ public class WizardTests
       foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
       {
         Messages.Add(box.GetType().Name + ": " + string.Join(" ", AllControls(box).OfType<Label>().Select(l => l.Text)));
+        if (box is Devart.DbForge.UI.CommadLineSettingsEditor.CmdSettingsEditorForm editor)
+          Messages.Add(editor.CommandText);
         if (box.GetType() == typeof(Form))
           AllControls(box).OfType<Button>().First().PerformClick();
         else
@@ -131,6 +133,32 @@ public class WizardTests
       AllControls(wizard).OfType<FinishPage>().Single().OpenResultCheckBox.Checked = true;
       Press(wizard, "btnAction");
       Assert.Contains(ServiceManager.Documents, d => d.Moniker == file && d.Text == script);
+    }
+    finally
+    {
+      window.Close();
+    }
+  }
+
+  // Job 6; the file name comes from the database of the explorer's connection (SECP:311 looked it up in an empty list).
+  [Fact]
+  public void GenerateScript_SaveAsCommandLine_ShowsACommandTheHostRuns()
+  {
+    string folder = Server();
+    var window = HostWindow(folder);
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Find<TextBox>(wizard, "edPath").Text = folder;
+      Press(wizard, "btnNext");
+      Messages.Clear();
+      Press(wizard, "btnCommandLine");
+      string command = Messages.Last();
+      Assert.StartsWith("/script /connection:\"Data Source=" + folder + ";Initial Catalog=shop\" /database:shop /outputfile:\"" + Path.Combine(folder, "shop "), command);
+      string[] args = System.Text.RegularExpressions.Regex.Matches(command, "/\\w+:\"[^\"]*\"|\\S+").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value.Replace("\"", "")).ToArray();
+      Assert.Equal(0, Host.Program.Main(args));
+      Assert.Contains("CREATE TABLE Customers", File.ReadAllText(args[3].Substring("/outputfile:".Length)));
+      Press(wizard, "btnCancel");
     }
     finally
     {

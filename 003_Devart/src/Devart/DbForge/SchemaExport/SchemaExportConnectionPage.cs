@@ -305,6 +305,8 @@ namespace Devart.DbForge.SchemaExport
 			var wizard = (SchemaExportWizard)Wizard;
 			if (wizard.ConnectionSupport == null)
 			{
+				// The list is filled first, so the explorer's connection can be found in it.
+				((Devart.DbForge.Controls.ConnectionComboBox)ConnectionControl).InitializeConnections();
 				if (ServiceManager.Container.IsRegistered<IExplorerService>())
 				{
 					IExplorerService service = ServiceManager.Container.Resolve<IExplorerService>();
