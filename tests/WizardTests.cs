@@ -128,6 +128,7 @@ public class WizardTests
       string file = Directory.GetFiles(folder, "shop*.sql").Single();
       Assert.Matches(@"shop \d{8} \d{4}\.sql$", file);
       string script = File.ReadAllText(file);
+      Assert.Contains("USE [shop]", script);
       Assert.Contains("CREATE TABLE Customers", script);
       Assert.Contains("(2, 'Bob')", script);
       AllControls(wizard).OfType<FinishPage>().Single().OpenResultCheckBox.Checked = true;
@@ -162,6 +163,41 @@ public class WizardTests
     }
     finally
     {
+      window.Close();
+    }
+  }
+
+  // Job 7: Tools > Options > Generate Script > General edits the wizard's group; the next wizard run uses what was applied.
+  [Fact]
+  public void OptionsPage_AppliedWizardOptionsReachTheNextExport()
+  {
+    var page = (ProfileDdlOptionsControl)Activator.CreateInstance(ServiceManager.Options.OptionPages.Single(p => p.Value.Name == "SqlGenerateScriptOptionPage").Value, true);
+    IOptionGroup saved = ServiceManager.Options.GetOptionGroup("SqlServerGenerateScriptsWizard");
+    using (var form = new Form())
+    {
+      form.Controls.Add(page);
+      form.Show();
+      page.LoadToControls();
+      var profiles = (DevExpress.XtraEditors.ComboBoxEdit)typeof(ProfileDdlOptionsControl).GetField("cbOptionsProfile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+      Assert.Equal(2, profiles.Properties.Items.Count);
+      var edited = (IOptionGroup)profiles.SelectedItem;
+      Assert.Equal("SqlServerGenerateScriptsWizard", edited.GetType().Name);
+      edited.SetValue("ScriptUseDatabase", false);
+      Assert.True((bool)saved.GetValue("ScriptUseDatabase"));
+      page.ApplyChanges();
+    }
+    string folder = Server();
+    var window = HostWindow(folder);
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Generate(wizard, folder, "shop");
+      Assert.DoesNotContain("USE [shop]", File.ReadAllText(Directory.GetFiles(folder, "shop*.sql").Single()));
+      Press(wizard, "btnAction");
+    }
+    finally
+    {
+      saved.SetValue("ScriptUseDatabase", true);
       window.Close();
     }
   }
