@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
@@ -205,6 +206,8 @@ namespace Host
     readonly TextBox summary = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false };
     readonly HashSet<ISummaryController> summaryControllers = new HashSet<ISummaryController>();
 
+    readonly ISynchronizeInvoke shellSyncInvoke = ServiceManager.SyncInvoke;
+
     public MainForm(IEnumerable<string> connectionStrings)
     {
       Text = "Back end host (stand-in for the IDE)";
@@ -294,6 +297,14 @@ namespace Host
     public IList<INode> SelectedNodes => tree.SelectedNodes;
 
     /// <summary>Asks the summary controller of the node's object for its summary; the answer fills the summary pane.</summary>
+    /// <summary>A closed window no longer runs the shell's calls nor owns its dialogs.</summary>
+    protected override void OnFormClosed(FormClosedEventArgs e)
+    {
+      ServiceManager.SyncInvoke = shellSyncInvoke;
+      ServiceManager.Windows.DialogOwner = null;
+      base.OnFormClosed(e);
+    }
+
     void ShowSummary(INode node)
     {
       summary.Text = string.Empty;
