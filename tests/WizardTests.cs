@@ -13,16 +13,16 @@ using Mono.Data.Sqlite;
 using Xunit;
 
 /// <summary>The wizards and the options page, opened from the host window the way its user opens them, under Xvfb.</summary>
-public class WizardTests
+public class WizardTests : IDisposable
 {
   static readonly Assembly Backend = typeof(SchemaExport).Assembly;
   static readonly List<string> Messages = new List<string>();
+  static readonly Timer timer = new Timer { Interval = 100 };
 
   static WizardTests()
   {
     Host.Program.Load();
-    // The modal message boxes of the stand-in shell: each is recorded and answered with its first button.
-    var timer = new Timer { Interval = 100 };
+    // The modal message boxes of the stand-in shell, while a test of this class runs: each is recorded and answered with its first button.
     timer.Tick += (s, e) =>
     {
       foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
@@ -36,8 +36,11 @@ public class WizardTests
           box.Close();
       }
     };
-    timer.Start();
   }
+
+  public WizardTests() => timer.Start();
+
+  public void Dispose() => timer.Stop();
 
   static IEnumerable<Control> AllControls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
 
