@@ -207,6 +207,7 @@ namespace Host
     readonly HashSet<ISummaryController> summaryControllers = new HashSet<ISummaryController>();
 
     readonly ISynchronizeInvoke shellSyncInvoke = ServiceManager.SyncInvoke;
+    readonly TextWriter shellOut = Console.Out;
 
     public MainForm(IEnumerable<string> connectionStrings)
     {
@@ -296,15 +297,20 @@ namespace Host
     public IHierarchyWindow HierarchyWindow => this;
     public IList<INode> SelectedNodes => tree.SelectedNodes;
 
-    /// <summary>Asks the summary controller of the node's object for its summary; the answer fills the summary pane.</summary>
-    /// <summary>A closed window no longer runs the shell's calls nor owns its dialogs.</summary>
+    /// <summary>A closed window no longer runs the shell's calls, owns its dialogs, writes the console, nor is the explorer with its connections.</summary>
     protected override void OnFormClosed(FormClosedEventArgs e)
     {
       ServiceManager.SyncInvoke = shellSyncInvoke;
       ServiceManager.Windows.DialogOwner = null;
+      Console.SetOut(shellOut);
+      ServiceManager.Windows.RegisterToolWindow(ToolWindows.Output, null);
+      ((IocContainer)ServiceManager.Container).Unregister<IExplorerService>();
+      foreach (IDataConnection connection in ServiceManager.Connections.Where(c => c.ParentHierarchy == hierarchy).ToList())
+        ServiceManager.Connections.Remove(connection);
       base.OnFormClosed(e);
     }
 
+    /// <summary>Asks the summary controller of the node's object for its summary; the answer fills the summary pane.</summary>
     void ShowSummary(INode node)
     {
       summary.Text = string.Empty;

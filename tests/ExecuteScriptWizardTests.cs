@@ -35,7 +35,7 @@ public class ExecuteScriptWizardTests : IDisposable
   }
 
   // The explorer gets back the connections it had, for the tests that follow.
-  public void Dispose() => Field<List<IDataConnection>>(ServiceManager.Connections, "connections").RemoveAll(connections.Contains);
+  public void Dispose() => connections.ForEach(ServiceManager.Connections.Remove);
 
   static object Query(string folder, string sql, string database = "shop")
   {

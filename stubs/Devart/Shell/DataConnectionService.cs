@@ -12,6 +12,8 @@ namespace Devart.DbForge
 
     public void Add(IDataConnection connection) => connections.Add(connection);
 
+    public void Remove(IDataConnection connection) => connections.Remove(connection);
+
     public IDataConnection GetDefaultConnection(Guid provider) =>
       connections.Find(connection => connection.ConnectionSupport != null && connection.ConnectionSupport.Provider == provider);
 

@@ -39,6 +39,8 @@ namespace Devart.Shell
       registrations[Key(typeof(TService), name)] = instance;
     }
 
+    public void Unregister<TService>(string name = null) => registrations.Remove(Key(typeof(TService), name));
+
     public bool IsRegistered<T>() => registrations.ContainsKey(Key(typeof(T), null));
 
     public T Resolve<T>() => Resolve<T>((string)null, new object[0]);
