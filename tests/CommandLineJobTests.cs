@@ -65,4 +65,20 @@ public class CommandLineJobTests
     Assert.Equal(0, Host(folder, "/script", "/outputfile:" + output));
     Assert.Contains(File.ReadAllLines(output), line => line == "-- Table dbo.Orders holds no data");
   }
+
+  // Compression is off (the unpaid edition): past 1 MB the export stops with the Express-limit message, not as a success.
+  [Fact]
+  public void Script_PastTheExpressLimitFailsWithItsMessage()
+  {
+    string folder = Server(), output = Path.Combine(folder, "out.sql");
+    Query(folder, "UPDATE Customers SET Name = replace(hex(zeroblob(700000)), '0', 'x') WHERE Id = 1");
+    var console = new StringWriter();
+    TextWriter saved = System.Console.Out;
+    System.Console.SetOut(console);
+    try { Assert.Equal(2, Host(folder, "/script", "/outputfile:" + output)); }
+    finally { System.Console.SetOut(saved); }
+    Assert.Contains("Express edition", console.ToString());
+    Assert.DoesNotContain("rows exported", console.ToString());
+    Assert.False(File.Exists(output));
+  }
 }

@@ -692,7 +692,8 @@ namespace Devart.DbForge.SchemaExport {
             if (!this.writer.IsDone)
                 this.writer.UnlockLastBuffer();
 
-            if (State == BufferAsyncOperationState.Canceled)
+            // A cancel that stored its own cause (the Express size limit) still rethrows it below.
+            if (State == BufferAsyncOperationState.Canceled && exceptionCaughtDuringWriter == null)
                 return;
 
             // A cancelled run returns before waiting. Otherwise both the reader and the writer
