@@ -125,6 +125,14 @@ namespace Devart.Shell
         return available.Contains(feature);
     }
 
+    /// <summary>Turns one feature on or off. Only a test calls this, for itself (PLAN.md "Edition features");
+    /// the host, settings, files and environment never do.</summary>
+    public void SetAvailable(string feature, bool on)
+    {
+      lock (available)
+        if (on) available.Add(feature); else available.Remove(feature);
+    }
+
   }
 
   public class ImageService : IImageRepository

@@ -486,7 +486,9 @@ namespace Devart.DbForge.SchemaExport {
                 this.writer.SetFilePath(FileName);
 
                 CompressionInfo ci = this.SchemaExportTemplate.CompressionInfo;
-                if (ServiceManager.Features.IsAvailable("ZipSupport")) {
+                // Compresses only where GenerateFileName names the file .zip, so an edition without
+                // SchemaExportCompression writes plain text, not zipped bytes in a .sql file.
+                if (ServiceManager.Features.IsAvailable("ZipSupport") && ServiceManager.Features.IsAvailable("SchemaExportCompression")) {
                     this.writer.SetCompressionInfo(ci);
                 }
             }
