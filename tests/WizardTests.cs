@@ -95,14 +95,21 @@ public class WizardTests : IDisposable
   }
 
   /// <summary>Walks the Generate Script wizard from the connection page to its end: Next on every page, then the action.</summary>
-  static void Generate(Form wizard, string folder, string name)
+  static void Generate(Form wizard, string folder, string name, string log = null)
   {
     Find<ComboBox>(wizard, "cbConnection").SelectedItem = Path.GetFileName(folder);
     Find<ComboBox>(wizard, "cbDatabase").SelectedItem = "shop";
     Find<TextBox>(wizard, "edPath").Text = folder;
     Find<TextBox>(wizard, "edFileName").Text = name;
     for (int i = 0; i < 5 && Find<Button>(wizard, "btnNext").Enabled; i++)
+    {
       Press(wizard, "btnNext");
+      if (log != null && wizard.Controls.Find("edLogFile", true).FirstOrDefault()?.Visible == true)
+      {
+        Find<CheckBox>(wizard, "chkWriteLog").Checked = true;
+        Find<TextBox>(wizard, "edLogFile").Text = log;
+      }
+    }
     Press(wizard, "btnAction");
     for (int i = 0; i < 200 && !Find<Button>(wizard, "btnAction").Text.Contains("Finish"); i++)
       Pump(1);
@@ -137,6 +144,52 @@ public class WizardTests : IDisposable
       AllControls(wizard).OfType<FinishPage>().Single().OpenResultCheckBox.Checked = true;
       Press(wizard, "btnAction");
       Assert.Contains(ServiceManager.Documents, d => d.Moniker == file && d.Text == script);
+    }
+    finally
+    {
+      window.Close();
+    }
+  }
+
+  // SGSW:182-204 dropped the output-file callback: a script already at the target was replaced without asking.
+  [Fact]
+  public void GenerateScript_AsksBeforeReplacingAnExistingScript()
+  {
+    string folder = Server();
+    File.WriteAllText(Path.Combine(folder, "shop.sql"), "old");
+    var window = HostWindow(folder);
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Find<CheckBox>(wizard, "chkAppendTimestamp").Checked = false;
+      Messages.Clear();
+      Generate(wizard, folder, "shop");
+      Assert.Contains(Messages, m => m.Contains("shop.sql' already exists"));
+      Press(wizard, "btnAction");
+    }
+    finally
+    {
+      // The next runs (other tests) take the timestamp setting from this one's: a run with it on puts it back.
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Find<CheckBox>(wizard, "chkAppendTimestamp").Checked = true;
+      Generate(wizard, folder, "shop");
+      Press(wizard, "btnAction");
+      window.Close();
+    }
+  }
+
+  // EOP:127 made a relative log name rooted ("/a.log"); the engine resolves a relative one against the output folder.
+  [Fact]
+  public void GenerateScript_RelativeLogFileIsWrittenBesideTheScript()
+  {
+    string folder = Server();
+    var window = HostWindow(folder);
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Generate(wizard, folder, "shop", "a.log");
+      Assert.Contains("Exported 2 rows of Customers", File.ReadAllText(Path.Combine(folder, "a.log")));
+      Press(wizard, "btnAction");
     }
     finally
     {

@@ -187,6 +187,8 @@ namespace SqlSchemaExportWizards
 			FillSchemaExportTemplate(templ, true);
 			SchemaExport.SchemaExportTemplate = templ;
 			SchemaExport.ConnectionSupport = ConnectionSupport;
+			// Mended: the callback SchemaExportWizard sets was dropped, so an existing script was overwritten without asking.
+			SchemaExport.SetOutputFileCallback(UpdateLogFileName);
 
 			if (IsModal)
 				ServiceManager.Output.Window.Activate();

@@ -322,7 +322,8 @@ namespace Devart.DbForge.SchemaExport {
 
             string logFileName = (string)options.GetValue("LogFileName");
             // A relative log file name is resolved against the output file's directory.
-            logFileName = FileUtils.EvaluateAbsolutePath(Path.GetDirectoryName(this.outputFileName), logFileName);
+            // Mended: the wizard's run names its output only after this, so its output folder stands in (was the current directory).
+            logFileName = FileUtils.EvaluateAbsolutePath(string.IsNullOrEmpty(this.outputFileName) ? this.SchemaExportTemplate.OutputDirectoryExpanded : Path.GetDirectoryName(this.outputFileName), logFileName);
             this.logFile = new LogFile(logFileName, Encoding.UTF8);
             try {
                 // If the log cannot be started, the field is reset, so later null checks skip

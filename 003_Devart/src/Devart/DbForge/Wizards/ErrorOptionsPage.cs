@@ -122,9 +122,9 @@ namespace Devart.DbForge.Wizards
 
             optionGroup.SetValue("WriteLog", this.chkWriteLog.Checked);
             optionGroup.SetValue("ErrorHandlingMode", this.ErrorHandling);
-            // Combining with the separator first leaves a rooted path unchanged, while a relative
-            // one gets a leading backslash, e.g. "a.log" becomes "\a.log".
-            optionGroup.SetValue("LogFileName", Path.Combine(Path.DirectorySeparatorChar.ToString(), this.edLogFile.Text));
+            // Mended: stored as typed; Path.Combine with the separator first made a relative "a.log" rooted ("\a.log"),
+            // so the export wrote the log at the drive's root instead of resolving it against the output folder.
+            optionGroup.SetValue("LogFileName", this.edLogFile.Text);
         }
 
         protected virtual void LoadOptions()
