@@ -38,7 +38,12 @@ public class WizardTests : IDisposable
     };
   }
 
-  public WizardTests() => timer.Start();
+  // Each test starts as a user who has not run the wizard before: no remembered session settings (the timestamp).
+  public WizardTests()
+  {
+    Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(ServiceManager.Shell.GetRegistryRoot(Microsoft.Win32.RegistryHive.CurrentUser) + "Session Manager", false);
+    timer.Start();
+  }
 
   public void Dispose() => timer.Stop();
 
@@ -169,11 +174,6 @@ public class WizardTests : IDisposable
     }
     finally
     {
-      // The next runs (other tests) take the timestamp setting from this one's: a run with it on puts it back.
-      Form wizard = Click(window, "Database", "Generate Script...");
-      Find<CheckBox>(wizard, "chkAppendTimestamp").Checked = true;
-      Generate(wizard, folder, "shop");
-      Press(wizard, "btnAction");
       window.Close();
     }
   }

@@ -187,7 +187,7 @@ namespace SqlSchemaExportWizards
 			FillSchemaExportTemplate(templ, true);
 			SchemaExport.SchemaExportTemplate = templ;
 			SchemaExport.ConnectionSupport = ConnectionSupport;
-			// Mended: the callback SchemaExportWizard sets was dropped, so an existing script was overwritten without asking.
+			// As in SchemaExportWizard: the export asks before it replaces an existing script.
 			SchemaExport.SetOutputFileCallback(UpdateLogFileName);
 
 			if (IsModal)

@@ -1833,7 +1833,7 @@ namespace Devart.DbForge.SchemaExport
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void UpdateLogFileName(string fileName) // Mended: protected, so the SQL wizard can hand it to the export too
+        protected void UpdateLogFileName(string fileName)
         {
             // Runs on the UI thread because ValidateFile may show a dialog; the export calls back
             // from its own worker thread.

@@ -122,8 +122,7 @@ namespace Devart.DbForge.Wizards
 
             optionGroup.SetValue("WriteLog", this.chkWriteLog.Checked);
             optionGroup.SetValue("ErrorHandlingMode", this.ErrorHandling);
-            // Mended: stored as typed; Path.Combine with the separator first made a relative "a.log" rooted ("\a.log"),
-            // so the export wrote the log at the drive's root instead of resolving it against the output folder.
+            // Stored as typed: the export resolves a relative name against the output folder.
             optionGroup.SetValue("LogFileName", this.edLogFile.Text);
         }
 
