@@ -242,15 +242,6 @@ namespace Devart.DbForge.UI.CommadLineSettingsEditor.ViewModels
     public CmdAttributeDialogValueViewModel(CmdEditorBuilderModel model, IAttributeDialogValueConverter converter) : base(model, converter)
     {
     }
-
-    /// <summary>Opens the converter's dialog; the chosen value goes into the model.</summary>
-    public bool ChooseValue()
-    {
-      if (!((IAttributeDialogValueConverter)Converter).GetDialogValue(out object newValue, Model))
-        return false;
-      Value = newValue;
-      return true;
-    }
   }
 
   public class CmdAttributeEnumerableValueViewModel : CmdAttributeValueViewModel

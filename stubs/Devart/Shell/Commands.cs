@@ -81,12 +81,8 @@ namespace Devart.Shell
 
     public void RegisterCommandGroup(string group, Guid module) => groups[group] = module;
 
-    public Guid GetGroupOwner(string group) => groups.TryGetValue(group, out Guid module) ? module : Guid.Empty;
-
     public void RegisterHandlers(string id, string group, CommandHandler handler, CommandStatusHandler statusHandler) =>
       handlers[group + "/" + id] = new KeyValuePair<CommandHandler, CommandStatusHandler>(handler, statusHandler);
-
-    public Command FindCommand(string id, string group) => commands.Find(c => c.Id == id && (group == null || c.Group == group));
 
     /// <summary>The command's status on the instance: enabled and visible unless its status handler says otherwise.</summary>
     public CommandStatus QueryStatus(Command command, object instance)

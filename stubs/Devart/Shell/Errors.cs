@@ -5,10 +5,10 @@ namespace Devart.Shell
 
   public enum OutputLevel { None, Normal, Manual }
 
-  /// <summary>A span of text: start and end line and column.</summary>
+  /// <summary>A span of text: its start line and column.</summary>
   public class TextSpan
   {
-    public int StartLine, StartColumn, EndLine, EndColumn;
+    public int StartLine, StartColumn;
 
     /// <summary>The first line of the span.</summary>
     public int Top { get { return StartLine; } set { StartLine = value; } }

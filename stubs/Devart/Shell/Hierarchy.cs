@@ -162,8 +162,6 @@ namespace Devart.Shell.Common.Hierarchy
 
     public void StopRefresh() => stopRequested = true;
 
-    protected bool StopRequested => stopRequested;
-
     protected virtual void Refresh(Node parent)
     {
       IsRefreshing = true;

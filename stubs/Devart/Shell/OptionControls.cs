@@ -79,7 +79,6 @@ namespace Devart.Shell.Controls
     readonly Panel items = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
     readonly Label description = new Label { Dock = DockStyle.Bottom, Height = 60, BorderStyle = BorderStyle.FixedSingle };
     readonly Button btnDefaults = new Button { Text = "Restore &Defaults", AutoSize = true, Dock = DockStyle.Bottom };
-    readonly Dictionary<string, Control> editors = new Dictionary<string, Control>();
     bool loading;
 
     public OptionsEditControl()
@@ -127,15 +126,11 @@ namespace Devart.Shell.Controls
 
     public event EventHandler<OptionsEditGrid.SelectedItemChangedEventArgs> ValueChanged;
 
-    /// <summary>The editor of the option, null when the group has no such option.</summary>
-    public Control GetEditor(string id) => editors.TryGetValue(id, out Control editor) ? editor : null;
-
     public void LoadOptionsGroup(IOptionGroup group, object context)
     {
       OptionGroup = group;
       items.SuspendLayout();
       items.Controls.Clear();
-      editors.Clear();
       if (group != null)
       {
         var members = group.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance)
@@ -200,7 +195,6 @@ namespace Devart.Shell.Controls
       string help = ResourceText(member, "FullDescriptionAttribute");
       editor.Enter += (s, e) => description.Text = help ?? text;
       items.Controls.Add(editor);
-      editors[name] = editor;
       return top + editor.Height + 6;
     }
 

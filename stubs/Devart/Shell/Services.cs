@@ -149,7 +149,7 @@ namespace Devart.Shell
   {
     public event EventHandler StyleChanged;
 
-    public bool IsDark { get; private set; }
+    public bool IsDark { get; }
 
     public Color GetColor(SkinColors color)
     {
@@ -162,12 +162,6 @@ namespace Devart.Shell
         default:
           return IsDark ? Color.White : SystemColors.ControlText;
       }
-    }
-
-    public void SetDark(bool dark)
-    {
-      IsDark = dark;
-      StyleChanged?.Invoke(this, EventArgs.Empty);
     }
   }
 

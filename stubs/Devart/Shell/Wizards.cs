@@ -132,8 +132,6 @@ namespace Devart.Shell.Wizards
       set { canContinue = value; UpdateButtons(); }
     }
 
-    internal bool Continues => CanContinue;
-
     public void LoadState()
     {
       loading = true;
@@ -183,7 +181,6 @@ namespace Devart.Shell.Wizards
     }
 
     public int Progress => progressBar.Value;
-    public string ProgressText => lbText.Text;
 
     internal void SetProgress(WizardProgressEventArgs e)
     {
