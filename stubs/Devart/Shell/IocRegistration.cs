@@ -58,8 +58,6 @@ namespace Devart.Shell
 {
   public interface IImageRepository
   {
-    System.Drawing.Image GetImage(int index);
     System.Windows.Forms.ImageList ImageList { get; }
-    int GetImageIndex(int iconIndex, SkinColors color);
   }
 }

@@ -260,8 +260,6 @@ namespace Devart.Shell
 
     public object GetValue(string page, string name) => values.TryGetValue(page + "/" + name, out object value) ? value : null;
 
-    public void SetValue(string page, string name, object value) => values[page + "/" + name] = value;
-
     readonly Dictionary<string, OptionGroup> optionGroups = new Dictionary<string, OptionGroup>();
 
     public void RegisterOptionGroup(string name, OptionGroup group)

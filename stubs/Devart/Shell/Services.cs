@@ -105,12 +105,6 @@ namespace Devart.Shell
       get { lock (errors) return errors[index]; }
     }
 
-    public void AddError(IError error)
-    {
-      lock (errors)
-        errors.Add(error);
-    }
-
     public void RemoveErrors(string moniker)
     {
       lock (errors)
