@@ -60,29 +60,17 @@ namespace DevExpress.XtraEditors.Controls
 
 	public class ButtonPressedEventArgs : EventArgs
 	{
-		public ButtonPressedEventArgs(EditorButton button)
-		{
-			Button = button;
-		}
-
-		public EditorButton Button { get; }
 	}
 
-	/// <summary>An item of an image combo box: the text shown, the value it stands for and its image.</summary>
+	/// <summary>An item of an image combo box: the text shown.</summary>
 	public class ImageComboBoxItem
 	{
 		public ImageComboBoxItem(string description, object value, int imageIndex)
 		{
 			Description = description;
-			Value = value;
-			ImageIndex = imageIndex;
 		}
 
 		public string Description { get; }
-
-		public object Value { get; }
-
-		public int ImageIndex { get; }
 
 		public override string ToString() => Description;
 	}

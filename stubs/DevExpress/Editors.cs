@@ -47,8 +47,8 @@ namespace DevExpress.XtraEditors
 			// Small enough for the text to show in the button's height.
 			view.Padding = Padding.Empty;
 			view.Font = new Font(Font.FontFamily, 6f);
-			view.MouseDown += (sender, e) => ButtonPressed?.Invoke(this, new ButtonPressedEventArgs(button));
-			view.Click += (sender, e) => ButtonClick?.Invoke(this, new ButtonPressedEventArgs(button));
+			view.MouseDown += (sender, e) => ButtonPressed?.Invoke(this, new ButtonPressedEventArgs());
+			view.Click += (sender, e) => ButtonClick?.Invoke(this, new ButtonPressedEventArgs());
 			Controls.Add(view);
 		}
 

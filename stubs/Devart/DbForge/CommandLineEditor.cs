@@ -249,7 +249,5 @@ namespace Devart.DbForge.UI.CommadLineSettingsEditor.ViewModels
     public CmdAttributeEnumerableValueViewModel(CmdEditorBuilderModel model, IAttributeEnumerableValueConverter converter) : base(model, converter)
     {
     }
-
-    public ObservableCollection<SourceItem> Source => ((IAttributeEnumerableValueConverter)Converter).GetEnumerableSource(Model);
   }
 }

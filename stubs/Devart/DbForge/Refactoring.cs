@@ -11,9 +11,6 @@ namespace Devart.DbForge
   /// <summary>An object one object depends on, or that depends on it.</summary>
   public class DbDependencyInfo
   {
-    public string ObjectType { get; set; }
-    public string Owner { get; set; }
-    public string Name { get; set; }
   }
 
   public interface IDependencyExtractor

@@ -82,9 +82,6 @@ namespace Devart.Shell
 
     public virtual bool IsOptionSupported(string name) => values.ContainsKey(name);
 
-    /// <summary>The names of the options held.</summary>
-    public IEnumerable<string> Names => values.Keys;
-
     public void Save(System.Xml.XmlWriter writer)
     {
       foreach (var pair in values)

@@ -72,8 +72,6 @@ namespace Devart.Shell
       this.document = document;
     }
 
-    public Form Form => form;
-
     public void Activate()
     {
       if (form == null || form.IsDisposed)

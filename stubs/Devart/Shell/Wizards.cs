@@ -180,8 +180,6 @@ namespace Devart.Shell.Wizards
       Padding = new Padding(16);
     }
 
-    public int Progress => progressBar.Value;
-
     internal void SetProgress(WizardProgressEventArgs e)
     {
       progressBar.Value = Math.Max(0, Math.Min(100, e.GlobalProgress));

@@ -4,7 +4,6 @@ namespace Devart.DbForge.Converters.SqlServer.Native.GenericEditor
   /// <summary>A DML statement found by the editor's parser.</summary>
   public class DmlStatement
   {
-    public string Text { get; set; }
   }
 
   public delegate void ParsingHandler(DmlStatement statement);
