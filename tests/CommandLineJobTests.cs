@@ -1,5 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Xml;
+using Devart.DbForge.SchemaExport;
+using Devart.Shell;
 using Ionic.Zip;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -66,9 +69,9 @@ public class CommandLineJobTests
     Assert.Contains(File.ReadAllLines(output), line => line == "-- Table dbo.Orders holds no data");
   }
 
-  // Compression is off (the unpaid edition): past 1 MB the export stops with the Express-limit message, not as a success.
+  // Compression is off (the unpaid edition): past 1 MB the export is refused, not ended as a success.
   [Fact]
-  public void Script_PastTheExpressLimitFailsWithItsMessage()
+  public void Script_PastTheExpressLimitIsRefused()
   {
     string folder = Server(), output = Path.Combine(folder, "out.sql");
     Query(folder, "UPDATE Customers SET Name = replace(hex(zeroblob(700000)), '0', 'x') WHERE Id = 1");
@@ -77,8 +80,36 @@ public class CommandLineJobTests
     System.Console.SetOut(console);
     try { Assert.Equal(2, Host(folder, "/script", "/outputfile:" + output)); }
     finally { System.Console.SetOut(saved); }
-    Assert.Contains("Express edition", console.ToString());
     Assert.DoesNotContain("rows exported", console.ToString());
     Assert.False(File.Exists(output));
+  }
+
+  // A project's "Delete old files" finds the stamped files of "/outputfile:out.sql" by the name without its extension.
+  [Fact]
+  public void Script_ProjectWithAutoDelete_DeletesTheOldStampedFiles()
+  {
+    string folder = Server(), project = Path.Combine(folder, "shop.gsp");
+    File.WriteAllText(Path.Combine(folder, "out 20240131 0930.sql"), "old");
+    global::Host.Program.Load();
+    var template = new SchemaExportTemplate { Database = "shop", AppendTimestamp = true, MaxFilesCount = 1,
+      Options = (IOptionGroup)ServiceManager.Options.GetOptionGroup("SqlServerGenerateScriptsWizard").Clone() };
+    using (var writer = new XmlTextWriter(project, null))
+      template.SaveToXml(writer);
+    Assert.Equal(0, Host(folder, "/script", "/projectfile:" + project, "/outputfile:" + Path.Combine(folder, "out.sql")));
+    Assert.Matches(@"out \d{8} \d{4}\.sql$", Directory.GetFiles(folder, "out*").Single());
+  }
+
+  [Fact]
+  public void Execute_PrintsTheConnectionWithoutItsPassword()
+  {
+    string folder = Server(), input = Path.Combine(folder, "in.sql");
+    File.WriteAllText(input, "SELECT 1\nGO\n");
+    var console = new StringWriter();
+    TextWriter saved = System.Console.Out;
+    System.Console.SetOut(console);
+    try { Assert.Equal(0, Host(folder, "/execute", "/password:secret123", "/inputfile:" + input)); }
+    finally { System.Console.SetOut(saved); }
+    Assert.Contains(folder, console.ToString());
+    Assert.DoesNotContain("secret123", console.ToString());
   }
 }

@@ -211,7 +211,8 @@ public class WizardTests : IDisposable
       Messages.Clear();
       Press(wizard, "btnCommandLine");
       string command = Messages.Last();
-      Assert.StartsWith("/script /connection:\"Data Source=" + folder + ";Initial Catalog=shop\" /database:shop /outputfile:\"" + Path.Combine(folder, "shop "), command);
+      // The output file is named without the page's timestamp: a command line run stamps it with the time of its own run.
+      Assert.StartsWith("/script /connection:\"Data Source=" + folder + ";Initial Catalog=shop\" /database:shop /outputfile:\"" + Path.Combine(folder, "shop.sql") + "\"", command);
       string[] args = System.Text.RegularExpressions.Regex.Matches(command, "/\\w+:\"[^\"]*\"|\\S+").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value.Replace("\"", "")).ToArray();
       Assert.Equal(0, Host.Program.Main(args));
       Assert.Contains("CREATE TABLE Customers", File.ReadAllText(args[3].Substring("/outputfile:".Length)));

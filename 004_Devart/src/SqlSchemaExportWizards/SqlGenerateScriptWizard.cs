@@ -102,11 +102,11 @@ namespace SqlSchemaExportWizards
 		{
 			var dlg = new CmdSettingsEditorForm(Container, 1306, UISR.GenerateScripts);
 
-			// When FileNameEnd is empty, FullFileName has no extension, so ".sql" is appended; for
-			// example "C:\out\db" becomes "C:\out\db.sql".
-			string outputFile = string.IsNullOrEmpty(this.FileNameEnd)
-				? string.Format("{0}{1}", this.FullFileName, ".sql")
-				: this.FullFileName;
+			// The name without the timestamp, which the command line adds at the time of its run; with
+			// no FileNameEnd ".sql" is appended, for example "C:\out\db" becomes "C:\out\db.sql".
+			string outputFile = System.IO.Path.Combine(this.GetOutputDirectory(), this.FileName) + (string.IsNullOrEmpty(this.FileNameEnd)
+				? ".sql"
+				: System.IO.Path.GetExtension(this.FileNameEnd));
 
 			SchemaExportCommandLineParameters properties = new SchemaExportCommandLineParameters
 			{

@@ -480,11 +480,11 @@ namespace Devart.DbForge.SchemaExport
 
       if (Argument == "restore")
       {
-        Console.WriteLine(string.Format(CultureInfo.CurrentCulture, restoreStarted, this.ConnectionSupport.ConnectionString));
+        Console.WriteLine(string.Format(CultureInfo.CurrentCulture, restoreStarted, SchemaExport.RemovePassword(this.ConnectionSupport.ConnectionString)));
       }
       else
       {
-        Console.WriteLine(string.Format(CultureInfo.CurrentCulture, SR.SqlDocument_ExecutionStarted, this.ConnectionSupport.ConnectionString));
+        Console.WriteLine(string.Format(CultureInfo.CurrentCulture, SR.SqlDocument_ExecutionStarted, SchemaExport.RemovePassword(this.ConnectionSupport.ConnectionString)));
       }
 
       if (!string.IsNullOrEmpty(Database))

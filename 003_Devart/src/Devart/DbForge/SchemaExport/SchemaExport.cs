@@ -420,7 +420,7 @@ namespace Devart.DbForge.SchemaExport {
             InitializeDdlGenerator();
         }
 
-        private static string RemovePassword(string connectionString) {
+        internal static string RemovePassword(string connectionString) {
             if (string.IsNullOrEmpty(connectionString))
                 return connectionString;
             try {
@@ -532,7 +532,8 @@ namespace Devart.DbForge.SchemaExport {
             if (this.schemaExportTemplate.MaxFilesCount == 0 && this.schemaExportTemplate.MaxDays == 0)
                 return null;
 
-            // The pattern matches "<base> yyyyMMdd HHmm.ext" by position only.
+            // The pattern matches "<base> yyyyMMdd HHmm.ext" by position only, with the base name
+            // that GenerateFileName stamps: without its extension.
             // FilterTimestampedFiles then keeps names whose stamp is digits and whose extension is
             // sql or zip.
             string searchPattern = "{0} ???????? ????.???";
@@ -540,7 +541,7 @@ namespace Devart.DbForge.SchemaExport {
                 searchPattern = "{0} ???????? ????.sql";
 
             string[] files = Directory.GetFiles(this.schemaExportTemplate.OutputDirectoryExpanded,
-                string.Format(CultureInfo.InvariantCulture, searchPattern, new object[] { this.schemaExportTemplate.BaseFileName }));
+                string.Format(CultureInfo.InvariantCulture, searchPattern, new object[] { Path.GetFileNameWithoutExtension(this.schemaExportTemplate.BaseFileName) }));
             List<string> result = new List<string>(files);
             // The file produced by this run must never be deleted, even though it matches the
             // timestamp pattern.

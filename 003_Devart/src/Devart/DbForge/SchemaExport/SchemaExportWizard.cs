@@ -446,11 +446,11 @@ namespace Devart.DbForge.SchemaExport
         {
             var editorForm = new CmdSettingsEditorForm(Container, 1306, UISR.GenerateScripts);
 
-            // The command-line output file gets a .sql extension only when no file name ending is
-            // set.
-            var outputFile = string.IsNullOrEmpty(fileNameEnd)
-                ? string.Format("{0}{1}", FullFileName, ".sql")
-                : FullFileName;
+            // The command-line output file is the name without the timestamp, which the command line
+            // adds at the time of its run; its extension is the ending's, or .sql when none is set.
+            var outputFile = System.IO.Path.Combine(GetOutputDirectory(), this.FileName) + (string.IsNullOrEmpty(fileNameEnd)
+                ? ".sql"
+                : System.IO.Path.GetExtension(fileNameEnd));
 
             var processParameters = new SchemaExportCommandLineParameters
             {
