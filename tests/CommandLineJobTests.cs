@@ -1,5 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Xml;
+using Devart.DbForge;
+using Devart.DbForge.SchemaExport;
+using Devart.Shell;
 using Ionic.Zip;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -80,5 +84,21 @@ public class CommandLineJobTests
     Assert.Contains("Express edition", console.ToString());
     Assert.DoesNotContain("rows exported", console.ToString());
     Assert.False(File.Exists(output));
+  }
+
+  // A project saved with "Decrypt encrypted objects" on: the export runs and writes the objects.
+  [Fact]
+  public void Script_ProjectFileWithDecryptEncryptedObjectsExports()
+  {
+    string folder = Server(), project = Path.Combine(folder, "shop.gsp");
+    global::Host.Program.Load();
+    var options = (IOptionGroup)ServiceManager.Options.GetOptionGroup("SqlServerGenerateScriptsWizard").Clone();
+    options.SetValue("DecryptEncryptedObjects", true);
+    var template = new SchemaExportTemplate { Provider = Constants.SqlProviderId, ConnectionString = "Data Source=" + folder + ";Initial Catalog=shop",
+      Database = "shop", OutputDirectory = folder, BaseFileName = "out", Options = options };
+    using (var writer = new XmlTextWriter(project, null))
+      template.SaveToXml(writer);
+    Assert.Equal(0, global::Host.Program.Main(new[] { "/script", "/projectfile:" + project }));
+    Assert.Contains("CREATE TABLE Customers", File.ReadAllText(Path.Combine(folder, "out.sql")));
   }
 }

@@ -1,6 +1,6 @@
 // Stands in for the IDE's SQL Server provider services: the name converter, the language service and formatter,
 // the schema comparison service writing the DDL of the objects it is handed, the script parser, the SQL
-// executor, and SqlServerProvider.Register, which puts them in the SQL Server provider container.
+// executor, the source decryptor, and SqlServerProvider.Register, which puts them in the SQL Server provider container.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -32,6 +32,15 @@ namespace Devart.DbForge.SqlServer.DbObjects
       target.Register<ISchemaComparisonOptions, SqlServerComparisonOptions>();
       target.Register<IDbObjectDescriber, SqlServerObjectDescriber>();
       target.Register<ISqlExecutor, SqlServerSqlExecutor>();
+      target.Register<ISourceObjectDecryptor, SqlServerObjectDecryptor>();
+    }
+  }
+
+  /// <summary>Objects on the stand-in are never created WITH ENCRYPTION: their text stays as described.</summary>
+  internal class SqlServerObjectDecryptor : ISourceObjectDecryptor
+  {
+    public void DecryptObjects(string database, List<IDbObject> objects, IDataConnectionSupport connectionSupport)
+    {
     }
   }
 
