@@ -256,7 +256,12 @@ namespace Host
       var writer = new PaneWriter(output);
       Console.SetOut(writer);
       ServiceManager.Windows.RegisterToolWindow(ToolWindows.Output, writer);
+      ServiceManager.ErrorList.ErrorAdded += ShowError;
     }
+
+    /// <summary>An entry of the error list, in the output pane.</summary>
+    static void ShowError(IError error) =>
+      Console.WriteLine("[Error List] {0}: {1} (line {2}, column {3})", error.Category, error.Description, error.Span?.Top, error.Span?.Left);
 
     static Control Pane(string caption, Control content)
     {
@@ -297,11 +302,12 @@ namespace Host
     public IHierarchyWindow HierarchyWindow => this;
     public IList<INode> SelectedNodes => tree.SelectedNodes;
 
-    /// <summary>A closed window no longer runs the shell's calls, owns its dialogs, writes the console, nor is the explorer with its connections.</summary>
+    /// <summary>A closed window no longer runs the shell's calls, owns its dialogs, writes the console or the error list, nor is the explorer with its connections.</summary>
     protected override void OnFormClosed(FormClosedEventArgs e)
     {
       ServiceManager.SyncInvoke = shellSyncInvoke;
       ServiceManager.Windows.DialogOwner = null;
+      ServiceManager.ErrorList.ErrorAdded -= ShowError;
       Console.SetOut(shellOut);
       ServiceManager.Windows.RegisterToolWindow(ToolWindows.Output, null);
       ((IocContainer)ServiceManager.Container).Unregister<IExplorerService>();

@@ -235,7 +235,8 @@ public class ExecuteScriptWizardTests : IDisposable
       Close(wizard);
     }
 
-    // A failing statement is counted and the wizard goes on to the next one: errors are ignored in this wizard.
+    // A failing statement is counted, its error goes to the IDE's error list, and the wizard goes on to the next one:
+    // errors are ignored in this wizard.
     string input = Path.Combine(folder, "in.sql");
     File.WriteAllText(input, "INSERT INTO Nowhere VALUES (1)\nGO\nINSERT INTO Customers (Id, Name) VALUES (5, N'Eve')\nGO\n");
     wizard = Open();
@@ -246,6 +247,9 @@ public class ExecuteScriptWizardTests : IDisposable
       Assert.Equal("Eve", Query(folder, "SELECT Name FROM Customers WHERE Id = 5"));
       Assert.Equal(SR.ExecuteScriptFinishPage_Failed, ((FinishPage)wizard.CurrentPage).SummaryText);
       Assert.Contains("1", ((FinishPage)wizard.CurrentPage).ResultText);
+      IError error = ServiceManager.ErrorList[ServiceManager.ErrorList.Count - 1];
+      Assert.Contains("Nowhere", error.Description);
+      Assert.Equal(1, error.Span.Top);
     }
     finally
     {

@@ -469,7 +469,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
     public int PageLength { set { properties["PageLength"] = value; } }
     public void SetProperty(string name, object value) => properties[name] = value;
 
-    /// <summary>Runs the fragment on the external connection; an error goes to the error provider when there is one.</summary>
+    /// <summary>Runs the fragment on the external connection; an error goes to the error provider when there is one, and its answer to the error list.</summary>
     public void Invoke()
     {
       try
@@ -484,7 +484,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
       {
         if (errorProvider == null)
           throw;
-        errorProvider.AddError(ErrorCategory.Error, e.Message.Replace("\r\n", " "), moniker, new TextSpan { Top = FragmentRange.Y, Left = FragmentRange.X });
+        ServiceManager.ErrorList.AddError(errorProvider.AddError(ErrorCategory.Error, e.Message.Replace("\r\n", " "), moniker, new TextSpan { Top = FragmentRange.Y, Left = FragmentRange.X }));
       }
     }
 

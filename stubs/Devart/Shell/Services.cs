@@ -103,6 +103,16 @@ namespace Devart.Shell
       get { lock (errors) return errors[index]; }
     }
 
+    /// <summary>Raised for each error added, on the thread that adds it.</summary>
+    public event Action<IError> ErrorAdded;
+
+    public void AddError(IError error)
+    {
+      lock (errors)
+        errors.Add(error);
+      ErrorAdded?.Invoke(error);
+    }
+
     public void RemoveErrors(string moniker)
     {
       lock (errors)
