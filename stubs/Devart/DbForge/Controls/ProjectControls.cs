@@ -97,7 +97,7 @@ namespace Devart.DbForge.Controls
       cbProjects.SelectionChangeCommitted += (s, e) => Load(cbProjects.SelectedItem as string);
       btnOpen.Click += (s, e) =>
       {
-        using (var dialog = new OpenFileDialog { Filter = "Project files (*.scriptproj;*.xml)|*.scriptproj;*.xml|All files (*.*)|*.*" })
+        using (var dialog = new OpenFileDialog { Filter = "Generate script projects (*.gsp)|*.gsp|All files (*.*)|*.*" })
           if (dialog.ShowDialog(this) == DialogResult.OK)
             Load(dialog.FileName);
       };
