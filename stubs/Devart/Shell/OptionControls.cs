@@ -68,7 +68,7 @@ namespace Devart.Shell.Controls
   }
 
   /// <summary>
-  /// Edits an option group: one editor per [Persistent] member (check box, list, number or text), grouped by
+  /// Edits an option group: one editor per browsable [Persistent] member (check box, list, number or text), grouped by
   /// category, labelled by its StringResource or Name attribute, described by its FullDescription attribute.
   /// A change is written to the group at once and raises ValueChanged; Defaults sets the [DefaultValue]s.
   /// </summary>
@@ -134,7 +134,7 @@ namespace Devart.Shell.Controls
       if (group != null)
       {
         var members = group.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance)
-          .Where(m => (m is FieldInfo || m is PropertyInfo) && m.IsDefined(typeof(PersistentAttribute), true)).ToList();
+          .Where(m => (m is FieldInfo || m is PropertyInfo) && m.IsDefined(typeof(PersistentAttribute), true) && (m.GetCustomAttribute<BrowsableAttribute>(true)?.Browsable ?? true)).ToList();
         var categories = members.GroupBy(m => m.GetCustomAttribute<CategoryAttribute>(true)?.Category ?? string.Empty).ToList();
         int top = 4;
         foreach (var category in categories)
