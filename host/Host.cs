@@ -342,9 +342,12 @@ namespace Host
           text.AppendLine(e.Result.Text);
         if (e.Result.Properties != null)
         {
-          text.AppendLine(string.Join("\t", e.Result.Properties.Columns.Select(c => c.Name)));
+          // The object column and the images are not text: a row shows its name, count and the like.
+          var shown = Enumerable.Range(0, e.Result.Properties.Columns.Count).Where(i => !typeof(ISummaryObject).IsAssignableFrom(e.Result.Properties.Columns[i].Type)
+            && !typeof(System.Drawing.Image).IsAssignableFrom(e.Result.Properties.Columns[i].Type)).ToList();
+          text.AppendLine(string.Join("\t", shown.Select(i => e.Result.Properties.Columns[i].Name)));
           foreach (IList row in e.Result.Properties.Values)
-            text.AppendLine(string.Join("\t", row.Cast<object>()));
+            text.AppendLine(string.Join("\t", shown.Select(i => row[i])));
         }
       }
       summary.Text = text.ToString();
