@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml;
+using Devart.DbForge;
 using Devart.DbForge.SchemaExport;
 using Devart.Shell;
 using Ionic.Zip;
@@ -84,19 +85,41 @@ public class CommandLineJobTests
     Assert.False(File.Exists(output));
   }
 
+  // A project file of the template's settings, with the wizard's options.
+  static string Project(string folder, SchemaExportTemplate template, bool decrypt = false)
+  {
+    string project = Path.Combine(folder, "shop.gsp");
+    global::Host.Program.Load();
+    template.Options = (IOptionGroup)ServiceManager.Options.GetOptionGroup("SqlServerGenerateScriptsWizard").Clone();
+    template.Options.SetValue("DecryptEncryptedObjects", decrypt);
+    using (var writer = new XmlTextWriter(project, null))
+      template.SaveToXml(writer);
+    return project;
+  }
+
   // A project's "Delete old files" finds the stamped files of "/outputfile:out.sql" by the name without its extension.
   [Fact]
   public void Script_ProjectWithAutoDelete_DeletesTheOldStampedFiles()
   {
-    string folder = Server(), project = Path.Combine(folder, "shop.gsp");
+    string folder = Server();
     File.WriteAllText(Path.Combine(folder, "out 20240131 0930.sql"), "old");
-    global::Host.Program.Load();
-    var template = new SchemaExportTemplate { Database = "shop", AppendTimestamp = true, MaxFilesCount = 1,
-      Options = (IOptionGroup)ServiceManager.Options.GetOptionGroup("SqlServerGenerateScriptsWizard").Clone() };
-    using (var writer = new XmlTextWriter(project, null))
-      template.SaveToXml(writer);
+    string project = Project(folder, new SchemaExportTemplate { Database = "shop", AppendTimestamp = true, MaxFilesCount = 1 });
     Assert.Equal(0, Host(folder, "/script", "/projectfile:" + project, "/outputfile:" + Path.Combine(folder, "out.sql")));
     Assert.Matches(@"out \d{8} \d{4}\.sql$", Directory.GetFiles(folder, "out*").Single());
+  }
+
+  // A project saved with "Decrypt encrypted objects" on: the export runs and writes the objects, or in data mode the rows.
+  [Fact]
+  public void Script_ProjectFileWithDecryptEncryptedObjectsExports()
+  {
+    string folder = Server();
+    var template = new SchemaExportTemplate { Provider = Constants.SqlProviderId, ConnectionString = "Data Source=" + folder + ";Initial Catalog=shop",
+      Database = "shop", OutputDirectory = folder, BaseFileName = "out" };
+    Assert.Equal(0, global::Host.Program.Main(new[] { "/script", "/projectfile:" + Project(folder, template, true) }));
+    Assert.Contains("CREATE TABLE Customers", File.ReadAllText(Path.Combine(folder, "out.sql")));
+    template.Mode = SchemaExportMode.Data;
+    Assert.Equal(0, global::Host.Program.Main(new[] { "/script", "/projectfile:" + Project(folder, template, true) }));
+    Assert.Contains("(2, 'Bob')", File.ReadAllText(Path.Combine(folder, "out.sql")));
   }
 
   [Fact]

@@ -1,6 +1,6 @@
 // Stands in for the IDE's SQL Server provider services: the name converter, the language service and formatter,
 // the schema comparison service writing the DDL of the objects it is handed, the script parser, the SQL
-// executor, and SqlServerProvider.Register, which puts them in the SQL Server provider container.
+// executor, the source decryptor, and SqlServerProvider.Register, which puts them in the SQL Server provider container.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -32,6 +32,15 @@ namespace Devart.DbForge.SqlServer.DbObjects
       target.Register<ISchemaComparisonOptions, SqlServerComparisonOptions>();
       target.Register<IDbObjectDescriber, SqlServerObjectDescriber>();
       target.Register<ISqlExecutor, SqlServerSqlExecutor>();
+      target.Register<ISourceObjectDecryptor, SqlServerObjectDecryptor>();
+    }
+  }
+
+  /// <summary>Objects on the stand-in are never created WITH ENCRYPTION: their text stays as described.</summary>
+  internal class SqlServerObjectDecryptor : ISourceObjectDecryptor
+  {
+    public void DecryptObjects(string database, List<IDbObject> objects, IDataConnectionSupport connectionSupport)
+    {
     }
   }
 
@@ -460,7 +469,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
     public int PageLength { set { properties["PageLength"] = value; } }
     public void SetProperty(string name, object value) => properties[name] = value;
 
-    /// <summary>Runs the fragment on the external connection; an error goes to the error provider when there is one.</summary>
+    /// <summary>Runs the fragment on the external connection; an error goes to the error provider when there is one, and its answer to the error list.</summary>
     public void Invoke()
     {
       try
@@ -475,7 +484,7 @@ namespace Devart.DbForge.SqlServer.DbObjects
       {
         if (errorProvider == null)
           throw;
-        errorProvider.AddError(ErrorCategory.Error, e.Message.Replace("\r\n", " "), moniker, new TextSpan { Top = FragmentRange.Y, Left = FragmentRange.X });
+        ServiceManager.ErrorList.AddError(errorProvider.AddError(ErrorCategory.Error, e.Message.Replace("\r\n", " "), moniker, new TextSpan { Top = FragmentRange.Y, Left = FragmentRange.X }));
       }
     }
 

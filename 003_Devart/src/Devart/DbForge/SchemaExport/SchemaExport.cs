@@ -1780,7 +1780,7 @@ namespace Devart.DbForge.SchemaExport {
             IOptionGroup options = this.schemaExportTemplate.Options;
             if (options.IsOptionSupported("DecryptEncryptedObjects") && options.GetValue<bool>("DecryptEncryptedObjects")) {
                 ISourceObjectDecryptor decryptor = ServiceManager.GetContainer(this.providerId).Resolve<ISourceObjectDecryptor>();
-                decryptor.DecryptObjects(dbDatabase.Name, describedObjects, this.ConnectionSupport);
+                decryptor.DecryptObjects(this.SchemaExportTemplate.Database, describedObjects, this.ConnectionSupport);
             }
 
             if (subTaskType == SubTaskTypes.SchemaBeforeData) {
