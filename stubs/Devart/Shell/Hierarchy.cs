@@ -74,7 +74,7 @@ namespace Devart.Shell
 
     public INode Node { get; private set; }
     public CheckState CheckState { get; private set; }
-    /// <summary>The nodes whose state changed with it.</summary>
+    /// <summary>The nodes of the tree that are checked after the change.</summary>
     public IList<INode> CheckedNode { get; private set; }
   }
 
@@ -210,7 +210,7 @@ namespace Devart.Shell.Controls
 {
   /// <summary>
   /// Shows hierarchies in the Crownwood tree: each tree node's Tag is its INode, children are read when a node
-  /// is expanded. With NodeCheckMode CheckBox the user checks nodes; checking a node checks its subtree and
+  /// is expanded. In every NodeCheckMode but None the user checks nodes; checking a node checks its subtree and
   /// makes its parents checked or indeterminate, and NodeStateChanged follows.
   /// </summary>
   public class HierarchyControl : Crownwood.DotNetMagic.Controls.TreeControl
@@ -219,6 +219,7 @@ namespace Devart.Shell.Controls
     readonly Dictionary<INode, TreeItem> views = new Dictionary<INode, TreeItem>();
     int lockCount;
     bool updatingChecks;
+    NodeCheckMode nodeCheckMode;
 
     public HierarchyControl()
     {
@@ -233,8 +234,12 @@ namespace Devart.Shell.Controls
 
     public NodeCheckMode NodeCheckMode
     {
-      get { return CheckBoxes ? NodeCheckMode.CheckBox : NodeCheckMode.Shift; }
-      set { CheckBoxes = value == NodeCheckMode.CheckBox; }
+      get { return nodeCheckMode; }
+      set
+      {
+        nodeCheckMode = value;
+        CheckBoxes = value != NodeCheckMode.None;
+      }
     }
 
     public event EventHandler<NodeStateChangeEventArgs> NodeStateChanged;
@@ -318,32 +323,43 @@ namespace Devart.Shell.Controls
 
     void SetChecked(INode node, CheckState state, bool parents)
     {
-      var changed = new List<INode>();
       if (node == null)
       {
         foreach (TreeItem top in Nodes)
-          SetSubtree(top, state, changed);
+          SetSubtree(top, state);
       }
       else
       {
         TreeItem view = Find(node);
         if (view == null)
           return;
-        SetSubtree(view, state, changed);
+        SetSubtree(view, state);
         if (parents)
-          UpdateParents(view.Parent, changed);
+          UpdateParents(view.Parent);
       }
-      NodeStateChanged?.Invoke(this, new NodeStateChangeEventArgs(node, state, changed));
+      var checkedNodes = new List<INode>();
+      AddChecked(Nodes, checkedNodes);
+      NodeStateChanged?.Invoke(this, new NodeStateChangeEventArgs(node, state, checkedNodes));
     }
 
-    void SetSubtree(TreeItem view, CheckState state, List<INode> changed)
+    void AddChecked(Crownwood.DotNetMagic.Controls.NodeCollection items, List<INode> checkedNodes)
     {
-      SetState(view, state, changed);
-      foreach (TreeItem child in view.Nodes)
-        SetSubtree(child, state, changed);
+      foreach (TreeItem view in items)
+      {
+        if (view.Checked && view.Tag is INode node)
+          checkedNodes.Add(node);
+        AddChecked(view.Nodes, checkedNodes);
+      }
     }
 
-    void SetState(TreeItem view, CheckState state, List<INode> changed)
+    void SetSubtree(TreeItem view, CheckState state)
+    {
+      SetState(view, state);
+      foreach (TreeItem child in view.Nodes)
+        SetSubtree(child, state);
+    }
+
+    void SetState(TreeItem view, CheckState state)
     {
       var value = (Crownwood.DotNetMagic.Controls.CheckState)(int)state;
       if (view.CheckState == value)
@@ -357,11 +373,9 @@ namespace Devart.Shell.Controls
       {
         updatingChecks = false;
       }
-      if (view.Tag is INode node)
-        changed.Add(node);
     }
 
-    void UpdateParents(TreeItem parent, List<INode> changed)
+    void UpdateParents(TreeItem parent)
     {
       for (; parent != null; parent = parent.Parent)
       {
@@ -376,13 +390,13 @@ namespace Devart.Shell.Controls
             mixed = true;
         }
         CheckState state = !mixed && checkedCount == count ? CheckState.Checked : !mixed && checkedCount == 0 ? CheckState.Unchecked : CheckState.Indeterminate;
-        SetState(parent, state, changed);
+        SetState(parent, state);
       }
     }
 
     void OnViewChecked(object sender, TreeViewEventArgs e)
     {
-      if (updatingChecks || ReadOnly || !(e.Node?.Tag is TreeItem view) || !(view.Tag is INode node))
+      if (updatingChecks || !(e.Node?.Tag is TreeItem view) || !(view.Tag is INode node))
         return;
       SetNodeChecked(node, e.Node.Checked ? CheckState.Checked : CheckState.Unchecked);
     }
