@@ -360,9 +360,7 @@ namespace Devart.DbForge.SchemaExport
           selectedObjects[unCheckedNodeParentNodeCollectionItemType].Remove(unCheckedNodeType);
         foreach (INode node in checkedNodes) {
           if (node.ParentNode != null) {
-            // This reads the unchecked node's parent and not the loop node's parent, so the
-            // comparison below is always true and every checked node with a parent is re-added.
-            IDbObjectCollection parentNodeCollection = unCheckedNode.ParentNode.NodeObject as IDbObjectCollection;
+            IDbObjectCollection parentNodeCollection = node.ParentNode.NodeObject as IDbObjectCollection;
             string parentNodeCollectionItemType = null;
             if (parentNodeCollection != null) {
               parentNodeCollectionItemType = parentNodeCollection.ItemType;
@@ -563,7 +561,7 @@ namespace Devart.DbForge.SchemaExport
     /// </summary>
     private void HcObjectsNodeStateChanged(object sender, NodeStateChangeEventArgs e) {
            OnLock();
-           if (e.CheckState != System.Windows.Forms.CheckState.Checked && e.Node.ParentNode != null) {
+           if (e.CheckState != System.Windows.Forms.CheckState.Checked && e.Node != null && e.Node.ParentNode != null) {
              RefreshNodesDictionary(e.CheckedNode, e.Node);
            } else if (e.Node != null) {
              // A top-level node reported as Indeterminate is skipped, so a partial state from its
