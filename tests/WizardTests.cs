@@ -156,6 +156,51 @@ public class WizardTests : IDisposable
     }
   }
 
+  // Choosing objects: the tree had no check boxes (NodeCheckMode.Shift), and unchecking "All objects" closed the program (OSHC:566).
+  [Theory]
+  [InlineData(false)]
+  [InlineData(true)]
+  public void GenerateScript_ExportsOnlyTheCheckedTable(bool uncheckAllObjects)
+  {
+    string folder = Server();
+    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
+    {
+      connection.Open();
+      new SqliteCommand("CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Total INT); INSERT INTO Orders VALUES (7, 20)", connection).ExecuteNonQuery();
+    }
+    var window = HostWindow(folder);
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Find<ComboBox>(wizard, "cbConnection").SelectedItem = Path.GetFileName(folder);
+      Find<ComboBox>(wizard, "cbDatabase").SelectedItem = "shop";
+      Press(wizard, "btnNext");
+      var tree = Find<TreeView>(wizard, "hcObjects");
+      Assert.True(tree.CheckBoxes);
+      TreeNode tables = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "Tables");
+      tables.Expand();
+      if (uncheckAllObjects)
+      {
+        Find<CheckBox>(wizard, "chkAllObjects").Checked = false;
+        tables.Nodes[0].Checked = true;
+      }
+      else
+        tables.Nodes[1].Checked = false;
+      Press(wizard, "btnBack");
+
+      Generate(wizard, folder, "shop");
+      string script = File.ReadAllText(Directory.GetFiles(folder, "shop*.sql").Single());
+      Assert.Contains("CREATE TABLE Customers", script);
+      Assert.Contains("(2, 'Bob')", script);
+      Assert.DoesNotContain("Orders", script);
+      Press(wizard, "btnAction");
+    }
+    finally
+    {
+      window.Close();
+    }
+  }
+
   // SGSW:182-204 dropped the output-file callback: a script already at the target was replaced without asking.
   [Fact]
   public void GenerateScript_AsksBeforeReplacingAnExistingScript()
