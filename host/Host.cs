@@ -224,7 +224,8 @@ namespace Host
       foreach (var group in ServiceManager.Commands.Commands.Where(c => !string.IsNullOrEmpty(c.Text)).GroupBy(c => c.Menu))
       {
         var item = new ToolStripMenuItem(group.Key);
-        foreach (Command command in group)
+        // The toolbar's twin of a menu command (SchemaExport beside SchemaExportMenu) is not shown again.
+        foreach (Command command in group.GroupBy(c => c.Text).Select(g => g.Last()))
           item.DropDownItems.Add(CommandItem(command, command.Text));
         menu.Items.Add(item);
       }
