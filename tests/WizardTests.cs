@@ -181,8 +181,11 @@ public class WizardTests : IDisposable
       tables.Expand();
       if (uncheckAllObjects)
       {
-        Find<CheckBox>(wizard, "chkAllObjects").Checked = false;
+        var allObjects = Find<CheckBox>(wizard, "chkAllObjects");
+        allObjects.Checked = false;
+        Assert.Equal(CheckState.Unchecked, allObjects.CheckState);
         tables.Nodes[0].Checked = true;
+        Assert.Equal(CheckState.Indeterminate, allObjects.CheckState);
       }
       else
         tables.Nodes[1].Checked = false;

@@ -315,10 +315,10 @@ namespace Devart.Shell.Controls
 
     public bool IsNodeChecked(INode node) => Find(node)?.Checked ?? false;
 
-    /// <summary>Sets the check state of the node (null: every node) and its subtree, then of its parents.</summary>
+    /// <summary>Sets the check state of the node (null: every node) and its subtree, then of its parents; NodeStateChanged follows.</summary>
     public void SetNodeChecked(INode node, CheckState state) => SetChecked(node, state, true);
 
-    /// <summary>Sets the check state of the node (null: every node) and its subtree only.</summary>
+    /// <summary>Sets the check boxes of the node (null: every node) and its subtree only, raising no event: its callers clear their own selection.</summary>
     public void SetTreeNodesChecked(INode node, CheckState state) => SetChecked(node, state, false);
 
     void SetChecked(INode node, CheckState state, bool parents)
@@ -337,6 +337,8 @@ namespace Devart.Shell.Controls
         if (parents)
           UpdateParents(view.Parent);
       }
+      if (!parents)
+        return;
       var checkedNodes = new List<INode>();
       AddChecked(Nodes, checkedNodes);
       NodeStateChanged?.Invoke(this, new NodeStateChangeEventArgs(node, state, checkedNodes));
