@@ -197,6 +197,27 @@ public class WizardTests : IDisposable
     }
   }
 
+  // SECP:430-440: toggling "Append timestamp" put the database's name back over a typed one; the stamp belongs to the extension label only.
+  [Fact]
+  public void GenerateScript_TypedFileNameIsKeptWhenTheTimestampIsToggled()
+  {
+    var window = HostWindow(Server());
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Find<TextBox>(wizard, "edFileName").Text = "mybackup";
+      Find<CheckBox>(wizard, "chkAppendTimestamp").Checked = false;
+      Assert.Equal("mybackup.sql", Find<TextBox>(wizard, "edFileName").Text + Find<Label>(wizard, "lbExtension").Text);
+      Find<CheckBox>(wizard, "chkAppendTimestamp").Checked = true;
+      Assert.Matches(@"^mybackup \d{8} \d{4}\.sql$", Find<TextBox>(wizard, "edFileName").Text + Find<Label>(wizard, "lbExtension").Text);
+      Press(wizard, "btnCancel");
+    }
+    finally
+    {
+      window.Close();
+    }
+  }
+
   // Job 6; the file name comes from the database of the explorer's connection (SECP:311 looked it up in an empty list).
   [Fact]
   public void GenerateScript_SaveAsCommandLine_ShowsACommandTheHostRuns()

@@ -429,7 +429,6 @@ namespace Devart.DbForge.SchemaExport
 
 		private void GenerateFileName()
 		{
-			nameChanged = false;
 			string name = null;
 			// Same guard as in DatabaseControlSelectedIndexChanged, so setting edFileName.Text
 			// here is not taken as a user rename.
@@ -437,16 +436,12 @@ namespace Devart.DbForge.SchemaExport
 			try
 			{
 				string fileName = edFileName.Text;
-				if (chkAppendTimestamp.Checked && nameChanged)
+				// A typed name is kept; the timestamp goes to the extension label only, which
+				// UpdateExtension recomputes from the checkbox.
+				if (nameChanged)
 				{
-					string path = Path.GetDirectoryName(fileName);
-					string file = Path.GetFileNameWithoutExtension(fileName);
-					string ext = Path.GetExtension(fileName);
-
-					// Builds "<name> yyyyMMdd HHmm<ext>" with the invariant culture, so the stamp
-					// always has 14 characters including its two spaces. OnBrowse relies on that
-					// length to strip the stamp again.
-					name = Path.Combine(path, String.Format(CultureInfo.InvariantCulture, "{0} {1}{2}", file, DateTime.Now.ToString(@"yyyyMMdd' 'HHmm", CultureInfo.InvariantCulture), ext));
+					UpdateExtension(false);
+					name = fileName;
 				}
 				else
 				{
