@@ -189,6 +189,7 @@ public class WizardTests : IDisposable
       Form wizard = Click(window, "Database", "Generate Script...");
       Generate(wizard, folder, "shop", "a.log");
       Assert.Contains("Exported 2 rows of Customers", File.ReadAllText(Path.Combine(folder, "a.log")));
+      Assert.True(AllControls(wizard).OfType<Button>().Single(b => b.Text == "Open Log File").Enabled);
       Press(wizard, "btnAction");
     }
     finally

@@ -4,6 +4,7 @@ using System;
 using Devart.Shell.Wizards;
 using DevExpress.XtraEditors;
 using Devart.Shell;
+using Devart.Shell.Common.Utils;
 
 #endregion
 namespace Devart.DbForge.SchemaExport
@@ -78,8 +79,9 @@ namespace Devart.DbForge.SchemaExport
 
             IOptionGroup groupProgress = (IOptionGroup)Wizard.GetProperty("OptionGroup");
             // Both values are unboxed by direct cast, so the option group must hold a string and a
-            // bool under these keys.
-            this.LogFilePath = (string)groupProgress.GetValue("LogFileName");
+            // bool under these keys. A relative log name is resolved against the output folder, as
+            // the export resolves it.
+            this.LogFilePath = FileUtils.EvaluateAbsolutePath(Environment.ExpandEnvironmentVariables(schemaExportWizard.GetOutputDirectory()), (string)groupProgress.GetValue("LogFileName"));
             this.OpenLogFileButtonEnabled = (bool)groupProgress.GetValue("WriteLog");
 
             // Setting Checked raises CheckedChanged, which WizardEventTriggerCheckStateChange
