@@ -22,7 +22,7 @@ public class WizardTests : IDisposable
   static WizardTests()
   {
     Host.Program.Load();
-    // The modal message boxes of the stand-in shell, while a test of this class runs: each is recorded and answered with its first button.
+    // The modal message boxes of the stand-in shell, while a test of this class runs: each is recorded and answered with its button named Answer, or else its first.
     timer.Tick += (s, e) =>
     {
       foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
@@ -31,7 +31,7 @@ public class WizardTests : IDisposable
         if (box is Devart.DbForge.UI.CommadLineSettingsEditor.CmdSettingsEditorForm editor)
           Messages.Add(editor.CommandText);
         if (box.GetType() == typeof(Form))
-          AllControls(box).OfType<Button>().First().PerformClick();
+          AllControls(box).OfType<Button>().OrderBy(b => b.Text != Answer).First().PerformClick();
         else
           box.Close();
       }
@@ -215,6 +215,41 @@ public class WizardTests : IDisposable
     }
     finally
     {
+      window.Close();
+    }
+  }
+
+  // The button the modal-box answerer presses when a box has it; otherwise the first.
+  static string Answer;
+
+  // SEW:1746 took "Yes" (ignore this error) for "ignore all" and let "Ignore all" ask again at the next error.
+  [Theory]
+  [InlineData("Yes", 2)]
+  [InlineData("Ignore All Errors", 1)]
+  public void GenerateScript_ErrorPrompt_YesIgnoresOneErrorIgnoreAllTheRest(string answer, int prompts)
+  {
+    string folder = Server();
+    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
+    {
+      connection.Open();
+      // Two tables whose rows the server cannot read: a computed column fails on the stored value.
+      using (var command = new SqliteCommand("CREATE TABLE A (Doc TEXT); CREATE TABLE B (Doc TEXT); INSERT INTO A VALUES ('x'); INSERT INTO B VALUES ('x'); " +
+        "ALTER TABLE A ADD COLUMN Tag AS (json(Doc)); ALTER TABLE B ADD COLUMN Tag AS (json(Doc))", connection))
+        command.ExecuteNonQuery();
+    }
+    var window = HostWindow(folder);
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      Messages.Clear();
+      Answer = answer;
+      Generate(wizard, folder, "shop");
+      Assert.Equal(prompts, Messages.Count(m => m.Contains("malformed JSON")));
+      Press(wizard, "btnAction");
+    }
+    finally
+    {
+      Answer = null;
       window.Close();
     }
   }

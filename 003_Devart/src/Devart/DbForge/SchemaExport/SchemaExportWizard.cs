@@ -1723,8 +1723,8 @@ namespace Devart.DbForge.SchemaExport
                 return;
             }
             ignoreAll = ignoreAll || (e.DialogResult == ErrorAction.Ignore);
-            // Skip mode and an earlier Ignore both end here: the error is answered with Abort and
-            // the user is not asked again, so ignoreAll stays set for the rest of the run.
+            // Skip mode and an earlier Ignore all both end here: the error is answered with Ignore
+            // and the user is not asked again, so ignoreAll stays set for the rest of the run.
             if (ignoreAll)
             {
                 e.DialogResult = ErrorAction.Ignore;
@@ -1741,9 +1741,9 @@ namespace Devart.DbForge.SchemaExport
                 return;
             }
 
-            // Choosing Ignore in the prompt turns every later error into Abort without asking, the
-            // same as the Skip error handling mode.
-            if (e.DialogResult == ErrorAction.Ignore)
+            // Choosing Ignore all in the prompt ignores every later error without asking, the same
+            // as the Skip error handling mode; Yes (Ignore) ignores this error only.
+            if (e.DialogResult == ErrorAction.IgnoreAll)
             {
                 ignoreAll = true;
             }
