@@ -272,7 +272,7 @@ public class WizardTests : IDisposable
 
   // SEW:1746 took "Yes" (ignore this error) for "ignore all" and let "Ignore all" ask again at the next error.
   [Theory]
-  [InlineData("Yes", 2)]
+  [InlineData("Yes", 3)]
   [InlineData("Ignore All Errors", 1)]
   public void GenerateScript_ErrorPrompt_YesIgnoresOneErrorIgnoreAllTheRest(string answer, int prompts)
   {
@@ -280,8 +280,8 @@ public class WizardTests : IDisposable
     using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
     {
       connection.Open();
-      // Two tables whose rows the server cannot read: a computed column fails on the stored value.
-      using (var command = new SqliteCommand("CREATE TABLE A (Doc TEXT); CREATE TABLE B (Doc TEXT); INSERT INTO A VALUES ('x'); INSERT INTO B VALUES ('x'); " +
+      // Two tables whose rows the server cannot read: a computed column fails on the stored value; and a view it cannot describe (its table is gone).
+      using (var command = new SqliteCommand("CREATE TABLE T2 (X INT); CREATE VIEW V AS SELECT X FROM T2; DROP TABLE T2; CREATE TABLE A (Doc TEXT); CREATE TABLE B (Doc TEXT); INSERT INTO A VALUES ('x'); INSERT INTO B VALUES ('x'); " +
         "ALTER TABLE A ADD COLUMN Tag AS (json(Doc)); ALTER TABLE B ADD COLUMN Tag AS (json(Doc))", connection))
         command.ExecuteNonQuery();
     }
@@ -292,7 +292,8 @@ public class WizardTests : IDisposable
       Messages.Clear();
       Answer = answer;
       Generate(wizard, folder, "shop");
-      Assert.Equal(prompts, Messages.Count(m => m.Contains("malformed JSON")));
+      Assert.Equal(prompts, Messages.Count(m => m.Contains("Error exporting")));
+      Assert.Contains("(2, 'Bob')", File.ReadAllText(Directory.GetFiles(folder, "shop*.sql").Single()));
       Press(wizard, "btnAction");
     }
     finally

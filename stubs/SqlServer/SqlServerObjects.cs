@@ -420,8 +420,8 @@ namespace Devart.DbForge.SqlServer.DbObjects
           if (describing.Cancel)
             continue;
           Progress?.Invoke(this, new DescribeProgressEventArgs(i * 100 / objects.Count, database.Name, objects[i].Name, GroupName, string.Empty, i, objects.Count));
-          DescribeSingleObject(objects[i]);
-          DescribedObjects.Add(objects[i]);
+          if (DescribeObject(objects[i]))
+            DescribedObjects.Add(objects[i]);
         }
         HasCompleted = !cancelRequested;
       }
@@ -436,18 +436,23 @@ namespace Devart.DbForge.SqlServer.DbObjects
       }
     }
 
-    public void DescribeSingleObject(IDbObject dbObject)
+    public void DescribeSingleObject(IDbObject dbObject) => DescribeObject(dbObject);
+
+    /// <summary>Describes the object; false when it failed and its error was ignored (it is then left out of DescribedObjects).</summary>
+    bool DescribeObject(IDbObject dbObject)
     {
       try
       {
         dbObject.Describe(ForceRefresh, this);
+        return true;
       }
       catch (SqliteException e)
       {
         var args = new DbObjectErrorEventArgs(false, e, new[] { dbObject }, ErrorAction.Throw) { GroupName = GroupName };
         Error?.Invoke(this, args);
-        if (!args.Handled || args.Action == ErrorAction.Throw || args.Action == ErrorAction.Cancel)
+        if (args.Action == ErrorAction.Throw || args.Action == ErrorAction.Cancel)
           throw;
+        return false;
       }
     }
 
