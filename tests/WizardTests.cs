@@ -49,15 +49,15 @@ public class WizardTests : IDisposable
 
   static IEnumerable<Control> AllControls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
 
-  // A server folder with the database shop: one table and two rows.
-  static string Server()
+  // A server folder with the database shop: one table and two rows, then what the sql adds.
+  static string Server(string sql = "")
   {
     string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     Directory.CreateDirectory(folder);
     using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
     {
       connection.Open();
-      using (var command = new SqliteCommand("CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL); INSERT INTO Customers VALUES (1, 'Ann'), (2, 'Bob')", connection))
+      using (var command = new SqliteCommand("CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL); INSERT INTO Customers VALUES (1, 'Ann'), (2, 'Bob');" + sql, connection))
         command.ExecuteNonQuery();
     }
     return folder;
@@ -120,6 +120,15 @@ public class WizardTests : IDisposable
       Pump(1);
   }
 
+  /// <summary>The objects page of the Generate Script wizard, for the folder's database shop: its tree.</summary>
+  static TreeView ObjectsTree(Form wizard, string folder)
+  {
+    Find<ComboBox>(wizard, "cbConnection").SelectedItem = Path.GetFileName(folder);
+    Find<ComboBox>(wizard, "cbDatabase").SelectedItem = "shop";
+    Press(wizard, "btnNext");
+    return Find<TreeView>(wizard, "hcObjects");
+  }
+
   [Fact]
   public void GenerateScript_FromTheDatabaseMenu_ExportsStructureAndDataAndOpensTheScript()
   {
@@ -128,11 +137,8 @@ public class WizardTests : IDisposable
     try
     {
       Form wizard = Click(window, "Database", "Generate Script...");
-      Find<ComboBox>(wizard, "cbConnection").SelectedItem = Path.GetFileName(folder);
-      Find<ComboBox>(wizard, "cbDatabase").SelectedItem = "shop";
-      Press(wizard, "btnNext");
+      var tree = ObjectsTree(wizard, folder);
       // The objects page shows the database's folders and objects, all checked.
-      var tree = Find<TreeView>(wizard, "hcObjects");
       TreeNode tables = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "Tables");
       tables.Expand();
       Assert.Equal(new[] { "dbo.Customers" }, tables.Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -162,20 +168,12 @@ public class WizardTests : IDisposable
   [InlineData(true)]
   public void GenerateScript_ExportsOnlyTheCheckedTable(bool uncheckAllObjects)
   {
-    string folder = Server();
-    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
-    {
-      connection.Open();
-      new SqliteCommand("CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Total INT); INSERT INTO Orders VALUES (7, 20)", connection).ExecuteNonQuery();
-    }
+    string folder = Server("CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Total INT); INSERT INTO Orders VALUES (7, 20)");
     var window = HostWindow(folder);
     try
     {
       Form wizard = Click(window, "Database", "Generate Script...");
-      Find<ComboBox>(wizard, "cbConnection").SelectedItem = Path.GetFileName(folder);
-      Find<ComboBox>(wizard, "cbDatabase").SelectedItem = "shop";
-      Press(wizard, "btnNext");
-      var tree = Find<TreeView>(wizard, "hcObjects");
+      var tree = ObjectsTree(wizard, folder);
       Assert.True(tree.CheckBoxes);
       TreeNode tables = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "Tables");
       tables.Expand();
@@ -276,15 +274,9 @@ public class WizardTests : IDisposable
   [InlineData("Ignore All Errors", 1)]
   public void GenerateScript_ErrorPrompt_YesIgnoresOneErrorIgnoreAllTheRest(string answer, int prompts)
   {
-    string folder = Server();
-    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
-    {
-      connection.Open();
-      // Two tables whose rows the server cannot read: a computed column fails on the stored value; and a view it cannot describe (its table is gone).
-      using (var command = new SqliteCommand("CREATE TABLE T2 (X INT); CREATE VIEW V AS SELECT X FROM T2; DROP TABLE T2; CREATE TABLE A (Doc TEXT); CREATE TABLE B (Doc TEXT); INSERT INTO A VALUES ('x'); INSERT INTO B VALUES ('x'); " +
-        "ALTER TABLE A ADD COLUMN Tag AS (json(Doc)); ALTER TABLE B ADD COLUMN Tag AS (json(Doc))", connection))
-        command.ExecuteNonQuery();
-    }
+    // Two tables whose rows the server cannot read: a computed column fails on the stored value; and a view it cannot describe (its table is gone).
+    string folder = Server("CREATE TABLE T2 (X INT); CREATE VIEW V AS SELECT X FROM T2; DROP TABLE T2; CREATE TABLE A (Doc TEXT); CREATE TABLE B (Doc TEXT); INSERT INTO A VALUES ('x'); INSERT INTO B VALUES ('x'); " +
+      "ALTER TABLE A ADD COLUMN Tag AS (json(Doc)); ALTER TABLE B ADD COLUMN Tag AS (json(Doc))");
     var window = HostWindow(folder);
     try
     {
