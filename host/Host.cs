@@ -62,6 +62,8 @@ namespace Host
         return Run(commandLine);
       }
       Application.EnableVisualStyles();
+      // As the IDE does: an exception from a window's event is shown in the error box, and the program goes on.
+      Application.ThreadException += (s, e) => ServiceManager.Messages.ShowError(null, e.Exception.Message);
       Application.Run(new MainForm(commandLine.Options.Where(o => string.Equals(o.Name, "connection", StringComparison.OrdinalIgnoreCase)).Select(o => o.Value)));
       return 0;
     }

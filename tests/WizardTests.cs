@@ -226,7 +226,7 @@ public class WizardTests : IDisposable
 
   // EOP:127 made a relative log name rooted ("/a.log"); the engine resolves a relative one against the output folder.
   [Fact]
-  public void GenerateScript_RelativeLogFileIsWrittenBesideTheScript()
+  public void GenerateScript_RelativeLogFileIsWrittenBesideTheScriptAndOpens()
   {
     string folder = Server();
     var window = HostWindow(folder);
@@ -235,7 +235,9 @@ public class WizardTests : IDisposable
       Form wizard = Click(window, "Database", "Generate Script...");
       Generate(wizard, folder, "shop", "a.log");
       Assert.Contains("Exported 2 rows of Customers", File.ReadAllText(Path.Combine(folder, "a.log")));
-      Assert.True(AllControls(wizard).OfType<Button>().Single(b => b.Text == "Open Log File").Enabled);
+      // Open Log File shows the log in a document window of the shell (Process.Start on a .log ended the program here).
+      AllControls(wizard).OfType<Button>().Single(b => b.Text == "Open Log File").PerformClick();
+      Assert.Contains("Exported 2 rows of Customers", ServiceManager.Documents.Single(d => d.Moniker == Path.Combine(folder, "a.log")).Text);
       Press(wizard, "btnAction");
     }
     finally

@@ -2,7 +2,6 @@
 // Back, Next, the action button and Cancel; execution on the progress page, the result on the finish page.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Threading;
@@ -216,7 +215,7 @@ namespace Devart.Shell.Wizards
       tlPageLayout.Controls.Add(chkOpenResult, 1, 2);
       tlPageLayout.Controls.Add(lbOpenResultDescription, 1, 3);
       tlPageLayout.Controls.Add(btnOpenLog, 1, 4);
-      btnOpenLog.Click += (s, e) => Process.Start(logFilePath);
+      btnOpenLog.Click += (s, e) => ServiceManager.UIShell.OpenEditor(logFilePath, "Code", Guid.Empty, null, null, null, true);
       Controls.Add(tlPageLayout);
     }
 
