@@ -263,7 +263,7 @@ namespace DirectoryEntries
         /// <returns></returns>
         public override string ToString()
         {
-            FormatConstants.NodeColor type = (FormatConstants.NodeColor)entryType;
+            ObjectType type = (ObjectType)entryType;
             string streamSize = "stream";
             if (GetStreamLength() >= file.GetHeader().MiniStreamCutoff)
                 streamSize = "LONG";
