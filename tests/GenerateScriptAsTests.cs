@@ -38,6 +38,23 @@ public class GenerateScriptAsTests
     return children;
   }
 
+  [Fact]
+  public void InsertUpdateProcedure_OfATableWhoseKeyIsTheLastColumn_SetsTheOtherColumns()
+  {
+    global::Host.Program.Load();
+    string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    Directory.CreateDirectory(folder);
+    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
+    {
+      connection.Open();
+      new SqliteCommand("CREATE TABLE Lines (Item TEXT, Qty INTEGER, Id INTEGER PRIMARY KEY)", connection).ExecuteNonQuery();
+    }
+    IIocContainer container = ServiceManager.GetContainer(Constants.SqlProviderId);
+    var lines = container.Resolve<IDataConnectionSupport>(new object[] { "Data Source=" + folder + ";Initial Catalog=shop" }).CreateObjectByType("Lines", true, false, false, null, "Table");
+    string script = container.Resolve<ISqlScriptGenerator>().Generate(new[] { lines }, GenerateContentType.InsertUpdateStoredProcedure);
+    Assert.Matches(@"SET\s+\[Item\] = @Item,\s+\[Qty\] = @Qty\s+WHERE", script);
+  }
+
   // Invokes the command as the explorer's context menu does; the text of the SQL document it opens.
   static string Invoke(string command, INode node)
   {

@@ -200,7 +200,7 @@ namespace SummaryOperations
         {
             Devart.Shell.IAsyncOperation asyncOperation = sender as Devart.Shell.IAsyncOperation;
             asyncOperation.StartOperation -= OnSubOperationStart;
-            if (asyncOperation.CancelRequested)
+            if (CancelRequested)
             {
                 e.Cancel = true;
                 return;

@@ -264,10 +264,9 @@ namespace ComparerHolder
 
         int index1 = dbObjectCollection.IndexOf(x1);
 
-        // A type not in the list sorts after known types; when x is unknown the result is 1
-        // whatever y is.
+        // A type not in the list sorts after known types; two unknown types sort by name.
         if (index1 == -1)
-          return 1; // x is unknown token
+          return dbObjectCollection.IndexOf(y1) == -1 ? String.Compare(x1, y1, true) : 1; // x is unknown token
 
         int index2 = dbObjectCollection.IndexOf(y1);
 

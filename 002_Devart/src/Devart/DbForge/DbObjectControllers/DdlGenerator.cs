@@ -280,13 +280,14 @@ namespace Devart.DbForge.DbObjectControllers
       bool useDrop = useDropInScript;
       bool forDatabase = false;
       string delimiter = (string)_connection.ServerInformation.GetProperty("Delimiter");
+      bool oldUseDelimiter = false;
       bool useNewDelimiter = false;
       string owner = string.Empty;
       if (_options != null)
       {
-        // The current UseDelimiter value is read but not saved, so this path leaves the option set
-        // to true.
-        _options.GetValue<bool>("UseDelimiter");
+        // The caller's UseDelimiter value is saved and restored at the end, because it is forced
+        // to true while the script is built.
+        oldUseDelimiter = _options.GetValue<bool>("UseDelimiter");
         _options.SetValue("UseDelimiter", true);
       }
 
@@ -314,7 +315,9 @@ namespace Devart.DbForge.DbObjectControllers
         {
           foreach (KeyValuePair<string, IList> pair in o.Value)
           {
-            objectsCount += pair.Value.Count;
+            // A null list requests the whole group, whose size is not known before it is described.
+            if (pair.Value != null)
+              objectsCount += pair.Value.Count;
           }
         }
 
@@ -479,8 +482,9 @@ namespace Devart.DbForge.DbObjectControllers
                     generatedCount++;
                     // The second half of the bar runs from 50 to 100 as objects are written: e.g.
                     // 3 of 6 objects done gives 50 + 300/6/2 = 75. Integer division is applied
-                    // left to right, so the per-object share is truncated before halving.
-                    ReportProgress(50 + generatedCount * 100 / objectsCount / 2,
+                    // left to right, so the per-object share is truncated before halving. Objects
+                    // of whole groups are counted as they are written.
+                    ReportProgress(50 + generatedCount * 100 / Math.Max(objectsCount, generatedCount) / 2,
                       dbObjectItem.Owner, dbObjectItem.Name, string.Empty, string.Empty,
                       generatedCount, objectsCount);
                   }
@@ -500,7 +504,9 @@ namespace Devart.DbForge.DbObjectControllers
                 }
                 finally
                 {
-                  ReportProgress(100, string.Empty, string.Empty, string.Empty, string.Empty, 0, 0);
+                  // The bar is full once the last counted object is written.
+                  if (generatedCount >= objectsCount)
+                    ReportProgress(100, string.Empty, string.Empty, string.Empty, string.Empty, 0, 0);
                 }
               }
 
@@ -517,9 +523,21 @@ namespace Devart.DbForge.DbObjectControllers
             }
           }
         }
+
+        // Resets to ";" so the script never ends in a custom delimiter block.
+        if (useNewDelimiter)
+        {
+          SetDelimiter(";", null);
+          useNewDelimiter = false;
+        }
       }
       catch (OperationCanceledException)
       {
+      }
+
+      if (_options != null)
+      {
+        _options.SetValue("UseDelimiter", oldUseDelimiter);
       }
 
       if (this._objectsDbMembersErrors != null)
@@ -1453,9 +1471,9 @@ namespace Devart.DbForge.DbObjectControllers
       {
         // Named requests add up across calls; a later named add after a whole-group request starts
         // a new list and replaces the null marker.
-        if (!nameAndParameters.ContainsKey(owner))
+        if (!nameAndParameters.ContainsKey(owner) || nameAndParameters[owner] == null)
         {
-          nameAndParameters.Add(owner, new ArrayList());
+          nameAndParameters[owner] = new ArrayList();
         }
 
         IList objects = nameAndParameters[owner];

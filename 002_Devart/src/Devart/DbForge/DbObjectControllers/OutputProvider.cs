@@ -105,7 +105,7 @@ namespace Devart.DbForge.DbObjectControllers
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Write(char c)
 		{
-			firstWriter.Write(c);
+			Write(c.ToString());
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -272,9 +272,11 @@ namespace Devart.DbForge.DbObjectControllers
 			foreach (DmlColumnInfo column in dmlColumns)
 				column.Values = new ArrayList(CurrentDmlType == DmlType.Delete ? Math.Max(DeleteCriteriaLength, 1) : 1);
 
+			// The delete is no part of a bulk batch, so its length is not counted and it gets its
+			// separator.
 			if (dmlType == DmlType.DeleteTable)
 				if (DirectWrite)
-					OutDmlStatement(() => DmlGenerator.GenerateDelete(Writer, dmlParams, null));
+					OutDmlStatement(() => { DmlGenerator.GenerateDelete(Writer, dmlParams, null); ResetBulkSize(); });
 				else
 					OutDmlStatement(DmlGenerator.GenerateDelete(dmlParams, null));
 
@@ -677,6 +679,8 @@ namespace Devart.DbForge.DbObjectControllers
 			// statement becomes null and nothing is written for it.
 			if (StatementReady != null)
 				statement = RaiseStatementReady(statement);
+			if (statement == null)
+				return;
 
 			Writer.WriteLine();
 			Writer.Write(statement);

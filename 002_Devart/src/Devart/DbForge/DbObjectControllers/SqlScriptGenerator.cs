@@ -453,7 +453,7 @@ END";
         // The key column is never assigned in the UPDATE SET list. If the table has only the key
         // column, that list ends up empty.
         if (!ReferenceEquals(columns[i], primaryKey))
-          updateBody.AppendFormat(info, "      {0} = @{1}", columnName, parameterName).Append(delimeter);
+          updateBody.Append(updateBody.Length > 0 ? "," + Environment.NewLine : null).AppendFormat(info, "      {0} = @{1}", columnName, parameterName);
 
       }
 
@@ -777,14 +777,13 @@ END";
           ((IOptionGroup)SynchronizationOptions).SetValue("UseCreateOrReplace", Options.UseCreateOrReplace);
         }
 
-        // This return happens after UseCreateOrReplace has been overwritten but outside the try,
-        // so the previous value is not put back on this path.
-        DbCheckConstraint checkConstraint = dbObject as DbCheckConstraint;
-        if (checkConstraint != null)
-          return GetCheckScriptText(checkConstraint, GenerateContentType.Create, comparisonService);
-
         try
         {
+          // Inside the try, so the previous UseCreateOrReplace value is put back on this path too.
+          DbCheckConstraint checkConstraint = dbObject as DbCheckConstraint;
+          if (checkConstraint != null)
+            return GetCheckScriptText(checkConstraint, GenerateContentType.Create, comparisonService);
+
           // A null right-hand side compares the object against nothing, which yields a create
           // script.
           return comparisonService.GetAlterScript(dbObject, null, SynchronizationOptions, true, false, true);

@@ -22,6 +22,10 @@ namespace Devart.DbForge.SummaryControllers
         /// </summary>
         private List<SummaryInfoOperation> _operations;
         /// <summary>
+        /// Guards the queue, which the Done handler changes on the operation's thread.
+        /// </summary>
+        private readonly object _operationsLock = new object();
+        /// <summary>
         /// The operation currently started, or null between one finishing and the next starting.
         /// CancelAsync compares against it to tell a running operation from a queued one.
         /// </summary>
@@ -80,8 +84,11 @@ namespace Devart.DbForge.SummaryControllers
                 // overloads would throw on the null list.
                 if (disposing && _operations != null)
                 {
-                    _operations.Clear();
-                    _operations = null;
+                    lock (_operationsLock)
+                    {
+                        _operations.Clear();
+                        _operations = null;
+                    }
                 }
                 _disposed = true;
             }
@@ -348,12 +355,15 @@ namespace Devart.DbForge.SummaryControllers
 
             // The operation is queued first. It starts immediately only when the queue was empty;
             // otherwise operation_Done starts it later.
-            _operations.Add(operation2);
-
-            if (_operations.Count == 1)
+            lock (_operationsLock)
             {
-                _nextOperation = operation2;
-                operation2.Start(false);
+                _operations.Add(operation2);
+
+                if (_operations.Count == 1)
+                {
+                    _nextOperation = operation2;
+                    operation2.Start(false);
+                }
             }
         }
 
@@ -394,12 +404,15 @@ namespace Devart.DbForge.SummaryControllers
                 new SummaryInfoDelegates.CreateSummaryInfoHandler(GetSummaryInfo));
             operation2.Done += new EventHandler<Devart.Shell.AsyncOperationEventArgs>(operation_Done);
 
-            _operations.Add(operation2);
-
-            if (_operations.Count == 1)
+            lock (_operationsLock)
             {
-                _nextOperation = operation2;
-                operation2.Start(false);
+                _operations.Add(operation2);
+
+                if (_operations.Count == 1)
+                {
+                    _nextOperation = operation2;
+                    operation2.Start(false);
+                }
             }
         }
 
@@ -511,13 +524,20 @@ namespace Devart.DbForge.SummaryControllers
             }
             finally
             {
-                _operations.Remove(operation);
-                if (_operations.Count > 0)
+                lock (_operationsLock)
                 {
-                    // The next operation is started from the Done callback, keeping execution
-                    // strictly one at a time in queue order.
-                    _nextOperation = _operations[0];
-                    _nextOperation.Start(false);
+                    // A controller disposed while the operation ran has no queue left.
+                    if (_operations != null)
+                    {
+                        _operations.Remove(operation);
+                        if (_operations.Count > 0)
+                        {
+                            // The next operation is started from the Done callback, keeping execution
+                            // strictly one at a time in queue order.
+                            _nextOperation = _operations[0];
+                            _nextOperation.Start(false);
+                        }
+                    }
                 }
             }
         }

@@ -259,8 +259,9 @@ namespace Devart.DbForge.DataImport.Strategies
         public void EndScript()
         {
             // The DML block is closed before the script ends, so EndScript also completes a block
-            // left open.
+            // left open; then the builder's script is ended.
             Builder.EndDmlForObject();
+            Builder.EndScript();
             OnEndScript();
             // Streams are closed after OnEndScript, so overrides can still write through the
             // builder.
