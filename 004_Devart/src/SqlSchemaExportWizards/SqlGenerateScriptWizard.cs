@@ -122,6 +122,7 @@ namespace SqlSchemaExportWizards
 			dlg.Initialize(editorBuilder);
 			dlg.SetHelpKeyword(DbHelpKeywords.GenerateScripts);
 			dlg.ShowDialog();
+			dlg.Dispose();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

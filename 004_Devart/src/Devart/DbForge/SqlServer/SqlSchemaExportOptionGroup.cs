@@ -436,12 +436,8 @@ namespace Devart.DbForge.SqlServer
 			if (this.optionGroup == "SqlServerGenerateScriptAs")
 			{
 				action.AddOption("ScriptCreateDatabase", this.ScriptCreateDatabase);
-				// DropKeys takes its value from ScriptForeignKeys, not from the DropKeys property;
-				// the DropKeys and DisableForeignKeys properties are never read here.
-				action.AddOption("DropKeys", this.ScriptForeignKeys);
-				// DisableForeignKeys takes its value from ScriptUniqueKeys, not from the
-				// DisableForeignKeys property.
-				action.AddOption("DisableForeignKeys", this.ScriptUniqueKeys);
+				action.AddOption("DropKeys", this.DropKeys);
+				action.AddOption("DisableForeignKeys", this.DisableForeignKeys);
 			}
 			else
 			{
