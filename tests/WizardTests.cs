@@ -202,6 +202,29 @@ public class WizardTests : IDisposable
     }
   }
 
+  // Checking a view back, with Tables still all checked, makes Views mean all views again, not a list of names.
+  [Fact]
+  public void GenerateScript_ACollectionCheckedAgainMeansAllItsObjects()
+  {
+    string folder = Server("CREATE VIEW Names AS SELECT Name FROM Customers");
+    var window = HostWindow(folder);
+    try
+    {
+      Form wizard = Click(window, "Database", "Generate Script...");
+      TreeNode views = ObjectsTree(wizard, folder).Nodes.Cast<TreeNode>().Single(n => n.Text == "Views");
+      views.Expand();
+      views.Nodes[0].Checked = false;
+      views.Nodes[0].Checked = true;
+      IDictionary<string, List<string>> selected = AllControls(wizard).OfType<ObjectSelectHierarchyControl>().Single().SelectedObjects;
+      Assert.Empty(selected["View"]);
+      Assert.Empty(selected["Table"]);
+    }
+    finally
+    {
+      window.Close();
+    }
+  }
+
   // SGSW:182-204 dropped the output-file callback: a script already at the target was replaced without asking.
   [Fact]
   public void GenerateScript_AsksBeforeReplacingAnExistingScript()

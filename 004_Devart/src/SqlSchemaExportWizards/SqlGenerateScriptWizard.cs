@@ -197,7 +197,7 @@ namespace SqlSchemaExportWizards
 			StartOutputGroup();
 
 			// Clears the read-only attribute so that an existing target file can be overwritten.
-			FileUtils.ClearReadOnlyAttribute(FileName);
+			FileUtils.ClearReadOnlyAttribute(FullFileName);
 
 			// Subscribes to export events before Start so that early notifications are not missed.
 			// ignoreAll is set from the template's error mode before the export begins.

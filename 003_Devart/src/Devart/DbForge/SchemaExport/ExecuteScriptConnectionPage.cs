@@ -158,12 +158,8 @@ namespace Devart.DbForge.SchemaExport
 			}
 			else
 			{
-				// Only a .sql file hides the archive panel. Any other extension leaves it as it
-				// was from the last zip.
-				if (String.Compare(extension, ".sql", true) == 0)
-				{
-					this.gbArchiveInfo.Visible = false;
-				}
+				// Any file other than a zip hides the archive panel of the last zip.
+				this.gbArchiveInfo.Visible = false;
 				base.UpdateFileInfo(fileName);
 			}
 		}
@@ -189,10 +185,10 @@ namespace Devart.DbForge.SchemaExport
 				ZipEntry currentEntry = null;
 				foreach (ZipEntry entry in zf)
 				{
-					// The extension test is case-sensitive, so an entry named "SCRIPT.SQL" is not
-					// counted. A second .sql entry throws ArgumentException, which UpdateFileInfo
-					// reports as "several SQL files in archive".
-					if (Path.GetExtension(entry.FileName) == ".sql")
+					// The extension test ignores case, so an entry named "SCRIPT.SQL" is counted. A
+					// second .sql entry throws ArgumentException, which UpdateFileInfo reports as
+					// "several SQL files in archive".
+					if (String.Compare(Path.GetExtension(entry.FileName), ".sql", true) == 0)
 					{
 						if (currentEntry != null)
 						{
@@ -226,11 +222,13 @@ namespace Devart.DbForge.SchemaExport
 						passwordEditor.ShowDialog();
 						if (passwordEditor.DialogResult != DialogResult.OK)
 						{
+							passwordEditor.Dispose();
 							encoding = Encoding.Default;
 							return;
 						}
 
 						string newPass = (string) passwordEditor.Result;
+						passwordEditor.Dispose();
 
 						if (ZipFile.CheckZipPassword(fileName, newPass))
 						{

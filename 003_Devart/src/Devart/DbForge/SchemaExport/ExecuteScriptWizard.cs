@@ -688,7 +688,7 @@ namespace Devart.DbForge.SchemaExport
 
             // Errors take precedence over abort when setting the result state, so a run that both
             // failed and was cancelled is reported as a processing error.
-            if (!string.IsNullOrEmpty(errorMessage) || errorCount > 0)
+            if ((!string.IsNullOrEmpty(errorMessage) && errorMessage != SR.UserAbort) || errorCount > 0)
             {
                 wizardResult.State |= WizardResultState.ProcessingError;
             }

@@ -156,13 +156,13 @@ namespace Devart.DbForge.SchemaExport
     /// Restores an earlier selection. Each type's list is copied, and the first occurrence of a key
     /// wins. An empty list checks the whole collection node. A non-empty list marks it
     /// Indeterminate, and its children are checked later in hcObjects_AfterExpand. Types that have
-    /// no top-level node, or whose list is null, are kept in the dictionary but are not shown in
-    /// the tree.
+    /// no top-level node are kept in the dictionary but are not shown in the tree; types whose
+    /// list is null are left out.
     /// </summary>
     public void CheckNodes(IDictionary<string, IList<string>> selectedItems) {
         ClearObjects();
         foreach (string itemType in selectedItems.Keys) {
-            if (!selectedObjects.ContainsKey(itemType)) {
+            if (!selectedObjects.ContainsKey(itemType) && selectedItems[itemType] != null) {
                 selectedObjects.Add(itemType, new List<string>(selectedItems[itemType]));
             }
         }
@@ -306,8 +306,7 @@ namespace Devart.DbForge.SchemaExport
       }
     }
     /// <summary>
-    /// Only the first top-level collection that is Checked and has an entry is emptied. The loop
-    /// stops after one match.
+    /// Every top-level collection that is Checked and has an entry is emptied.
     /// </summary>
     private void ClearRootCheckedNode() {
       Node rootNode = hcObjects.GetFirstNode();
@@ -320,7 +319,6 @@ namespace Devart.DbForge.SchemaExport
           string itemType = (item.NodeObject as IDbObjectCollection).ItemType;
           if (rootNode.CheckState == Crownwood.DotNetMagic.Controls.CheckState.Checked && selectedObjects.ContainsKey(itemType)) {
             selectedObjects[itemType].Clear();
-            break;
           }
         }
         rootNode = rootNode.NextNode;
@@ -595,10 +593,9 @@ namespace Devart.DbForge.SchemaExport
       INode inode = e.Node.Tag as INode;
       if (inode == null)
         return;
-      // This assumes every expanded node with an INode tag holds a collection; any other object
-      // would cause a NullReferenceException.
-      string itemType = (inode.NodeObject as IDbObjectCollection).ItemType;
-      if (!selectedObjects.ContainsKey(itemType))
+      // Only an expanded collection has children to check.
+      string itemType = (inode.NodeObject as IDbObjectCollection)?.ItemType;
+      if (itemType == null || !selectedObjects.ContainsKey(itemType))
         return;
 
       var hierarchy = root as IDataConnectionHierarchy;

@@ -62,9 +62,8 @@ namespace Devart.DbForge.SchemaExport
 				}
 			}
 
-			// Selects the second profile when there are at least two names. The index comes from
-			// the name count, not the item count, so it can differ when some groups fail to open.
-			cbOptionsProfile.SelectedIndex = Math.Min(1, optionGroupNames.Length - 1);
+			// Selects the second profile when at least two groups could be opened.
+			cbOptionsProfile.SelectedIndex = Math.Min(1, cbOptionsProfile.Properties.Items.Count - 1);
 			// The profile picker is shown only when there is more than one profile to choose from.
 			cbOptionsProfile.Visible = cbOptionsProfile.Properties.Items.Count > 1;
 

@@ -401,8 +401,8 @@ namespace Devart.DbForge.SchemaExport
           e.Password = password;
         }
 
-        // The extension test is case sensitive, so an entry ending in ".SQL" is not found.
-        if (Path.GetExtension(e.FileName) == ".sql")
+        // The extension test ignores case, so an entry ending in ".SQL" is found too.
+        if (String.Compare(Path.GetExtension(e.FileName), ".sql", true) == 0)
         {
           // The archive must hold exactly one .sql entry; none or several raise a message error.
           if (sqlEntry != null)

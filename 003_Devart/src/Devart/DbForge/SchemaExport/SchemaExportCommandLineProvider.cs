@@ -84,7 +84,7 @@ namespace Devart.DbForge.SchemaExport
 		protected override int DoWorkInternal(ICommandLine commandLine)
 		{
 			// it's needed to do this check, because argument "backup" is used for two commands: "backup" and "schemaExport"
-			if (this.Argument == schemaExportArgument)
+			if (string.Compare(this.Argument, schemaExportArgument, StringComparison.OrdinalIgnoreCase) == 0)
 				return Export();
 
 			return 0;
@@ -198,9 +198,7 @@ namespace Devart.DbForge.SchemaExport
 
 		protected override void BeforeDoWork(ICommandLine commandLine)
 		{
-			// This comparison ignores case, but DoWorkInternal compares the argument exactly, so
-			// an argument that differs only in case builds the template without running the
-			// export.
+			// This comparison ignores case, as DoWorkInternal's does.
 			if (string.Compare(commandLine.Argument, this.schemaExportArgument, StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				CreateSchemaExportTemplate();

@@ -107,6 +107,9 @@ namespace Devart.DbForge.SchemaExport
             {
                 this.valueRestored = false;
                 StopRefreshObjects();
+                // Late callbacks of the stopped refresh no longer decrement, so the count starts
+                // again from zero.
+                this.progressPanelsActiveCount = 0;
             }
 
             if (Wizard.IsPropertySupported("SelectedObjects"))
@@ -150,6 +153,7 @@ namespace Devart.DbForge.SchemaExport
 
             this.hierarchyRefreshed = false;
             this.maxDepthChanged = false;
+            bool progressShown = false;
 
             try
             {
@@ -169,6 +173,7 @@ namespace Devart.DbForge.SchemaExport
                 // refresh; the matching decrement comes from Refreshed, AsyncError, or the catch
                 // block.
                 ShowProgressPanel();
+                progressShown = true;
                 this.objectSelectControl.InitializeTree(this.schemaObjectsHierarchy);
 
                 this.schemaObjectsHierarchy.RefreshStarted += this.refreshStartedEventHandler;
@@ -181,7 +186,8 @@ namespace Devart.DbForge.SchemaExport
                 // state.
                 NextTimeReload();
                 ServiceManager.HandleException(this, exception);
-                HideProgressPanel();
+                if (progressShown)
+                    HideProgressPanel();
             }
         }
 

@@ -479,7 +479,8 @@ namespace Devart.DbForge.SchemaExport
             break;
         }
 
-        if (reader.NodeType == XmlNodeType.Element && reader.Name == "DatabaseObject")
+        // A self-closing object element holds no name, and reading past it would skip the next one.
+        if (reader.NodeType == XmlNodeType.Element && reader.Name == "DatabaseObject" && !reader.IsEmptyElement)
         {
           reader.Read();
           string objName = reader.Value;

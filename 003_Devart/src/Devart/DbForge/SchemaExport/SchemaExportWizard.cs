@@ -1414,9 +1414,9 @@ namespace Devart.DbForge.SchemaExport
             }
 
             StartOutputGroup();
-            // Clears the read-only attribute on FileName so the export can overwrite an earlier
-            // script at that path.
-            FileUtils.ClearReadOnlyAttribute(FileName);
+            // Clears the read-only attribute on the output file so the export can overwrite an
+            // earlier script at that path.
+            FileUtils.ClearReadOnlyAttribute(FullFileName);
 
             // Handlers are attached just before Start so the first events are not lost;
             // SchemaExport_Done detaches them again, and Dispose detaches them if the export is

@@ -383,6 +383,7 @@ namespace Devart.DbForge.Wizards
                 this.edLogFile.Text = dialog.FileName;
                 _lastBrowseFolder = Path.GetDirectoryName(dialog.FileName);
             }
+            dialog.Dispose();
         }
         #endregion
     }

@@ -241,6 +241,7 @@ namespace Devart.DbForge.Wizards
 				if (oInitialTreeNode == null && Wizard.IsPropertySupported("InitialObject"))
 					oInitialTreeNode = Wizard.GetProperty("InitialObject");
 				hierarchyRefreshed = false;
+				bool locked = false;
 				try
 				{
 					if (oHierarchy != null)
@@ -251,6 +252,7 @@ namespace Devart.DbForge.Wizards
 					// Locked before subscribing, so the matching unlock comes from the Refreshed
 					// or AsyncError handler.
 					LockControl();
+					locked = true;
 					CheckShowAll();
 
 					oHierarchy.RefreshStarted += RefreshStarted_Delegate;
@@ -259,11 +261,12 @@ namespace Devart.DbForge.Wizards
 				}
 				catch (Exception e)
 				{
-					// On failure the page is flagged to reload next time and the lock taken above
+					// On failure the page is flagged to reload next time and the lock, if taken above,
 					// is released.
 					NextTimeReload();
 					ServiceManager.HandleException(this, e);
-					UnlockControl();
+					if (locked)
+						UnlockControl();
 				}
 			}
 			else
