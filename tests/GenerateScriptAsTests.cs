@@ -13,8 +13,8 @@ using Xunit;
 // Job 3: Generate Script As from the explorer's context menu, through the host's loader and command service.
 public class GenerateScriptAsTests
 {
-  // The explorer's nodes of a server folder with the database shop: the database, the table Orders, the view Items.
-  static Node[] Nodes()
+  // The explorer's nodes of a server folder with the database shop: the database, the table Orders, the view Items; then what the sql adds.
+  static Node[] Nodes(string sql = "")
   {
     global::Host.Program.Load();
     string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -22,7 +22,7 @@ public class GenerateScriptAsTests
     using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
     {
       connection.Open();
-      new SqliteCommand("CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Item TEXT); CREATE TABLE Other (Id INTEGER); CREATE VIEW Items AS SELECT Item FROM Orders", connection).ExecuteNonQuery();
+      new SqliteCommand("CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Item TEXT); CREATE TABLE Other (Id INTEGER); CREATE VIEW Items AS SELECT Item FROM Orders" + sql, connection).ExecuteNonQuery();
     }
     var support = ServiceManager.GetContainer(Constants.SqlProviderId).Resolve<IDataConnectionSupport>(new object[] { "Data Source=" + folder + ";Initial Catalog=shop" });
     var database = Children(support).OfType<IDbObject>().First(d => d.Name == "shop");
@@ -41,17 +41,9 @@ public class GenerateScriptAsTests
   [Fact]
   public void InsertUpdateProcedure_OfATableWhoseKeyIsTheLastColumn_SetsTheOtherColumns()
   {
-    global::Host.Program.Load();
-    string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-    Directory.CreateDirectory(folder);
-    using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "shop.db")))
-    {
-      connection.Open();
-      new SqliteCommand("CREATE TABLE Lines (Item TEXT, Qty INTEGER, Id INTEGER PRIMARY KEY)", connection).ExecuteNonQuery();
-    }
-    IIocContainer container = ServiceManager.GetContainer(Constants.SqlProviderId);
-    var lines = container.Resolve<IDataConnectionSupport>(new object[] { "Data Source=" + folder + ";Initial Catalog=shop" }).CreateObjectByType("Lines", true, false, false, null, "Table");
-    string script = container.Resolve<ISqlScriptGenerator>().Generate(new[] { lines }, GenerateContentType.InsertUpdateStoredProcedure);
+    var database = (IDbObject)Nodes("; CREATE TABLE Lines (Item TEXT, Qty INTEGER, Id INTEGER PRIMARY KEY)")[0].NodeObject;
+    var lines = database.ConnectionSupport.CreateObjectByType("Lines", true, false, false, null, "Table");
+    string script = ServiceManager.GetContainer(Constants.SqlProviderId).Resolve<ISqlScriptGenerator>().Generate(new[] { lines }, GenerateContentType.InsertUpdateStoredProcedure);
     Assert.Matches(@"SET\s+\[Item\] = @Item,\s+\[Qty\] = @Qty\s+WHERE", script);
   }
 
