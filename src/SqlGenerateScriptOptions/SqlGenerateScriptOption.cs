@@ -1,4 +1,4 @@
-namespace hhNKitEvWNef8XNN0H
+namespace SqlGenerateScriptOptions
 {
   using Devart.DbForge.SqlServer;
   using Devart.Shell;
