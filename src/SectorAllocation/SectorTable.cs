@@ -2,31 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Runtime.CompilerServices;
 using CompoundFileConstants;
 
 namespace SectorAllocation
 {
-    [System.Reflection.DefaultMember("Item")]
     internal class SectorTable
     {
         private int m_occupiableSectorsCount;
         private List<int> m_sectorChain = new List<int> ();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SectorTable() { m_sectorChain = new List<int>(); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SectorTable(int eleCount) { m_sectorChain = new List<int>(eleCount); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SectorTable(int[] data)
         {
             m_sectorChain = new List<int>(data.Length);
             AddSectors(data);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<int> Sectors()
         {
             return m_sectorChain;
@@ -36,7 +30,6 @@ namespace SectorAllocation
         /// Number of 128-entry sectors needed to hold the list, rounded up; for example, 129
         /// entries need 2.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int FatSectorCount()
         {
             int remainder = 0;
@@ -48,26 +41,22 @@ namespace SectorAllocation
             return val;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetFirstSector()
         {
             // Returns the value set by SetFirstSector.
             return m_occupiableSectorsCount;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetFirstSector(int val)
         {
             m_occupiableSectorsCount = val;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetSector(int index)
         {
             return m_sectorChain[index];
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override string ToString()
         {
             System.Text.StringBuilder stb = new StringBuilder();
@@ -83,7 +72,6 @@ namespace SectorAllocation
             return stb.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void PadToSectors(int val)
         {
             // Fills the list up to val times 128 entries. Does nothing if it is already that long
@@ -100,7 +88,6 @@ namespace SectorAllocation
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddSectors(int[] data)
         {
             for (int i = 0; i < data.Length; i++)

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Runtime.CompilerServices;
 using DirectoryEntries;
 using ByteHelpers;
 using CompoundFileConstants;
@@ -20,20 +19,17 @@ namespace SectorWriting
         /// </summary>
         private int m_NextOLEStreamFreeSector = -1;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CompoundFileWriter(Stream stream, CompoundDocument compoundDocument)
         {
             this.m_CompoundFileWriter = new BinaryWriter(stream, Encoding.Unicode);
             this.m_CompoundDocument = compoundDocument;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BinaryWriter GetWriter()
         {
             return this.m_CompoundFileWriter;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteBytes(BinaryWriter bw, byte[] data)
         {
             for (int i = 0; i < data.Length; i++)
@@ -42,7 +38,6 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteInts(BinaryWriter bw, int[] data)
         {
             for (int i = 0; i < data.Length; i++)
@@ -51,7 +46,6 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReserveStreamSectors(OleStream oleStream)
         {
             long position = 0;
@@ -77,7 +71,6 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void WriteStreamData(OleStream oleStream, byte[] block)
         {
             // Writes resume at the stream's current sector and in-sector offset, so repeated calls
@@ -149,7 +142,6 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void LinkStreamChains()
         {
             while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count <= GetLastSectorIndex())
@@ -183,7 +175,6 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void WriteFat()
         {
             int sectorDIFATIndex = NextFreeSector();
@@ -223,7 +214,6 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void WriteDirectoryEntry(DirectoryEntry directoryEntry)
         {
             this.m_CompoundFileWriter.Write(directoryEntry.GetNameBuffer());
@@ -243,7 +233,6 @@ namespace SectorWriting
             this.m_CompoundFileWriter.Write(0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void WriteFatAllocation()
         {
             // Each table sector holds 128 entries, and the table sectors need entries of their
@@ -332,7 +321,6 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void WriteDirectorySectors()
         {
             // Reads the location of the first table sector from the header array;
@@ -368,16 +356,13 @@ namespace SectorWriting
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int NextFreeSector()
         {
             return ++this.m_NextOLEStreamFreeSector;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetLastSectorIndex() { return this.m_NextOLEStreamFreeSector; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private long CalculatedPositionInFile(int sectorIndex)
         {
             // Sector 0 begins right after the 512-byte header, so sector n starts at n times the

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using DirectoryEntries;
 
 namespace Devart.DbForge.CompoundFile
@@ -24,7 +23,6 @@ namespace Devart.DbForge.CompoundFile
         /// </summary>
         private int m_SectorOffset;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal OleStream(SectorWriting.CompoundFileWriter writer, DirectoryEntry entry)
         {
             this.m_SECWriter = writer;
@@ -34,33 +32,26 @@ namespace Devart.DbForge.CompoundFile
 
         public int Length
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return this.m_Length; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { this.m_Length = value; }
         }
 
         public List<int> SidChain
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return this.m_SidChain; }
         }
 
         public int CurChainIndex
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return this.m_SidChainIndex; }
         }
 
         public int SectorOffset
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return this.m_SectorOffset; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { this.m_SectorOffset = value; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Write(byte[] data)
         {
             // The first write reserves eight zeroed sectors, rewinds the chain cursor to the first
@@ -78,17 +69,14 @@ namespace Devart.DbForge.CompoundFile
             m_Length = System.Math.Max(m_Length, CurChainIndex * 512 + SectorOffset);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ResetChainEnum() { this.m_SidChainIndex = -1; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int NextChain()
         {
             // Throws ArgumentOutOfRangeException when the cursor passes the last reserved sector;
             // the writer appends a sector before calling this at the end of the chain.
             return m_SidChain[++m_SidChainIndex];
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override string ToString()
         {
             return m_Entry.GetName();
