@@ -1,6 +1,5 @@
 using Devart.DbForge;
 using Devart.DbForge.SummaryControllers;
-using System.Runtime.CompilerServices;
 
 
 namespace SummaryInfoDelegates {

@@ -6,7 +6,6 @@ using System.Text;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using Devart.DbForge.Compare;
 using Devart.DbForge.Data;
 using Devart.DbForge.DbObjects;
@@ -53,7 +52,6 @@ namespace Devart.DbForge.DbObjectControllers
 
     protected abstract List<IDbObject> SortByDependencies(IDictionary<string, IList<IDependencySortProvider>> objectsByTypes);
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected DdlGenerator(IIocContainer container)
     {
       _container = container;
@@ -77,7 +75,6 @@ namespace Devart.DbForge.DbObjectControllers
       scriptHelper.TuneSynchronizationOptions(_synchronizationOptions);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void DescriberOnFailed(object sender, AsyncExceptionEventArgs e)
     {
       _failException = e.Exception;
@@ -93,12 +90,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     public bool NoDdlGenerate
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _noDdlGenerate;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         _noDdlGenerate = value;
@@ -107,12 +102,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     public IDataConnectionSupport ConnectionSupport
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _connection;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         // Setting the same connection again is a no-op. A new one also replaces the name converter
@@ -131,12 +124,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     public IDbCommandExtension Command
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _command;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         _command = value;
@@ -146,12 +137,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     public bool AnalyseDependencies
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _analyseDependencies;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         if (_analyseDependencies != value)
@@ -163,12 +152,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     public bool UseDefaultErrorHandler
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _useDefaultErrorHandler;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         _useDefaultErrorHandler = value;
@@ -177,12 +164,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     public IOptionGroup Options
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _options;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         _options = value;
@@ -194,12 +179,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     public bool ForceRefresh
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _forceRefresh;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         _forceRefresh = value;
@@ -208,7 +191,6 @@ namespace Devart.DbForge.DbObjectControllers
 
     public bool CancelRequested
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return _canceled;
@@ -217,7 +199,6 @@ namespace Devart.DbForge.DbObjectControllers
 
     protected virtual string StartCommentString
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return "--";
@@ -226,7 +207,6 @@ namespace Devart.DbForge.DbObjectControllers
 
     public IDependencySorter DependencySorter
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         // The repository gets the current connection each time the sorter is read. The lock is
@@ -243,19 +223,16 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void TuneDescriber(IDbObjectDescriber describer)
     {
       describer.ForceRefresh = ForceRefresh;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual bool IsDbObjectValid(IDbObject dbObject)
     {
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
     private void EnumerateDdlCore()
     {
@@ -548,7 +525,6 @@ namespace Devart.DbForge.DbObjectControllers
       this._ddlGenererationErrorsText = null;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void Abort()
     {
       // Sets the flag checked between objects, then cancels the describer and the sorter so a long
@@ -564,7 +540,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void EnumerateDdl()
     {
       // Streaming and plain generation disable the object cache and use a fresh text cache, which
@@ -582,7 +557,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void GenerateDdl()
     {
       _describer.CacheObjects = false;
@@ -598,7 +572,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public IDdlCollection GetDdlCollection()
     {
       // The collection path keeps described objects cached and reuses the current text cache.
@@ -607,7 +580,6 @@ namespace Devart.DbForge.DbObjectControllers
       return GenerateDdl(true);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
     protected virtual IDdlCollection GenerateDdl(bool fillCollection)
     {
@@ -1004,7 +976,6 @@ namespace Devart.DbForge.DbObjectControllers
     /// <summary>
     /// Adds objects of the <paramref name="groupName"/> type to the local collection. This operation is required to describe the dependencies.
     /// </summary>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void CopyToDescribedObjects(IDbObjectDescriber describer, string groupName, string ownerName)
     {
       // Triggers are handled here only when triggers are included but not all triggers of this
@@ -1050,18 +1021,15 @@ namespace Devart.DbForge.DbObjectControllers
       describedObjects.AddRange(describer.DescribedObjects);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual bool IsGroupContainsTrigger(string groupName)
     {
       return groupName == "Table";
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void RestoreCurrentSchema(IDdlCollection ddlCollection)
     {
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected void SetDelimiter(string delimiter, IDdlCollection ddlCollection)
     {
       string resultText = GetDelimiterStatement(delimiter);
@@ -1074,13 +1042,11 @@ namespace Devart.DbForge.DbObjectControllers
       ProcessReadyDdl(info, ddlCollection);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual string GetDelimiterStatement(string delimiter)
     {
       return string.Empty;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected void SetUse(string databaseName, string delimiter, bool useGenerateComments, IDdlCollection ddlCollection)
     {
       string resultText = GetUseStatement(databaseName, delimiter);
@@ -1099,31 +1065,26 @@ namespace Devart.DbForge.DbObjectControllers
       ProcessReadyDdl(info, ddlCollection);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual string GetUseStatement(string databaseName, string delimiter)
     {
       return string.Empty;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual string GetUseComment()
     {
       return string.Empty;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void PreGenerateDDL()
     {
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void PreProcessDdlCollection(IDdlCollection ddlCollection)
     {
       // The general script header is always the first entry of the collection.
       this.ProcessReadyDdl(new ObjectInfo(null, "ScriptCommentGeneral", null, null, this.GetComment("ScriptCommentGeneral", null)), ddlCollection);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual string GetComment(string commentType, IDbObject dbObject)
     {
       switch (commentType)
@@ -1240,7 +1201,6 @@ namespace Devart.DbForge.DbObjectControllers
       return String.Format(CultureInfo.CurrentCulture, SR.CommentDefinitionPattern, value, fullName);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual bool IsGroupValid(string group, string prevInvalidGroup)
     {
       return true;
@@ -1250,31 +1210,26 @@ namespace Devart.DbForge.DbObjectControllers
 
     #region Methods
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void AddObjectInfo(string owner, string objectType, ICollection<IDbObject> dbObjects)
     {
       addObjectInfoCore(owner, objectType, dbObjects);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void AddObjectInfo(string owner, string objectType, ICollection<string> names)
     {
       addObjectInfoCore(owner, objectType, names);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void AddObjectInfo(string owner, string objectType, string name)
     {
       addObjectInfoCore(owner, objectType, name);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void AddObjectInfo(string owner, string objectType, IDbObject dbObject)
     {
       addObjectInfoCore(owner, objectType, dbObject);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ClearObjectInfo()
     {
       objectsInfo.Clear();
@@ -1284,7 +1239,6 @@ namespace Devart.DbForge.DbObjectControllers
 
     #region Private methods
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual bool CanDescribe(string groupName, string databaseName)
     {
       switch (groupName)
@@ -1337,13 +1291,11 @@ namespace Devart.DbForge.DbObjectControllers
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual string GetGroupName(string objectName)
     {
       return objectName;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected void ProcessReadyDdl(ObjectInfo info, IDdlCollection ddlCollection)
     {
       // Helper entries such as delimiter, USE and header lines go through this overload with no
@@ -1358,14 +1310,12 @@ namespace Devart.DbForge.DbObjectControllers
     /// <summary>
     /// Occurs when the generation of the object DDL code is completed.
     /// </summary>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected void OnObjectDdlGenerated(ObjectDdlGeneratedEventArgs e)
     {
       var objectDdlGenerated = this.ObjectDdlGenerated;
       objectDdlGenerated?.Invoke(this, e);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected void OnGenerateProgress(DescribeProgressEventArgs e)
     {
       var progress = this.Progress;
@@ -1374,7 +1324,6 @@ namespace Devart.DbForge.DbObjectControllers
 
     #endregion
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void GetObjectDdlText(StringBuilder ddlText, IDbObject dbObject, Func<CodeFormatterSettings> formatSettingsCreator, bool useGenerateComments, bool useIncludeDrop)
     {
       if (useGenerateComments)
@@ -1392,7 +1341,6 @@ namespace Devart.DbForge.DbObjectControllers
       ddlText.Append(FormatDdl(dbObject.GetDdlText(_options), formatSettingsCreator.Invoke()));
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private string FormatDdl(string ddl, CodeFormatterSettings settings)
     {
       // A null settings value means formatting is off or the object is invalid, so the text is
@@ -1405,7 +1353,6 @@ namespace Devart.DbForge.DbObjectControllers
       return sqlFormatter.FormatText(ddl, (IOptionGroup)null, settings);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private bool IsAllTriggersRequested(string owner)
     {
       if (objectsInfo.ContainsKey("Trigger"))
@@ -1421,7 +1368,6 @@ namespace Devart.DbForge.DbObjectControllers
       return false;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void addObjectInfoCore(string owner, string objectType, object value)
     {
       if (objectType != null)
@@ -1443,7 +1389,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void addGroupObjectInfo(string owner, string groupName, object value)
     {
       SortedList<string, IList> nameAndParameters = null;
@@ -1492,7 +1437,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void describer_Error(object sender, DbObjectErrorEventArgs e)
     {
       string message = null;
@@ -1571,7 +1515,6 @@ namespace Devart.DbForge.DbObjectControllers
     /// Adds information about the generated DDL statement for the specified database object.
     /// </summary>
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void ProcessReadyDdl(IDbObject dbObject, Exception exception, string ddl, IDdlCollection ddlCollection)
     {
       // The event is raised before the null check below, so a null dbObject fails here.
@@ -1582,7 +1525,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void RaiseObjectDdlGenerated(IDbObject dbObject, Exception exception, ObjectInfo info)
     {
       var args = new ObjectDdlGeneratedEventArgs(
@@ -1596,7 +1538,6 @@ namespace Devart.DbForge.DbObjectControllers
       OnObjectDdlGenerated(args);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void ReportProgress(int position, string ownerName, string objectName, string groupName, string subGroupName, int indexFrom, int indexTo)
     {
       // Progress events are raised only when something visible changed, so repeated identical
@@ -1618,7 +1559,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void HandleError(DbObjectErrorEventArgs e)
     {
       // A copy is forwarded so the dialog or external handler cannot change the describer's
@@ -1660,7 +1600,6 @@ namespace Devart.DbForge.DbObjectControllers
       e.Action = ErrorAction.Intellectual;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static ErrorAction ShowErrorDialog(DbObjectErrorEventArgs e)
     {
       IDbObject dbObject = e.DbObjects != null && e.DbObjects.Length == 1 ? e.DbObjects[0] : null;
@@ -1694,7 +1633,6 @@ namespace Devart.DbForge.DbObjectControllers
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void DescriberOnGroupDescribing(object sender, GroupDescribingEventArgs e)
     {
       // When a subclass limits groupsToDescribe, every other group is cancelled before the option
@@ -1713,7 +1651,6 @@ namespace Devart.DbForge.DbObjectControllers
         e.Cancel = !IsGroupValid(e.GroupName, e.PreviousInvalidGroupName);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void inspector_ObjectDescribing(object sender, ObjectDescribingEventArgs e)
     {
       // Skips objects already collected, so an object requested twice, or a trigger already added
@@ -1721,7 +1658,6 @@ namespace Devart.DbForge.DbObjectControllers
       e.Cancel = describedObjects.Contains(e.DbObject);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void describer_Progress(object sender, DescribeProgressEventArgs e)
     {
       float fProgress = e.Position;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 
 namespace Devart.DbForge.DbObjectControllers
 {
@@ -15,7 +14,6 @@ namespace Devart.DbForge.DbObjectControllers
         /// that clause is written; it closes a bulk "INSERT ... VALUES" batch, whose header and
         /// rows the caller has written already.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void GenerateReplace(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             ValidateDmlColumnInfos(dmlValues);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
 
@@ -31,7 +30,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual List<string> SetSessionOptions(IOptionGroup optinos, IServerInformation serverInformation)
         {
             // The base generator sets no session options and returns null, not an empty list.
@@ -76,9 +74,7 @@ namespace Devart.DbForge.DbObjectControllers
 
         public virtual IOptionGroup Options
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return options; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { options = value; }
         }
 
@@ -87,7 +83,6 @@ namespace Devart.DbForge.DbObjectControllers
 		/// </summary>
         public ICodeFormatter Formatter
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // The formatter is resolved on first use from the container registered for the
@@ -99,7 +94,6 @@ namespace Devart.DbForge.DbObjectControllers
 
                 return formatter;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 formatter = value;
@@ -108,26 +102,21 @@ namespace Devart.DbForge.DbObjectControllers
         }
         protected ClauseType ClauseType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return clauseType; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { clauseType = value; }
         }
 
         public virtual Guid Provider
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return provider; }
         }
 
         protected ISchemaObjectNameConverter NameConverter
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return nameConverter;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
                 nameConverter = value;
@@ -136,34 +125,28 @@ namespace Devart.DbForge.DbObjectControllers
 
         protected virtual string InsertFormat
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return sInsert; }
         }
         protected virtual string DeleteFormat
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return sDelete; }
         }
         protected virtual string SelectFormat
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return sSelect; }
         }
         protected virtual string ValuesFormat 
         { 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return sValues; }
         }
         protected virtual string FromFormat
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return " FROM {0}"; }
         }
 
         #region Methods
 
         // Generate SQL INSERT statement for object data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GenerateInsert(DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
 
@@ -184,13 +167,11 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void PrepareForDmlGeneration(DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
         }
 
         // Generate SQL INSERT statement for object data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GenerateInsert(TextWriter stream, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize(stream);
@@ -205,7 +186,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Generate SQL DELETE statement for object pk data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GenerateDelete(DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize();
@@ -221,7 +201,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Generate SQL DELETE statement for object pk data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GenerateDelete(TextWriter stream, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize(stream);
@@ -236,7 +215,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Generate SQL REPLACE statement for object pk data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GenerateReplace(DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize();
@@ -254,7 +232,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Generate SQL REPLACE statement for object pk data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GenerateReplace(TextWriter stream, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize(stream);
@@ -269,7 +246,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Generate SQL UPDATE statement for object data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual string GenerateUpdate(DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize();
@@ -287,7 +263,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Generate SQL UPDATE statement for object data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GenerateUpdate(TextWriter stream, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize(stream);
@@ -302,7 +277,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Generate SQL SELECT statement for object data
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GenerateSelect(DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize();
@@ -318,7 +292,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GenerateSelect(TextWriter stream, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize(stream);
@@ -332,7 +305,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GenerateValuesList(DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize();
@@ -347,7 +319,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GenerateValuesList(StringBuilder bulker, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize(bulker);
@@ -361,7 +332,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GenerateValuesList(TextWriter stream, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             Output.Initialize(stream);
@@ -375,7 +345,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GenerateValuesListInternal(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             try
@@ -418,7 +387,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Format value while generating dml statement 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string FormatValue(DmlParameters dmlParams, DmlColumnInfo dmlColumn, object value)
         {
             try
@@ -436,13 +404,11 @@ namespace Devart.DbForge.DbObjectControllers
 
         #region Protected methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void GenerateInsert(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             this.GenerateInsert(output, false, dmlParams, dmlValues);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void GenerateInsert(OutputProvider output, bool skipClauseFormat, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             // With skipClauseFormat set, validation and the "INSERT INTO name" head are skipped,
@@ -508,7 +474,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void GenerateUpdate(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             ValidateDmlParameters(dmlParams);
@@ -530,7 +495,6 @@ namespace Devart.DbForge.DbObjectControllers
             this.GenerateWhere(output, dmlParams, dmlValues);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void GenerateSetForUpdate(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             output.Write(sSet);
@@ -583,7 +547,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void GenerateDelete(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             ValidateDmlParameters(dmlParams);
@@ -608,7 +571,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void GenerateSelect(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             ValidateDmlParameters(dmlParams);
@@ -654,13 +616,11 @@ namespace Devart.DbForge.DbObjectControllers
         /// The base compares with Equals; overrides change which columns GetColumnList treats as
         /// duplicates.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual bool ColumnInfoEquals(DmlColumnInfo lhsColumnInfo, DmlColumnInfo rhsColumnInfo)
         {
             return lhsColumnInfo.Equals(rhsColumnInfo);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected string FormatColumns(IList<DmlColumnInfo> dmlColumns, int objectColumnsCount, IServerInformation serverInformation)
         {
             // An empty column list gives an empty string even for a select, which would leave
@@ -706,7 +666,6 @@ namespace Devart.DbForge.DbObjectControllers
             return columns.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected List<DmlColumnInfo> GetColumnList(IList<DmlColumnInfo> dmlColumns)
         {
             // Keeps only selectable columns, in their first-seen order, and drops later ones that
@@ -729,7 +688,6 @@ namespace Devart.DbForge.DbObjectControllers
             return columnList;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void FormatValues(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues, bool skipNulls, ref bool hasNulls)
         {
             // The flag means a value has already been written, so the first written value gets no
@@ -776,14 +734,12 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual string FormatColumn(DmlColumnInfo dmlColumn, IServerInformation serverInformation)
         {
             return dmlColumn.ColumnName;
         }
 
         // Format value while generating dml statement 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void FormatValue(OutputProvider output, DmlParameters dmlParams, DmlColumnInfo dmlColumn, object value)
         {
             // The base writes value.ToString(), so a null value throws here; only overrides can
@@ -791,13 +747,11 @@ namespace Devart.DbForge.DbObjectControllers
             output.Write(value.ToString());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void GenerateWhere(OutputProvider output, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             this.GenerateCondition(output, true, dmlParams, dmlValues);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void GenerateCondition(OutputProvider output, Boolean writeWhereFormat, DmlParameters dmlParams, IList<DmlColumnInfo> dmlValues)
         {
             // Do not generate WHERE if no values for list of conditions developed
@@ -903,7 +857,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected string GenerateOrderBy(IList<DmlColumnInfo> dmlColumns)
         {
             this.clauseType = ClauseType.OrderBy;
@@ -945,7 +898,6 @@ namespace Devart.DbForge.DbObjectControllers
 
         #region Internal methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static void ValidateDmlParameters(DmlParameters dmlParams)
         {
             // An empty object name would give a statement with no target, so it is rejected before
@@ -954,7 +906,6 @@ namespace Devart.DbForge.DbObjectControllers
                 throw new ArgumentException("Object name is null or empty.");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static void ValidateDmlColumnInfos(IList<DmlColumnInfo> dmlColumns)
         {
             // Insert and delete do not call this check, because they give an empty column list its
@@ -964,7 +915,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // Create string to use with 'IN' key word, or when we need only one value (after WHERE)
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateConditionString(OutputProvider output, DmlParameters dmlParams, DmlColumnInfo dmlColumn, object value, bool forSearch)
         {
             if (forSearch)
@@ -989,7 +939,6 @@ namespace Devart.DbForge.DbObjectControllers
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddToConditionString(OutputProvider output, DmlParameters dmlParams, DmlColumnInfo dmlColumn, object value)
         {
             output.Write(dmlColumn.ColumnName);
@@ -998,7 +947,6 @@ namespace Devart.DbForge.DbObjectControllers
         }
 
         // checking if specified column list has any values
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool ContainsValues(IList<DmlColumnInfo> dmlColumns)
         {
             // Returns true as soon as any column has a non-null, non-empty Values list; columns
@@ -1014,7 +962,6 @@ namespace Devart.DbForge.DbObjectControllers
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected static DateTime ConvertToDateTime(object value)
         {
             try

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 using Devart.Shell;
 
@@ -28,7 +27,6 @@ namespace Devart.DbForge.DbObjectControllers
     private ISchemaObjectNameConverter nameConverter;
     private IServerInformation serverInformation;
      ///<param name="container">Container for dependency injection.</param>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public DmlGeneratorHelper(IIocContainer container)
     {
       this.container = container;
@@ -40,7 +38,6 @@ namespace Devart.DbForge.DbObjectControllers
     /// </summary>
     /// <param name="table">Table for which will be created DML parameters.</param>
     /// <param name="isUseFullName">Specifies whether to use full table name or not.</param>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public DmlParameters CreateDmlParameters(IDbObject table, bool isUseFullName = true)
     {
       DmlParameters dmlParameters = container.Resolve<DmlParameters>();
@@ -55,15 +52,12 @@ namespace Devart.DbForge.DbObjectControllers
     /// </summary>
     public IServerInformation ServerInformation
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get { return serverInformation; }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set { serverInformation = value; }
     }
 
     protected ISchemaObjectNameConverter NameConverter
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get { return nameConverter; }
     }
 
@@ -78,7 +72,6 @@ namespace Devart.DbForge.DbObjectControllers
     /// <param name="isOrderable">Specifies the orderable flag.</param>
     /// <param name="isSelectable">Specifies the selectable flag.</param>
     /// <param name="options">Conversion options</param>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public IList<DmlColumnInfo> CreateDmlColumns(bool isSource, IList<IDbColumn> columns, IList<IDbColumn> mappedColumns, IList<object[]> values, bool isConditional, bool isOrderable,
       bool isSelectable, IOptionGroup options)
     {
@@ -111,7 +104,6 @@ namespace Devart.DbForge.DbObjectControllers
         UpdateValues(isSource, columns, mappedColumns, addedGroupColumns, values);
       return addedGroupColumns;
     }
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateValues(bool isSource, IList<IDbColumn> columns, IList<IDbColumn> mappedColumns, IList<DmlColumnInfo> dmlColumns, IList<object[]> values)
     {
       // Columns, mappedColumns and dmlColumns must be index-aligned, and every row in values must
@@ -156,7 +148,6 @@ namespace Devart.DbForge.DbObjectControllers
     /// <param name="sourceType">Source column type.</param>
     /// <param name="targetType">Target column type.</param>
     /// <param name="options">Conversion options</param>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual IDbColumnType FormColumnType(bool forSource, bool forSynchronization, IDbColumnType sourceType, IDbColumnType targetType, IOptionGroup options)
     {
       // The base returns the target type unchanged; derived helpers override it to fit the type
@@ -175,7 +166,6 @@ namespace Devart.DbForge.DbObjectControllers
     /// <param name="isOrderable">Specifies the orderable flag.</param>
     /// <param name="isSelectable">Specifies the selectable flag.</param>
     /// <param name="options">Conversion options</param>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual DmlColumnInfo CreateDmlColumnInfo(bool forSource, string name, IDbColumnType columnType, IDbColumnType convertType, IList values, bool isConditional, bool isOrderable,
       bool isSelectable, IOptionGroup options)
     {
@@ -195,7 +185,6 @@ namespace Devart.DbForge.DbObjectControllers
     /// <param name="isOrderable">Specifies the orderable flag.</param>
     /// <param name="isSelectable">Specifies the selectable flag.</param>
     /// <param name="options">Conversion options</param>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual DmlColumnInfo CreateDmlColumnInfo(bool forSource, DbColumn sourceColumn, DbColumn targetColumn, IList values, bool isConditional, bool isOrderable,
       bool isSelectable, IOptionGroup options)
     {
@@ -220,13 +209,11 @@ namespace Devart.DbForge.DbObjectControllers
     /// Identity in the base class; overrides convert a single cell value between the source and
     /// target columns.
     /// </summary>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual object ProcessValue(bool isSource, DbColumn sourceColumn, DbColumn targetColumn, object value)
     {
       return value;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private DmlColumnInfo CreateDmlColumnInfo(bool forSource, bool forSynchronization, string name, IDbColumnType columnType, IDbColumnType convertType, IList values, bool isConditional, bool isOrderable,
       bool isSelectable, IOptionGroup options)
     {

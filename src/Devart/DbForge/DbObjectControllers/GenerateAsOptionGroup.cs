@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using Devart.Shell;
 using Devart.Shell.Common;
 using Devart.Shell.Common.OptionGroup;
-using System.Runtime.CompilerServices;
 
 namespace Devart.DbForge.DbObjectControllers
 {
@@ -41,7 +40,6 @@ namespace Devart.DbForge.DbObjectControllers
         /// <summary>
         /// Empty constructor; defaults come from the field initializers.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public GenerateAsOptionGroup()
         {
         }

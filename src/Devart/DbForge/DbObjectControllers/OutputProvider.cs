@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.IO;
 
@@ -33,12 +32,10 @@ namespace Devart.DbForge.DbObjectControllers
 
     private int remainValuesCount = -1;
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
 		public OutputProvider()
 		{
 		}
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
 		public OutputProvider(StringBuilder stringBuilder)
 		{
 			Initialize(stringBuilder);
@@ -46,7 +43,6 @@ namespace Devart.DbForge.DbObjectControllers
 
     public TextWriter TextWriter
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				// While a value is being formatted, callers writing through this property are
@@ -61,7 +57,6 @@ namespace Devart.DbForge.DbObjectControllers
 
 		public long RemainValuesLength
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (remainValuesLength >= 0L)
@@ -76,12 +71,10 @@ namespace Devart.DbForge.DbObjectControllers
 
 		public bool AutoValuesNewLine
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return autoValuesNewLine;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				autoValuesNewLine = value;
@@ -90,45 +83,38 @@ namespace Devart.DbForge.DbObjectControllers
 
 		public long Length
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return length;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			private set
 			{
 				length = value;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Write(char c)
 		{
 			Write(c.ToString());
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Write(string format, object arg0)
 		{
 			string text = string.Format(CultureInfo.InvariantCulture, format, arg0);
 			Write(text);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Write(string format, params object[] args)
 		{
 			string text = string.Format(CultureInfo.InvariantCulture, format, args);
 			Write(text);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Write(string str)
 		{
 			Write(str, 0);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Write(string str, int startPosition)
 		{
 			// Text written while a value is buffered does not count toward Length; it is counted
@@ -154,7 +140,6 @@ namespace Devart.DbForge.DbObjectControllers
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void WriteLine()
 		{
 			// Resets the column count, since a new line starts empty.
@@ -162,13 +147,11 @@ namespace Devart.DbForge.DbObjectControllers
 			firstWriter.WriteLine();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Initialize()
 		{
 			firstWriter = new StringWriter(new StringBuilder(DefStringBuilderCapacity));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Initialize(StringBuilder builder)
 		{
 			if (builder != null)
@@ -177,14 +160,12 @@ namespace Devart.DbForge.DbObjectControllers
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Initialize(TextWriter writer)
 		{
 			firstWriter = writer;
 			writerIsInitialized = true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void BeginFormatValues()
 		{
 			if (!AutoValuesNewLine)
@@ -201,7 +182,6 @@ namespace Devart.DbForge.DbObjectControllers
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void EndFormatValues()
 		{
 			if (AutoValuesNewLine)
@@ -211,7 +191,6 @@ namespace Devart.DbForge.DbObjectControllers
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void BeginFormatValue()
 		{
 			if (!AutoValuesNewLine)
@@ -229,7 +208,6 @@ namespace Devart.DbForge.DbObjectControllers
 			processValueStringBuilder.Length = 0;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void EndFormatValue()
 		{
 			if (!AutoValuesNewLine)
@@ -249,7 +227,6 @@ namespace Devart.DbForge.DbObjectControllers
 			processValueStringBuilder.Length = 0;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DeInitialize()
 		{
 			// Writers supplied from outside are not flushed here; only internally created
@@ -261,7 +238,6 @@ namespace Devart.DbForge.DbObjectControllers
 			firstWriter = null;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string ToString()
 		{
 			StringWriter stringWriter = firstWriter as StringWriter;
@@ -272,7 +248,6 @@ namespace Devart.DbForge.DbObjectControllers
 			return string.Empty;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
     private void EnsureValuesLength(string valueString)
 		{
 			// A value longer than the remaining budget starts a new line, which gets the full

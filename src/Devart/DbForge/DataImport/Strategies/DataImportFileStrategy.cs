@@ -25,7 +25,6 @@ namespace Devart.DbForge.DataImport.Strategies
         #endregion //Fields
         #region .ctor
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public DataImportFileStrategy(IIocContainer container)
         {
             Builder = container.Resolve<IScriptBuilder>("ScriptBuilder");
@@ -36,7 +35,6 @@ namespace Devart.DbForge.DataImport.Strategies
 
         #region IDisposable Members
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public void Dispose()
         {
             this.CloseStreams();
@@ -48,35 +46,27 @@ namespace Devart.DbForge.DataImport.Strategies
 
         public bool SessionChangedIrreversibly
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
             get { return Builder.SessionChangedIrreversibly; }
         }
 
         public bool TrackAffectedRecords
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
             get { return Builder.Options.GetValue<bool>("TrackAffectedRecords"); }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
             set { Builder.Options.SetValue("TrackAffectedRecords", value); }
         }
 
         protected IDbTable TargetTable
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
             get { return targetTable; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
             set { targetTable = value; }
         }
 
         protected IScriptBuilder Builder
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
             get { return builder; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
             set { builder = value; }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public void Initialize(IOptionGroup dataImportOptions, IDataImportHelper dataImportHelper, IDbConnection connection, bool useUnicode)
         {
             this.dataImportHelper = dataImportHelper;
@@ -125,7 +115,6 @@ namespace Devart.DbForge.DataImport.Strategies
             Builder.DirectWrite = true;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public void BeginScript(IDbTable table)
         {
             // The header goes to the writer before the builder starts, so it is always the first
@@ -149,7 +138,6 @@ namespace Devart.DbForge.DataImport.Strategies
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public void BeginDmlForObject(DmlType dmlType, DmlParameters dmlParams, IList<DmlColumnInfo> dmlColumns)
         {
             // Replace first deletes existing rows, so a delete comment is written ahead of the
@@ -186,7 +174,6 @@ namespace Devart.DbForge.DataImport.Strategies
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ProcessDmlValues(IDataReader reader, FileFormats format, IAsyncOperation async, ref ErrorAction errorAction, ref int currentRow)
         {
             // The comment set in BeginDmlForObject is written once before the rows, so
@@ -236,26 +223,22 @@ namespace Devart.DbForge.DataImport.Strategies
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public void EndDmlForObject()
         {
             Builder.EndDmlForObject();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public void Rollback()
         {
             Builder.Rollback();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public virtual void Commit()
         {
             Builder.BuildNewLine();
             Builder.Commit();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         public void EndScript()
         {
             // The DML block is closed before the script ends, so EndScript also completes a block
@@ -270,17 +253,14 @@ namespace Devart.DbForge.DataImport.Strategies
         #endregion
 
         #region Protected area
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected virtual void ProcessCreateTableStatement()
         {
           Builder.ProcessDdlStatement(((IDbObject)TargetTable).GetDdlText(null));        
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected virtual void OnEndScript()
         {}
         #endregion
         #region Private area
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         private void CloseStreams()
         {
             // Each stream is nulled after closing, which makes repeated calls from EndScript and
@@ -304,7 +284,6 @@ namespace Devart.DbForge.DataImport.Strategies
         /// Relays the builder's notice with the running record count as the argument, raised only
         /// when someone is subscribed.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
         void builder_RecordProcessed(object sender, EventArgs e)
         {
             if (RecordProcessed != null)
