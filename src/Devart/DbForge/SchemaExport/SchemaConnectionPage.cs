@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using DevExpress.XtraEditors;
 using Devart.Shell;
 using Devart.Shell.Common;
@@ -16,7 +15,6 @@ namespace Devart.DbForge.SchemaExport
   public abstract class SchemaConnectionPage : ConnectionPage
   {
     bool isWindowsCheckFile = false;
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public SchemaConnectionPage(IWizard wizard)
       : base(wizard)
     {
@@ -27,7 +25,6 @@ namespace Devart.DbForge.SchemaExport
 
     protected bool IsWindowsCheckFile
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return isWindowsCheckFile;
@@ -36,7 +33,6 @@ namespace Devart.DbForge.SchemaExport
 
     protected override FileDialog FileDialog
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         // A new dialog is built on every read, so settings made on one instance do not carry over
@@ -49,12 +45,10 @@ namespace Devart.DbForge.SchemaExport
 
     protected override string DatabaseName
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return ((SchemaWizard)Wizard).DatabaseName;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         ((SchemaWizard)Wizard).DatabaseName = value; 
@@ -63,12 +57,10 @@ namespace Devart.DbForge.SchemaExport
 
     protected override string ConnectionName
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return ((SchemaWizard)Wizard).ConnectionName;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         ((SchemaWizard)Wizard).ConnectionName = value;
@@ -77,12 +69,10 @@ namespace Devart.DbForge.SchemaExport
 
     protected override Encoding FileEncoding
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         return ((SchemaWizard)Wizard).FileEncoding;
       }
-      [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
         ((SchemaWizard)Wizard).FileEncoding = value;
@@ -91,14 +81,12 @@ namespace Devart.DbForge.SchemaExport
 
     protected override bool CustomDatabases 
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get 
       {
         return ((SchemaWizard)Wizard).CustomDatabases;
       } 
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void LoadStateInternal(bool reload)
     {
       base.LoadStateInternal(reload);
@@ -115,7 +103,6 @@ namespace Devart.DbForge.SchemaExport
       initialDirectory = string.IsNullOrEmpty(fileName) ? initialDirectory ?? RegUtils.GetApplicationDocumentsDirectory(true) : System.IO.Path.GetDirectoryName(fileName);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnFileNameChanged()
     {
       // Any change to the file name clears the browse flag, so it stays true only while the name
@@ -126,7 +113,6 @@ namespace Devart.DbForge.SchemaExport
 
     protected bool autoChanging = false;
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected override DialogResult OnBrowse()
     {
       // Set before the base browse runs so that handlers fired while the dialog writes the file
@@ -141,7 +127,6 @@ namespace Devart.DbForge.SchemaExport
       return result;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public override void SaveState()
     {
       base.SaveState();
@@ -153,13 +138,11 @@ namespace Devart.DbForge.SchemaExport
       schemaWizard.DatabaseName = DatabaseControl.Text;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected override System.Collections.ICollection GetCustomDatabases(bool force)
     {
       return ((SchemaWizard)Wizard).GetDatabases(force);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void InitializeComponent()
     {
       SuspendLayout();

@@ -23,7 +23,6 @@ namespace Devart.DbForge.SchemaExport {
     using System.Globalization;
     using System.IO;
     using System.Linq;
-    using System.Runtime.CompilerServices;
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Threading;
@@ -34,7 +33,6 @@ namespace Devart.DbForge.SchemaExport {
     public abstract class SchemaExport : BufferAsyncOperation<SchemaExportReaderItem>, IDisposable {
         private BuildType buildType = BuildType.Release;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected SchemaExport(Guid providerId) {
             this.providerId = providerId;
             this.currentBufferSize = 0;
@@ -151,7 +149,6 @@ namespace Devart.DbForge.SchemaExport {
 
         protected abstract long AnalyzeRowSize(IList<IDbColumn> supportedColumns);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string FormatErrorMessage(SchemaExportErrorEventArgs e, bool forOutput) {
             IDbObject singleDbObject = (e.DbObjects != null && e.DbObjects.Length == 1 ? e.DbObjects[0] : null);
             if (singleDbObject != null) {
@@ -168,7 +165,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GenerateExtension(bool extensionOnly, bool compressed, bool appendTime, string originalText) {
             // "extensionOnly" replaces the extension of originalText. Otherwise the extension is
             // returned with an optional " yyyyMMdd HHmm" prefix, the same stamp that cleanup
@@ -181,7 +177,6 @@ namespace Devart.DbForge.SchemaExport {
             return compressedExtension;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SchemaExportMode CalculateMode(bool exportStructure, bool exportData) {
             if (exportStructure && exportData)
                 return SchemaExportMode.All;
@@ -193,7 +188,6 @@ namespace Devart.DbForge.SchemaExport {
             throw new ArgumentException("Both parameters cannot be false");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GenerateProgress(SchemaExportProgressEventArgs e, ref string progressMessage, string exportingSchemaText,
             IFormatProvider progressFormat, IdeType? ideType = null) {
             // Row-data events show "object (n / total)", or "(n)" when the total is unknown. Other
@@ -229,7 +223,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SkipCollectionItem(string objectType, IDbObjectCollection item) {
             bool result = false;
 
@@ -242,17 +235,14 @@ namespace Devart.DbForge.SchemaExport {
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual bool SkipChildrenItem(string objectType, IDbObject item) {
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected ErrorAction OnError(SchemaExportErrorEventArgs e) {
             return OnError(e, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ErrorAction OnError(SchemaExportErrorEventArgs e, bool fatal) {
             // Errors raised on a worker thread are shown on the UI thread through Target.Invoke.
             // If marshalling fails, the preset DialogResult is returned.
@@ -267,7 +257,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnStart(CancelEventArgs e) {
             base.OnStart(e);
 
@@ -276,19 +265,16 @@ namespace Devart.DbForge.SchemaExport {
             CheckDataExportObjectTypes();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal Action<string> GetOutputFileCallback() {
             return this.outputFileCallback;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetOutputFileCallback(Action<string> value) {
             this.outputFileCallback = value;
         }
 
         private delegate ErrorAction ErrorHandlerDelegate(SchemaExportErrorEventArgs e, bool fatal);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ErrorAction OnErrorEventArgs(SchemaExportErrorEventArgs e, bool fatal) {
             ++errorsCount;
 
@@ -314,7 +300,6 @@ namespace Devart.DbForge.SchemaExport {
             return e.DialogResult;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeLogFile() {
             IOptionGroup options = this.SchemaExportTemplate.Options;
             if (!(bool)options.GetValue("WriteLog"))
@@ -340,7 +325,6 @@ namespace Devart.DbForge.SchemaExport {
                 this.logFile.WriteLine(string.Format(CultureInfo.CurrentCulture, StringsRes.Log_AppNameFormat, new object[] { shell.ApplicationName }));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteLogSummary() {
             if (!(bool)this.SchemaExportTemplate.Options.GetValue("WriteLog"))
                 return;
@@ -350,7 +334,6 @@ namespace Devart.DbForge.SchemaExport {
             this.logFile.WriteLine(string.Format(CultureInfo.CurrentCulture, SR.Log_WarningCountFormat, new object[] { this.warningsCount }));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LogWarning(string warningText) {
             warningsCount++;
 
@@ -373,7 +356,6 @@ namespace Devart.DbForge.SchemaExport {
                 outputService.OutputString("General", warningText, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void InitializeSchemaExport() {
             this.connectionSupport.Open();
             if (this.logFile != null) {
@@ -435,7 +417,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void PrepareForTable(SchemaExportReaderItem record) {
             this.currentSupportedColumns = new List<IDbColumn>();
             for (int i = 0; i < record.Table.Columns.Count; i++) {
@@ -460,7 +441,6 @@ namespace Devart.DbForge.SchemaExport {
             this.ScriptBuilderOutput.BeginDmlForObject(DmlType.Insert, this.CurrentDmlParameters, this.CurrentDmlColumnInfos, record.Table);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void StartedAsync() {
             base.StartedAsync();
 
@@ -498,7 +478,6 @@ namespace Devart.DbForge.SchemaExport {
             this.writer.Start(false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GenerateFileName(SchemaExportTemplate exportTemplate) {
             bool zip = false;
             if (ServiceManager.Features.IsAvailable("SchemaExportCompression"))
@@ -520,12 +499,10 @@ namespace Devart.DbForge.SchemaExport {
             return fileName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StartSchemaExport() {
             Start(false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private List<string> GetFilesToDelete() {
             // Zero for both limits disables cleanup entirely. The caller treats a null result as
             // "nothing to delete".
@@ -551,7 +528,6 @@ namespace Devart.DbForge.SchemaExport {
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void FilterTimestampedFiles(List<string> files) {
             for (int i = 0; i < files.Count; i++) {
                 // RemoveAt(i--) re-examines the element that shifted into position i.
@@ -560,7 +536,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SelectFilesToDelete(List<string> files, int maxDays, int maxFilesCount, DateTime now) {
             files.Sort(delegate (string file1, string file2) {
                 // Files are sorted by the 13-character "yyyyMMdd HHmm" stamp. It sits 17
@@ -601,7 +576,6 @@ namespace Devart.DbForge.SchemaExport {
                 files.AddRange(expiredFiles);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void TryDeleteOldFiles() {
             List<string> files = GetFilesToDelete();
             if (files == null)
@@ -628,7 +602,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LogNotFoundObjects() {
             StringBuilder message = null;
             if (foundNotFoundDbObjectNames != null) {
@@ -650,7 +623,6 @@ namespace Devart.DbForge.SchemaExport {
                 LogWarning(message.ToString());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CheckDataExportObjectTypes() {
             // Data-only export covers tables only, so a single warning is logged if any other type
             // was selected.
@@ -688,7 +660,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnFinish() {
             base.OnFinish();
 
@@ -736,12 +707,10 @@ namespace Devart.DbForge.SchemaExport {
             LogNotFoundObjects();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ThrowSchemaExportException() {
             throw new SchemaExportException(exceptionCaughtDuringWriter);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoCancel() {
             if (this.IsComparisonServiceUsed) {
                 if (this.dbObjectDescriber != null && !((IAsyncOperation)this.dbObjectDescriber).IsDone)
@@ -760,24 +729,20 @@ namespace Devart.DbForge.SchemaExport {
             base.DoCancel();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual IDmlGenerator CreateDmlGenerator() {
             return ServiceManager.GetContainer(this.providerId).Resolve<IDmlGenerator>();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual IScriptBuilder CreateScriptBuilder() {
             return ServiceManager.GetContainer(this.providerId).Resolve<IScriptBuilder>("ScriptBuilder", (object[])null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual DmlParameters CreateDmlParameters() {
             return ServiceManager.GetContainer(this.providerId).Resolve<DmlParameters>();
         }
 
         private List<IDbColumn> currentSupportedColumns;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void WriteRowData(object[] values, IList<IDbColumn> columns, CharList builder) {
             StatisticCollect(columns);
 
@@ -797,7 +762,6 @@ namespace Devart.DbForge.SchemaExport {
             CheckOutputBuffer();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void ProcessRecord(SchemaExportReaderItem record) {
             switch (record.ItemType) {
                 case ReaderItemType.Statement:
@@ -839,19 +803,16 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void WriteSessionParameters() {
             this.WriteOutputBuffer(Environment.NewLine);
             this.ScriptBuilderOutput.BeginScript(ScriptType.Script, this.ConnectionSupport.ServerInformation, 
               this.SchemaExportTemplate.Mode == SchemaExportMode.Data || !this.IsComparisonServiceUsed);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void FinishTableDataBlock(CharList buffer) {
             this.ScriptBuilderOutput.EndDmlForObject();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void PrepareDmlParameters(IDbTable table, IList<IDbColumn> columns) {
             string tableName = this.schemaExportTemplate.Options.GetValue<bool>("UseSchemaNamePrefix") ? table.FullName :
                 this.NameConverter.Validate(table.Name, ValidateOptions.FullProhibitedWords | ValidateOptions.SpecificCharsAndFirstLetter);
@@ -866,7 +827,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void PrepareDmlColumnInfos(IList<IDbColumn> columns) {
             this.CurrentDmlColumnInfos.Clear();
             for (int i = 0; i < columns.Count; i++) {
@@ -883,17 +843,14 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual bool IsColumnValuePreFormatted(IDbColumn column) {
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void WriteOutputBuffer(string text) {
             WriteOutputBuffer(text, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void WriteOutputBuffer(string text, bool useFormatter) {
             if (useFormatter)
                 text = Formatter.FormatText(text);
@@ -902,13 +859,11 @@ namespace Devart.DbForge.SchemaExport {
             CheckOutputBuffer();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void WriteOutputBuffer(char c) {
             builder.Add(c);
             CheckOutputBuffer();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void CheckOutputBuffer() {
             if (!ServiceManager.Features.IsAvailable("SchemaExportCompression")) {
                 int reservedBufferSize = 4 * 1024 * 1024;
@@ -948,7 +903,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void ExecuteScript(string script, string failMessage, ref bool failed) {
             if (!failed) {
                 try {
@@ -969,7 +923,6 @@ namespace Devart.DbForge.SchemaExport {
 
         private List<StatisticEntry> statistic = new List<StatisticEntry>(20);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void StatisticCollect(IList<IDbColumn> columns) {
             for (int i = 0; i < columns.Count; i++) {
                 // columnsStatisticOffsets maps each supported column to its type's entry, as built
@@ -1070,7 +1023,6 @@ namespace Devart.DbForge.SchemaExport {
             get { return false; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int GetTotalPercent() {
             switch (this.SchemaExportTemplate.Mode) {
                 case SchemaExportMode.Metadata:
@@ -1098,7 +1050,6 @@ namespace Devart.DbForge.SchemaExport {
             return 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int GetRowPercent() {
             if (currentTableTotalRows == 0)
                 return 0;
@@ -1112,7 +1063,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int GetDataPercent() {
             int totalTables = tablesToExportData == null ? 0 : tablesToExportData.Count;
             if (totalTables == 0)
@@ -1129,7 +1079,6 @@ namespace Devart.DbForge.SchemaExport {
             return (int)(tablePercent + GetRowPercent() / (float)totalTables);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsOneGroupCaseDownloads() {
             return this.schemaExportTemplate.DatabaseObjects == null;
         }
@@ -1138,18 +1087,15 @@ namespace Devart.DbForge.SchemaExport {
 
         #region Dispose
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         ~SchemaExport() {
             Dispose(false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose() {
             this.Dispose(true);
             GC.SuppressFinalize(this);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Dispose(bool disposing) {
             // Event handlers are detached so that the generator does not keep this instance alive.
             if (disposing) {
@@ -1174,12 +1120,10 @@ namespace Devart.DbForge.SchemaExport {
 
         #region DDL
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual IDdlGenerator CreateDdlGenerator() {
             return ServiceManager.GetContainer(this.providerId).Resolve<IDdlGenerator>();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void InitializeDdlGenerator() {
             InitializeConnection();
 
@@ -1230,14 +1174,12 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void PreSchemaExport() {
             IOptionGroup options = this.SchemaExportTemplate.Options;
             if (IsComparisonServiceUsed && DbForgeUtils.GetOptionValue<bool>(options, "GenerateScriptHeader", false))
                 WriteSchemaExportBuffer(DbForgeUtils.GenerateScriptHeader(ConnectionSupport, false), false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void PostSchemaExport() {
             for (int i = 0; beforePostDDLStatements != null && i < beforePostDDLStatements.Count; i++) {
                 WriteSchemaExportBuffer(Environment.NewLine, false);
@@ -1248,32 +1190,26 @@ namespace Devart.DbForge.SchemaExport {
             WriteSchemaExportBuffer(new SchemaExportReaderItem(ReaderItemType.EndScript, null));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual bool IncludeColumnInSchemaExportTableData(IDbColumn column) {
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void PreSchemaExportTableData(IDbTable table) {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void PostSchemaExportTableData(IDbTable table) {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual long GetRowsCount(IDbTable table) {
             return 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void AddDdlToWriteAfter(string ddl) {
             if (beforePostDDLStatements == null)
                 beforePostDDLStatements = new List<string>();
             beforePostDDLStatements.Add(ddl);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void WriteDdlText(ObjectDdlGeneratedEventArgs e) {
             // Triggers are deferred to the end of the script by PostSchemaExport, after the data,
             // so that they do not fire during inserts.
@@ -1286,7 +1222,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnObjectDdlGenerated(ObjectDdlGeneratedEventArgs e) {
 
             // A cancel during generation aborts the generator instead of writing more output.
@@ -1368,7 +1303,6 @@ namespace Devart.DbForge.SchemaExport {
 
         #region SchemaExport
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void WriteSchemaExportBuffer(string text, bool useFormatter) {
             if (useFormatter) text = Formatter.FormatText(text);
             // The size is estimated as UTF-16, at 2 bytes per char.
@@ -1376,19 +1310,16 @@ namespace Devart.DbForge.SchemaExport {
             this.WriteSchemaExportBuffer(new SchemaExportReaderItem(text));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void WriteSchemaExportBuffer(char c) {
             this.currentBufferSize += 2;
             this.WriteSchemaExportBuffer(new SchemaExportReaderItem(c));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void WriteSchemaExportBuffer(SchemaExportReaderItem item) {
             this.PreOperationsForSchemaExportBuffer();
             this.schemaExportBuffer.Add(item);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void PreOperationsForSchemaExportBuffer() {
             if (this.schemaExportBuffer == null) {
                 this.schemaExportBuffer = this.LockNextBuffer(this.schemaExportBuffer);
@@ -1403,7 +1334,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void OnProgress(string ownerName, string objectName, string groupName, string subGroupName,
             int globalPos, int localPos, long indexFrom, long indexTo) {
             if (Progress == null)
@@ -1470,12 +1400,10 @@ namespace Devart.DbForge.SchemaExport {
             e.Action = OnError(new SchemaExportErrorEventArgs("OperationDdlGenerate", e.DbObjects, e.Exception, ErrorAction.Cancel));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual object RetrieveProviderSpecificValue(IList<IDbColumn> supportedColumns, DbDataReader reader, int field) {
             return reader.GetProviderSpecificValue(field);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected object RetrieveAsString(DbDataReader reader, int field) {
             string res = reader.GetString(field);
             if (res != null && res != string.Empty && this.isVarLengthColumn[field])
@@ -1483,7 +1411,6 @@ namespace Devart.DbForge.SchemaExport {
             return res;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected object RetrieveAsBinGetVal(DbDataReader reader, int field) {
             byte[] res = ((byte[])reader.GetValue(field));
             if (this.isVarLengthColumn[field])
@@ -1491,7 +1418,6 @@ namespace Devart.DbForge.SchemaExport {
             return res;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected object RetrieveAsBytes(DbDataReader reader, int field) {
             // A first call with a null buffer returns the field length. The value is then read
             // into an array of exactly that size, and a zero length gives an empty array.
@@ -1502,30 +1428,25 @@ namespace Devart.DbForge.SchemaExport {
             return buffer;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected object RetrieveAsNonSpecific(DbDataReader reader, int field) {
             return reader.GetValue(field);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected object RetrieveNumberAsString(DbDataReader reader, int field) {
             // A decimal comma is replaced with a point, so numbers in the script do not depend on
             // culture.
             return reader.GetString(field).Replace(',', '.');
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void InitializeConnection() {
             this.Command.Connection = this.connectionSupport.LockIDbConnection(null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void ReleaseConnection() {
             if (this.command.Connection != null)
                 this.connectionSupport.UnlockIDbConnection(this.command.Connection, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void AbortReader(IDataReader reader, IDbCommandExtension command) {
             try {
                 // When possible, the server connection is killed and detached so that a blocking
@@ -1551,7 +1472,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual IEnumerable<KeyValuePair<string, string[]>> GetCriteria(string groupName, IList<string> list, string schemaName) {
             if (list == null)
                 yield return new KeyValuePair<string, string[]>(schemaName, null);
@@ -1563,22 +1483,18 @@ namespace Devart.DbForge.SchemaExport {
             yield break;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual IList<string> GetSchemaInfoGroups(IDbObject dbDatabase, SubTaskTypes subTaskType) {
             List<string> result = new List<string>(((IDbObjectDescriberHost)dbDatabase).GetSchemaInfoGroups(null));
             result.RemoveAll(delegate (string group) { return !this.SchemaExportGroup(group, subTaskType); });
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnDescribeCompleted() {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnGroupDescribeCompleted(string group, IList<IDbObject> describedObjects) {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void SchemaExportServerScopeObjects(SubTaskTypes subTaskType, IComparisonService comparisonService, 
           IDbObject dbDatabase, List<IDbObject> serverScopeDescribedObjects) {
 
@@ -1606,7 +1522,6 @@ namespace Devart.DbForge.SchemaExport {
 
         SchemaExportOperation schemaReceiver;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RunSchemaExport() {
             // The reader thread takes its first buffer before producing anything. The finally
             // block always unlocks the last one, so the writer side is never left waiting on a
@@ -1647,7 +1562,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExportData() {
             this.subTaskType = SubTaskTypes.Data;
             this.CheckCanceled();
@@ -1660,7 +1574,6 @@ namespace Devart.DbForge.SchemaExport {
             this.WriteSchemaExportBuffer(new SchemaExportReaderItem(ReaderItemType.EndOfDml, null));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void SchemaExportTablesData(IList<IDbTable> tablesToExportData) {
             tableCounter = 0;
             while (tablesToExportData != null && tableCounter < tablesToExportData.Count) {
@@ -1669,7 +1582,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IList<IDbTable> GetOrderedTables(IList<IDbTable> list) {
             if (this.tablesToExportData == null || list.Count < 2)
                 return list;
@@ -1693,7 +1605,6 @@ namespace Devart.DbForge.SchemaExport {
             return res1;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IDictionary<string, IList<string>> GetSchemaInfoGroupsList(SubTaskTypes subTaskType) {
             IDictionary<string, IList<string>> result = new Dictionary<string, IList<string>>();
             IDbObject dbDatabase = this.ConnectionSupport.FindDatabase(
@@ -1709,7 +1620,6 @@ namespace Devart.DbForge.SchemaExport {
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool SchemaExportGroup(string group, SubTaskTypes subTaskType) {
             if (this.SkipCollectionItem(group, null))
                 return false;
@@ -1757,7 +1667,6 @@ namespace Devart.DbForge.SchemaExport {
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExportInternalPart(SubTaskTypes subTaskType) {
             this.subTaskType = subTaskType;
             IComparisonService comparisonService = ServiceManager.GetContainer(this.providerId).Resolve<IComparisonService>();
@@ -1822,7 +1731,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int DescribeObjects(SubTaskTypes subTaskType, List<IDbObject> describedObjects, List<IDbObject> serverScopeDescribedObjects) {
             int totalCount = 0;
             IDictionary<string, IList<string>> collectionList = this.GetSchemaInfoGroupsList(this.subTaskType);
@@ -1919,7 +1827,6 @@ namespace Devart.DbForge.SchemaExport {
             return totalCount;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int AttachTriggers(IList<IDbObject> describedObjects, IList<IDbTable> triggerOwnerTables, List<IDbObject> triggers, bool moveTriggersToTables) {
             int attachedTriggers = 0;
             for (int t = 0; t < triggerOwnerTables.Count; t++) {
@@ -1950,7 +1857,6 @@ namespace Devart.DbForge.SchemaExport {
             return attachedTriggers;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SeparateForeignKeys(IList<IDbObject> tables, IList<IDbObject> listFirstCall, IList<IDbObject> listSecondCall) {
             for (int i = 0; i < tables.Count; i++) {
                 IDbObject objTable = tables[i];
@@ -1982,7 +1888,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExportInternalFunctionalPart() {
             try {
                 this.DdlGenerator.GenerateDdl();
@@ -1994,7 +1899,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExportTableData(IDbTable table) {
             string validatedTableName = this.NameConverter.Validate(table.Name,
               ValidateOptions.FullProhibitedWords | ValidateOptions.SpecificCharsAndFirstLetter);
@@ -2039,7 +1943,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExportReader(IDbTable table, DbDataReader reader) {
             // For an empty table, the queued NewTableDataInfo is removed, so no INSERT header is
             // written. A "no data" line is written instead.
@@ -2116,17 +2019,14 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void BeginCommit() {
             this.commit = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void EndCommit() {
             this.commit = false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IDataReader OpenTableReader(IDbTable table) {
             tableReaderColumns.Clear();
             GetNumberOfSupportedColumns(table, this.tableReaderColumns);
@@ -2156,7 +2056,6 @@ namespace Devart.DbForge.SchemaExport {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetSelectSqlForReader(string dbTableName, IList<IDbColumn> supportedColumns, IDbTable dbTable) {
             DmlParameters dmlParameters = this.CreateDmlParameters();
             // The column count is set only when some columns are excluded, so that the generated
@@ -2173,7 +2072,6 @@ namespace Devart.DbForge.SchemaExport {
             return this.DmlGeneratorReader.GenerateSelect(dmlParameters, columns);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int GetNumberOfSupportedColumns(IDbTable table, IList<IDbColumn> itemsTo) {
             int count = 0;
             for (int i = 0; i < table.Columns.Count; i++) {
@@ -2186,7 +2084,6 @@ namespace Devart.DbForge.SchemaExport {
             return count;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void CheckCanceled() {
             if (this.CancelRequested)
                 throw new OperationCanceledException();

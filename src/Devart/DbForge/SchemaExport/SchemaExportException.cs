@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace Devart.DbForge.SchemaExport
 {
@@ -11,7 +10,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// innerException must not be null; reading its Message would throw first.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SchemaExportException(Exception innerException)
             : base(innerException.Message, innerException)
         {

@@ -25,7 +25,6 @@ namespace Devart.DbForge.SchemaExport
         //-----------------------------------------------------------------------
         #region Constructors
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public SchemaExportFinishPage(IWizard wizard) : base(wizard)
         {
             InitializeComponent();
@@ -53,7 +52,6 @@ namespace Devart.DbForge.SchemaExport
         //-----------------------------------------------------------------------
         #region Methods
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing)
@@ -65,7 +63,6 @@ namespace Devart.DbForge.SchemaExport
             base.Dispose(disposing);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void LoadStateInternal(bool reload)
         {
             base.LoadStateInternal(reload);
@@ -91,7 +88,6 @@ namespace Devart.DbForge.SchemaExport
 
         // Required method for Designer support - do not modify
         // the contents of this method with the code editor.
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             this.lbTemplateText = new DevExpress.XtraEditors.LabelControl();
@@ -120,7 +116,6 @@ namespace Devart.DbForge.SchemaExport
             this.ResumeLayout(false);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void WizardEventTriggerCheckStateChange(object sender, EventArgs e)
         {
             // The loading check keeps the wizard's unsaved flag from being written back while
@@ -131,7 +126,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void schemaExportWizard_TemplateSaved(object sender, EventArgs e)
         {
             // Once the wizard reports the template saved, the box is cleared so the page no longer

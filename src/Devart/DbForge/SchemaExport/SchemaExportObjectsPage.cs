@@ -53,7 +53,6 @@ namespace Devart.DbForge.SchemaExport
         //-----------------------------------------------------------------------
         #region Constructors
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public SchemaExportObjectsPage(IWizard wizard) : base(wizard)
         {
             InitializeComponent();
@@ -74,7 +73,6 @@ namespace Devart.DbForge.SchemaExport
 
         #region Public
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             // A running refresh is stopped before its hierarchy is unsubscribed and disposed, so
@@ -91,7 +89,6 @@ namespace Devart.DbForge.SchemaExport
             base.Dispose(disposing);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void SaveState()
         {
             base.SaveState();
@@ -127,14 +124,12 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             lbChoose.Text = (string)Wizard.GetProperty("WizardPropertyChooseContentText");
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void LoadStateInternal(bool reload)
         {
             base.LoadStateInternal(reload);
@@ -191,7 +186,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected virtual void OnHierarchyRefreshed()
         {
             // Guards against re-entry while this method's own calls raise Refreshed again.
@@ -244,7 +238,6 @@ namespace Devart.DbForge.SchemaExport
 
         #region Protected
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void UpdateButtons()
         {
             // All wizard buttons are disabled while a bulk check, a refresh callback, or a
@@ -252,7 +245,6 @@ namespace Devart.DbForge.SchemaExport
             this.schemaExportWizard.SetButtonsState(WizardButtons.All, !this.updateButtonsDisabled());
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected void ShowWarning(bool show)
         {
             // Guards against double toggling, which would shift the controls twice.
@@ -285,7 +277,6 @@ namespace Devart.DbForge.SchemaExport
 
         #region Private
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ShowProgressPanel()
         {
             if (this.progressPanelsActiveCount == 0)
@@ -295,7 +286,6 @@ namespace Devart.DbForge.SchemaExport
             ++this.progressPanelsActiveCount;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopRefreshObjects()
         {
             // Nonzero means a refresh is in progress and the tree control is asked to stop it.
@@ -303,7 +293,6 @@ namespace Devart.DbForge.SchemaExport
                 objectSelectControl.StopRefresh(false);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HideProgressPanel()
         {
             // Decrements only while valueRestored is set; after SaveState clears it mid-refresh,
@@ -318,7 +307,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool updateButtonsDisabled()
         {
             // Dereferences the hierarchy, so this must not run before LoadStateInternal has
@@ -328,7 +316,6 @@ namespace Devart.DbForge.SchemaExport
 
         #region Member Initialization
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             this.chkAllObjects = new DevExpress.XtraEditors.CheckEdit();
@@ -440,7 +427,6 @@ namespace Devart.DbForge.SchemaExport
             this.ResumeLayout();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitializeStrings()
         {
             this.chkStructure.Text = ProviderRes.SchemaExportObjectsPage_chkStructure_Text;
@@ -452,13 +438,11 @@ namespace Devart.DbForge.SchemaExport
 
         #region Event Handling
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void objectSelectControl_Lock(object sender, EventArgs e)
         {
             this.pendingCheckUnCheckAll = true;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void objectSelectControl_Unlock(object sender, EventArgs e)
         {
             try
@@ -481,33 +465,28 @@ namespace Devart.DbForge.SchemaExport
             UpdateButtons();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnRefreshStarted(object sender, NodeEventArgs e)
         {
             ShowProgressPanel();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnHierarchyRefreshed(object sender, EventArgs e)
         {
             this.OnHierarchyRefreshed();
             HideProgressPanel();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnHierarchyAsyncError(object sender, AsyncExceptionEventArgs e)
         {
             HideProgressPanel();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void objectSelectControl_SelectedObjectsChanged(object sender, EventArgs e)
         {
             if (this.progressPanelsActiveCount == 0)
                 UpdateButtons();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void chkAllObjects_CheckedChanged(object sender, EventArgs e)
         {
             // Ignored during load and while Unlock syncs the box from the tree, so that sync does

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -184,7 +183,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// Initializes a new instance of the <see cref="SchemaExportWizard"/> class.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected SchemaExportWizard()
         {
             Caption = SR.SchemaExportWizardCaption;
@@ -225,7 +223,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected override bool AllowSaveToCommandLine
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return ServiceManager.Features.IsAvailable("SchemaExportCmd") && !(ServiceManager.Shell.IdeType == IdeType.Standalone);
@@ -236,7 +233,6 @@ namespace Devart.DbForge.SchemaExport
         /// Releases the unmanaged resources used by the control and optionally releases the managed resources.
         /// </summary>
         /// <param name="disposing">true to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing)
@@ -262,12 +258,10 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public new string Caption
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return base.Caption;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             protected internal set
             {
                 base.Caption = value;
@@ -276,32 +270,27 @@ namespace Devart.DbForge.SchemaExport
 
         internal MruList CustomTemplates
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return customTemplates;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal bool GetTemplateUnsaved()
         {
             return templateUnsaved;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetTemplateUnsaved(bool value)
         {
             templateUnsaved = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal string GetOutputDirectory()
         {
             return outputDirectory;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetOutputDirectory(string value)
         {
             outputDirectory = value;
@@ -312,13 +301,11 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected internal string FileNameEnd
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return fileNameEnd;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 fileNameEnd = value;
@@ -330,25 +317,21 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         internal int MaxDays
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.maxDays;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.maxDays = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal int GetMaxFilesCount()
         {
             return maxFilesCount;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SetMaxFilesCount(int value)
         {
             maxFilesCount = value;
@@ -374,12 +357,10 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public bool ExportData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.exportData;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.exportData = value;
@@ -391,12 +372,10 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public bool ExportStructure
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.exportStructure;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.exportStructure = value;
@@ -408,12 +387,10 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public bool ExportAll
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.exportAll;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.exportAll = value;
@@ -425,7 +402,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public override bool IsNavigationSupported
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return true; }
         }
 
@@ -434,14 +410,12 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public override bool Sizable
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return true; }
         }
 
         /// <summary>
         /// Opens schema export command line window.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void SaveAsCommandLine()
         {
             var editorForm = new CmdSettingsEditorForm(Container, 1306, UISR.GenerateScripts);
@@ -475,7 +449,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected override bool AllowSaveTemplate
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ServiceManager.Features.IsAvailable("SchemaExportTemplates"); }
         }
 
@@ -484,7 +457,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected override string SaveTemplateCaption
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ProviderSR.WizardForm_SaveProject; }
         }
 
@@ -493,7 +465,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected string FullFileName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // The ending is appended after Combine, so with folder C:\Out, name db and ending
@@ -507,7 +478,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected override bool IsAsynchronous
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return true; }
         }
 
@@ -516,7 +486,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected override System.Drawing.Icon Icon
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return icon ?? (icon = Resources.Resources.BackupDataIcon); }
         }
 
@@ -525,7 +494,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public ICollection<string> SelectedTables
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 var names = new ArrayList();
@@ -546,7 +514,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         public CompressionInfo Compression
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (compressionInfo == null)
@@ -556,7 +523,6 @@ namespace Devart.DbForge.SchemaExport
 
                 return compressionInfo;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 compressionInfo = value;
@@ -568,7 +534,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected override bool OpenResultFile
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return base.OpenResultFile && string.IsNullOrEmpty(errorMessage); }
         }
 
@@ -578,7 +543,6 @@ namespace Devart.DbForge.SchemaExport
         /// <value>The option group.</value>
         protected IOptionGroup OptionGroup
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 if (optionGroup == null)
@@ -597,7 +561,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected Type ErrorOptionsPageType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return typeof(ErrorOptionsPage); }
         }
 
@@ -606,12 +569,10 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         protected SchemaExport SchemaExport
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return schemaExport;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 schemaExport = value;
@@ -621,7 +582,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// Requests the wizard to be aborted.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Abort()
         {
             // Without a running export the wizard aborts with no question; during a run, the
@@ -647,7 +607,6 @@ namespace Devart.DbForge.SchemaExport
         /// Gets the DDL directory specified in Export Schema feature's configuration.
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetDirFromRegistry()
         {
             return DbForgeUtils.GetFeatureDefaultPath("DbExportFolder");
@@ -658,7 +617,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         /// <param name="propertyName">The name of the property.</param>
         /// <returns>True if the property is supported, false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool IsPropertySupported(string propertyName)
         {
             return (propertyName == "EnabledOpenResult")
@@ -679,7 +637,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         /// <param name="propertyName">The name of the property.</param>
         /// <returns>The value of the property.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override object GetProperty(string propertyName)
         {
             if (propertyName == "StructureHierarchy")
@@ -771,7 +728,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         /// <param name="propertyName">The name of the property.</param>
         /// <param name="value">The new value of the property.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void SetProperty(string propertyName, object value)
         {
             switch (propertyName)
@@ -846,13 +802,11 @@ namespace Devart.DbForge.SchemaExport
         /// Gets the schema label text.
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual string GetSchemaLabelText()
         {
             return ProviderSR.SchemaExportConnectionPage_lbSchema_Text;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SaveCustomTemplates()
         {
             var wizardKey = Registry.CurrentUser.CreateSubKey(ServiceManager.Shell.GetRegistryRoot(RegistryHive.CurrentUser) +
@@ -864,7 +818,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadCustomTemplatesList()
         {
             customTemplates = new MruList();
@@ -884,7 +837,6 @@ namespace Devart.DbForge.SchemaExport
         /// Initializes the options with default values.
         /// </summary>
         /// <param name="optionGroup">The option group.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void InitializeOptions(IOptionGroup optionGroup)
         {
         }
@@ -892,7 +844,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// Resets the schema selection when the database is changed.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnDatabaseChanged()
         {
             base.OnDatabaseChanged();
@@ -910,7 +861,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// Inits the specific constants.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void InitSpecificConstants()
         {
             schemaExportAbortedText = SR.UserAbort;
@@ -931,7 +881,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// Changes sequence if necessary.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void ChangeSequenceInternal()
         {
             if (CurrentPageId == "PageSchemaConnection")
@@ -945,7 +894,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// Registers wizard pages.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void RegisterPages()
         {
             InitSpecificConstants();
@@ -955,7 +903,6 @@ namespace Devart.DbForge.SchemaExport
         /// Called when execution can (and want) to be started.
         /// </summary>
         /// <returns>True if execution is allowed, false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override bool CanExecuteNow()
         {
             return true;
@@ -967,7 +914,6 @@ namespace Devart.DbForge.SchemaExport
         /// <param name="forward">true if moving forward, false otherwise.</param>
         /// <param name="currentPageId">The current page id.</param>
         /// <param name="candidateId">The candidate id.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override bool CanShowPage(bool forward, string currentPageId, string candidateId)
         {
             // With immediate execution, moving forward goes straight to the progress page and
@@ -994,7 +940,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         /// <param name="pageId">The page ID.</param>
         /// <returns>Identification of standalone page.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override UISequenceSteps GetUISequenceStep(string pageId)
         {
             if (pageId == "PageDdlOptions")
@@ -1017,7 +962,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         /// <param name="pageId">The id page.</param>
         /// <returns>true if the page is valid, false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override bool IsPageValid(string pageId)
         {
             if (!base.IsPageValid(pageId))
@@ -1082,7 +1026,6 @@ namespace Devart.DbForge.SchemaExport
         /// Checks whether the wizard is valid before execution.
         /// </summary>
         /// <returns>true if the wizard is valid, false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override bool IsWizardValid()
         {
             if (base.IsWizardValid())
@@ -1134,7 +1077,6 @@ namespace Devart.DbForge.SchemaExport
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal bool OpenTemplate(string fileName)
         {
             if (string.IsNullOrEmpty(fileName))
@@ -1212,7 +1154,6 @@ namespace Devart.DbForge.SchemaExport
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual IDataConnectionSupport GetConnectionSupport(string templateFileName,
             SchemaExportTemplate backupTemplate)
         {
@@ -1234,7 +1175,6 @@ namespace Devart.DbForge.SchemaExport
         /// <summary>
         /// Saves the wizard template.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void SaveTemplate()
         {
             // The template is saved only when the connection page and the mode page both pass
@@ -1289,7 +1229,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SaveSchemaExportTemplate(SchemaExportTemplate schemaExportTemplate, string userFileName)
         {
             XmlTextWriter writer = null;
@@ -1310,7 +1249,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnTemplateSaved()
         {
             if (TemplateSaved != null)
@@ -1319,7 +1257,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private SchemaExportTemplate GetSchemaExportTemplate()
         {
             SchemaExportTemplate schemaExportTemplate = new SchemaExportTemplate();
@@ -1327,7 +1264,6 @@ namespace Devart.DbForge.SchemaExport
             return schemaExportTemplate;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private SaveFileDialog GetSaveFileDialog()
         {
             SaveFileDialog dialog = new SaveFileDialog();
@@ -1341,7 +1277,6 @@ namespace Devart.DbForge.SchemaExport
             return dialog;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private SchemaExportTemplate GetSchemaExportTemplate(string fileName)
         {
             var backupTemplate = new SchemaExportTemplate();
@@ -1359,7 +1294,6 @@ namespace Devart.DbForge.SchemaExport
         /// </summary>
         /// <param name="schemaExportTemplate">Instance of the SchemaExportTemplate in which options are written.</param>
         /// <param name="forExecution">Pass true for execution, false for save template.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void FillSchemaExportTemplate(SchemaExportTemplate schemaExportTemplate, bool forExecution)
         {
             schemaExportTemplate.Mode = SchemaExport.CalculateMode(exportStructure, exportData);
@@ -1391,7 +1325,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoExecuteInternal()
         {
             // Cleared first so an error from an earlier run does not make this run show as failed.
@@ -1434,7 +1367,6 @@ namespace Devart.DbForge.SchemaExport
         /// Handles the operation after the actual processing.
         /// </summary>
         /// <param name="success">Indicates if the wizard finished succesfully.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void AfterWork(bool success)
         {
             // If the template has not been saved yet, leaving the finish page offers to save it,
@@ -1484,7 +1416,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override string GetFinalHeaderText()
         {
             if (Aborted)
@@ -1499,7 +1430,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override string GetFinalResultText()
         {
             StringBuilder sb = new StringBuilder();
@@ -1519,7 +1449,6 @@ namespace Devart.DbForge.SchemaExport
             return sb.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal void SaveSessionSettings()
         {
             const string sessionKeyName = "Session Manager\\";
@@ -1535,7 +1464,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadSessionSettings()
         {
             const string sessionKeyName = "Session Manager\\";
@@ -1559,7 +1487,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void StartOutputGroup()
         {
             ServiceManager.Output.SetScroll("General", true);
@@ -1567,13 +1494,11 @@ namespace Devart.DbForge.SchemaExport
                 string.Format(schemaExportBeginHeader, DatabaseName, this.FullFileName), true);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void EndOutputGroup(IOutputService outputService)
         {
             outputService.EndGroup("General", string.Format(schemaExportEndHeader, DatabaseName), false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private OpenFileDialog GetOpenFileDialog()
         {
             var dialog = new OpenFileDialog();
@@ -1588,7 +1513,6 @@ namespace Devart.DbForge.SchemaExport
             return dialog;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void Subscribe(bool subscribe)
         {
             if (schemaExport != null)
@@ -1616,7 +1540,6 @@ namespace Devart.DbForge.SchemaExport
 
         private string oldMessage = string.Empty;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void SchemaExport_Progress(object sender, SchemaExportProgressEventArgs e)
         {
             var outputService = ServiceManager.Output;
@@ -1648,7 +1571,6 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LocalizeGroups()
         {
             localizedGroups = new Hashtable();
@@ -1663,7 +1585,6 @@ namespace Devart.DbForge.SchemaExport
             localizedGroups["Partition"] = GlossaryRes.PartitionInfo;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool CheckCompressionOptions()
         {
             if (!ServiceManager.Features.IsAvailable("SchemaExportCompression"))
@@ -1680,7 +1601,6 @@ namespace Devart.DbForge.SchemaExport
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleOperationFinished(WizardExecutionDoneEventArgs e)
         {
             // Any recorded message, any counted error or a user abort marks the result as Error;
@@ -1698,7 +1618,6 @@ namespace Devart.DbForge.SchemaExport
             OnExecutionDone(e);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExport_Error(object sender, SchemaExportErrorEventArgs e)
         {
             ServiceManager.Output.OutputString("General",
@@ -1749,21 +1668,18 @@ namespace Devart.DbForge.SchemaExport
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExport_Canceled(object sender, AsyncOperationEventArgs e)
         {
             var leEventArgs = new WizardExecutionDoneEventArgs();
             this.HandleOperationFinished(leEventArgs);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExport_Completed(object sender, AsyncOperationEventArgs e)
         {
             var leEventArgs = new WizardExecutionDoneEventArgs();
             this.HandleOperationFinished(leEventArgs);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExport_Failed(object sender, AsyncExceptionEventArgs e)
         {
             if (e.Exception != null)
@@ -1796,7 +1712,6 @@ namespace Devart.DbForge.SchemaExport
             this.HandleOperationFinished(leEventArgs);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SchemaExport_Done(object sender, AsyncOperationEventArgs e)
         {
             // Detached first so that no later event reaches this wizard, even when the output
@@ -1832,7 +1747,6 @@ namespace Devart.DbForge.SchemaExport
             EndOutputGroup(outputService);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void UpdateLogFileName(string fileName)
         {
             // Runs on the UI thread because ValidateFile may show a dialog; the export calls back
