@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Devart.DbForge.Common.SqlServer;
 using Devart.DbForge.SchemaExport;
 using Devart.Shell;
@@ -14,7 +13,6 @@ namespace SqlGenerateScriptOptions
 	[GenerateScriptOptionPageCategory]
 	class SqlGenerateScriptOptionPage : Devart.DbForge.SchemaExport.ProfileDdlOptionsControl
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SqlGenerateScriptOptionPage()
 			: this(GetContainers())
 		{
@@ -32,7 +30,6 @@ namespace SqlGenerateScriptOptions
 			return result.ToArray();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private SqlGenerateScriptOptionPage(string[] containers)
 			: base(containers)
 		{

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
 using System;
-using System.Runtime.CompilerServices;
 using Devart.DbForge;
 using Devart.DbForge.DbObjects;
 using Devart.DbForge.DbObjects.SqlServer;
@@ -22,7 +21,6 @@ namespace SqlSchemaExportPages
 	{
 		private IDisposable styleSubscription;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SqlObjectsPage(IWizard wizard)
 			: base(wizard)
 		{
@@ -35,7 +33,6 @@ namespace SqlSchemaExportPages
 			styleSubscription = ServiceManager.DoWhenServiceCreated<IVisualStyleService>(OnInit, OnRelease);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void LoadStateInternal(bool bFirstLoad)
 		{
 			base.LoadStateInternal(bFirstLoad);
@@ -45,7 +42,6 @@ namespace SqlSchemaExportPages
 			ShowWarning(!(bool)((DbForgeWizard)Wizard).ConnectionSupport.ServerInformation.GetProperty("IsSqlAzure", new object[0]));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetupComponent()
 		{
 			SuspendLayout();
@@ -59,13 +55,11 @@ namespace SqlSchemaExportPages
 			ResumeLayout();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LocalizeComponent()
 		{
 			lbWarning.Text = SqlSchemaExportRes.SqlSchemaExportObjectsPage_lbWarning_Text;
 		}
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void visualStyleService_StyleChanged(object sender, EventArgs e)
 		{
 			IVisualStyleService visualStyleService = (IVisualStyleService)sender;
@@ -80,7 +74,6 @@ namespace SqlSchemaExportPages
 			this.lbWarning.ForeColor = visualStyleService.GetColor(SkinColors.WarningText);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void Dispose(bool disposing)
 		{
 			// Ends the style-service subscription so the handler does not outlive the page.
@@ -88,7 +81,6 @@ namespace SqlSchemaExportPages
 			base.Dispose(disposing);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnInit(IVisualStyleService visualStyleService)
 		{
 			visualStyleService.StyleChanged += visualStyleService_StyleChanged;
@@ -97,7 +89,6 @@ namespace SqlSchemaExportPages
 			visualStyleService_StyleChanged(visualStyleService, EventArgs.Empty);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRelease(IVisualStyleService visualStyleService)
 		{
 			visualStyleService.StyleChanged -= visualStyleService_StyleChanged;

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using Devart.DbForge;
 using Devart.DbForge.SchemaExport;
 using Devart.DbForge.SqlServer;
@@ -27,7 +26,6 @@ namespace SqlSchemaExportWizards
 	{
 		private Icon icon = null;
 				
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SqlGenerateScriptWizard()
 		{
 			Provider = Constants.SqlProviderId;
@@ -48,7 +46,6 @@ namespace SqlSchemaExportWizards
 		/// </summary>
 		public override IDataConnectionSupport ConnectionSupport
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				base.ConnectionSupport = value;
@@ -59,7 +56,6 @@ namespace SqlSchemaExportWizards
 
 		protected override Icon Icon
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				if (this.icon == null)
@@ -75,7 +71,6 @@ namespace SqlSchemaExportWizards
 		/// The option-warnings property is turned off for this wizard; every other property falls
 		/// through to the base class.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override bool IsPropertySupported(string propertyName)
 		{
 			if (propertyName == "WizardPropertyOptionWarnings")
@@ -83,13 +78,11 @@ namespace SqlSchemaExportWizards
 			return base.IsPropertySupported(propertyName);
 		}
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override string GetSchemaLabelText()
         {
             return MsSqlSR.SchemaExportConnectionPage_lbDatabase_Text;
         }
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void InitializeOptions(IOptionGroup optionGroup)
 		{
 			base.InitializeOptions(optionGroup);
@@ -97,7 +90,6 @@ namespace SqlSchemaExportWizards
 				this.ConnectionSupport == null ? null : this.ConnectionSupport.ServerInformation;
 		}
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void SaveAsCommandLine()
 		{
 			var dlg = new CmdSettingsEditorForm(Container, 1306, UISR.GenerateScripts);
@@ -125,7 +117,6 @@ namespace SqlSchemaExportWizards
 			dlg.Dispose();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void InitSpecificConstants()
 		{
 			base.InitSpecificConstants();
@@ -143,20 +134,17 @@ namespace SqlSchemaExportWizards
 				MinimalSizeCorrection = new Point(MinimalSizeCorrection.X + 50, MinimalSizeCorrection.Y);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void StartOutputGroup()
 		{
 			ServiceManager.Output.SetScroll("General", true);
 			ServiceManager.Output.StartGroup("General", string.Format(SR.GenerateScriptStarted, FullFileName), true);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void EndOutputGroup(IOutputService output)
 		{
 			output.EndGroup("General", SR.GenerateScriptFinished, false);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void RegisterPages()
 		{
 			base.RegisterPages();
@@ -179,7 +167,6 @@ namespace SqlSchemaExportWizards
 		/// Builds a fresh template from the current wizard state on each run, so changes made on
 		/// the pages since the last run are picked up.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void DoExecuteInternal()
 		{
 			errorMessage = null;
@@ -206,7 +193,6 @@ namespace SqlSchemaExportWizards
 			SchemaExport.Start(false);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override bool CheckConnection()
 		{
 			bool ret = base.CheckConnection();

@@ -1,13 +1,11 @@
 namespace Devart.DbForge.SchemaExport
 {
-  using System.Runtime.CompilerServices;
 
   using DbForge.UI.CommadLineSettingsEditor;
   using Shell;
 
   public class SqlSchemaExportCmdEditorBuilder : SchemaExportCmdEditorBuilder
   {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public SqlSchemaExportCmdEditorBuilder(IIocContainer container, SchemaExportCommandLineParameters parameters)
       : base(container, parameters)
     {
@@ -18,10 +16,9 @@ namespace Devart.DbForge.SchemaExport
     /// </summary>
     public override string MainAttributeName
     {
-      [MethodImpl(MethodImplOptions.NoInlining)] get { return "script"; }
+      get { return "script"; }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void InitializeModel(BaseCommandLineParameters parameters)
     {
       // Parameters must be SchemaExportCommandLineParameters, or this cast throws.

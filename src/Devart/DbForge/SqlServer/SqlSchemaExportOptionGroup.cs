@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 using Devart.DbForge;
 using Devart.DbForge.Compare;
@@ -44,12 +43,10 @@ namespace Devart.DbForge.SqlServer
 		[Description(typeof(MsSqlSR), "SchemaExport_ScriptCreateDatabaseDescription")]
 		public bool ScriptCreateDatabase
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return scriptCreateDatabase;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				// Turning CREATE DATABASE on also turns on USE, since the script has to switch to
@@ -95,12 +92,10 @@ namespace Devart.DbForge.SqlServer
 		[DefaultValue(false)]
 		public bool UseSchemaNamePrefix
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.useSchemaNamePrefix;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				this.useSchemaNamePrefix = value;
@@ -129,9 +124,7 @@ namespace Devart.DbForge.SqlServer
 		[Description(typeof(SR), "DdlOptionDescription_GenerateComments")]
 		public bool GenerateComments
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return generateComments; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { generateComments = value; }
 		}
 
@@ -264,9 +257,7 @@ namespace Devart.DbForge.SqlServer
 		[DefaultValue(true)]
 		public bool SelectWithNoFromClauseComment
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return selectWithNoFromClauseComment; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { selectWithNoFromClauseComment = value; }
 		}
 
@@ -278,12 +269,10 @@ namespace Devart.DbForge.SqlServer
 		[DefaultValue(false)]
 		public bool DisableForeignKeys
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.disableForeignKeys;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				this.disableForeignKeys = value;
@@ -298,12 +287,10 @@ namespace Devart.DbForge.SqlServer
 		[DefaultValue(false)]
 		public bool DropKeys
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.dropKeys;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				this.dropKeys = value;
@@ -316,9 +303,7 @@ namespace Devart.DbForge.SqlServer
 		[Persistent]
 		public bool GenerateScriptHeader
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return generateScriptHeader; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { generateScriptHeader = value; }
 		}
 
@@ -341,9 +326,7 @@ namespace Devart.DbForge.SqlServer
 		[Persistent]
 		public bool UseCreateOrAlter
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return useCreateOrAlter; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { useCreateOrAlter = value; }
 		}
 
@@ -351,7 +334,6 @@ namespace Devart.DbForge.SqlServer
 		[DefaultValue(ErrorHandlingMode.Prompt)]
 		public ErrorHandlingMode ErrorHandlingMode = ErrorHandlingMode.Prompt;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SqlSchemaExportOptionGroup()
 		{
 			// The container is resolved once per instance, for the SQL Server provider;
@@ -410,13 +392,10 @@ namespace Devart.DbForge.SqlServer
 		IServerInformation serverInformation;
 		public IServerInformation ServerInformation
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return this.serverInformation; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { this.serverInformation = value; }
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ISchemaComparisonOptions SetComparisonOptions(ISchemaComparisonOptions comparisonOptions)
 		{
 			// With no options passed in, a fresh set is resolved from the comparison service's
@@ -460,7 +439,6 @@ namespace Devart.DbForge.SqlServer
 			return comparisonOptions;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override bool IsOptionSupported(string optionName)
 		{
 			// UseSchemaNamePrefix is reported as supported even if the base group does not know
@@ -475,7 +453,6 @@ namespace Devart.DbForge.SqlServer
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override object GetValue(string optionName)
 		{
 			// Lookups by name always return false for UseSchemaNamePrefix, whatever the property

@@ -7,7 +7,6 @@ using Devart.Shell.Controls;
 using Devart.Shell.Common.UI;
 using Devart.Shell.Common.Utils;
 using Devart.DbForge.Common;
-using System.Runtime.CompilerServices;
 
 namespace Devart.DbForge.SqlServer
 {
@@ -16,7 +15,6 @@ namespace Devart.DbForge.SqlServer
     /// </summary>
     class SqlSchemaExportOptionGroupController<T> : IOptionGroupController where T : SqlSchemaExportOptionGroup
   {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Edit(object context, IOptionGroup group, string name, IList<string> optionsToRefresh)
     {
       switch (name)
@@ -40,19 +38,16 @@ namespace Devart.DbForge.SqlServer
       return false;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public object GetDefaultValue(object context, IOptionGroup group, string name)
     {
       return group.GetDefaultValue(name);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetDescription(object context, IOptionGroup group, string name)
     {
       return null;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetDisplayText(object context, IOptionGroup group, string name)
     {
       switch (name)
@@ -65,13 +60,11 @@ namespace Devart.DbForge.SqlServer
       return null;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetName(object context, IOptionGroup group, string name)
     {
       return null;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public object GetValue(object context, IOptionGroup group, string name)
     {
       // On Azure these options always read as false whatever is stored, so exported scripts never
@@ -92,7 +85,6 @@ namespace Devart.DbForge.SqlServer
       return group.GetValue(name);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool HasSpecialEditor(object context, IOptionGroup group, string name)
     {
       switch (name)
@@ -103,7 +95,6 @@ namespace Devart.DbForge.SqlServer
       return false;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool IsEnabled(object context, IOptionGroup group, string name)
     {
       switch (name)
@@ -128,7 +119,6 @@ namespace Devart.DbForge.SqlServer
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool IsVisible(object context, IOptionGroup group, string name)
     {
       // On the generate-script page these options are hidden, not just disabled.
@@ -146,13 +136,11 @@ namespace Devart.DbForge.SqlServer
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool OnValueChanging(object context, IOptionGroup group, string name, object newValue, IList<string> optionsToRefresh)
     {
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool SetValue(object context, IOptionGroup group, string name, object value, IList<string> optionsToRefresh)
     {
       group.SetValue(name, value);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Devart.DbForge.DbObjects;
 using Devart.DbForge.DbObjects.SqlServer;
@@ -38,7 +37,6 @@ namespace Devart.DbForge.SchemaExport.SqlServer
 			get { return Constants.SqlProviderId; }
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Attach()
 		{
 			base.Attach();
@@ -57,7 +55,6 @@ namespace Devart.DbForge.SchemaExport.SqlServer
             RegisterCommandHandlers("SchemaExportGenerateScriptAsDropAndCreateClipboard", "SchemaExport", new CommandHandler(GenerateScriptAsDropAndCreateClipboard_Invoke));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void InitializeCommands()
 		{
 			base.InitializeCommands();
@@ -86,7 +83,6 @@ namespace Devart.DbForge.SchemaExport.SqlServer
 		/// Opens the generate-script wizard. An instance that is an IDbObject is used directly;
 		/// otherwise the database of the first node selected in the explorer is used.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void SchemaExport_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
 			// The same instance may serve as both the connection source and the object; either
@@ -115,37 +111,31 @@ namespace Devart.DbForge.SchemaExport.SqlServer
 			SchemaExportModule.ExportSchema(new SqlGenerateScriptWizard(), dbObject, undoManager);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void GenerateScriptAsCreateClipboard_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
             GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.Create, false);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void GenerateScriptAsCreateNewDocument_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
             GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.Create, true);
 		}
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void GenerateScriptAsDropAndCreateClipboard_Invoke(ICommand command, ref CommandStatus status, object instance)
         {
             GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.DropAndCreate, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void GenerateScriptAsDropAndCreateNewDocument_Invoke(ICommand command, ref CommandStatus status, object instance)
         {
             GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.DropAndCreate, true);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void GenerateScriptAsCreateOrAlterClipboard_Invoke(ICommand command, ref CommandStatus status, object instance)
         {
             GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.CreateOrAlter, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void GenerateScriptAsCreateOrAlterNewDocument_Invoke(ICommand command, ref CommandStatus status, object instance)
         {
             GenerateScriptAs_Invoke(command, ref status, instance, GeneateScriptType.CreateOrAlter, true);
@@ -155,7 +145,6 @@ namespace Devart.DbForge.SchemaExport.SqlServer
 		/// Builds a one-off export from a clone of the "SqlServerGenerateScriptAs" option group and
 		/// hands it to the shared GenerateScriptAs. The export is disposed when that call returns.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void GenerateScriptAs_Invoke(ICommand command, ref CommandStatus status, object instance, GeneateScriptType action, bool newDocument)
 		{
 			using (var export = new SqlSchemaExport())
@@ -196,7 +185,6 @@ namespace Devart.DbForge.SchemaExport.SqlServer
     [Module("5C0A6A59-42F7-43FE-9FA1-76B09A8861E0", false, Feature = "ExecuteScript")]
     class SqlExecuteScripttModule : SchemaExportModule
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void InitializeCommands()
         {
             base.InitializeCommands();
