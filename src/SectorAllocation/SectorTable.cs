@@ -8,7 +8,7 @@ namespace SectorAllocation
 {
     internal class SectorTable
     {
-        private int m_occupiableSectorsCount;
+        private int m_firstSector;
         private List<int> m_sectorChain = new List<int> ();
 
         public SectorTable() { m_sectorChain = new List<int>(); }
@@ -43,13 +43,12 @@ namespace SectorAllocation
 
         public int GetFirstSector()
         {
-            // Returns the value set by SetFirstSector.
-            return m_occupiableSectorsCount;
+            return m_firstSector;
         }
 
         public void SetFirstSector(int val)
         {
-            m_occupiableSectorsCount = val;
+            m_firstSector = val;
         }
 
         public int GetSector(int index)
