@@ -60,7 +60,7 @@ namespace SectorAccess
         }
 
         public byte[] ReadStreamBytes(int sid) {
-            var buffer = GetChain(_compoundFile.GetMiniFatSectors().Sectors(), sid);
+            var buffer = GetChain(_compoundFile.GetFatSectors().Sectors(), sid);
 
             var buf = new List<byte>();
 
@@ -72,7 +72,7 @@ namespace SectorAccess
         }
 
         public byte[] ReadStreamBytesLimited(int sid, int size) {
-            var buffer = GetChain(_compoundFile.GetMiniFatSectors().Sectors(), sid);
+            var buffer = GetChain(_compoundFile.GetFatSectors().Sectors(), sid);
             var buf = new List<byte>();
             foreach (int i in buffer)
             {
@@ -145,7 +145,7 @@ namespace SectorAccess
         }
 
         public List<int> ReadIntChain(int sid) {
-            var buffer = GetChain(_compoundFile.GetMiniFatSectors().Sectors(), sid);
+            var buffer = GetChain(_compoundFile.GetFatSectors().Sectors(), sid);
             var buf = new List<int>();
 
             foreach (int i in buffer)
@@ -179,7 +179,7 @@ namespace SectorAccess
         }
 
         private byte[] ReadMiniStreamBytes(int sid, int size) {
-            var buffer = GetChain(_compoundFile.GetMiniStreamSectors().Sectors(), sid);
+            var buffer = GetChain(_compoundFile.GetMiniFatSectors().Sectors(), sid);
 
             var buf = new List<byte>();
             foreach (int i in buffer)

@@ -11,23 +11,23 @@ namespace SectorWriting
 {
     internal class CompoundFileWriter
     {
-        private BinaryWriter m_CompoundFileWriter;
+        private BinaryWriter m_Writer;
         private CompoundDocument m_CompoundDocument;
         /// <summary>
         /// Starts at -1 so the first NextFreeSector call returns sector 0; every sector in the file
         /// is handed out from this one counter, so sectors are never reused.
         /// </summary>
-        private int m_NextOLEStreamFreeSector = -1;
+        private int m_LastSector = -1;
 
         public CompoundFileWriter(Stream stream, CompoundDocument compoundDocument)
         {
-            this.m_CompoundFileWriter = new BinaryWriter(stream, Encoding.Unicode);
+            this.m_Writer = new BinaryWriter(stream, Encoding.Unicode);
             this.m_CompoundDocument = compoundDocument;
         }
 
         public BinaryWriter GetWriter()
         {
-            return this.m_CompoundFileWriter;
+            return this.m_Writer;
         }
 
         public static void WriteBytes(BinaryWriter bw, byte[] data)
@@ -58,7 +58,7 @@ namespace SectorWriting
             sectorIndex = NextFreeSector();
             position = CalculatedPositionInFile(sectorIndex);
             oleStream.SidChain.Add(sectorIndex);
-            this.m_CompoundFileWriter.BaseStream.Position = position;
+            this.m_Writer.BaseStream.Position = position;
             for (int i = 0; i < 8; i++)
             {
                 if (i > 0)
@@ -67,7 +67,7 @@ namespace SectorWriting
                     oleStream.SidChain.Add(sectorIndex);
                 }
 
-                this.m_CompoundFileWriter.Write(zeroBuffer);
+                this.m_Writer.Write(zeroBuffer);
             }
         }
 
@@ -77,7 +77,7 @@ namespace SectorWriting
             // append.
             int sectorIndex = oleStream.SidChain[oleStream.CurChainIndex];
 
-            this.m_CompoundFileWriter.BaseStream.Position =
+            this.m_Writer.BaseStream.Position =
 				CalculatedPositionInFile(sectorIndex) + oleStream.SectorOffset;
             int offset = 0;
 
@@ -105,7 +105,7 @@ namespace SectorWriting
                         buf = new byte[blockOffset];
                         ByteArrayUtils.CopyBytes(block, buf, offset, blockOffset);
                         offset += blockOffset;
-                        this.m_CompoundFileWriter.BaseStream.Position =
+                        this.m_Writer.BaseStream.Position =
                             CalculatedPositionInFile(oleStream.SidChain[oleStream.CurChainIndex]) + oleStream.SectorOffset;
                         // A piece that reaches the sector end moves the cursor to the next sector,
                         // appending a new one when the chain is exhausted.
@@ -130,13 +130,13 @@ namespace SectorWriting
                         }
                         // Each piece is written at the position of its own sector, set above
                         // before the cursor moved.
-                        this.m_CompoundFileWriter.Write(buf);
+                        this.m_Writer.Write(buf);
                     }
                 }
                 else
                 {
                     oleStream.SectorOffset += block.Length;
-                    this.m_CompoundFileWriter.Write(buf);
+                    this.m_Writer.Write(buf);
                     offset += block.Length;
                 }
             }
@@ -144,8 +144,8 @@ namespace SectorWriting
 
         public void LinkStreamChains()
         {
-            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count <= GetLastSectorIndex())
-                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FreeSector);
+            while (this.m_CompoundDocument.GetFatSectors().Sectors().Count <= GetLastSectorIndex())
+                this.m_CompoundDocument.GetFatSectors().Sectors().Add(FormatConstants.FreeSector);
             for (int i = 0; i < this.m_CompoundDocument.GetDirectoryTree().Count; i++)
             {
                 OleStream oleStream = this.m_CompoundDocument.GetDirectoryTree()[i].GetStream();
@@ -165,21 +165,21 @@ namespace SectorWriting
                     {
                         // The last sector of each chain is marked end-of-chain; all others point
                         // to the next sector, each stored at its own sector's index.
-                        this.m_CompoundDocument.GetMiniFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = FormatConstants.EndOfChain;
+                        this.m_CompoundDocument.GetFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = FormatConstants.EndOfChain;
                     }
                     else
                     {
-                        this.m_CompoundDocument.GetMiniFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = oleStream.SidChain[sectorIndex + 1];
+                        this.m_CompoundDocument.GetFatSectors().Sectors()[oleStream.SidChain[sectorIndex]] = oleStream.SidChain[sectorIndex + 1];
                     }
                 }
             }
         }
 
-        public void WriteFat()
+        public void WriteDirectory()
         {
-            int sectorDIFATIndex = NextFreeSector();
+            int firstDirectorySector = NextFreeSector();
 
-            this.m_CompoundDocument.GetHeader().FirstDirectorySector = sectorDIFATIndex;
+            this.m_CompoundDocument.GetHeader().FirstDirectorySector = firstDirectorySector;
 
             // Each directory entry takes 128 bytes; for example, 10 entries in 512-byte sectors
             // need 3 sectors.
@@ -193,18 +193,18 @@ namespace SectorWriting
             {
                 if (sectorIndex == sectorCountForWrite - 1)
                 {
-                    this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.EndOfChain);
+                    this.m_CompoundDocument.GetFatSectors().Sectors().Add(FormatConstants.EndOfChain);
                 }
                 else
                 {
                     // Directory sectors are linked as consecutive indices after the first one,
                     // all reserved above.
-                    this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(sectorDIFATIndex + 1 + sectorIndex);
+                    this.m_CompoundDocument.GetFatSectors().Sectors().Add(firstDirectorySector + 1 + sectorIndex);
                 }
             }
 
-            this.m_CompoundFileWriter.BaseStream.Position =
-				CalculatedPositionInFile(sectorDIFATIndex);
+            this.m_Writer.BaseStream.Position =
+				CalculatedPositionInFile(firstDirectorySector);
 
             for (int directoryEntryIndex = 0;
                  directoryEntryIndex < this.m_CompoundDocument.GetDirectoryTree().Count;
@@ -216,21 +216,21 @@ namespace SectorWriting
 
         public void WriteDirectoryEntry(DirectoryEntry directoryEntry)
         {
-            this.m_CompoundFileWriter.Write(directoryEntry.GetNameBuffer());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetNameSize());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetEntryType());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetNodeColor());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetLeftChildId());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetRightChildId());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetChildId());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetClassId().ToByteArray());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetUserFlags());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetCreationTime().ToFileTime());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetModificationTime().ToFileTime());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetFirstSectorId());
-            this.m_CompoundFileWriter.Write(directoryEntry.GetStreamLength());
+            this.m_Writer.Write(directoryEntry.GetNameBuffer());
+            this.m_Writer.Write(directoryEntry.GetNameSize());
+            this.m_Writer.Write(directoryEntry.GetEntryType());
+            this.m_Writer.Write(directoryEntry.GetNodeColor());
+            this.m_Writer.Write(directoryEntry.GetLeftChildId());
+            this.m_Writer.Write(directoryEntry.GetRightChildId());
+            this.m_Writer.Write(directoryEntry.GetChildId());
+            this.m_Writer.Write(directoryEntry.GetClassId().ToByteArray());
+            this.m_Writer.Write(directoryEntry.GetUserFlags());
+            this.m_Writer.Write(directoryEntry.GetCreationTime().ToFileTime());
+            this.m_Writer.Write(directoryEntry.GetModificationTime().ToFileTime());
+            this.m_Writer.Write(directoryEntry.GetFirstSectorId());
+            this.m_Writer.Write(directoryEntry.GetStreamLength());
             // Pads the entry to 128 bytes after the 8-byte stream length.
-            this.m_CompoundFileWriter.Write(0);
+            this.m_Writer.Write(0);
         }
 
         public void WriteFatAllocation()
@@ -239,18 +239,18 @@ namespace SectorWriting
             // own, so the count is computed again, and raised until they fit. For example,
             // 200 entries give 2 sectors, then 202 entries still give 2.
             int totalBATSizeInSectors =
-				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetFatSectors().Sectors().Count, 128);
             //because the BAT sector need a BAT sector too, we will fix this here !
             totalBATSizeInSectors =
-				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors, 128);
-            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSizeInSectors > totalBATSizeInSectors * 128)
+				ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetFatSectors().Sectors().Count + totalBATSizeInSectors, 128);
+            while (this.m_CompoundDocument.GetFatSectors().Sectors().Count + totalBATSizeInSectors > totalBATSizeInSectors * 128)
                 totalBATSizeInSectors++;
 
             // Up to 109 table sectors fit in the header's array, so no overflow sectors are
             // needed.
             if (totalBATSizeInSectors <= 109)
             {
-                this.m_CompoundDocument.GetFatSectors().SetFirstSector(FormatConstants.EndOfChain);
+                this.m_CompoundDocument.GetDifatSectors().SetFirstSector(FormatConstants.EndOfChain);
                 int lowerSectorAvailable = NextFreeSector();
 
                 for (int sectorIndex = 0; sectorIndex < totalBATSizeInSectors; sectorIndex++)
@@ -264,7 +264,7 @@ namespace SectorWriting
             //still fix the problem above here
             int satMasterChainFreeSectors = 0;
             // The overflow sectors take table entries too, which may need more table sectors:
-            // repeat until the count agrees with the one WriteDirectorySectors makes.
+            // repeat until the count agrees with the one WriteFat makes.
             for (int countedSectors = 0; countedSectors != totalBATSizeInSectors; )
             {
                 countedSectors = totalBATSizeInSectors;
@@ -272,14 +272,14 @@ namespace SectorWriting
                     ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109, 128);
                 satMasterChainFreeSectors =
                     ByteArrayUtils.DivideRoundUp(totalBATSizeInSectors - 109 + satMasterChainFreeSectors, 128);
-                while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + satMasterChainFreeSectors + totalBATSizeInSectors > totalBATSizeInSectors * 128)
+                while (this.m_CompoundDocument.GetFatSectors().Sectors().Count + satMasterChainFreeSectors + totalBATSizeInSectors > totalBATSizeInSectors * 128)
                     totalBATSizeInSectors++;
             }
 
             // The overflow sectors come first, and the table sectors are numbered after them.
             int lowerSectorAvailableInBAT = NextFreeSector() + satMasterChainFreeSectors;
             int sectorIndexSatMasterChain = GetLastSectorIndex();
-            this.m_CompoundDocument.GetFatSectors().PadToSectors(satMasterChainFreeSectors);
+            this.m_CompoundDocument.GetDifatSectors().PadToSectors(satMasterChainFreeSectors);
 
 
             for (int sectorIndex = 0; sectorIndex < totalBATSizeInSectors + satMasterChainFreeSectors - 1; sectorIndex++)
@@ -292,15 +292,15 @@ namespace SectorWriting
                 {
                     // Slots already marked end-of-chain by PadToSectors are handled separately
                     // from ordinary entries.
-                    if (this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex - 109] !=
+                    if (this.m_CompoundDocument.GetDifatSectors().Sectors()[sectorIndex - 109] !=
                         FormatConstants.EndOfChain)
                     {
-                        this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex - 109] =
+                        this.m_CompoundDocument.GetDifatSectors().Sectors()[sectorIndex - 109] =
 							lowerSectorAvailableInBAT++;
                     }
                     else
                     {
-                        this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex - 109] =
+                        this.m_CompoundDocument.GetDifatSectors().Sectors()[sectorIndex - 109] =
                             NextFreeSector();
                     }
                 }
@@ -309,59 +309,59 @@ namespace SectorWriting
             for (int i = 0; i < satMasterChainFreeSectors; i++)
             {
                 // Marks each overflow sector in the allocation table.
-                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.DifatSector);
+                this.m_CompoundDocument.GetFatSectors().Sectors().Add(FormatConstants.DifatSector);
             }
 
-            this.m_CompoundFileWriter.BaseStream.Position = CalculatedPositionInFile(sectorIndexSatMasterChain);
-            this.m_CompoundDocument.GetFatSectors().SetFirstSector(sectorIndexSatMasterChain);
+            this.m_Writer.BaseStream.Position = CalculatedPositionInFile(sectorIndexSatMasterChain);
+            this.m_CompoundDocument.GetDifatSectors().SetFirstSector(sectorIndexSatMasterChain);
 
-            for (int sectorIndex = 0; sectorIndex < this.m_CompoundDocument.GetFatSectors().Sectors().Count; sectorIndex++)
+            for (int sectorIndex = 0; sectorIndex < this.m_CompoundDocument.GetDifatSectors().Sectors().Count; sectorIndex++)
             {
-                this.m_CompoundFileWriter.Write(this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex]);
+                this.m_Writer.Write(this.m_CompoundDocument.GetDifatSectors().Sectors()[sectorIndex]);
             }
         }
 
-        public void WriteDirectorySectors()
+        public void WriteFat()
         {
             // Reads the location of the first table sector from the header array;
             // WriteFatAllocation must run first.
             int firstSectorIndex = this.m_CompoundDocument.GetHeader().Difat[0];
-            this.m_CompoundFileWriter.BaseStream.Position = CalculatedPositionInFile(firstSectorIndex);
+            this.m_Writer.BaseStream.Position = CalculatedPositionInFile(firstSectorIndex);
 
-            int totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count, 128);
+            int totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetFatSectors().Sectors().Count, 128);
             //because the BAT sector need a BAT sector too, we will fix this here !
-            totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSize, 128);
-            while (this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count + totalBATSize > totalBATSize * 128)
+            totalBATSize = ByteArrayUtils.DivideRoundUp(this.m_CompoundDocument.GetFatSectors().Sectors().Count + totalBATSize, 128);
+            while (this.m_CompoundDocument.GetFatSectors().Sectors().Count + totalBATSize > totalBATSize * 128)
                 totalBATSize++;
 
             // Adds one entry for each table sector, so the table also describes its own sectors.
             for (int sectorIndex = 0; sectorIndex < totalBATSize; sectorIndex++)
             {
-                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FatSector);
+                this.m_CompoundDocument.GetFatSectors().Sectors().Add(FormatConstants.FatSector);
             }
 
             // Pads the table with free-sector marks to a whole number of 128-entry sectors.
-            int sectorsForWrites = totalBATSize * 128 - this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count;
+            int sectorsForWrites = totalBATSize * 128 - this.m_CompoundDocument.GetFatSectors().Sectors().Count;
 
             for (int sectorIndex = 0; sectorIndex < sectorsForWrites; sectorIndex++)
             {
-                this.m_CompoundDocument.GetMiniFatSectors().Sectors().Add(FormatConstants.FreeSector);
+                this.m_CompoundDocument.GetFatSectors().Sectors().Add(FormatConstants.FreeSector);
             }
 
             for (int sectorIndex = 0;
-                 sectorIndex < this.m_CompoundDocument.GetMiniFatSectors().Sectors().Count;
+                 sectorIndex < this.m_CompoundDocument.GetFatSectors().Sectors().Count;
                  sectorIndex++)
             {
-                this.m_CompoundFileWriter.Write(this.m_CompoundDocument.GetMiniFatSectors().Sectors()[sectorIndex]);
+                this.m_Writer.Write(this.m_CompoundDocument.GetFatSectors().Sectors()[sectorIndex]);
             }
         }
 
         public int NextFreeSector()
         {
-            return ++this.m_NextOLEStreamFreeSector;
+            return ++this.m_LastSector;
         }
 
-        public int GetLastSectorIndex() { return this.m_NextOLEStreamFreeSector; }
+        public int GetLastSectorIndex() { return this.m_LastSector; }
 
         private long CalculatedPositionInFile(int sectorIndex)
         {

@@ -27,7 +27,7 @@ namespace Devart.DbForge.CompoundFile
         /// </summary>
         private SectorTable difatTable;
         /// <summary>
-        /// S File Allocation Table [collection of SectorIDs, sequence represents sector chain].
+        /// File Allocation Table [collection of SectorIDs, sequence represents sector chain].
         /// File can consist of several sectors.
         /// Sector chains is represented by SFAT so:
         /// EntryStart sector value (from Directory entry) -> 
@@ -35,13 +35,13 @@ namespace Devart.DbForge.CompoundFile
         /// the next sector so far. So we are getting full sector 
         /// chain of this file.
         /// </summary>
-        private SectorTable sFatTable;
+        private SectorTable fatTable;
         /// <summary>
         /// Mini File Allocation Table [collection of SectorIDs, sequence represents sector chain].
         /// Streams shorter than the mini stream cutoff are stored inside the mini stream
         /// as small fragments, and their chains are kept here.
         /// </summary>
-        private SectorTable miniSFatTable;
+        private SectorTable miniFatTable;
         /// <summary>
         /// Compound file's directory tree. 
         /// </summary>
@@ -68,17 +68,17 @@ namespace Devart.DbForge.CompoundFile
         {
             return header;
         }
-        internal SectorTable GetFatSectors()
+        internal SectorTable GetDifatSectors()
         {
             return difatTable;
         }
+        internal SectorTable GetFatSectors()
+        {
+            return fatTable;
+        }
         internal SectorTable GetMiniFatSectors()
         {
-            return sFatTable;
-        }
-        internal SectorTable GetMiniStreamSectors()
-        {
-            return miniSFatTable;
+            return miniFatTable;
         }
         internal DirectoryTree GetDirectoryTree()
         {
@@ -161,7 +161,7 @@ namespace Devart.DbForge.CompoundFile
             directoryTree = new DirectoryTree(this);
             directoryTree.CreateRootEntry();
             difatTable = new SectorTable();
-            sFatTable = new SectorTable();
+            fatTable = new SectorTable();
 
         }
         /// <summary>
@@ -202,11 +202,11 @@ namespace Devart.DbForge.CompoundFile
         public void WriteDocFile()
         {
             writer.LinkStreamChains();
-            writer.WriteFat();
+            writer.WriteDirectory();
             writer.WriteFatAllocation();
-            writer.WriteDirectorySectors();
+            writer.WriteFat();
             //Write data to header. 
-            header.FatSectorCount = sFatTable.FatSectorCount();
+            header.FatSectorCount = fatTable.FatSectorCount();
             header.DifatSectorCount = difatTable.FatSectorCount();
             header.FirstDifatSector = difatTable.GetFirstSector();
             writer.GetWriter().BaseStream.Position = 0;
@@ -231,20 +231,20 @@ namespace Devart.DbForge.CompoundFile
             difatTable = new SectorTable(header.Difat);
             if (header.DifatSectorCount == 0)
                 return;
-            int currentFatSectorId = header.FirstDifatSector;
+            int currentDifatSectorId = header.FirstDifatSector;
             HashSet<int> visitedSectors = new HashSet<int>();
-            while ((currentFatSectorId != FormatConstants.EndOfChain) &&  //Terminator of the sector chain.
-                (currentFatSectorId != FormatConstants.FreeSector))     //Free sector id.
+            while ((currentDifatSectorId != FormatConstants.EndOfChain) &&  //Terminator of the sector chain.
+                (currentDifatSectorId != FormatConstants.FreeSector))     //Free sector id.
             {
                 //Each difat sector may appear only once in the chain.
-                if (!visitedSectors.Add(currentFatSectorId))
+                if (!visitedSectors.Add(currentDifatSectorId))
                 {
                     throw new ArgumentException("Invalid compound file");
                 }
                 //Read next block of difat data.
-                int[] ids = reader.ReadIntSector(currentFatSectorId);
+                int[] ids = reader.ReadIntSector(currentDifatSectorId);
                 //Set next readable block id.
-                currentFatSectorId = ids[ids.Length - 1];
+                currentDifatSectorId = ids[ids.Length - 1];
                 //Actual ids are 127 in ammount.
                 ids[ids.Length - 1] = FormatConstants.EndOfChain;
                 //Save readed ids
@@ -256,12 +256,12 @@ namespace Devart.DbForge.CompoundFile
         /// </summary>
         private void ReadFatTable()
         {
-            sFatTable = new SectorTable((header.FatSectorCount * header.SectorSize) / 4);
+            fatTable = new SectorTable((header.FatSectorCount * header.SectorSize) / 4);
             foreach (int id in difatTable.Sectors())
             {
                 if ((id != FormatConstants.FreeSector) && (id != FormatConstants.EndOfChain))
                 {
-                    sFatTable.Sectors().AddRange(reader.ReadIntSector(id));
+                    fatTable.Sectors().AddRange(reader.ReadIntSector(id));
                 }
             }
             
@@ -273,7 +273,7 @@ namespace Devart.DbForge.CompoundFile
         {
             // sector chain that contains mini FAT table
             int[] sectorIds = reader.ReadIntChain(header.FirstMiniFatSector).ToArray();
-            miniSFatTable = new SectorTable(sectorIds);
+            miniFatTable = new SectorTable(sectorIds);
         }
     }
 }
