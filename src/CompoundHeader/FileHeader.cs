@@ -10,27 +10,27 @@ namespace CompoundHeader
 {
     internal class FileHeader
     {
-        private Guid _globUniqIdentifier;
+        private Guid _classId;
 
         private int _fatSectorCount;
         private int _firstDirectorySector;
         private int _miniFatSectorCount;
         private int _difatSectorCount;
 
-        private byte[] _uliId = { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 };
+        private byte[] _signature = FormatConstants.OleSignature;
 
         private ushort _revision = 0x003E;
         private ushort _version = 0x0003; //0x0003 - version 3, 0x0004 - version 4.
 
-        private byte[] _endian = { 0xFE, 0xFF };
+        private byte[] _byteOrder = FormatConstants.ByteOrderMark;
 
         private int _bigSectorShift = 9;
         private int _littleSectorShift = 6;
 
-        private int _algnThrslodSize = 4096;
+        private int _miniStreamCutoff = 4096;
 
-        private int _firstMiniFatSector = -2;
-        private int _firstDifatSector = -2;
+        private int _firstMiniFatSector = FormatConstants.EndOfChain;
+        private int _firstDifatSector = FormatConstants.EndOfChain;
 
         private int[] _difat = new int[109];
 
@@ -48,12 +48,12 @@ namespace CompoundHeader
 
         public byte[] Signature
         {
-            get { return _uliId; }
+            get { return _signature; }
         }
 
         public Guid ClassId
         {
-            get { return _globUniqIdentifier; }
+            get { return _classId; }
         }
 
         public ushort MajorVersion
@@ -68,17 +68,17 @@ namespace CompoundHeader
 
         public byte[] ByteOrder
         {
-            get { return _endian; }
+            get { return _byteOrder; }
         }
 
         public int SectorSize
         {
-            get { return (int)Math.Pow(2, (float)_bigSectorShift); }
+            get { return (int)Math.Pow(2, _bigSectorShift); }
         }
 
         public int MiniSectorSize
         {
-            get { return (int)Math.Pow(2, (float)_littleSectorShift); }
+            get { return (int)Math.Pow(2, _littleSectorShift); }
         }
 
         public int FatSectorCount
@@ -95,7 +95,7 @@ namespace CompoundHeader
 
         public int MiniStreamCutoff
         {
-            get { return _algnThrslodSize; }
+            get { return _miniStreamCutoff; }
         }
 
         public int FirstMiniFatSector
@@ -157,18 +157,18 @@ namespace CompoundHeader
                 "Cestors for SSat = {11}" + Environment.NewLine +
                 "First MSat sector = {12}" + Environment.NewLine +
                 "Sectors for MSat = {13}" + Environment.NewLine
-                , ByteArrayUtils.FormatBytes(_uliId, "X"), _globUniqIdentifier, _revision, _version,
-                ByteArrayUtils.FormatBytes(_endian, "X"), _bigSectorShift, _littleSectorShift, _fatSectorCount,
-                _firstDirectorySector, _algnThrslodSize, _firstMiniFatSector, _miniFatSectorCount,
+                , ByteArrayUtils.FormatBytes(_signature, "X"), _classId, _revision, _version,
+                ByteArrayUtils.FormatBytes(_byteOrder, "X"), _bigSectorShift, _littleSectorShift, _fatSectorCount,
+                _firstDirectorySector, _miniStreamCutoff, _firstMiniFatSector, _miniFatSectorCount,
                 _firstDifatSector, _difatSectorCount);
         }
 #endregion
         public bool Validate() {
-            if (!ByteArrayUtils.ByteArrayEquals(_uliId, FormatConstants.OleSignature))
+            if (!ByteArrayUtils.ByteArrayEquals(_signature, FormatConstants.OleSignature))
             {
                 return false;
             }
-            if (!ByteArrayUtils.ByteArrayEquals(_endian, FormatConstants.ByteOrderMark))
+            if (!ByteArrayUtils.ByteArrayEquals(_byteOrder, FormatConstants.ByteOrderMark))
             {
                 throw new Exception("Endian not implemented.");
             }
@@ -178,27 +178,27 @@ namespace CompoundHeader
         public void ReadHeader(BinaryReader br) {
             try
             {
-                _uliId = br.ReadBytes(8);
+                _signature = br.ReadBytes(8);
             }
             catch (EndOfStreamException)
             {
             }
 
-            if (!ByteArrayUtils.ByteArrayEquals(_uliId, FormatConstants.OleSignature))
+            if (!ByteArrayUtils.ByteArrayEquals(_signature, FormatConstants.OleSignature))
             {
                 return;
             }
-            _globUniqIdentifier = new Guid(br.ReadBytes(16));
+            _classId = new Guid(br.ReadBytes(16));
             _revision = br.ReadUInt16();
             _version = br.ReadUInt16();
-            _endian = br.ReadBytes(2);
+            _byteOrder = br.ReadBytes(2);
             _bigSectorShift = br.ReadUInt16();
             _littleSectorShift = br.ReadUInt16();
             br.ReadBytes(10);
             _fatSectorCount = br.ReadInt32();
             _firstDirectorySector = br.ReadInt32();
             br.ReadBytes(4);
-            _algnThrslodSize = br.ReadInt32();
+            _miniStreamCutoff = br.ReadInt32();
 
             _firstMiniFatSector = br.ReadInt32();
             _miniFatSectorCount = br.ReadInt32();
@@ -209,18 +209,18 @@ namespace CompoundHeader
         }
 
         public void WriteHeader(BinaryWriter bw) {
-            CompoundFileWriter.WriteBytes(bw, _uliId);
-            CompoundFileWriter.WriteBytes(bw, _globUniqIdentifier.ToByteArray());
+            CompoundFileWriter.WriteBytes(bw, _signature);
+            CompoundFileWriter.WriteBytes(bw, _classId.ToByteArray());
             bw.Write(_revision);
             bw.Write(_version);
-            CompoundFileWriter.WriteBytes(bw, _endian);
+            CompoundFileWriter.WriteBytes(bw, _byteOrder);
             bw.Write((ushort)_bigSectorShift);
             bw.Write((ushort)_littleSectorShift);
             CompoundFileWriter.WriteBytes(bw, new byte[10]);
             bw.Write(_fatSectorCount);
             bw.Write(_firstDirectorySector);
             CompoundFileWriter.WriteBytes(bw, new byte[4]);
-            bw.Write(_algnThrslodSize);
+            bw.Write(_miniStreamCutoff);
 
             bw.Write(_firstMiniFatSector);
             bw.Write(_miniFatSectorCount);
