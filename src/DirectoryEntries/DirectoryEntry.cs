@@ -15,7 +15,7 @@ namespace DirectoryEntries
         /// Length of the entry name (if storage name length equals to 0x0000, 
         /// name is considered to be unspecified).
         /// </summary>
-        private ushort entyNameSize;
+        private ushort entryNameSize;
         /// <summary>
         /// Meta information. Contains 32 chars of entry name.
         /// </summary>
@@ -23,11 +23,11 @@ namespace DirectoryEntries
         /// <summary>
         /// Identifies type of the entry (storage or stream).
         /// </summary>
-        private byte entryType = 2;
+        private byte entryType = (byte)ObjectType.Stream;
         /// <summary>
         /// Color of the current node (RED or BLACK).
         /// </summary>
-        private byte nodeColor = 1;
+        private byte nodeColor = (byte)FormatConstants.NodeColor.Black;
         /// <summary>
         /// Id of the left sibling node in binary tree.
         /// </summary>
@@ -39,15 +39,15 @@ namespace DirectoryEntries
         /// <summary>
         /// Id of the child object node in binary tree.
         /// </summary>
-        private int members_treeNode_dId = -1;
+        private int childDId = -1;
         /// <summary>
         /// Unique identifier for the storage.
         /// </summary>
-        private Guid id;
+        private Guid classId;
         /// <summary>
         /// Contains user specific flags.
         /// </summary>
-        private int useFlags;
+        private int userFlags;
         /// <summary>
         /// Full (64 bit) time the object was created.
         /// </summary>
@@ -59,15 +59,15 @@ namespace DirectoryEntries
         /// <summary>
         /// Stream object of the entry.
         /// </summary>
-        private OleStream open_stream;
+        private OleStream stream;
         /// <summary>
         /// Document reference. 
         /// </summary>
-        private CompoundDocument file;
+        private CompoundDocument document;
         /// <summary>
         /// First sector of the sector chain.
         /// </summary>
-        private int firstSectorId = -2;
+        private int firstSectorId = FormatConstants.EndOfChain;
         /// <summary>
         /// Stream lentgth.
         /// </summary>
@@ -92,7 +92,7 @@ namespace DirectoryEntries
         }
         public OleStream GetStream()
         {
-            return open_stream;
+            return stream;
         }
         public char[] GetNameBuffer()
         {
@@ -104,11 +104,11 @@ namespace DirectoryEntries
         }
         public ushort GetNameSize()
         {
-            return entyNameSize;
+            return entryNameSize;
         }
         public void SetNameSize(ushort value)
         {
-            entyNameSize = value;
+            entryNameSize = value;
         }
         public byte GetEntryType()
         {
@@ -144,27 +144,27 @@ namespace DirectoryEntries
         }
         public int GetChildId()
         {
-            return members_treeNode_dId;
+            return childDId;
         }
         public void SetChildId(int value)
         {
-            members_treeNode_dId = value;
+            childDId = value;
         }
         public Guid GetClassId()
         {
-            return id;
+            return classId;
         }
         public void SetClassId(Guid value)
         {
-            id = value;
+            classId = value;
         }
         public int GetUserFlags()
         {
-            return useFlags;
+            return userFlags;
         }
         public void SetUserFlags(int value)
         {
-            useFlags = value;
+            userFlags = value;
         }
         public DateTime GetCreationTime()
         {
@@ -205,8 +205,8 @@ namespace DirectoryEntries
         /// <param name="cdoc"></param>
         public DirectoryEntry(CompoundDocument cdoc)
         {
-            file = cdoc;
-            open_stream = new OleStream(cdoc.GetWriter(), this);
+            document = cdoc;
+            stream = new OleStream(cdoc.GetWriter(), this);
         }
         /// <summary>
         /// Gets directory data.
@@ -215,7 +215,7 @@ namespace DirectoryEntries
         {
             if (data == null)
             {
-                data = file.GetReader().ReadEntryData(this);
+                data = document.GetReader().ReadEntryData(this);
             }
             return data;
         }
@@ -265,7 +265,7 @@ namespace DirectoryEntries
         {
             ObjectType type = (ObjectType)entryType;
             string streamSize = "stream";
-            if (GetStreamLength() >= file.GetHeader().MiniStreamCutoff)
+            if (GetStreamLength() >= document.GetHeader().MiniStreamCutoff)
                 streamSize = "LONG";
             else
                 streamSize = "SHORT";
