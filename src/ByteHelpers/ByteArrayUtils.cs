@@ -44,15 +44,14 @@ namespace ByteHelpers
         /// <returns></returns>
         public static int DivideRoundUp(int number, int divider)
         {
-            // remainder
-            int _rem = 0;
+            int remainder = 0;
             //if number is not greater than divider, one unit is enough.
             if (number <= divider)
                 return 1;
             else
             {
-                int result = Math.DivRem(number, divider, out _rem);
-                if (_rem != 0)
+                int result = Math.DivRem(number, divider, out remainder);
+                if (remainder != 0)
                     result++;
                 return result;
             }

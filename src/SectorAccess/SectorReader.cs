@@ -8,11 +8,11 @@ namespace SectorAccess
 {
     internal class SectorReader : IDisposable
     {
-        private BinaryReader _str;
+        private BinaryReader _reader;
         private CompoundDocument _compoundFile;
 
         public SectorReader(Stream stream, CompoundDocument cf) {
-            _str = new BinaryReader(stream);
+            _reader = new BinaryReader(stream);
             _compoundFile = cf;
         }
 
@@ -21,16 +21,16 @@ namespace SectorAccess
         }
 
         private void Dispose(bool disposing) {
-            if (disposing && _str != null)
+            if (disposing && _reader != null)
             {
-                _str.BaseStream.Close();
-                _str.Close();
+                _reader.BaseStream.Close();
+                _reader.Close();
             }
         }
 
         public BinaryReader Reader
         {
-            get { return _str; }
+            get { return _reader; }
         }
 
         public int SectorOffset(int sid) {
@@ -55,8 +55,8 @@ namespace SectorAccess
         }
 
         public int[] ReadIntSector(int sid) {
-            _str.BaseStream.Position = SectorOffset(sid);
-            return ReadInt32Array(_str, _compoundFile.GetHeader().SectorSize / 4);
+            _reader.BaseStream.Position = SectorOffset(sid);
+            return ReadInt32Array(_reader, _compoundFile.GetHeader().SectorSize / 4);
         }
 
         public byte[] ReadStreamBytes(int sid) {
@@ -111,7 +111,7 @@ namespace SectorAccess
             return dir;
         }
 
-        public void LoadEntries(BinaryReader br, int childSid, DirectoryEntry prnt)
+        public void LoadEntries(BinaryReader br, int childSid, DirectoryEntry parent)
         {
             if (childSid != -1 && !_compoundFile.GetDirectoryTree().HasEntry(childSid))
             {
@@ -119,9 +119,9 @@ namespace SectorAccess
                 DirectoryEntry child = ReadDirectoryEntry(br);
                 child.SetStreamData(ReadEntryData(child));
                 _compoundFile.GetDirectoryTree()[childSid] = child;
-                prnt.GetChildren().Add(child.GetName(), child);
-                LoadEntries(br, child.GetLeftChildId(), prnt);
-                LoadEntries(br, child.GetRightChildId(), prnt);
+                parent.GetChildren().Add(child.GetName(), child);
+                LoadEntries(br, child.GetLeftChildId(), parent);
+                LoadEntries(br, child.GetRightChildId(), parent);
                 LoadEntries(br, child.GetChildId(), child);
             }
         }
@@ -191,8 +191,8 @@ namespace SectorAccess
 
         private byte[] ReadSector(int sid) {
             int satPos = SectorOffset(sid);
-            _str.BaseStream.Position = satPos;
-            return _str.ReadBytes(_compoundFile.GetHeader().SectorSize);
+            _reader.BaseStream.Position = satPos;
+            return _reader.ReadBytes(_compoundFile.GetHeader().SectorSize);
         }
 
         private List<int> GetChain(List<int> satArray, int sid) {

@@ -7,7 +7,7 @@ namespace Devart.DbForge.CompoundFile
     {
         private DirectoryEntry m_Entry;
         private int m_Length;
-        private SectorWriting.CompoundFileWriter m_SECWriter;
+        private SectorWriting.CompoundFileWriter m_Writer;
         /// <summary>
         /// Sector indices held by this stream in file order; LinkStreamChains turns consecutive
         /// entries into table links.
@@ -25,7 +25,7 @@ namespace Devart.DbForge.CompoundFile
 
         internal OleStream(SectorWriting.CompoundFileWriter writer, DirectoryEntry entry)
         {
-            this.m_SECWriter = writer;
+            this.m_Writer = writer;
 
             this.m_Entry = entry;
         }
@@ -59,13 +59,13 @@ namespace Devart.DbForge.CompoundFile
             // Past that, Length is the number of bytes written.
             if (this.m_Length == 0)
             {
-                this.m_SECWriter.ReserveStreamSectors(this);
+                this.m_Writer.ReserveStreamSectors(this);
                 ResetChainEnum();
                 NextChain();
                 m_Length = 4096;
             }
 
-            this.m_SECWriter.WriteStreamData(this, data);
+            this.m_Writer.WriteStreamData(this, data);
             m_Length = System.Math.Max(m_Length, CurChainIndex * 512 + SectorOffset);
         }
 
