@@ -9,7 +9,7 @@ namespace SqlServer.ExecuteCommandLine
   using Devart.DbForge.SqlServer;
   using Devart.Shell;
 
-#region ExecuteCommandLineProvider
+#region SqlExecuteCommandLine
 	[CommandLineProvider("execute", Feature = "SchemaExportCmd")]
 	sealed class SqlExecuteCommandLine : ExecuteCommandLineProvider
 	{

@@ -3,7 +3,7 @@ namespace SqlServer.GenerateScriptAs
   using Devart.DbForge.SqlServer;
   using Devart.Shell;
 
-#region GenerateScriptOption
+#region GenerateScriptAsSettings
 	/// <summary>
 	/// Option page at order 40, after the script generation page; it uses its page name as its
 	/// description key.

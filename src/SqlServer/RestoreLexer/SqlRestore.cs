@@ -8,7 +8,7 @@ namespace SqlServer.RestoreLexer
   using Devart.DbForge.SchemaExport;
   using Devart.DbForge.SqlServer;
 
-#region Restore
+#region SqlRestore
 	class SqlRestore: Restore
 	{
 		protected override bool IsDatabaseSynonym(string value)

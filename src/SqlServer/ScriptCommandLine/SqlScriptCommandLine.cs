@@ -14,7 +14,7 @@ namespace SqlServer.ScriptCommandLine
   using Devart.Shell;
   using SqlServerExport;
 
-	#region SqlBackupCommandLineProvider
+	#region SqlScriptCommandLine
 	[CommandLineProvider("script", Feature = "SchemaExportCmd")]
   sealed class SqlScriptCommandLine : SchemaExportCommandLineProvider
 	{

@@ -18,7 +18,7 @@ using SqlServerExport;
 
 namespace Devart.DbForge.SchemaExport.SqlServer
 {
-	#region SchemaExportModule
+	#region SqlSchemaExportModule and SqlExecuteScripttModule
 	
 	/// <summary>
 	/// Module registered under the same GUID that InitializeCommands uses for the "SchemaExport"
@@ -198,5 +198,5 @@ namespace Devart.DbForge.SchemaExport.SqlServer
         }
     }
 
-	#endregion SchemaExportModule
+	#endregion SqlSchemaExportModule and SqlExecuteScripttModule
 }
