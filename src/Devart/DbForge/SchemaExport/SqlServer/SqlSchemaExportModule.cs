@@ -87,7 +87,7 @@ namespace Devart.DbForge.SchemaExport.SqlServer
 		{
 			// The same instance may serve as both the connection source and the object; either
 			// cast may yield null, and ExportSchema receives both as they are.
-			IDataConnectionSupport undoManager = instance as IDataConnectionSupport;
+			IDataConnectionSupport dataConnectionSupport = instance as IDataConnectionSupport;
 			IDbObject dbObject = instance as IDbObject;
 
             IList<INode> selectedNodes = null;
@@ -108,7 +108,7 @@ namespace Devart.DbForge.SchemaExport.SqlServer
             if ((selectedNodes != null) && (selectedNodes.Count > 0))
                 dbObject = PopupProviderUtils.GetDatabase(selectedNodes[0]);
             
-			SchemaExportModule.ExportSchema(new SqlGenerateScriptWizard(), dbObject, undoManager);
+			SchemaExportModule.ExportSchema(new SqlGenerateScriptWizard(), dbObject, dataConnectionSupport);
 		}
 
 		void GenerateScriptAsCreateClipboard_Invoke(ICommand command, ref CommandStatus status, object instance)
