@@ -408,26 +408,26 @@ namespace Devart.DbForge.SqlServer
 				comparisonOptions.SetValue("IncludeSetNoExec", false);
 			}
 
-			SimpleOptionGroup action = new SimpleOptionGroup();
+			SimpleOptionGroup extraGroup = new SimpleOptionGroup();
 			// Only the "SqlServerGenerateScriptAs" group passes the user's ScriptCreateDatabase
 			// through; every other group forces it, DropKeys and DisableForeignKeys to false, so
 			// CREATE DATABASE and key dropping never appear in a plain export.
 			if (this.optionGroup == "SqlServerGenerateScriptAs")
 			{
-				action.AddOption("ScriptCreateDatabase", this.ScriptCreateDatabase);
-				action.AddOption("DropKeys", this.DropKeys);
-				action.AddOption("DisableForeignKeys", this.DisableForeignKeys);
+				extraGroup.AddOption("ScriptCreateDatabase", this.ScriptCreateDatabase);
+				extraGroup.AddOption("DropKeys", this.DropKeys);
+				extraGroup.AddOption("DisableForeignKeys", this.DisableForeignKeys);
 			}
 			else
 			{
-				action.AddOption("ScriptCreateDatabase", false);
-				action.AddOption("DropKeys", false);
-				action.AddOption("DisableForeignKeys", false);
+				extraGroup.AddOption("ScriptCreateDatabase", false);
+				extraGroup.AddOption("DropKeys", false);
+				extraGroup.AddOption("DisableForeignKeys", false);
 			}
 
 			// The extra group is registered before the mapped values are written, so
 			// comparisonOptions already holds these three options when the mapping loop runs.
-			comparisonOptions.RegisterOptionGroup(action);
+			comparisonOptions.RegisterOptionGroup(extraGroup);
 			// Each entry reads this group's value by property name through GetValue and writes it
 			// to comparisonOptions; the key must match a member name exactly, or the read goes to
 			// whatever the base GetValue returns for an unknown name.
