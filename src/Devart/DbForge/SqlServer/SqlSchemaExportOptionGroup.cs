@@ -32,7 +32,7 @@ namespace Devart.DbForge.SqlServer
 		/// Compared by exact string in SetComparisonOptions; derived groups set it to pick which
 		/// options carry through.
 		/// </summary>
-		protected string optionGroup = string.Empty;
+		protected string optionGroupName = string.Empty;
 
 		private bool scriptCreateDatabase;
 
@@ -412,7 +412,7 @@ namespace Devart.DbForge.SqlServer
 			// Only the "SqlServerGenerateScriptAs" group passes the user's ScriptCreateDatabase
 			// through; every other group forces it, DropKeys and DisableForeignKeys to false, so
 			// CREATE DATABASE and key dropping never appear in a plain export.
-			if (this.optionGroup == "SqlServerGenerateScriptAs")
+			if (this.optionGroupName == "SqlServerGenerateScriptAs")
 			{
 				extraGroup.AddOption("ScriptCreateDatabase", this.ScriptCreateDatabase);
 				extraGroup.AddOption("DropKeys", this.DropKeys);

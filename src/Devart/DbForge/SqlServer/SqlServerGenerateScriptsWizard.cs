@@ -8,7 +8,7 @@ namespace Devart.DbForge.SqlServer
   {
     public SqlServerGenerateScriptsWizard()
     {
-      optionGroup = "SqlServerGenerateScriptsWizard";
+      optionGroupName = "SqlServerGenerateScriptsWizard";
     }
 
     public override object Clone()
@@ -30,7 +30,7 @@ namespace Devart.DbForge.SqlServer
   {
     public SqlServerGenerateScriptAs()
     {
-      optionGroup = "SqlServerGenerateScriptAs";
+      optionGroupName = "SqlServerGenerateScriptAs";
     }
 
     public override object Clone()
