@@ -20,7 +20,7 @@ namespace SqlServer.ExecuteCommandLine
 		{
 		}
 
-		public override void ReadOption(string s, ICommandLineOption option)
+		public override void ReadOption(string argument, ICommandLineOption option)
 		{
 			string lowerCaseOptionName = option.Name.ToLowerInvariant();
 
@@ -31,19 +31,19 @@ namespace SqlServer.ExecuteCommandLine
 					// The option is honoured only when it arrives with the "execute" argument;
 					// under any other argument it is consumed here and ignored, never passed to
 					// the base.
-					if (s == "execute")
+					if (argument == "execute")
 					{
 						createDB = true;
 					}
 					break;
 
 				default:
-					base.ReadOption(s, option);
+					base.ReadOption(argument, option);
 					break;
 			}
 		}
 
-		protected override bool SetSpecificRestoreProperties(Restore s)
+		protected override bool SetSpecificRestoreProperties(Restore restore)
 		{
 			if (createDB)
       {
@@ -54,7 +54,7 @@ namespace SqlServer.ExecuteCommandLine
           throw new CommandLineUsageException(DbErrorsRes.RequiredCmdLineOptionDatabase);
         }
 
-        s.CreateDbIfNotExists = createDB;
+        restore.CreateDbIfNotExists = createDB;
       }
 
 			return true;

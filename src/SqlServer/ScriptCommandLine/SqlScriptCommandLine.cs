@@ -39,13 +39,13 @@ namespace SqlServer.ScriptCommandLine
       return new SqlSchemaExport();
     }
 
-    public override IDictionary<string, string> GetOptionsDescription(string a, CommandLineOutputFormatType format)
+    public override IDictionary<string, string> GetOptionsDescription(string argument, CommandLineOutputFormatType format)
 		{
-			IDictionary<string, string> options = base.GetOptionsDescription(a, format);
+			IDictionary<string, string> options = base.GetOptionsDescription(argument, format);
 
 			// Script-specific options are added only for the "script" argument; Add throws if the
 			// base already returned one of these keys.
-			if (String.Compare(a, "script", StringComparison.OrdinalIgnoreCase) == 0)
+			if (String.Compare(argument, "script", StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				options.Add(string.Empty, MsSqlSR.CommandLineBackupArgument);
         options.Add("outputfile", MsSqlSR.CommandLineOptionOutputFile);
