@@ -14,11 +14,11 @@ namespace SqlGenerateScriptOptions
 	class SqlGenerateScriptOptionPage : Devart.DbForge.SchemaExport.ProfileDdlOptionsControl
 	{
 		public SqlGenerateScriptOptionPage()
-			: this(GetContainers())
+			: this(GetOptionGroupNames())
 		{
 		}
 
-		private static string[] GetContainers()
+		private static string[] GetOptionGroupNames()
 		{
 			// If neither feature is available, the array is empty and the page edits no group.
 			List<string> result = new List<string>();
@@ -30,8 +30,8 @@ namespace SqlGenerateScriptOptions
 			return result.ToArray();
 		}
 
-		private SqlGenerateScriptOptionPage(string[] containers)
-			: base(containers)
+		private SqlGenerateScriptOptionPage(string[] optionGroupNames)
+			: base(optionGroupNames)
 		{
 		}
 	}
