@@ -33,9 +33,9 @@ namespace SqlSchemaExportPages
 			styleSubscription = ServiceManager.DoWhenServiceCreated<IVisualStyleService>(OnInit, OnRelease);
 		}
 
-		protected override void LoadStateInternal(bool bFirstLoad)
+		protected override void LoadStateInternal(bool reload)
 		{
-			base.LoadStateInternal(bFirstLoad);
+			base.LoadStateInternal(reload);
 
 			// The warning is hidden on Azure SQL and shown otherwise. The "IsSqlAzure" property is
 			// cast to bool directly, so a missing or null value throws here.
