@@ -311,7 +311,7 @@ namespace Devart.DbForge
 			{
 				// All checks and list entries are cleared first, so only the given names end up
 				// checked.
-				SelectAll();
+				UncheckAll();
                 foreach (string key in objectNames)
                 {
                     // Expand to obj
@@ -660,7 +660,7 @@ namespace Devart.DbForge
 			}
 		}
 
-		private void SelectAll()
+		private void UncheckAll()
 		{
 			ServiceManager.Wait.Start();
 			try
@@ -1368,7 +1368,7 @@ namespace Devart.DbForge
 
 		private void HandleRemoveAllClick(object sender, EventArgs e)
 		{
-			SelectAll();
+			UncheckAll();
 		}
 
 		private void HandleAddAllClick(object sender, EventArgs e)
