@@ -345,9 +345,9 @@ namespace Devart.DbForge
 
 			// Save selected objects
 			objectSelectionList.Clear();
-			foreach (DictionaryEntry ht in SelectedObjects)
+			foreach (DictionaryEntry category in SelectedObjects)
 			{
-				foreach (DictionaryEntry entry in (SortedList)ht.Value)
+				foreach (DictionaryEntry entry in (SortedList)category.Value)
 				{
 					objectSelectionList.Add(entry.Value);
 				}
