@@ -216,12 +216,12 @@ namespace Devart.DbForge.Wizards
 				List<IDbObject>	objectsList = new List<IDbObject>();
 				// SelectedObjects maps each object type to a SortedList of nodes; both levels are
 				// flattened into one list of the nodes' database objects.
-				foreach (DictionaryEntry objTypes in this.SelectedObjects)
+				foreach (DictionaryEntry category in this.SelectedObjects)
 				{
-					SortedList objInst = (SortedList)objTypes.Value;
-					foreach(DictionaryEntry objs in objInst)
+					SortedList nodes = (SortedList)category.Value;
+					foreach(DictionaryEntry entry in nodes)
 					{
-						objectsList.Add((IDbObject)((INode)objs.Value).NodeObject);
+						objectsList.Add((IDbObject)((INode)entry.Value).NodeObject);
 					}
 				}
 				Wizard.SetProperty ("SelectedObjects", objectsList );
