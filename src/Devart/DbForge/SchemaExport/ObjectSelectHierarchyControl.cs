@@ -391,7 +391,7 @@ namespace Devart.DbForge.SchemaExport
 
       DbObject item = obj as DbObject;
       if (null == GetObjectNameFunc) {
-        return item.GetNameWithSchema(jsToolBarGenericOptions);
+        return item.GetNameWithSchema(quotedNameOptions);
       }
       return GetObjectNameFunc(item);
     }
@@ -404,7 +404,7 @@ namespace Devart.DbForge.SchemaExport
 
     #region Core
     private Dictionary<string, List<string>> selectedObjects = new Dictionary<string, List<string>>();
-    private readonly GenericOptions jsToolBarGenericOptions = new GenericOptions(new KeyValuePair<string, object>("QuoteObjectNames", true));
+    private readonly GenericOptions quotedNameOptions = new GenericOptions(new KeyValuePair<string, object>("QuoteObjectNames", true));
     private IHierarchy root;
     private int updateCounter = 0;
     private Func<IDbObject, string> getObjectNameFunc;
