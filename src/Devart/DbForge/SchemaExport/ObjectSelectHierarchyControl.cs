@@ -141,14 +141,14 @@ namespace Devart.DbForge.SchemaExport
     }
 
     /// <summary>
-    /// Passing null skips Clear, so the old hierarchies and the selection stay, and root is still
+    /// Passing null skips Clear, so the old hierarchies and the selection stay, and hierarchy is still
     /// set to null.
     /// </summary>
     public virtual void InitializeTree(IHierarchy hierarchy) {
       if (hierarchy != null)
         Clear();
 
-      root = hierarchy;
+      this.hierarchy = hierarchy;
       hcObjects.AddHierarchy(hierarchy);
     }
 
@@ -187,16 +187,16 @@ namespace Devart.DbForge.SchemaExport
     /// once.
     /// </summary>
     public void StopRefresh(bool wait) {
-      if (root == null)
+      if (hierarchy == null)
         return;
       Cursor = Cursors.WaitCursor;
       try {
         if (wait)
-          while (root.IsRefreshing)
+          while (hierarchy.IsRefreshing)
             Application.DoEvents();
         else {
-          if (root.IsRefreshing)
-            root.StopRefresh();
+          if (hierarchy.IsRefreshing)
+            hierarchy.StopRefresh();
         }
       } finally {
         Cursor = Cursors.Arrow;
@@ -405,7 +405,7 @@ namespace Devart.DbForge.SchemaExport
     #region Core
     private Dictionary<string, List<string>> selectedObjects = new Dictionary<string, List<string>>();
     private readonly GenericOptions quotedNameOptions = new GenericOptions(new KeyValuePair<string, object>("QuoteObjectNames", true));
-    private IHierarchy root;
+    private IHierarchy hierarchy;
     private int updateCounter = 0;
     private Func<IDbObject, string> getObjectNameFunc;
 
@@ -460,7 +460,7 @@ namespace Devart.DbForge.SchemaExport
     private INode SelectTreePath(string path, bool expand) {
       Application.DoEvents();
       try {
-        HierarchyBase h = root as HierarchyBase;
+        HierarchyBase h = hierarchy as HierarchyBase;
         if (h != null) {
           return h.ExpandPath(path, expand, true, true);
         }
@@ -479,9 +479,9 @@ namespace Devart.DbForge.SchemaExport
         }
       }
 
-      IDataConnectionHierarchy hierarchy = root as IDataConnectionHierarchy;
-      if (hierarchy != null) {
-        SchemaType schemaType = hierarchy.SchemaType;
+      IDataConnectionHierarchy connectionHierarchy = hierarchy as IDataConnectionHierarchy;
+      if (connectionHierarchy != null) {
+        SchemaType schemaType = connectionHierarchy.SchemaType;
         DbTrigger dbTrigger = dbObject as DbTrigger;
         if (dbTrigger != null) {
           return dbTrigger.GetAlternativePath(schemaType);
@@ -598,16 +598,16 @@ namespace Devart.DbForge.SchemaExport
       if (itemType == null || !selectedObjects.ContainsKey(itemType))
         return;
 
-      var hierarchy = root as IDataConnectionHierarchy;
+      var connectionHierarchy = hierarchy as IDataConnectionHierarchy;
       ISchemaObjectNameConverter converter = null;
-      if (hierarchy != null) {
-          converter = ServiceManager.GetContainer(hierarchy.ConnectionSupport.Provider).Resolve<ISchemaObjectNameConverter>();
+      if (connectionHierarchy != null) {
+          converter = ServiceManager.GetContainer(connectionHierarchy.ConnectionSupport.Provider).Resolve<ISchemaObjectNameConverter>();
       }
 
       List<string> leftItems = new List<string>(selectedObjects[itemType]);
       foreach (string item in leftItems) {
         foreach (Crownwood.DotNetMagic.Controls.Node child in e.Node.Nodes) {
-          if (child.Text == item || (hierarchy != null && converter.Compare(child.Text, item, ValidateOptions.CaseInsensitive) == 0)) {
+          if (child.Text == item || (connectionHierarchy != null && converter.Compare(child.Text, item, ValidateOptions.CaseInsensitive) == 0)) {
             child.CheckState = Crownwood.DotNetMagic.Controls.CheckState.Checked;
             break;
           }
