@@ -116,8 +116,6 @@ namespace Devart.DbForge.SchemaExport
 
 		public SchemaExportConnectionPage(IWizard wizard) : base(wizard)
 		{
-			ArrayList arrayList = new ArrayList(Controls);
-
 			InitializeComponent();
 			Localize();
 
