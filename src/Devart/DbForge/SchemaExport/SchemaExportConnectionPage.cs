@@ -399,13 +399,13 @@ namespace Devart.DbForge.SchemaExport
 						fileName = fileName.Substring(0, fileName.Length - 14);
 					edFileName.Text = fileName;
 
-					string initialDirectory = Path.GetDirectoryName(dialog.FileName);
+					string chosenDirectory = Path.GetDirectoryName(dialog.FileName);
 
 					// The path box is updated only when the user chose a different folder. The
 					// comparison ignores case, as Windows paths do.
-					if (!string.Equals(dialog.InitialDirectory, initialDirectory, StringComparison.InvariantCultureIgnoreCase))
+					if (!string.Equals(dialog.InitialDirectory, chosenDirectory, StringComparison.InvariantCultureIgnoreCase))
 					{
-						edPath.Text = initialDirectory;
+						edPath.Text = chosenDirectory;
 					}
 					UpdateButtons();
 				}
