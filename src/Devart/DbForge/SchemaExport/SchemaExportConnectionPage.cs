@@ -338,7 +338,7 @@ namespace Devart.DbForge.SchemaExport
 				gbCompression.Checked = exportWizard.Compression.Compress;
 				edCompressionComment.EditValue = exportWizard.Compression.ArchiveComment;
 				cbCompressionLevel.SelectedIndex = GetCompressionIndex(exportWizard.Compression.CompressionLevel);
-				cbEncryption.SelectedItem = GetEncryptionAlgorithm(exportWizard.Compression.Encryption);
+				cbEncryption.SelectedItem = GetEncryptionItem(exportWizard.Compression.Encryption);
 				edOlderThan.Value = exportWizard.MaxDays;
 				edQuantityMore.Value = exportWizard.GetMaxFilesCount();
 				// Zero in both limits means auto-delete is off, and SaveState writes zeros when
@@ -473,7 +473,7 @@ namespace Devart.DbForge.SchemaExport
 			return 3; // Default compression index
 		}
 
-		private EncryptionItem GetEncryptionAlgorithm(EncryptionAlgorithm encryption)
+		private EncryptionItem GetEncryptionItem(EncryptionAlgorithm encryption)
 		{
 			foreach (EncryptionItem item in cbEncryption.Properties.Items)
 			{
