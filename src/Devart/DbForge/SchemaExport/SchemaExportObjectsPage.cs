@@ -111,16 +111,16 @@ namespace Devart.DbForge.SchemaExport
 
             if (Wizard.IsPropertySupported("SelectedObjects"))
             {
-                Dictionary<string, IList<string>> schemaDescriptors = new Dictionary<string, IList<string>>();
-                foreach (string schemaName in this.objectSelectControl.SelectedObjects.Keys)
+                Dictionary<string, IList<string>> selectedObjects = new Dictionary<string, IList<string>>();
+                foreach (string itemType in this.objectSelectControl.SelectedObjects.Keys)
                 {
                     // Each list is copied so the wizard's snapshot does not change when the user
                     // edits the tree later.
-                    schemaDescriptors[schemaName] =
-                        new List<string>(this.objectSelectControl.SelectedObjects[schemaName]);
+                    selectedObjects[itemType] =
+                        new List<string>(this.objectSelectControl.SelectedObjects[itemType]);
                 }
 
-                Wizard.SetProperty("SelectedObjects", schemaDescriptors);
+                Wizard.SetProperty("SelectedObjects", selectedObjects);
             }
         }
 
