@@ -46,7 +46,7 @@ namespace Devart.DbForge.SchemaExport
         /// Counts refreshes in progress; navigation buttons are refreshed only when it moves from 0
         /// to 1 or from 1 to 0.
         /// </summary>
-        private int progressPanelsActiveCount;
+        private int runningRefreshCount;
 
         #endregion Fields
 
@@ -106,7 +106,7 @@ namespace Devart.DbForge.SchemaExport
                 StopRefreshObjects();
                 // Late callbacks of the stopped refresh no longer decrement, so the count starts
                 // again from zero.
-                this.progressPanelsActiveCount = 0;
+                this.runningRefreshCount = 0;
             }
 
             if (Wizard.IsPropertySupported("SelectedObjects"))
@@ -148,7 +148,7 @@ namespace Devart.DbForge.SchemaExport
 
             this.hierarchyRefreshed = false;
             this.maxDepthChanged = false;
-            bool progressShown = false;
+            bool refreshCounted = false;
 
             try
             {
@@ -167,8 +167,8 @@ namespace Devart.DbForge.SchemaExport
                 // The counter is raised before InitializeTree, which presumably starts the
                 // refresh; the matching decrement comes from Refreshed, AsyncError, or the catch
                 // block.
-                ShowProgressPanel();
-                progressShown = true;
+                CountRefreshStart();
+                refreshCounted = true;
                 this.objectSelectControl.InitializeTree(this.schemaObjectsHierarchy);
 
                 this.schemaObjectsHierarchy.RefreshStarted += this.refreshStartedEventHandler;
@@ -181,8 +181,8 @@ namespace Devart.DbForge.SchemaExport
                 // state.
                 NextTimeReload();
                 ServiceManager.HandleException(this, exception);
-                if (progressShown)
-                    HideProgressPanel();
+                if (refreshCounted)
+                    CountRefreshEnd();
             }
         }
 
@@ -277,30 +277,30 @@ namespace Devart.DbForge.SchemaExport
 
         #region Private
 
-        private void ShowProgressPanel()
+        private void CountRefreshStart()
         {
-            if (this.progressPanelsActiveCount == 0)
+            if (this.runningRefreshCount == 0)
             {
                 UpdateButtons();
             }
-            ++this.progressPanelsActiveCount;
+            ++this.runningRefreshCount;
         }
 
         private void StopRefreshObjects()
         {
             // Nonzero means a refresh is in progress and the tree control is asked to stop it.
-            if (this.progressPanelsActiveCount != 0)
+            if (this.runningRefreshCount != 0)
                 objectSelectControl.StopRefresh(false);
         }
 
-        private void HideProgressPanel()
+        private void CountRefreshEnd()
         {
             // Decrements only while valueRestored is set; after SaveState clears it mid-refresh,
             // late callbacks leave the counter alone.
             if (this.valueRestored)
             {
-                --this.progressPanelsActiveCount;
-                if (this.progressPanelsActiveCount == 0)
+                --this.runningRefreshCount;
+                if (this.runningRefreshCount == 0)
                 {
                     UpdateButtons();
                 }
@@ -467,23 +467,23 @@ namespace Devart.DbForge.SchemaExport
 
         private void OnRefreshStarted(object sender, NodeEventArgs e)
         {
-            ShowProgressPanel();
+            CountRefreshStart();
         }
 
         private void OnHierarchyRefreshed(object sender, EventArgs e)
         {
             this.OnHierarchyRefreshed();
-            HideProgressPanel();
+            CountRefreshEnd();
         }
 
         private void OnHierarchyAsyncError(object sender, AsyncExceptionEventArgs e)
         {
-            HideProgressPanel();
+            CountRefreshEnd();
         }
 
         private void objectSelectControl_SelectedObjectsChanged(object sender, EventArgs e)
         {
-            if (this.progressPanelsActiveCount == 0)
+            if (this.runningRefreshCount == 0)
                 UpdateButtons();
         }
 
