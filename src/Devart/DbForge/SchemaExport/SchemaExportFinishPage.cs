@@ -74,12 +74,12 @@ namespace Devart.DbForge.SchemaExport
             this.tlPageLayout.Controls.Add(lbTemplateText, 1, 25);
             this.tlPageLayout.Controls.Add(chkOpenTemplate, 1, 26);
 
-            IOptionGroup groupProgress = (IOptionGroup)Wizard.GetProperty("OptionGroup");
+            IOptionGroup optionGroup = (IOptionGroup)Wizard.GetProperty("OptionGroup");
             // Both values are unboxed by direct cast, so the option group must hold a string and a
             // bool under these keys. A relative log name is resolved against the output folder, as
             // the export resolves it.
-            this.LogFilePath = FileUtils.EvaluateAbsolutePath(Environment.ExpandEnvironmentVariables(schemaExportWizard.GetOutputDirectory()), (string)groupProgress.GetValue("LogFileName"));
-            this.OpenLogFileButtonEnabled = (bool)groupProgress.GetValue("WriteLog");
+            this.LogFilePath = FileUtils.EvaluateAbsolutePath(Environment.ExpandEnvironmentVariables(schemaExportWizard.GetOutputDirectory()), (string)optionGroup.GetValue("LogFileName"));
+            this.OpenLogFileButtonEnabled = (bool)optionGroup.GetValue("WriteLog");
 
             // Setting Checked raises CheckedChanged, which WizardEventTriggerCheckStateChange
             // ignores while IsLoading is set.
