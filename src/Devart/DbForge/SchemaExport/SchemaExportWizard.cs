@@ -1670,14 +1670,12 @@ namespace Devart.DbForge.SchemaExport
 
         private void SchemaExport_Canceled(object sender, AsyncOperationEventArgs e)
         {
-            var leEventArgs = new WizardExecutionDoneEventArgs();
-            this.HandleOperationFinished(leEventArgs);
+            this.HandleOperationFinished(new WizardExecutionDoneEventArgs());
         }
 
         private void SchemaExport_Completed(object sender, AsyncOperationEventArgs e)
         {
-            var leEventArgs = new WizardExecutionDoneEventArgs();
-            this.HandleOperationFinished(leEventArgs);
+            this.HandleOperationFinished(new WizardExecutionDoneEventArgs());
         }
 
         private void SchemaExport_Failed(object sender, AsyncExceptionEventArgs e)
@@ -1708,8 +1706,7 @@ namespace Devart.DbForge.SchemaExport
                 }
             }
 
-            var leEventArgs = new WizardExecutionDoneEventArgs(e.Exception, false);
-            this.HandleOperationFinished(leEventArgs);
+            this.HandleOperationFinished(new WizardExecutionDoneEventArgs(e.Exception, false));
         }
 
         private void SchemaExport_Done(object sender, AsyncOperationEventArgs e)
