@@ -1729,9 +1729,9 @@ namespace Devart.DbForge.SchemaExport
 
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                var strTmp = string.Format("{0}{1}: {2}", Environment.NewLine,
+                var failureLine = string.Format("{0}{1}: {2}", Environment.NewLine,
                     SR.BackupFinishPage_BackupFailMsg, errorMessage);
-                outputService.OutputString("General", strTmp, false);
+                outputService.OutputString("General", failureLine, false);
             }
 
             // The sender is read as the export object, which shadows the field here, so the totals
