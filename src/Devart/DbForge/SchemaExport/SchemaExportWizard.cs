@@ -850,11 +850,11 @@ namespace Devart.DbForge.SchemaExport
 
             ForcePagesReload(new[] { "PageSchemaMode" });
 
-            IDictionary<string, IList<string>> dic =
+            IDictionary<string, IList<string>> selection =
                 (IDictionary<string, IList<string>>)GetProperty("SelectedObjects");
             // The shared selection dictionary is cleared in place, because the selected objects
             // belong to the old database.
-            dic.Clear();
+            selection.Clear();
             ExportAll = true;
         }
 
