@@ -290,11 +290,11 @@ namespace Devart.DbForge.SchemaExport
 			{
 				DatabaseControl.EditValue = ProviderSR.AsInScript;
 			}
-			ShowCreateIfExists();
+			UpdateWarningText();
 		}
 
 		
-		private void ShowCreateIfExists()
+		private void UpdateWarningText()
 		{
 			// An index above 1 means a named database was picked. Index -1 with non-empty text
 			// means a name was typed, which is possible when database creation is allowed. Both
@@ -495,7 +495,7 @@ namespace Devart.DbForge.SchemaExport
 				}
 				DatabaseControl.SelectedItem = ProviderSR.AsInScript;
 			}
-			this.ShowCreateIfExists();
+			this.UpdateWarningText();
 		}
 
 		private void cbDatabase_SelectedIndexChanged(object sender, EventArgs e)
