@@ -204,7 +204,7 @@ namespace Devart.DbForge.SchemaExport
 			return string.Empty;
 		}
 
-		protected virtual ErrorAction AskQuestion(string exception, IDbObject dbObject, string errorMessage, bool ignoreAll, bool allowRetry)
+		protected virtual ErrorAction AskQuestion(string exceptionMessage, IDbObject dbObject, string errorMessage, bool ignoreAll, bool allowRetry)
 		{
 			string[] buttons;
 			// Button order fixes the returned index: 0 Yes, 1 No, 2 Retry, 3 Ignore All when retry
