@@ -116,8 +116,6 @@ namespace Devart.DbForge.SchemaExport
 
 		public SchemaExportConnectionPage(IWizard wizard) : base(wizard)
 		{
-			ArrayList arrayList = new ArrayList(Controls);
-
 			InitializeComponent();
 			Localize();
 
@@ -340,7 +338,7 @@ namespace Devart.DbForge.SchemaExport
 				gbCompression.Checked = exportWizard.Compression.Compress;
 				edCompressionComment.EditValue = exportWizard.Compression.ArchiveComment;
 				cbCompressionLevel.SelectedIndex = GetCompressionIndex(exportWizard.Compression.CompressionLevel);
-				cbEncryption.SelectedItem = GetEncryptionAlgorithm(exportWizard.Compression.Encryption);
+				cbEncryption.SelectedItem = GetEncryptionItem(exportWizard.Compression.Encryption);
 				edOlderThan.Value = exportWizard.MaxDays;
 				edQuantityMore.Value = exportWizard.GetMaxFilesCount();
 				// Zero in both limits means auto-delete is off, and SaveState writes zeros when
@@ -401,13 +399,13 @@ namespace Devart.DbForge.SchemaExport
 						fileName = fileName.Substring(0, fileName.Length - 14);
 					edFileName.Text = fileName;
 
-					string initialDirectory = Path.GetDirectoryName(dialog.FileName);
+					string chosenDirectory = Path.GetDirectoryName(dialog.FileName);
 
 					// The path box is updated only when the user chose a different folder. The
 					// comparison ignores case, as Windows paths do.
-					if (!string.Equals(dialog.InitialDirectory, initialDirectory, StringComparison.InvariantCultureIgnoreCase))
+					if (!string.Equals(dialog.InitialDirectory, chosenDirectory, StringComparison.InvariantCultureIgnoreCase))
 					{
-						edPath.Text = initialDirectory;
+						edPath.Text = chosenDirectory;
 					}
 					UpdateButtons();
 				}
@@ -475,7 +473,7 @@ namespace Devart.DbForge.SchemaExport
 			return 3; // Default compression index
 		}
 
-		private EncryptionItem GetEncryptionAlgorithm(EncryptionAlgorithm encryption)
+		private EncryptionItem GetEncryptionItem(EncryptionAlgorithm encryption)
 		{
 			foreach (EncryptionItem item in cbEncryption.Properties.Items)
 			{

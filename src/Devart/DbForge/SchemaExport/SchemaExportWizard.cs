@@ -850,11 +850,11 @@ namespace Devart.DbForge.SchemaExport
 
             ForcePagesReload(new[] { "PageSchemaMode" });
 
-            IDictionary<string, IList<string>> dic =
+            IDictionary<string, IList<string>> selection =
                 (IDictionary<string, IList<string>>)GetProperty("SelectedObjects");
             // The shared selection dictionary is cleared in place, because the selected objects
             // belong to the old database.
-            dic.Clear();
+            selection.Clear();
             ExportAll = true;
         }
 
@@ -1670,14 +1670,12 @@ namespace Devart.DbForge.SchemaExport
 
         private void SchemaExport_Canceled(object sender, AsyncOperationEventArgs e)
         {
-            var leEventArgs = new WizardExecutionDoneEventArgs();
-            this.HandleOperationFinished(leEventArgs);
+            this.HandleOperationFinished(new WizardExecutionDoneEventArgs());
         }
 
         private void SchemaExport_Completed(object sender, AsyncOperationEventArgs e)
         {
-            var leEventArgs = new WizardExecutionDoneEventArgs();
-            this.HandleOperationFinished(leEventArgs);
+            this.HandleOperationFinished(new WizardExecutionDoneEventArgs());
         }
 
         private void SchemaExport_Failed(object sender, AsyncExceptionEventArgs e)
@@ -1708,8 +1706,7 @@ namespace Devart.DbForge.SchemaExport
                 }
             }
 
-            var leEventArgs = new WizardExecutionDoneEventArgs(e.Exception, false);
-            this.HandleOperationFinished(leEventArgs);
+            this.HandleOperationFinished(new WizardExecutionDoneEventArgs(e.Exception, false));
         }
 
         private void SchemaExport_Done(object sender, AsyncOperationEventArgs e)
@@ -1732,9 +1729,9 @@ namespace Devart.DbForge.SchemaExport
 
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                var strTmp = string.Format("{0}{1}: {2}", Environment.NewLine,
+                var failureLine = string.Format("{0}{1}: {2}", Environment.NewLine,
                     SR.BackupFinishPage_BackupFailMsg, errorMessage);
-                outputService.OutputString("General", strTmp, false);
+                outputService.OutputString("General", failureLine, false);
             }
 
             // The sender is read as the export object, which shadows the field here, so the totals
