@@ -97,7 +97,7 @@ namespace Devart.DbForge.DataImport.Strategies
     public virtual void ProcessDmlValues(IDataReader reader, FileFormats format, IAsyncOperation async, ref ErrorAction errorAction, ref int currentRow)
     {
       // One buffer is reused for every row, sized to the column count.
-      object[] ary = new object[DataImportHelper.ColumnsCount];
+      object[] values = new object[DataImportHelper.ColumnsCount];
       while (errorAction != ErrorAction.Cancel)
       {
         try
@@ -121,7 +121,7 @@ namespace Devart.DbForge.DataImport.Strategies
 
         try
         {
-          Builder.ProcessDmlValues(DataImportHelper.ReadValues(reader, ary, ref errorAction));
+          Builder.ProcessDmlValues(DataImportHelper.ReadValues(reader, values, ref errorAction));
         }
         catch (OperationCanceledException)
         {

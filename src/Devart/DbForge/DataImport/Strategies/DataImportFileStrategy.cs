@@ -90,9 +90,9 @@ namespace Devart.DbForge.DataImport.Strategies
                     // "data.txt" with format "yyyyMMdd" becomes "data20240101.sql" in the same
                     // folder; the invariant culture keeps the stamp independent of the user's
                     // locale.
-                    string oldFileName = string.Format("{0}{1}{2}", Path.GetFileNameWithoutExtension(fileName),
+                    string stampedFileName = string.Format("{0}{1}{2}", Path.GetFileNameWithoutExtension(fileName),
                         DateTime.Now.ToString(format, System.Globalization.CultureInfo.InvariantCulture), ".sql");
-                    fileName = Path.Combine(Path.GetDirectoryName(fileName), oldFileName);
+                    fileName = Path.Combine(Path.GetDirectoryName(fileName), stampedFileName);
                 }
                 dataImportOptions.SetValue("SynchronizationFileName", fileName);
             }
