@@ -119,7 +119,7 @@ namespace Devart.DbForge.DataImport.Strategies
         {
             // The header goes to the writer before the builder starts, so it is always the first
             // text in the file.
-            string header = DbForgeUtils.GenerateScriptHeader(((IDbObject)table).ConnectionSupport, false);
+            string header = DbForgeUtils.GenerateScriptHeader(table.ConnectionSupport, false);
 
             if (!string.IsNullOrEmpty(header))
             {
@@ -127,12 +127,12 @@ namespace Devart.DbForge.DataImport.Strategies
             }
 
             TargetTable = table;
-            Builder.BeginScript(ScriptType.Schema, ((IDbObject)table).ConnectionSupport.ServerInformation, true);
+            Builder.BeginScript(ScriptType.Schema, table.ConnectionSupport.ServerInformation, true);
             Builder.BuildNewLine();
 
             // A table still in the Create state gets its DDL emitted before any data statements,
             // so the inserts have a table to target.
-            if (((IDbObject)table).ObjectState == DbObjectState.Create)
+            if (table.ObjectState == DbObjectState.Create)
             {
                 this.ProcessCreateTableStatement();
             }
@@ -144,7 +144,7 @@ namespace Devart.DbForge.DataImport.Strategies
             // transaction start and the DML block.
             if (dmlType == DmlType.Replace)
             {
-                Builder.ProcessComment(string.Format(CompareSR.ScriptDeletingTableData, ((IDbObject)TargetTable).FullName), true);
+                Builder.ProcessComment(string.Format(CompareSR.ScriptDeletingTableData, TargetTable.FullName), true);
                 Builder.BuildNewLine();
             }
 
@@ -161,15 +161,15 @@ namespace Devart.DbForge.DataImport.Strategies
             {
                 case DmlType.Insert:
                 case DmlType.Replace:
-                    currentCommment = String.Format(CompareSR.ScriptInsertingTableData, ((IDbObject)TargetTable).FullName);
+                    currentCommment = String.Format(CompareSR.ScriptInsertingTableData, TargetTable.FullName);
                     break;
                 // Missing rows are scripted under the same update comment as Update.
                 case DmlType.Update:
                 case DmlType.Missing:
-                    currentCommment = String.Format(CompareSR.ScriptUpdatingTableData, ((IDbObject)TargetTable).FullName);
+                    currentCommment = String.Format(CompareSR.ScriptUpdatingTableData, TargetTable.FullName);
                     break;
                 case DmlType.Delete:
-                    currentCommment = String.Format(CompareSR.ScriptDeletingTableData, ((IDbObject)TargetTable).FullName);
+                    currentCommment = String.Format(CompareSR.ScriptDeletingTableData, TargetTable.FullName);
                     break;
             }
         }
@@ -255,7 +255,7 @@ namespace Devart.DbForge.DataImport.Strategies
         #region Protected area
         protected virtual void ProcessCreateTableStatement()
         {
-          Builder.ProcessDdlStatement(((IDbObject)TargetTable).GetDdlText(null));        
+          Builder.ProcessDdlStatement(TargetTable.GetDdlText(null));        
         }
         protected virtual void OnEndScript()
         {}
