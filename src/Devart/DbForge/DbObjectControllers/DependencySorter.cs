@@ -157,25 +157,25 @@ namespace Devart.DbForge.DbObjectControllers {
       var result = new List<IDependencySortProvider>();
       var addQueue = new SortedList<ObjectId, IDependencySortProvider>();
       while (result.Count < objects.Count) {
-        bool foundDependency = false;
+        bool foundReady = false;
         foreach (KeyValuePair<ObjectId, DependencySortEntry> pair in objects) {
           DependencySortEntry entry = pair.Value;
           if (!entry.Processed) {
-            bool foundProcessed = true;
+            bool referencesProcessed = true;
             foreach (ObjectId id in entry.References) {
               // Self-references are skipped so a table with a foreign key to itself does not block
               // itself.
               if (id != pair.Key && objects.ContainsKey(id) && !objects[id].Processed) {
-                foundProcessed = false;
+                referencesProcessed = false;
                 break;
               }
             }
 
-            if (foundProcessed) {
+            if (referencesProcessed) {
               // Collected first and marked only after the scan, so objects freed in this round
               // wait for the next one, keeping rounds level by level.
               addQueue.Add(GetObjectId(entry.SortProvider), entry.SortProvider);
-              foundDependency = true;
+              foundReady = true;
             }
           }
         }
@@ -191,7 +191,7 @@ namespace Devart.DbForge.DbObjectControllers {
 
         // No entry was ready, so the rest are stuck in a cycle or depend on one; they are handed
         // to SortByRelations in name order and the loop ends.
-        if (!foundDependency) {
+        if (!foundReady) {
           List<IDependencySortProvider> rest = new List<IDependencySortProvider>();
 
           foreach (DependencySortEntry restEntry in objects.Values.OrderBy(o => o.SortProvider.SortEntity.FullName)) {
@@ -215,10 +215,10 @@ namespace Devart.DbForge.DbObjectControllers {
       foreach (IDependencySortProvider controller in controllers) {
         // The controller must implement ICloneable; foreign keys are stripped only from the clone,
         // which keeps the original entity for building the alter text.
-        IDependencySortProvider appedixCtrlr = (controller as ICloneable).Clone() as IDependencySortProvider;
+        IDependencySortProvider appendixController = (controller as ICloneable).Clone() as IDependencySortProvider;
         IDbObject uncompletedObj = controller.SortEntity;
 
-        DbTable dbtable = appedixCtrlr.SortEntity as DbTable;
+        DbTable dbtable = appendixController.SortEntity as DbTable;
         if (dbtable != null) {
           // The index advances only when nothing is removed, so adjacent foreign keys are not
           // skipped.
@@ -229,11 +229,11 @@ namespace Devart.DbForge.DbObjectControllers {
               i++;
           }
 
-          string s1 = uncompletedObj.GetAlterText(dbtable, options);
-          result.Add(appedixCtrlr);
-          IObjectInfo oi = new ObjectInfo(uncompletedObj.Owner, uncompletedObj.ObjectType, uncompletedObj.SchemaName, uncompletedObj.Name, s1);
-          appendix.Add(oi);
-          appendixOwners[oi] = appedixCtrlr;
+          string alterText = uncompletedObj.GetAlterText(dbtable, options);
+          result.Add(appendixController);
+          IObjectInfo appendixInfo = new ObjectInfo(uncompletedObj.Owner, uncompletedObj.ObjectType, uncompletedObj.SchemaName, uncompletedObj.Name, alterText);
+          appendix.Add(appendixInfo);
+          appendixOwners[appendixInfo] = appendixController;
         }
       }
       // All alter texts attach to the last table of the cycle, so they come after every table they
