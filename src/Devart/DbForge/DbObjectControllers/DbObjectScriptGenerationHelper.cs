@@ -246,14 +246,11 @@ namespace ComparerHolder
 
     public int Compare(string x, string y)
     {
-      string x1 = x;
-      string y1 = y;
-
-      if (x1 != null && y1 != null)
+      if (x != null && y != null)
       {
         // "User" always sorts after every other type, including names not found in the list.
-        bool isUser1 = (x1 == "User");
-        bool isUser2 = (y1 == "User");
+        bool isUser1 = (x == "User");
+        bool isUser2 = (y == "User");
 
         if (isUser1 && isUser2)
           return 0; // users are same
@@ -262,20 +259,20 @@ namespace ComparerHolder
         if (isUser2)
           return -1; // user is lower
 
-        int index1 = dbObjectCollection.IndexOf(x1);
+        int index1 = dbObjectCollection.IndexOf(x);
 
         // A type not in the list sorts after known types; two unknown types sort by name.
         if (index1 == -1)
-          return dbObjectCollection.IndexOf(y1) == -1 ? String.Compare(x1, y1, true) : 1; // x is unknown token
+          return dbObjectCollection.IndexOf(y) == -1 ? String.Compare(x, y, true) : 1; // x is unknown token
 
-        int index2 = dbObjectCollection.IndexOf(y1);
+        int index2 = dbObjectCollection.IndexOf(y);
 
         if (index2 == -1)
           return -1; // y is unknown token
 
         // Equal indexes mean equal names, so this case-insensitive comparison returns 0.
         if (index1 == index2)
-          return String.Compare(y1, x1, true);
+          return String.Compare(y, x, true);
 
         if (index1 < index2)
           return -1;

@@ -46,7 +46,7 @@ namespace Devart.DbForge.DbObjectControllers
     private string _lastSubParent = string.Empty;
     private int _progress = -1;
     private bool _generateComments = true;
-    protected SortedList<string, SortedList<string, IList>> objectsInfo = new SortedList<string, SortedList<string, IList>>((IComparer<string>)ComparerHolder.ObjectTypeComparer.Instance());
+    protected SortedList<string, SortedList<string, IList>> objectsInfo = new SortedList<string, SortedList<string, IList>>(ComparerHolder.ObjectTypeComparer.Instance());
     protected StringBuilder text = new StringBuilder();
     private object _syncObject = new object();
 
