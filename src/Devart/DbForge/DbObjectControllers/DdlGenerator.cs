@@ -58,7 +58,7 @@ namespace Devart.DbForge.DbObjectControllers
 
       _describer = IocContainerExtensions.Resolve<IDbObjectDescriber>(container);
       _describer.Failed += DescriberOnFailed;
-      _describer.ObjectDescribing += inspector_ObjectDescribing;
+      _describer.ObjectDescribing += describer_ObjectDescribing;
       _describer.GroupDescribing += DescriberOnGroupDescribing;
       _describer.Progress += new EventHandler<DescribeProgressEventArgs>(describer_Progress);
       _describer.Error += new EventHandler<DbObjectErrorEventArgs>(describer_Error);
@@ -348,15 +348,15 @@ namespace Devart.DbForge.DbObjectControllers
                 foreach (var objNameParameter in objNameParameters)
                 {
                   string dbname = objNameParameter as string;
-                  IDbObject tmp = dbname != null ? _connection.FindDatabase(dbname, _command) : (IDbObject)objNameParameter;
+                  IDbObject dbObject = dbname != null ? _connection.FindDatabase(dbname, _command) : (IDbObject)objNameParameter;
 
                   // A null criterion is not caught here, so the Describe call below gets a null
-                  // tmp.
-                  if (tmp == null && objNameParameter != null)
+                  // dbObject.
+                  if (dbObject == null && objNameParameter != null)
                     throw new NotExistedException(objNameParameter.ToString());
 
-                  tmp.Describe(true, null);
-                  describedObjects.Add(tmp);
+                  dbObject.Describe(true, null);
+                  describedObjects.Add(dbObject);
                 }
               }
 
@@ -668,13 +668,13 @@ namespace Devart.DbForge.DbObjectControllers
                 foreach (object objNameParameter in objNameParameters)
                 {
                   string dbname = objNameParameter as string;
-                  IDbObject tmp = dbname != null ? _connection.FindDatabase(dbname, _command) : (IDbObject)objNameParameter;
+                  IDbObject dbObject = dbname != null ? _connection.FindDatabase(dbname, _command) : (IDbObject)objNameParameter;
 
-                  if (tmp == null && objNameParameter != null)
+                  if (dbObject == null && objNameParameter != null)
                     throw new NotExistedException(objNameParameter.ToString());
 
-                  tmp.Describe(true, null);
-                  describedObjects.Add(tmp);
+                  dbObject.Describe(true, null);
+                  describedObjects.Add(dbObject);
                 }
               }
             }
@@ -1357,10 +1357,10 @@ namespace Devart.DbForge.DbObjectControllers
     {
       if (objectsInfo.ContainsKey("Trigger"))
       {
-        SortedList<string, IList> tmp = objectsInfo["Trigger"];
+        SortedList<string, IList> triggerRequests = objectsInfo["Trigger"];
         // A null list for an owner means the whole Trigger group was requested for that owner, as
         // opposed to a list of named triggers.
-        if (tmp.ContainsKey(owner) && tmp[owner] == null)
+        if (triggerRequests.ContainsKey(owner) && triggerRequests[owner] == null)
         {
           return true;
         }
@@ -1378,10 +1378,10 @@ namespace Devart.DbForge.DbObjectControllers
       {
         // With no object type, every schema info group of the database is requested in full. If
         // the database is not found, nothing is added.
-        IDbObject tmp = _connection.FindDatabase(owner, _command);
-        if (tmp != null)
+        IDbObject database = _connection.FindDatabase(owner, _command);
+        if (database != null)
         {
-          foreach (string group in ((IDbObjectDescriberHost)tmp).GetSchemaInfoGroups(_options))
+          foreach (string group in ((IDbObjectDescriberHost)database).GetSchemaInfoGroups(_options))
           {
             addGroupObjectInfo(owner, group, null);
           }
@@ -1651,7 +1651,7 @@ namespace Devart.DbForge.DbObjectControllers
         e.Cancel = !IsGroupValid(e.GroupName, e.PreviousInvalidGroupName);
     }
 
-    private void inspector_ObjectDescribing(object sender, ObjectDescribingEventArgs e)
+    private void describer_ObjectDescribing(object sender, ObjectDescribingEventArgs e)
     {
       // Skips objects already collected, so an object requested twice, or a trigger already added
       // with its table, is described only once.
