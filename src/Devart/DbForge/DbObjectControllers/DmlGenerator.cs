@@ -354,11 +354,11 @@ namespace Devart.DbForge.DbObjectControllers
                 // least that many values or the indexer below throws. Example: columns with 3, 3
                 // and 2 values fail on row index 2.
                 int valuesCount = dmlValues[0].Values.Count;
-                for (int jValue = 0; jValue < valuesCount; jValue++)
+                for (int rowIndex = 0; rowIndex < valuesCount; rowIndex++)
                 {
                     // Rows are separated by a comma and a line break, giving "(1, 'a'), (2, 'b')"
                     // with each tuple after the first on its own line.
-                    if (jValue > 0)
+                    if (rowIndex > 0)
                     {
                         output.Write(sComma);
 
@@ -373,7 +373,7 @@ namespace Devart.DbForge.DbObjectControllers
                             output.Write(sComma);
                         }
 
-                        this.FormatValue(output, dmlParams, dmlColumn, dmlColumn.Values[jValue]);
+                        this.FormatValue(output, dmlParams, dmlColumn, dmlColumn.Values[rowIndex]);
                     }
                     output.Write(RightBracket);
                 }
@@ -501,20 +501,20 @@ namespace Devart.DbForge.DbObjectControllers
 
             // The flag means something has already been written; a comma goes only before the next
             // non-conditional column, so conditional columns never add a stray separator.
-            bool firstValue = false;
+            bool assignmentWritten = false;
 
             output.BeginFormatValues();
             try
             {
                 foreach (DmlColumnInfo dmlColumn in dmlValues)
                 {
-                    if (firstValue)
+                    if (assignmentWritten)
                     {
                         if (dmlColumn.IsConditional == false)
                         {
                             output.Write(sComma);
 
-                            firstValue = false;
+                            assignmentWritten = false;
                         }
                     }
 
@@ -537,7 +537,7 @@ namespace Devart.DbForge.DbObjectControllers
                             }
                         }
 
-                        firstValue = true;
+                        assignmentWritten = true;
                     }
                 }
             }
@@ -603,12 +603,12 @@ namespace Devart.DbForge.DbObjectControllers
 
             // GenerateOrderBy sets the clause type to OrderBy, so ClauseType no longer reads
             // Select after this call.
-            string selectByOrder = GenerateOrderBy(dmlValues);
+            string orderBy = GenerateOrderBy(dmlValues);
 
             // Only orderable columns produce an ORDER BY; with none, nothing is appended.
-            if (selectByOrder != string.Empty)
+            if (orderBy != string.Empty)
             {
-                output.Write(selectByOrder);
+                output.Write(orderBy);
             }
         }
 
@@ -692,7 +692,7 @@ namespace Devart.DbForge.DbObjectControllers
         {
             // The flag means a value has already been written, so the first written value gets no
             // leading comma even when earlier values were skipped as nulls.
-            bool first = false;
+            bool valueWritten = false;
             foreach (DmlColumnInfo dmlColumn in dmlValues)
             {
                 for (int index = 0; index < dmlColumn.Values.Count; index++)
@@ -707,7 +707,7 @@ namespace Devart.DbForge.DbObjectControllers
                         continue;
                     }
 
-                    if (first)
+                    if (valueWritten)
                     {
                         output.Write(sComma);
 
@@ -729,7 +729,7 @@ namespace Devart.DbForge.DbObjectControllers
                     {
                         output.EndFormatValue();
                     }
-                    first = true;
+                    valueWritten = true;
                 }
             }
         }
