@@ -359,8 +359,7 @@ namespace Devart.DbForge.DbObjectControllers
 				for (int i = 0; i < dmlColumns.Count; i++)
 					dmlColumns[i].Values.Add(values[i]);
 
-			DmlType dmlType = CurrentDmlType;
-			if (dmlType == DmlType.Delete)
+			if (CurrentDmlType == DmlType.Delete)
 			{
 				// Delete rows pile up until DeleteCriteriaLength of them are pending, then leave
 				// as one statement. A length of 0 or 1 sends every row alone.
@@ -695,8 +694,7 @@ namespace Devart.DbForge.DbObjectControllers
 			if (args.Ignore)
 				return null;
 
-			statement = args.StatementText;
-			return statement;
+			return args.StatementText;
 		}
 
 		/// <summary>
