@@ -771,10 +771,10 @@ END";
         // UseCreateOrReplace value is kept here and put back in the finally block, even when the
         // script call throws.
         bool? useCreateOrReplaceOldValue = null;
-        if (((IOptionGroup)SynchronizationOptions).IsOptionSupported("UseCreateOrReplace"))
+        if (SynchronizationOptions.IsOptionSupported("UseCreateOrReplace"))
         {
-          useCreateOrReplaceOldValue = ((IOptionGroup)SynchronizationOptions).GetValue<bool>("UseCreateOrReplace");
-          ((IOptionGroup)SynchronizationOptions).SetValue("UseCreateOrReplace", Options.UseCreateOrReplace);
+          useCreateOrReplaceOldValue = SynchronizationOptions.GetValue<bool>("UseCreateOrReplace");
+          SynchronizationOptions.SetValue("UseCreateOrReplace", Options.UseCreateOrReplace);
         }
 
         try
@@ -794,7 +794,7 @@ END";
         finally
         {
           if (useCreateOrReplaceOldValue.HasValue)
-            ((IOptionGroup)SynchronizationOptions).SetValue("UseCreateOrReplace", useCreateOrReplaceOldValue.Value);        
+            SynchronizationOptions.SetValue("UseCreateOrReplace", useCreateOrReplaceOldValue.Value);        
         }
       }
 
