@@ -105,20 +105,20 @@ namespace Devart.DbForge.SummaryControllers
             
             // The first object's type picks the controller for the columns and object rows; an
             // empty collection with no sub-collections yields no summary at all.
-            IDbObject dbObject1 = dbCollection.Count > 0 ? dbCollection[0] : null;
-            if (dbObject1 != null)
+            IDbObject firstObject = dbCollection.Count > 0 ? dbCollection[0] : null;
+            if (firstObject != null)
             {
                 summaryController = (SummaryController)ServiceManager.Container.
-                    Resolve<ISummaryWindowService>().GetController(dbObject1.GetType());
+                    Resolve<ISummaryWindowService>().GetController(firstObject.GetType());
             }
             else if (collection == null || collection.SubCollections.Count == 0)
                 return null;
 
             // Top-level objects that are not databases get a bulk describe query, scoped to the
             // connection's database under a self schema and to the object's owner otherwise.
-            if (dbObject1 != null && dbObject1.OwnerObject == null && !(dbObject1 is IDatabase))
-                PerformQuery(dbObject1.ConnectionSupport, dbCollection,
-                    dbObject1.ConnectionSupport.SchemaType == SchemaType.Self ? dbObject1.ConnectionSupport.Database : dbObject1.Owner, onStartInternalOperationHandler, collectionDescribed ? false : forceRefresh);
+            if (firstObject != null && firstObject.OwnerObject == null && !(firstObject is IDatabase))
+                PerformQuery(firstObject.ConnectionSupport, dbCollection,
+                    firstObject.ConnectionSupport.SchemaType == SchemaType.Self ? firstObject.ConnectionSupport.Database : firstObject.Owner, onStartInternalOperationHandler, collectionDescribed ? false : forceRefresh);
 
             SummaryProperties summaryProperties = new SummaryProperties();
 
@@ -219,20 +219,20 @@ namespace Devart.DbForge.SummaryControllers
         /// Runs one describer pass over the collection, with caching on and a criteria flag set to
         /// cover all database objects.
         /// </summary>
-        private static void PerformQuery(IDataConnectionSupport dcs, IDbObjectCollection collection1, string database, OnStartInternalOperationHandler onStartInternalOperationHandler, bool forceRefresh)
+        private static void PerformQuery(IDataConnectionSupport dcs, IDbObjectCollection collection, string database, OnStartInternalOperationHandler onStartInternalOperationHandler, bool forceRefresh)
         {
-            IDbObjectDescriber odh = ServiceManager.GetContainer(dcs.Provider).Resolve<IDbObjectDescriber>();
+            IDbObjectDescriber describer = ServiceManager.GetContainer(dcs.Provider).Resolve<IDbObjectDescriber>();
 
             if (onStartInternalOperationHandler != null)
-                onStartInternalOperationHandler(odh);
+                onStartInternalOperationHandler(describer);
 
-            odh.ForceRefresh = forceRefresh;
-            odh.CriteraContainsAllDatabaseObjects = true;
-            odh.CacheObjects = true;
-            odh.GroupName = collection1.ItemType;
+            describer.ForceRefresh = forceRefresh;
+            describer.CriteraContainsAllDatabaseObjects = true;
+            describer.CacheObjects = true;
+            describer.GroupName = collection.ItemType;
             // Cancels every describe group except view options, comments and trigger events,
             // keeping the summary query light.
-            odh.GroupDescribing += delegate(object sender, GroupDescribingEventArgs e)
+            describer.GroupDescribing += delegate(object sender, GroupDescribingEventArgs e)
             {
                 if (e.GroupName != "ViewOptions" && e.GroupName != "Comment" && e.GroupName != "TriggerEvents")
                 {
@@ -240,18 +240,18 @@ namespace Devart.DbForge.SummaryControllers
                 }
             };
 
-            odh.DatabaseName = database;
-            odh.ConnectionSupport = dcs;
+            describer.DatabaseName = database;
+            describer.ConnectionSupport = dcs;
 
             // A forced refresh clears the criteria; otherwise only objects whose owner equals the
             // database are described.
             if (forceRefresh)
-                odh.Criteria = null;
+                describer.Criteria = null;
             else
             {
                 List<IDbObject> criteria = new List<IDbObject>();
 
-                foreach (IDbObject dbo in collection1)
+                foreach (IDbObject dbo in collection)
                 {
                     if (dbo.Owner == database)
                     {
@@ -262,9 +262,9 @@ namespace Devart.DbForge.SummaryControllers
                 IDbObject[] array = new IDbObject[criteria.Count];
                 criteria.CopyTo(array, 0);
 
-                odh.Criteria = array;
+                describer.Criteria = array;
             }
-            odh.Invoke();
+            describer.Invoke();
         }
 
         /// <summary>
