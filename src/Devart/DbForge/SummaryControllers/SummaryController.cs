@@ -29,7 +29,7 @@ namespace Devart.DbForge.SummaryControllers
         /// The operation currently started, or null between one finishing and the next starting.
         /// CancelAsync compares against it to tell a running operation from a queued one.
         /// </summary>
-        private SummaryInfoOperation _nextOperation;
+        private SummaryInfoOperation _currentOperation;
         /// <summary>
         /// Used to marshal GetSummaryInfoCompleted onto the thread that owns this invoker, because
         /// operations finish on a background thread.
@@ -255,17 +255,17 @@ namespace Devart.DbForge.SummaryControllers
         protected Image GetImage(ISummaryObject summaryObject)
         {
             // Only non-null images are cached, so a missing icon is looked up again on every call.
-            Image i;
+            Image image;
             int iconIndex = GetIconIndex(summaryObject);
-            if (!_images.TryGetValue(iconIndex, out i))
+            if (!_images.TryGetValue(iconIndex, out image))
             {
-                i = Devart.Shell.ServiceManager.Images.GetImage(iconIndex);
-                if (i != null)
+                image = Devart.Shell.ServiceManager.Images.GetImage(iconIndex);
+                if (image != null)
                 {
-                    _images.Add(iconIndex, i);
+                    _images.Add(iconIndex, image);
                 }
             }
-            return i;
+            return image;
         }
 
         /// <summary>
@@ -350,19 +350,19 @@ namespace Devart.DbForge.SummaryControllers
             }
             // Bound to the private two-argument GetSummaryInfo, which is run by the operation's
             // DoWork.
-            SummaryInfoOperation operation2 = new SummaryInfoOperation(userState, summaryObject, summaryType, forceRefresh, new SummaryInfoDelegates.CreateSummaryInfoHandler(GetSummaryInfo));
-            operation2.Done += new EventHandler<Devart.Shell.AsyncOperationEventArgs>(operation_Done);
+            SummaryInfoOperation newOperation = new SummaryInfoOperation(userState, summaryObject, summaryType, forceRefresh, new SummaryInfoDelegates.CreateSummaryInfoHandler(GetSummaryInfo));
+            newOperation.Done += new EventHandler<Devart.Shell.AsyncOperationEventArgs>(operation_Done);
 
             // The operation is queued first. It starts immediately only when the queue was empty;
             // otherwise operation_Done starts it later.
             lock (_operationsLock)
             {
-                _operations.Add(operation2);
+                _operations.Add(newOperation);
 
                 if (_operations.Count == 1)
                 {
-                    _nextOperation = operation2;
-                    operation2.Start(false);
+                    _currentOperation = newOperation;
+                    newOperation.Start(false);
                 }
             }
         }
@@ -399,19 +399,19 @@ namespace Devart.DbForge.SummaryControllers
                 else
                     throw new ArgumentException("Invalid argument userState. Such operation is already registered.");
             }
-            SummaryInfoOperation operation2 = new SummaryInfoOperation(userState, connectionSupport, mainObjectFullName,
+            SummaryInfoOperation newOperation = new SummaryInfoOperation(userState, connectionSupport, mainObjectFullName,
                 mainObjectType, subObjectName, subObjectType, summaryType, forceRefresh,
                 new SummaryInfoDelegates.CreateSummaryInfoHandler(GetSummaryInfo));
-            operation2.Done += new EventHandler<Devart.Shell.AsyncOperationEventArgs>(operation_Done);
+            newOperation.Done += new EventHandler<Devart.Shell.AsyncOperationEventArgs>(operation_Done);
 
             lock (_operationsLock)
             {
-                _operations.Add(operation2);
+                _operations.Add(newOperation);
 
                 if (_operations.Count == 1)
                 {
-                    _nextOperation = operation2;
-                    operation2.Start(false);
+                    _currentOperation = newOperation;
+                    newOperation.Start(false);
                 }
             }
         }
@@ -466,7 +466,7 @@ namespace Devart.DbForge.SummaryControllers
             // A running operation is only asked to cancel. Its Done handler then raises the event
             // and advances the queue. A queued operation never started, so it is removed and
             // reported as cancelled at once.
-            if (operation == _nextOperation)
+            if (operation == _currentOperation)
             {
                 operation.Cancel();
             }
@@ -517,7 +517,7 @@ namespace Devart.DbForge.SummaryControllers
             SummaryInfoOperation operation = (SummaryInfoOperation)args.AsyncOperation;
             // Unsubscribes so a finished operation holds no reference back to this controller.
             operation.Done -= new EventHandler<Devart.Shell.AsyncOperationEventArgs>(this.operation_Done);
-            _nextOperation = null;
+            _currentOperation = null;
             try
             {
                 CompleteOperation(operation, operation.CancelRequested);
@@ -534,8 +534,8 @@ namespace Devart.DbForge.SummaryControllers
                         {
                             // The next operation is started from the Done callback, keeping execution
                             // strictly one at a time in queue order.
-                            _nextOperation = _operations[0];
-                            _nextOperation.Start(false);
+                            _currentOperation = _operations[0];
+                            _currentOperation.Start(false);
                         }
                     }
                 }
