@@ -452,7 +452,7 @@ namespace Devart.DbForge.SummaryControllers
             describer.GroupDescribing += (s, e) => e.Cancel = groups.Contains(e.GroupName);
             var operation = asyncOperation as AsyncOperation;
             if (operation != null)
-                operation.InjectOperation((IAsyncOperation)describer, () => describer.DescribeSingleObject(dbTable));
+                operation.InjectOperation(describer, () => describer.DescribeSingleObject(dbTable));
             else
                 describer.DescribeSingleObject(dbTable);
 
@@ -617,7 +617,7 @@ namespace Devart.DbForge.SummaryControllers
             {
                 // Only the first result set is returned. It is tagged with the viewer's initial
                 // editor mode for the grid that displays it.
-                dataTables[0].ExtendedProperties[(object)"InitialEditorMode"] = ServiceManager.Options.GetValue("ObjectViewer", "InitialEditorMode");
+                dataTables[0].ExtendedProperties["InitialEditorMode"] = ServiceManager.Options.GetValue("ObjectViewer", "InitialEditorMode");
                 return dataTables[0];
             }
 
