@@ -1,6 +1,5 @@
 // Namespaces of the host that the files of this part import in using directives but take no type
 // from. They are declared here, empty, so that those directives resolve.
-namespace Devart.Common { }
 // Parts 003 and 004 (wizards, pages and modules).
 namespace Devart.DbForge.Common.SqlServer.Sources.Models { }
 namespace Devart.DbForge.Data.Api { }
@@ -28,7 +27,6 @@ namespace Devart.Data.Linq { }
 namespace Devart.Data.SqlDom { }
 namespace Devart.Data.SqlParser { }
 namespace Devart.Data.Utils { }
-namespace Devart.DbForge.Controls { }
 namespace Devart.DbForge.Data { }
 namespace Devart.DbForge.DataCompare { }
 namespace Devart.DbForge.DataExplorer { }
@@ -39,13 +37,10 @@ namespace Devart.DbForge.Interfaces.Data.ComponentModel { }
 namespace Devart.DbForge.Options { }
 namespace Devart.DbForge.Parsers.Generic { }
 namespace Devart.DbForge.Parsers.Stubs { }
-namespace Devart.DbForge.Resources { }
 namespace Devart.DbForge.Schema.Providers { }
 namespace Devart.DbForge.Scripting.Data.Controls { }
 namespace Devart.DbForge.Security { }
-namespace Devart.DbForge.Utils { }
 namespace Devart.DbForge.VCS { }
-namespace Devart.Shell.Commands { }
 namespace Devart.Shell.Common.OptionsDialog { }
 namespace Devart.Shell.ContainerDefinition { }
 namespace Devart.Shell.Controls.Progress { }
@@ -64,13 +59,8 @@ namespace Devart.DbForge.Common { }
 namespace Devart.DbForge.Data.Interfaces { }
 namespace Devart.DbForge.Forms.ProgressDialog { }
 namespace Devart.DbForge.Interfaces { }
-namespace Devart.DbForge.SqlServer.DbObjects { }
 namespace Devart.DbForge.UI.Basic.CommandLine { }
 namespace Devart.DbForge.UI.Commands { }
-namespace Devart.DbForge.Wizards { }
 namespace Devart.DbForge.XmlSerializers { }
 namespace Devart.Shell.Common.Options { }
-namespace Devart.Shell.Controls { }
 namespace Devart.Shell.Data { }
-// Holds the SQL Server module classes, which come into the build with the windows; empty until then.
-namespace Devart.DbForge.SchemaExport.SqlServer { }
