@@ -252,7 +252,6 @@ namespace Devart.DbForge.DbObjectControllers
       bool useGenerateUse = _options != null && _options.IsOptionSupported("IncludeUseDatabase") && _options.GetValue<bool>("IncludeUseDatabase");
 
       bool useFormatText = _options != null && _options.GetValue<bool>("FormatDdlText");
-      bool formatText = useFormatText;
       bool useDropInScript = _options != null && _options.GetValue<bool>("IncludeDrop");
       bool useDrop = useDropInScript;
       bool forDatabase = false;
@@ -435,7 +434,7 @@ namespace Devart.DbForge.DbObjectControllers
                     Func<CodeFormatterSettings> getFormatSettings =
                     () =>
                     {
-                      if (formatText && IsDbObjectValid(dbObjectItem))
+                      if (useFormatText && IsDbObjectValid(dbObjectItem))
                       {
                         return new CodeFormatterSettings(_container)
                         {
@@ -761,7 +760,6 @@ namespace Devart.DbForge.DbObjectControllers
         #endregion
 
         bool useFormatText = _options != null && _options.GetValue<bool>("FormatDdlText");
-        bool formatText = useFormatText;
         bool useDropInScript = _options != null && _options.GetValue<bool>("IncludeDrop");
         bool useDrop = useDropInScript;
         bool forDatabase = false;
@@ -847,7 +845,7 @@ namespace Devart.DbForge.DbObjectControllers
                 Func<CodeFormatterSettings> getFormatSettings =
                 () =>
                 {
-                  if (formatText && IsDbObjectValid(dbObjectItem))
+                  if (useFormatText && IsDbObjectValid(dbObjectItem))
                   {
                     return new CodeFormatterSettings(_container)
                     {
