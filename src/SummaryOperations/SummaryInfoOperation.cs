@@ -34,8 +34,8 @@ namespace SummaryOperations
 
         public SummaryInfoOperation(object userState, ISummaryObject summaryObject, SummaryTypes summaryType,
             bool forceRefresh, 
-            SummaryInfoDelegates.CreateSummaryInfoHandler operation) :
-            this(userState, summaryType, forceRefresh, operation)
+            SummaryInfoDelegates.CreateSummaryInfoHandler getSummaryInfo) :
+            this(userState, summaryType, forceRefresh, getSummaryInfo)
         {
             _summaryObject = summaryObject;
         }
@@ -43,8 +43,8 @@ namespace SummaryOperations
         public SummaryInfoOperation(object userState, IDataConnectionSupport connectionSupport, string mainObjectFullName,
             string mainObjectType, string subObjectFullName, string subObjectType, SummaryTypes summaryType,
             bool forceRefresh, 
-            SummaryInfoDelegates.CreateSummaryInfoHandler operation) :
-            this(userState, summaryType, forceRefresh, operation)
+            SummaryInfoDelegates.CreateSummaryInfoHandler getSummaryInfo) :
+            this(userState, summaryType, forceRefresh, getSummaryInfo)
         {
             this.mainObjectFullName = mainObjectFullName;
             this.mainObjectType = mainObjectType;
@@ -59,10 +59,10 @@ namespace SummaryOperations
         /// </summary>
         private SummaryInfoOperation(object userState, 
             SummaryTypes summaryType, 
-            bool forceRefresh, SummaryInfoDelegates.CreateSummaryInfoHandler operation)
+            bool forceRefresh, SummaryInfoDelegates.CreateSummaryInfoHandler getSummaryInfo)
         {
             this.name = "SummaryInfoOperation";
-            GetSummaryInfoDelegate = operation;
+            GetSummaryInfoDelegate = getSummaryInfo;
             this.usertState = userState;
             this.summaryType = summaryType;
             this.forceRefresh = forceRefresh;
