@@ -219,9 +219,9 @@ namespace Devart.DbForge.SummaryControllers
         /// Runs one describer pass over the collection, with caching on and a criteria flag set to
         /// cover all database objects.
         /// </summary>
-        private static void PerformQuery(IDataConnectionSupport dcs, IDbObjectCollection collection, string database, OnStartInternalOperationHandler onStartInternalOperationHandler, bool forceRefresh)
+        private static void PerformQuery(IDataConnectionSupport connectionSupport, IDbObjectCollection collection, string database, OnStartInternalOperationHandler onStartInternalOperationHandler, bool forceRefresh)
         {
-            IDbObjectDescriber describer = ServiceManager.GetContainer(dcs.Provider).Resolve<IDbObjectDescriber>();
+            IDbObjectDescriber describer = ServiceManager.GetContainer(connectionSupport.Provider).Resolve<IDbObjectDescriber>();
 
             if (onStartInternalOperationHandler != null)
                 onStartInternalOperationHandler(describer);
@@ -241,7 +241,7 @@ namespace Devart.DbForge.SummaryControllers
             };
 
             describer.DatabaseName = database;
-            describer.ConnectionSupport = dcs;
+            describer.ConnectionSupport = connectionSupport;
 
             // A forced refresh clears the criteria; otherwise only objects whose owner equals the
             // database are described.
@@ -259,10 +259,10 @@ namespace Devart.DbForge.SummaryControllers
                     }
                 }
 
-                IDbObject[] array = new IDbObject[criteria.Count];
-                criteria.CopyTo(array, 0);
+                IDbObject[] criteriaObjects = new IDbObject[criteria.Count];
+                criteria.CopyTo(criteriaObjects, 0);
 
-                describer.Criteria = array;
+                describer.Criteria = criteriaObjects;
             }
             describer.Invoke();
         }
