@@ -27,7 +27,7 @@ namespace Devart.DbForge.SchemaExport
   public abstract class Restore: AsyncOperation, IErrorProvider, IDisposable
   {
     #region Fields
-    private string script;
+    private string scriptFileName;
     private Encoding enc;
     private string password;
     private IDataConnectionSupport connectionSupport;
@@ -68,7 +68,7 @@ namespace Devart.DbForge.SchemaExport
 
     public void SetFileInfo(string fileName, Encoding fileEncoding, string password)
     {
-      script = fileName;
+      scriptFileName = fileName;
       enc = fileEncoding;
       this.password = password;
     }
@@ -133,7 +133,7 @@ namespace Devart.DbForge.SchemaExport
     protected override void DoWork()
     {
       bool fatal = false;
-      StreamReader reader = GetStreamReader(this.script, enc, password);
+      StreamReader reader = GetStreamReader(this.scriptFileName, enc, password);
       restoreSize = GetAproxFileHint(reader, enc);
 
       if (ConnectionSupport.IsOpen)
