@@ -41,8 +41,8 @@ namespace Devart.DbForge.SchemaExport
     private Exception operationFailedException;
     private int memory;
     private long restoreSize;
-    private long minPercent = -1;
-    private long maxPercent;
+    private long lastParsePercent = -1;
+    private long lastExecutePercent;
     private string cancelMessage;
     private string moniker;
 
@@ -59,7 +59,7 @@ namespace Devart.DbForge.SchemaExport
       if (executor != null)
       {
         // The handlers are removed before disposing so a late event cannot reach this instance.
-        executor.RemoveProgressHandler(new EventHandler<ProgressEventArgs>(Executor_LimitAchieved));
+        executor.RemoveProgressHandler(new EventHandler<ProgressEventArgs>(Executor_Progress));
         executor.Failed -= new EventHandler<AsyncExceptionEventArgs>(AsyncSqlOperation_Failed);
         executor.Dispose();
         executor = null;
@@ -319,17 +319,17 @@ namespace Devart.DbForge.SchemaExport
       }
     }
 
-    private long CalcSqlOffset(long lastOffset, long divider)
+    private long CalcProgress(long parsePercent, long executePercent)
     {
-      // Returns -1 when neither bound moved, so the same percentage is not raised twice.
-      if (lastOffset == minPercent && divider == maxPercent)
+      // Returns -1 when neither percentage moved, so the same percentage is not raised twice.
+      if (parsePercent == lastParsePercent && executePercent == lastExecutePercent)
         return -1;
 
-      minPercent = lastOffset;
-      maxPercent = divider;
+      lastParsePercent = parsePercent;
+      lastExecutePercent = executePercent;
       // Reports the midpoint between the parse position and the executor's progress, for example
       // parse at 60 and execution at 40 gives 50.
-      return (lastOffset + divider) / 2;
+      return (parsePercent + executePercent) / 2;
     }
 
     protected virtual IDbScript CreateScript(IDbConnectionExtension connection)
@@ -364,7 +364,7 @@ namespace Devart.DbForge.SchemaExport
     {
       var result = new SqlStatementProgressOperation(CreateSqlExecutor(connection),
         restoreSize);
-      result.AddProgressHandler(new EventHandler<ProgressEventArgs>(Executor_LimitAchieved));
+      result.AddProgressHandler(new EventHandler<ProgressEventArgs>(Executor_Progress));
       result.Failed += new EventHandler<AsyncExceptionEventArgs>(AsyncSqlOperation_Failed);
       return result;
     }
@@ -525,7 +525,7 @@ namespace Devart.DbForge.SchemaExport
       // With restoreSize 1000 and offset 250 this gives 25; restoreSize is a character estimate,
       // so the value can stray from 0..100.
       long percent = Convert.ToInt32(((float)e.Offset / (float)restoreSize) * 100);
-      long newPercent = CalcSqlOffset(percent, maxPercent);
+      long newPercent = CalcProgress(percent, lastExecutePercent);
       if (newPercent != -1)
         OnProgress(newPercent);
 
@@ -549,9 +549,9 @@ namespace Devart.DbForge.SchemaExport
       BeforeStatementExecution(sender, e);
     }
 
-    private void Executor_LimitAchieved(object sender, ProgressEventArgs e)
+    private void Executor_Progress(object sender, ProgressEventArgs e)
     {
-      long newPercent = CalcSqlOffset(minPercent, e.Progress);
+      long newPercent = CalcProgress(lastParsePercent, e.Progress);
       if (newPercent != -1)
         OnProgress(newPercent);
     }
