@@ -271,19 +271,19 @@ namespace Devart.DbForge.SchemaExport
 
     protected virtual ISqlExecutor CreateSqlExecutor(IDbConnectionExtension connection)
     {
-      ISqlExecutor re = ServiceManager.GetContainer(ConnectionSupport.Provider).Resolve<ISqlExecutor>(new object[0]);
+      ISqlExecutor sqlExecutor = ServiceManager.GetContainer(ConnectionSupport.Provider).Resolve<ISqlExecutor>(new object[0]);
 
-      re.ConnectionSupport = ConnectionSupport;
-      re.ExternalConnection = connection;
-      re.NavigateToError = false;
-      re.SetProperty("PutSqlToOutput", false);
-      re.ShowErrorMessages = false;
-      re.Moniker = moniker;
-      re.ErrorProvider = this;
-      ((AsyncUIOperation)re).ShowStatus = false;
-      re.IsFragmentaryExecute = true;
-      re.OutputLevel = OutputLevel.None;
-      return re;
+      sqlExecutor.ConnectionSupport = ConnectionSupport;
+      sqlExecutor.ExternalConnection = connection;
+      sqlExecutor.NavigateToError = false;
+      sqlExecutor.SetProperty("PutSqlToOutput", false);
+      sqlExecutor.ShowErrorMessages = false;
+      sqlExecutor.Moniker = moniker;
+      sqlExecutor.ErrorProvider = this;
+      ((AsyncUIOperation)sqlExecutor).ShowStatus = false;
+      sqlExecutor.IsFragmentaryExecute = true;
+      sqlExecutor.OutputLevel = OutputLevel.None;
+      return sqlExecutor;
     }
 
     private void AutoCreateDatabase(IDbConnectionExtension c, IDbScript s)
