@@ -110,7 +110,7 @@ namespace Devart.DbForge.SchemaExport
     #region Private variables
     string database;
     string inputFile;
-    uint stageIndex;
+    uint errorCount;
     Restore restoreCommand;
     CultureInfo appCulture;
     string zipPassword = string.Empty;
@@ -162,9 +162,7 @@ namespace Devart.DbForge.SchemaExport
       {
         if (ignoreErrors)
         {
-          // stageIndex holds the number of errors reported through GenerateError, and it fills the
-          // summary message.
-          Console.WriteLine(string.Format(CultureInfo.CurrentCulture, SR.ExecuteScriptFinishPage_Succeeded, stageIndex));
+          Console.WriteLine(string.Format(CultureInfo.CurrentCulture, SR.ExecuteScriptFinishPage_Succeeded, errorCount));
         }
         else
         {
@@ -190,13 +188,13 @@ namespace Devart.DbForge.SchemaExport
     }
 
     /// <summary>
-    /// Each script error marks the run as failed and increases stageIndex by one. For example,
+    /// Each script error marks the run as failed and increases errorCount by one. For example,
     /// three errors under IgnoreErrors give a summary with 3.
     /// </summary>
     void GenerateError(object sender, SchemaExportErrorEventArgs e)
     {
       failed = true;
-      stageIndex++;
+      errorCount++;
 
       string message;
       // Line and position are shown only when the error carries a line number above zero;
@@ -459,7 +457,7 @@ namespace Devart.DbForge.SchemaExport
     {
       // Resets the error state so that an earlier run does not leak into this one.
       failed = false;
-      stageIndex = 0;
+      errorCount = 0;
 
       // Resolving inside the lock makes the command visible to CancelAsync. A cancel that has
       // already been requested aborts before any work is done.
