@@ -382,7 +382,7 @@ namespace Devart.DbForge.SchemaExport {
             this.PlaceCommitAfterOption = options.IsOptionSupported("InsertCommit") && (bool)options.GetValue("InsertCommit")
                 ? (int)options.GetValue("InsertCommitAfter") : 0;
 
-            this.OrphanTriggers = null;
+            this.triggerOwnerTables = null;
             this.tablesToExportData = null;
             this.objectsToCreateSecondCall = this.objectsToExcludeSecondCall = null;
             this.currentSchemaWriter = null;
@@ -1789,10 +1789,10 @@ namespace Devart.DbForge.SchemaExport {
                         // earlier in this run. In Metadata mode they are attached to their owner
                         // so that they are scripted with it. In the after-data phase of All mode
                         // they are scripted separately.
-                        if (this.OrphanTriggers != null) {
+                        if (this.triggerOwnerTables != null) {
                             bool moveTriggersToTables = this.schemaExportTemplate.Mode == SchemaExportMode.Metadata && this.subTaskType == SubTaskTypes.SchemaBeforeData;
                             List<IDbObject> triggers = new List<IDbObject>();
-                            totalCount += AttachTriggers(this.dbObjectDescriber.DescribedObjects, OrphanTriggers, triggers, moveTriggersToTables);
+                            totalCount += AttachTriggers(this.dbObjectDescriber.DescribedObjects, triggerOwnerTables, triggers, moveTriggersToTables);
                             describedObjects.AddRange(triggers);
                         }
                     }
@@ -1809,14 +1809,14 @@ namespace Devart.DbForge.SchemaExport {
                         switch (pair.Key) {
                             case "Table":
                                 this.tablesToExportData = this.tablesToExportData ?? new List<IDbTable>();
-                                this.OrphanTriggers = this.OrphanTriggers ?? new List<IDbTable>();
+                                this.triggerOwnerTables = this.triggerOwnerTables ?? new List<IDbTable>();
                                 IDbTable[] newTables = this.dbObjectDescriber.DescribedObjects.Cast<IDbTable>().ToArray();
                                 ListExtensions.AddRange<IDbTable>(this.tablesToExportData, newTables);
-                                ListExtensions.AddRange<IDbTable>(this.OrphanTriggers, newTables);
+                                ListExtensions.AddRange<IDbTable>(this.triggerOwnerTables, newTables);
                                 break;
                             case "View":
-                                this.OrphanTriggers = this.OrphanTriggers ?? new List<IDbTable>();
-                                ListExtensions.AddRange<IDbTable>(this.OrphanTriggers, this.dbObjectDescriber.DescribedObjects.Cast<IDbTable>().ToArray());
+                                this.triggerOwnerTables = this.triggerOwnerTables ?? new List<IDbTable>();
+                                ListExtensions.AddRange<IDbTable>(this.triggerOwnerTables, this.dbObjectDescriber.DescribedObjects.Cast<IDbTable>().ToArray());
                                 break;
                         }
                     }
@@ -2119,7 +2119,7 @@ namespace Devart.DbForge.SchemaExport {
 
         private List<IDbObject> objectsToCreateSecondCall;
         private List<IDbObject> objectsToExcludeSecondCall;
-        private IList<IDbTable> OrphanTriggers;
+        private IList<IDbTable> triggerOwnerTables;
         private IList<IDbTable> tablesToExportData;
         private IList<SchemaExportReaderItem> schemaExportBuffer;
         private IList<string> beforePostDDLStatements;
