@@ -1857,7 +1857,7 @@ namespace Devart.DbForge.SchemaExport {
             return attachedTriggers;
         }
 
-        private void SeparateForeignKeys(IList<IDbObject> tables, IList<IDbObject> listFirstCall, IList<IDbObject> listSecondCall) {
+        private void SeparateForeignKeys(IList<IDbObject> tables, IList<IDbObject> objectsToCreate, IList<IDbObject> objectsToExclude) {
             for (int i = 0; i < tables.Count; i++) {
                 IDbObject objTable = tables[i];
                 if (objTable.ObjectType != "Table")
@@ -1881,8 +1881,8 @@ namespace Devart.DbForge.SchemaExport {
                 // the second call. That call runs after the data, so the foreign keys are added
                 // once the rows exist.
                 if (clonedTable != null) {
-                    listSecondCall.Add(clonedTable);
-                    listFirstCall.Add(table);
+                    objectsToExclude.Add(clonedTable);
+                    objectsToCreate.Add(table);
                     tables[i] = clonedTable;
                 }
             }
