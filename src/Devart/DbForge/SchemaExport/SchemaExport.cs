@@ -1598,11 +1598,11 @@ namespace Devart.DbForge.SchemaExport {
             IDependencySorter sorter = container.Resolve<IDependencySorter>(container, null);
             IList<IDependencySortProvider> result = sorter.SortByDependencies(allNodes).ConvertAll<IDependencySortProvider>(
                 delegate (IDependencySortProvider element) { return (IDependencySortProvider)(IDbObject)element; });
-            List<IDbTable> res1 = new List<IDbTable>();
+            List<IDbTable> orderedTables = new List<IDbTable>();
             foreach (IDependencySortProvider nextNode in result) {
-                res1.Add((IDbTable)nextNode.SortEntity);
+                orderedTables.Add((IDbTable)nextNode.SortEntity);
             }
-            return res1;
+            return orderedTables;
         }
 
         private IDictionary<string, IList<string>> GetSchemaInfoGroupsList(SubTaskTypes subTaskType) {
@@ -1966,7 +1966,7 @@ namespace Devart.DbForge.SchemaExport {
                 int timeNow;
                 long rowSize = AnalyzeRowSize(this.tableReaderColumns);
                 retrieveDataMethods.Clear();
-                bool flag;
+                bool raiseProgress;
                 do {
                     this.CheckCanceled();
                     // A commit block opens before the first row and after every
@@ -1988,9 +1988,9 @@ namespace Devart.DbForge.SchemaExport {
                     // Progress is raised at most once per second. It is raised only when the
                     // percent changed or on every 100th row. Math.Abs keeps the check working when
                     // TickCount wraps negative.
-                    flag = (rowPercentOld != rowPercent || (currentTableProcessedRows % 100) == 0)
+                    raiseProgress = (rowPercentOld != rowPercent || (currentTableProcessedRows % 100) == 0)
                         && Math.Abs(timeNow - lastProgressTickCount) >= 1000;
-                    if (flag) {
+                    if (raiseProgress) {
                         OnProgress(this.SchemaExportTemplate.Database, table.Name, "TableData", string.Empty, rowPercent,
                             GetRowPercent(), currentTableProcessedRows, currentTableTotalRows);
                         lastProgressTickCount = timeNow;
