@@ -1079,7 +1079,7 @@ namespace Devart.DbForge.SchemaExport {
             return (int)(tablePercent + GetRowPercent() / (float)totalTables);
         }
 
-        private bool IsOneGroupCaseDownloads() {
+        private bool IsWholeDatabaseExport() {
             return this.schemaExportTemplate.DatabaseObjects == null;
         }
 
@@ -1145,7 +1145,7 @@ namespace Devart.DbForge.SchemaExport {
                 DdlGenerator.AnalyseDependencies = true;
             }
 
-            if (IsOneGroupCaseDownloads()) {
+            if (IsWholeDatabaseExport()) {
                 IDbObject database = ConnectionSupport.FindDatabase(
                   this.SchemaExportTemplate.Database, null);
                 if (database == null)
