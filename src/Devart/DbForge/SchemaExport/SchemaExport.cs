@@ -641,15 +641,15 @@ namespace Devart.DbForge.SchemaExport {
             // not recorded.
             Cancel();
             if (exceptionCaughtDuringWriter == null)
-                exceptionCaughtDuringWriter = ((ThreadExceptionEventArgs)e).Exception;
+                exceptionCaughtDuringWriter = e.Exception;
         }
 
         private void writer_Failed(object sender, AsyncExceptionEventArgs e) {
             Cancel();
             // Writer failures are reported as fatal, which logs them and always cancels.
-            OnError(new SchemaExportErrorEventArgs("OperationDataBackup", null, ((ThreadExceptionEventArgs)e).Exception, ErrorAction.Cancel), true);
+            OnError(new SchemaExportErrorEventArgs("OperationDataBackup", null, e.Exception, ErrorAction.Cancel), true);
             if (exceptionCaughtDuringWriter == null)
-                exceptionCaughtDuringWriter = ((ThreadExceptionEventArgs)e).Exception;
+                exceptionCaughtDuringWriter = e.Exception;
         }
 
         private void schemaExport_Done(object sender, AsyncOperationEventArgs e) {
@@ -713,8 +713,8 @@ namespace Devart.DbForge.SchemaExport {
 
         protected override void DoCancel() {
             if (this.IsComparisonServiceUsed) {
-                if (this.dbObjectDescriber != null && !((IAsyncOperation)this.dbObjectDescriber).IsDone)
-                    ((IAsyncOperation)this.dbObjectDescriber).Cancel();
+                if (this.dbObjectDescriber != null && !this.dbObjectDescriber.IsDone)
+                    this.dbObjectDescriber.Cancel();
             }
             else {
                 lock (this.thisLock) {
@@ -1306,7 +1306,7 @@ namespace Devart.DbForge.SchemaExport {
         protected void WriteSchemaExportBuffer(string text, bool useFormatter) {
             if (useFormatter) text = Formatter.FormatText(text);
             // The size is estimated as UTF-16, at 2 bytes per char.
-            this.currentBufferSize += (int)(text.Length * 2);
+            this.currentBufferSize += text.Length * 2;
             this.WriteSchemaExportBuffer(new SchemaExportReaderItem(text));
         }
 
