@@ -307,7 +307,7 @@ namespace Devart.DbForge.SchemaExport {
 
             string logFileName = (string)options.GetValue("LogFileName");
             // A relative log file name is resolved against the output file's directory.
-            // The wizard's run names its output only after this, so its output folder stands in.
+            // The wizard's run names its output only after this, so the template's output folder is used.
             logFileName = FileUtils.EvaluateAbsolutePath(string.IsNullOrEmpty(this.outputFileName) ? this.SchemaExportTemplate.OutputDirectoryExpanded : Path.GetDirectoryName(this.outputFileName), logFileName);
             this.logFile = new LogFile(logFileName, Encoding.UTF8);
             try {
