@@ -20,7 +20,7 @@ internal class SchemaExportOperation : AsyncOperation, IDisposable
 
     // This subscription keeps the operation reachable from the export object until Dispose removes
     // it.
-    schemaExport.Failed += schemaExportProjects_Failed;
+    schemaExport.Failed += schemaExport_Failed;
   }
 
   ~SchemaExportOperation()
@@ -43,7 +43,7 @@ internal class SchemaExportOperation : AsyncOperation, IDisposable
     // never from the finalizer.
     if (disposing && schemaExport != null)
     {
-      schemaExport.Failed -= schemaExportProjects_Failed;
+      schemaExport.Failed -= schemaExport_Failed;
     }
   }
 
@@ -52,7 +52,7 @@ internal class SchemaExportOperation : AsyncOperation, IDisposable
     this.operationBody();
   }
 
-  private void schemaExportProjects_Failed(object sender, AsyncExceptionEventArgs e)
+  private void schemaExport_Failed(object sender, AsyncExceptionEventArgs e)
   {
     // A failure reported by the export stops the whole operation rather than letting the body run
     // on.
