@@ -135,28 +135,27 @@ namespace Devart.DbForge.SchemaExport
     {
       SchemaExportCommandLineParameters parameters = (SchemaExportCommandLineParameters)Model.Parameters;
 
-      // Despite its name, projectFileEmpty is true when a project file is set.
-      bool projectFileEmpty = !string.IsNullOrEmpty(parameters.ProjectFile);
+      bool projectFileSet = !string.IsNullOrEmpty(parameters.ProjectFile);
 
       switch (attributeKey)
       {
         case "connection":
           // When a project file is set, connection, database and output are disabled; otherwise
           // each is enabled only when it already has a value.
-          return !projectFileEmpty ? parameters.Connection != null : false;
+          return !projectFileSet ? parameters.Connection != null : false;
 
         case "database":
-          return !projectFileEmpty ? !string.IsNullOrEmpty(parameters.DatabaseName) : false;
+          return !projectFileSet ? !string.IsNullOrEmpty(parameters.DatabaseName) : false;
 
         case "password":
           // The password does not depend on the project file, only on whether a password is set.
           return !string.IsNullOrEmpty(parameters.Password);
 
         case "outputfile":
-          return !projectFileEmpty ? !string.IsNullOrEmpty(parameters.OutputFile) : false;
+          return !projectFileSet ? !string.IsNullOrEmpty(parameters.OutputFile) : false;
 
         case "projectfile":
-          return projectFileEmpty;
+          return projectFileSet;
 
         default:
           return base.GetAttributeEnabledStatus(attributeKey);
