@@ -7,12 +7,12 @@ namespace Devart.DbForge.SchemaExport
 {
     public class SchemaExportCmdEditorBuilderModel : CmdEditorBuilderModel
     {
-        private SchemaExportCommandLineGenerator _schemaExportProvider;
+        private SchemaExportCommandLineGenerator _commandLineGenerator;
 
         public SchemaExportCmdEditorBuilderModel(IIocContainer container, SchemaExportCommandLineParameters parameters, string mainArgument)
             : base(container, parameters)
         {
-            _schemaExportProvider = new SchemaExportCommandLineGenerator(container, parameters, mainArgument);
+            _commandLineGenerator = new SchemaExportCommandLineGenerator(container, parameters, mainArgument);
         }
 
         public override string GetCmdText()
@@ -21,11 +21,11 @@ namespace Devart.DbForge.SchemaExport
 
             // The main argument always goes first so the generated command starts with the command
             // name, followed only by the enabled attribute keys.
-            options.Add(_schemaExportProvider.MainArgument);
+            options.Add(_commandLineGenerator.MainArgument);
 
             options.AddRange(AttributesToEnabledStatus.Where(el => el.Value).Select(el => el.Key));
 
-            return _schemaExportProvider.GetCommandLineText(options);
+            return _commandLineGenerator.GetCommandLineText(options);
         }
     }
 }
