@@ -227,11 +227,11 @@ namespace Devart.DbForge.SchemaExport
 
       // A null object map still writes an empty DatabaseObjects element, which loads back as null.
       if (databaseObjects != null)
-        foreach (string objName in databaseObjects.Keys)
+        foreach (string objectType in databaseObjects.Keys)
         {
-          ICollection<string> list = databaseObjects[objName];
+          ICollection<string> list = databaseObjects[objectType];
           writer.WriteStartElement("DatabaseObjectType");
-          writer.WriteAttributeString("ObjectType", objName);
+          writer.WriteAttributeString("ObjectType", objectType);
 
           foreach (string obj in list)
           {
@@ -283,9 +283,9 @@ namespace Devart.DbForge.SchemaExport
                 reader.Read();
                 lastUsedDate = DateTime.MinValue;
 
-                DateTime lastUsedDateTempVariable;
-                if (DateTime.TryParse(reader.Value, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out lastUsedDateTempVariable))
-                    lastUsedDate = lastUsedDateTempVariable;
+                DateTime parsedDate;
+                if (DateTime.TryParse(reader.Value, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out parsedDate))
+                    lastUsedDate = parsedDate;
                 break;
 
             case "Provider":
@@ -410,9 +410,9 @@ namespace Devart.DbForge.SchemaExport
       {
         ex = eArg;
       }
-      catch (InvalidOperationException eNull)
+      catch (InvalidOperationException eInvalid)
       {
-        ex = eNull;
+        ex = eInvalid;
       }
       catch (FormatException eFormat)
       {
