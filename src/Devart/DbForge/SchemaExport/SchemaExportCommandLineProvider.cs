@@ -218,7 +218,7 @@ namespace Devart.DbForge.SchemaExport
 			culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
 			// A single-character group separator above code 127 is replaced with a space for
 			// progress output, for example a non-breaking space used by some cultures.
-			if (culture.NumberFormat.NumberGroupSeparator.Length == 1 && (int)culture.NumberFormat.NumberGroupSeparator[0] > 127)
+			if (culture.NumberFormat.NumberGroupSeparator.Length == 1 && culture.NumberFormat.NumberGroupSeparator[0] > 127)
 			{
 				culture.NumberFormat.NumberGroupSeparator = " ";
 			}
