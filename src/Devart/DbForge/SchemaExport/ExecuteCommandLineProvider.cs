@@ -499,7 +499,7 @@ namespace Devart.DbForge.SchemaExport
 
       if (!SetSpecificRestoreProperties(restoreCommand))
       {
-        return 2; //return not restored
+        return (int)CommandLineErrorCodes.ExecutionError; //return not restored
       }
       //start process
       try
