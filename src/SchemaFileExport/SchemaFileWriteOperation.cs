@@ -182,7 +182,7 @@ namespace SchemaFileExport
 		protected override IList<char> CreateBuffer()
 		{
 			// Eight mebibytes of chars per buffer: 8 * 1024 * 1024 = 8,388,608.
-			return new CharList(8 * 1024 * 1024);
+			return new CharList(SchemaExport.MaxOutputBufferSize);
 		}
 
 		private StreamWriter CreateWriter()
