@@ -122,7 +122,7 @@ namespace Devart.DbForge.SchemaExport
     /// Rewrites the progress line with the percentage; when a database is chosen,
     /// executeProgressText already holds the database name with "{0}" left for the percentage.
     /// </summary>
-    void GenerateProgressChanged(object sender, ProgressEventArgs e)
+    void restoreCommand_Progress(object sender, ProgressEventArgs e)
     {
       this.WriteProgressMessage(string.Format(CultureInfo.CurrentCulture, executeProgressText, e.Progress));
     }
@@ -131,7 +131,7 @@ namespace Devart.DbForge.SchemaExport
     /// Reports a failure of the whole run. A line break is printed first so the message does not
     /// land on the same line as an unfinished progress line.
     /// </summary>
-    void GenerateFailed(object sender, AsyncExceptionEventArgs e)
+    void restoreCommand_Failed(object sender, AsyncExceptionEventArgs e)
     {
       failed = true;
       if (ProgressBegun)
@@ -141,7 +141,7 @@ namespace Devart.DbForge.SchemaExport
       Console.WriteLine(string.Format(CultureInfo.CurrentCulture, DbErrorsRes.ErrorGeneral, e.Exception.Message));
     }
 
-    void GenerateCompleted(object sender, AsyncOperationEventArgs e)
+    void restoreCommand_Completed(object sender, AsyncOperationEventArgs e)
     {
       // The sender is cast to Restore directly, so this handler must only be attached to a Restore
       // command.
@@ -153,7 +153,7 @@ namespace Devart.DbForge.SchemaExport
         bool success = !failed || ignoreErrors;
         if (success)
         {
-          GenerateProgressChanged(sender, new ProgressEventArgs(100L));
+          restoreCommand_Progress(sender, new ProgressEventArgs(100L));
           Console.WriteLine();
         }
       }
@@ -179,7 +179,7 @@ namespace Devart.DbForge.SchemaExport
       }
     }
 
-    void GenerateDone(object sender, AsyncOperationEventArgs e)
+    void restoreCommand_Done(object sender, AsyncOperationEventArgs e)
     {
       // operationDone is set only here, after the message is printed, so the wait loop in
       // ExecuteScript ends on Done and not on Completed or Failed.
@@ -191,7 +191,7 @@ namespace Devart.DbForge.SchemaExport
     /// Each script error marks the run as failed and increases errorCount by one. For example,
     /// three errors under IgnoreErrors give a summary with 3.
     /// </summary>
-    void GenerateError(object sender, SchemaExportErrorEventArgs e)
+    void restoreCommand_Error(object sender, SchemaExportErrorEventArgs e)
     {
       failed = true;
       errorCount++;
@@ -516,11 +516,11 @@ namespace Devart.DbForge.SchemaExport
 
       // Handlers are attached only after the connection opens and are detached in finally, so a
       // reused command keeps no stale handlers.
-      restoreCommand.Error += new EventHandler<SchemaExportErrorEventArgs>(GenerateError);
-      restoreCommand.Failed += new EventHandler<AsyncExceptionEventArgs>(GenerateFailed);
-      restoreCommand.Completed += new EventHandler<AsyncOperationEventArgs>(GenerateCompleted);
-      restoreCommand.Progress += new EventHandler<ProgressEventArgs>(GenerateProgressChanged);
-      restoreCommand.Done += new EventHandler<AsyncOperationEventArgs>(GenerateDone);
+      restoreCommand.Error += new EventHandler<SchemaExportErrorEventArgs>(restoreCommand_Error);
+      restoreCommand.Failed += new EventHandler<AsyncExceptionEventArgs>(restoreCommand_Failed);
+      restoreCommand.Completed += new EventHandler<AsyncOperationEventArgs>(restoreCommand_Completed);
+      restoreCommand.Progress += new EventHandler<ProgressEventArgs>(restoreCommand_Progress);
+      restoreCommand.Done += new EventHandler<AsyncOperationEventArgs>(restoreCommand_Done);
 
       try
       {
@@ -534,7 +534,7 @@ namespace Devart.DbForge.SchemaExport
           }
           restoreCommand.Start(false);
         }
-        // Pumps events until GenerateDone sets operationDone; if Done is never raised, this loop
+        // Pumps events until restoreCommand_Done sets operationDone; if Done is never raised, this loop
         // does not end.
         do
           BaseCommandLineProvider.DoEvents();
@@ -542,11 +542,11 @@ namespace Devart.DbForge.SchemaExport
       }
       finally
       {
-        restoreCommand.Error -= new EventHandler<SchemaExportErrorEventArgs>(GenerateError);
-        restoreCommand.Failed -= new EventHandler<AsyncExceptionEventArgs>(GenerateFailed);
-        restoreCommand.Completed -= new EventHandler<AsyncOperationEventArgs>(GenerateCompleted);
-        restoreCommand.Progress -= new EventHandler<ProgressEventArgs>(GenerateProgressChanged);
-        restoreCommand.Done -= new EventHandler<AsyncOperationEventArgs>(GenerateDone);
+        restoreCommand.Error -= new EventHandler<SchemaExportErrorEventArgs>(restoreCommand_Error);
+        restoreCommand.Failed -= new EventHandler<AsyncExceptionEventArgs>(restoreCommand_Failed);
+        restoreCommand.Completed -= new EventHandler<AsyncOperationEventArgs>(restoreCommand_Completed);
+        restoreCommand.Progress -= new EventHandler<ProgressEventArgs>(restoreCommand_Progress);
+        restoreCommand.Done -= new EventHandler<AsyncOperationEventArgs>(restoreCommand_Done);
       }
 
       // Any reported error ends with the ExecutionError exit, even under IgnoreErrors, where a
@@ -594,7 +594,7 @@ namespace Devart.DbForge.SchemaExport
       {
         return ProviderSR.SchemaImportFinished;
       }
-      // Returns null for other arguments, so GenerateDone then prints an empty line.
+      // Returns null for other arguments, so restoreCommand_Done then prints an empty line.
       return null;
     }
     #endregion
