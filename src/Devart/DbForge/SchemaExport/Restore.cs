@@ -27,7 +27,7 @@ namespace Devart.DbForge.SchemaExport
   public abstract class Restore: AsyncOperation, IErrorProvider, IDisposable
   {
     #region Fields
-    private string script;
+    private string scriptFileName;
     private Encoding enc;
     private string password;
     private IDataConnectionSupport connectionSupport;
@@ -41,8 +41,8 @@ namespace Devart.DbForge.SchemaExport
     private Exception operationFailedException;
     private int memory;
     private long restoreSize;
-    private long minPercent = -1;
-    private long maxPercent;
+    private long lastParsePercent = -1;
+    private long lastExecutePercent;
     private string cancelMessage;
     private string moniker;
 
@@ -59,7 +59,7 @@ namespace Devart.DbForge.SchemaExport
       if (executor != null)
       {
         // The handlers are removed before disposing so a late event cannot reach this instance.
-        executor.RemoveProgressHandler(new EventHandler<ProgressEventArgs>(Executor_LimitAchieved));
+        executor.RemoveProgressHandler(new EventHandler<ProgressEventArgs>(Executor_Progress));
         executor.Failed -= new EventHandler<AsyncExceptionEventArgs>(AsyncSqlOperation_Failed);
         executor.Dispose();
         executor = null;
@@ -68,7 +68,7 @@ namespace Devart.DbForge.SchemaExport
 
     public void SetFileInfo(string fileName, Encoding fileEncoding, string password)
     {
-      script = fileName;
+      scriptFileName = fileName;
       enc = fileEncoding;
       this.password = password;
     }
@@ -133,7 +133,7 @@ namespace Devart.DbForge.SchemaExport
     protected override void DoWork()
     {
       bool fatal = false;
-      StreamReader reader = GetStreamReader(this.script, enc, password);
+      StreamReader reader = GetStreamReader(this.scriptFileName, enc, password);
       restoreSize = GetAproxFileHint(reader, enc);
 
       if (ConnectionSupport.IsOpen)
@@ -271,19 +271,19 @@ namespace Devart.DbForge.SchemaExport
 
     protected virtual ISqlExecutor CreateSqlExecutor(IDbConnectionExtension connection)
     {
-      ISqlExecutor re = ServiceManager.GetContainer(ConnectionSupport.Provider).Resolve<ISqlExecutor>(new object[0]);
+      ISqlExecutor sqlExecutor = ServiceManager.GetContainer(ConnectionSupport.Provider).Resolve<ISqlExecutor>(new object[0]);
 
-      re.ConnectionSupport = ConnectionSupport;
-      re.ExternalConnection = connection;
-      re.NavigateToError = false;
-      re.SetProperty("PutSqlToOutput", false);
-      re.ShowErrorMessages = false;
-      re.Moniker = moniker;
-      re.ErrorProvider = this;
-      ((AsyncUIOperation)re).ShowStatus = false;
-      re.IsFragmentaryExecute = true;
-      re.OutputLevel = OutputLevel.None;
-      return re;
+      sqlExecutor.ConnectionSupport = ConnectionSupport;
+      sqlExecutor.ExternalConnection = connection;
+      sqlExecutor.NavigateToError = false;
+      sqlExecutor.SetProperty("PutSqlToOutput", false);
+      sqlExecutor.ShowErrorMessages = false;
+      sqlExecutor.Moniker = moniker;
+      sqlExecutor.ErrorProvider = this;
+      ((AsyncUIOperation)sqlExecutor).ShowStatus = false;
+      sqlExecutor.IsFragmentaryExecute = true;
+      sqlExecutor.OutputLevel = OutputLevel.None;
+      return sqlExecutor;
     }
 
     private void AutoCreateDatabase(IDbConnectionExtension c, IDbScript s)
@@ -319,17 +319,17 @@ namespace Devart.DbForge.SchemaExport
       }
     }
 
-    private long CalcSqlOffset(long lastOffset, long divider)
+    private long CalcProgress(long parsePercent, long executePercent)
     {
-      // Returns -1 when neither bound moved, so the same percentage is not raised twice.
-      if (lastOffset == minPercent && divider == maxPercent)
+      // Returns -1 when neither percentage moved, so the same percentage is not raised twice.
+      if (parsePercent == lastParsePercent && executePercent == lastExecutePercent)
         return -1;
 
-      minPercent = lastOffset;
-      maxPercent = divider;
+      lastParsePercent = parsePercent;
+      lastExecutePercent = executePercent;
       // Reports the midpoint between the parse position and the executor's progress, for example
       // parse at 60 and execution at 40 gives 50.
-      return (lastOffset + divider) / 2;
+      return (parsePercent + executePercent) / 2;
     }
 
     protected virtual IDbScript CreateScript(IDbConnectionExtension connection)
@@ -364,7 +364,7 @@ namespace Devart.DbForge.SchemaExport
     {
       var result = new SqlStatementProgressOperation(CreateSqlExecutor(connection),
         restoreSize);
-      result.AddProgressHandler(new EventHandler<ProgressEventArgs>(Executor_LimitAchieved));
+      result.AddProgressHandler(new EventHandler<ProgressEventArgs>(Executor_Progress));
       result.Failed += new EventHandler<AsyncExceptionEventArgs>(AsyncSqlOperation_Failed);
       return result;
     }
@@ -525,7 +525,7 @@ namespace Devart.DbForge.SchemaExport
       // With restoreSize 1000 and offset 250 this gives 25; restoreSize is a character estimate,
       // so the value can stray from 0..100.
       long percent = Convert.ToInt32(((float)e.Offset / (float)restoreSize) * 100);
-      long newPercent = CalcSqlOffset(percent, maxPercent);
+      long newPercent = CalcProgress(percent, lastExecutePercent);
       if (newPercent != -1)
         OnProgress(newPercent);
 
@@ -549,9 +549,9 @@ namespace Devart.DbForge.SchemaExport
       BeforeStatementExecution(sender, e);
     }
 
-    private void Executor_LimitAchieved(object sender, ProgressEventArgs e)
+    private void Executor_Progress(object sender, ProgressEventArgs e)
     {
-      long newPercent = CalcSqlOffset(minPercent, e.Progress);
+      long newPercent = CalcProgress(lastParsePercent, e.Progress);
       if (newPercent != -1)
         OnProgress(newPercent);
     }

@@ -307,7 +307,7 @@ namespace Devart.DbForge.SchemaExport {
 
             string logFileName = (string)options.GetValue("LogFileName");
             // A relative log file name is resolved against the output file's directory.
-            // The wizard's run names its output only after this, so its output folder stands in.
+            // The wizard's run names its output only after this, so the template's output folder is used.
             logFileName = FileUtils.EvaluateAbsolutePath(string.IsNullOrEmpty(this.outputFileName) ? this.SchemaExportTemplate.OutputDirectoryExpanded : Path.GetDirectoryName(this.outputFileName), logFileName);
             this.logFile = new LogFile(logFileName, Encoding.UTF8);
             try {
@@ -382,7 +382,7 @@ namespace Devart.DbForge.SchemaExport {
             this.PlaceCommitAfterOption = options.IsOptionSupported("InsertCommit") && (bool)options.GetValue("InsertCommit")
                 ? (int)options.GetValue("InsertCommitAfter") : 0;
 
-            this.OrphanTriggers = null;
+            this.triggerOwnerTables = null;
             this.tablesToExportData = null;
             this.objectsToCreateSecondCall = this.objectsToExcludeSecondCall = null;
             this.currentSchemaWriter = null;
@@ -641,15 +641,15 @@ namespace Devart.DbForge.SchemaExport {
             // not recorded.
             Cancel();
             if (exceptionCaughtDuringWriter == null)
-                exceptionCaughtDuringWriter = ((ThreadExceptionEventArgs)e).Exception;
+                exceptionCaughtDuringWriter = e.Exception;
         }
 
         private void writer_Failed(object sender, AsyncExceptionEventArgs e) {
             Cancel();
             // Writer failures are reported as fatal, which logs them and always cancels.
-            OnError(new SchemaExportErrorEventArgs("OperationDataBackup", null, ((ThreadExceptionEventArgs)e).Exception, ErrorAction.Cancel), true);
+            OnError(new SchemaExportErrorEventArgs("OperationDataBackup", null, e.Exception, ErrorAction.Cancel), true);
             if (exceptionCaughtDuringWriter == null)
-                exceptionCaughtDuringWriter = ((ThreadExceptionEventArgs)e).Exception;
+                exceptionCaughtDuringWriter = e.Exception;
         }
 
         private void schemaExport_Done(object sender, AsyncOperationEventArgs e) {
@@ -713,8 +713,8 @@ namespace Devart.DbForge.SchemaExport {
 
         protected override void DoCancel() {
             if (this.IsComparisonServiceUsed) {
-                if (this.dbObjectDescriber != null && !((IAsyncOperation)this.dbObjectDescriber).IsDone)
-                    ((IAsyncOperation)this.dbObjectDescriber).Cancel();
+                if (this.dbObjectDescriber != null && !this.dbObjectDescriber.IsDone)
+                    this.dbObjectDescriber.Cancel();
             }
             else {
                 lock (this.thisLock) {
@@ -1079,7 +1079,7 @@ namespace Devart.DbForge.SchemaExport {
             return (int)(tablePercent + GetRowPercent() / (float)totalTables);
         }
 
-        private bool IsOneGroupCaseDownloads() {
+        private bool IsWholeDatabaseExport() {
             return this.schemaExportTemplate.DatabaseObjects == null;
         }
 
@@ -1145,7 +1145,7 @@ namespace Devart.DbForge.SchemaExport {
                 DdlGenerator.AnalyseDependencies = true;
             }
 
-            if (IsOneGroupCaseDownloads()) {
+            if (IsWholeDatabaseExport()) {
                 IDbObject database = ConnectionSupport.FindDatabase(
                   this.SchemaExportTemplate.Database, null);
                 if (database == null)
@@ -1306,7 +1306,7 @@ namespace Devart.DbForge.SchemaExport {
         protected void WriteSchemaExportBuffer(string text, bool useFormatter) {
             if (useFormatter) text = Formatter.FormatText(text);
             // The size is estimated as UTF-16, at 2 bytes per char.
-            this.currentBufferSize += (int)(text.Length * 2);
+            this.currentBufferSize += text.Length * 2;
             this.WriteSchemaExportBuffer(new SchemaExportReaderItem(text));
         }
 
@@ -1598,11 +1598,11 @@ namespace Devart.DbForge.SchemaExport {
             IDependencySorter sorter = container.Resolve<IDependencySorter>(container, null);
             IList<IDependencySortProvider> result = sorter.SortByDependencies(allNodes).ConvertAll<IDependencySortProvider>(
                 delegate (IDependencySortProvider element) { return (IDependencySortProvider)(IDbObject)element; });
-            List<IDbTable> res1 = new List<IDbTable>();
+            List<IDbTable> orderedTables = new List<IDbTable>();
             foreach (IDependencySortProvider nextNode in result) {
-                res1.Add((IDbTable)nextNode.SortEntity);
+                orderedTables.Add((IDbTable)nextNode.SortEntity);
             }
-            return res1;
+            return orderedTables;
         }
 
         private IDictionary<string, IList<string>> GetSchemaInfoGroupsList(SubTaskTypes subTaskType) {
@@ -1789,10 +1789,10 @@ namespace Devart.DbForge.SchemaExport {
                         // earlier in this run. In Metadata mode they are attached to their owner
                         // so that they are scripted with it. In the after-data phase of All mode
                         // they are scripted separately.
-                        if (this.OrphanTriggers != null) {
+                        if (this.triggerOwnerTables != null) {
                             bool moveTriggersToTables = this.schemaExportTemplate.Mode == SchemaExportMode.Metadata && this.subTaskType == SubTaskTypes.SchemaBeforeData;
                             List<IDbObject> triggers = new List<IDbObject>();
-                            totalCount += AttachTriggers(this.dbObjectDescriber.DescribedObjects, OrphanTriggers, triggers, moveTriggersToTables);
+                            totalCount += AttachTriggers(this.dbObjectDescriber.DescribedObjects, triggerOwnerTables, triggers, moveTriggersToTables);
                             describedObjects.AddRange(triggers);
                         }
                     }
@@ -1809,14 +1809,14 @@ namespace Devart.DbForge.SchemaExport {
                         switch (pair.Key) {
                             case "Table":
                                 this.tablesToExportData = this.tablesToExportData ?? new List<IDbTable>();
-                                this.OrphanTriggers = this.OrphanTriggers ?? new List<IDbTable>();
+                                this.triggerOwnerTables = this.triggerOwnerTables ?? new List<IDbTable>();
                                 IDbTable[] newTables = this.dbObjectDescriber.DescribedObjects.Cast<IDbTable>().ToArray();
                                 ListExtensions.AddRange<IDbTable>(this.tablesToExportData, newTables);
-                                ListExtensions.AddRange<IDbTable>(this.OrphanTriggers, newTables);
+                                ListExtensions.AddRange<IDbTable>(this.triggerOwnerTables, newTables);
                                 break;
                             case "View":
-                                this.OrphanTriggers = this.OrphanTriggers ?? new List<IDbTable>();
-                                ListExtensions.AddRange<IDbTable>(this.OrphanTriggers, this.dbObjectDescriber.DescribedObjects.Cast<IDbTable>().ToArray());
+                                this.triggerOwnerTables = this.triggerOwnerTables ?? new List<IDbTable>();
+                                ListExtensions.AddRange<IDbTable>(this.triggerOwnerTables, this.dbObjectDescriber.DescribedObjects.Cast<IDbTable>().ToArray());
                                 break;
                         }
                     }
@@ -1857,7 +1857,7 @@ namespace Devart.DbForge.SchemaExport {
             return attachedTriggers;
         }
 
-        private void SeparateForeignKeys(IList<IDbObject> tables, IList<IDbObject> listFirstCall, IList<IDbObject> listSecondCall) {
+        private void SeparateForeignKeys(IList<IDbObject> tables, IList<IDbObject> objectsToCreate, IList<IDbObject> objectsToExclude) {
             for (int i = 0; i < tables.Count; i++) {
                 IDbObject objTable = tables[i];
                 if (objTable.ObjectType != "Table")
@@ -1881,8 +1881,8 @@ namespace Devart.DbForge.SchemaExport {
                 // the second call. That call runs after the data, so the foreign keys are added
                 // once the rows exist.
                 if (clonedTable != null) {
-                    listSecondCall.Add(clonedTable);
-                    listFirstCall.Add(table);
+                    objectsToExclude.Add(clonedTable);
+                    objectsToCreate.Add(table);
                     tables[i] = clonedTable;
                 }
             }
@@ -1966,7 +1966,7 @@ namespace Devart.DbForge.SchemaExport {
                 int timeNow;
                 long rowSize = AnalyzeRowSize(this.tableReaderColumns);
                 retrieveDataMethods.Clear();
-                bool flag;
+                bool raiseProgress;
                 do {
                     this.CheckCanceled();
                     // A commit block opens before the first row and after every
@@ -1988,9 +1988,9 @@ namespace Devart.DbForge.SchemaExport {
                     // Progress is raised at most once per second. It is raised only when the
                     // percent changed or on every 100th row. Math.Abs keeps the check working when
                     // TickCount wraps negative.
-                    flag = (rowPercentOld != rowPercent || (currentTableProcessedRows % 100) == 0)
+                    raiseProgress = (rowPercentOld != rowPercent || (currentTableProcessedRows % 100) == 0)
                         && Math.Abs(timeNow - lastProgressTickCount) >= 1000;
-                    if (flag) {
+                    if (raiseProgress) {
                         OnProgress(this.SchemaExportTemplate.Database, table.Name, "TableData", string.Empty, rowPercent,
                             GetRowPercent(), currentTableProcessedRows, currentTableTotalRows);
                         lastProgressTickCount = timeNow;
@@ -2119,7 +2119,7 @@ namespace Devart.DbForge.SchemaExport {
 
         private List<IDbObject> objectsToCreateSecondCall;
         private List<IDbObject> objectsToExcludeSecondCall;
-        private IList<IDbTable> OrphanTriggers;
+        private IList<IDbTable> triggerOwnerTables;
         private IList<IDbTable> tablesToExportData;
         private IList<SchemaExportReaderItem> schemaExportBuffer;
         private IList<string> beforePostDDLStatements;
