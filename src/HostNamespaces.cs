@@ -1,4 +1,4 @@
-// Namespaces of the host that the files of this part import in using directives but take no type
+// Namespaces of the host that files under src/ import in using directives but take no type
 // from. They are declared here, empty, so that those directives resolve.
 // Parts 003 and 004 (wizards, pages and modules).
 namespace Devart.DbForge.Common.SqlServer.Sources.Models { }
